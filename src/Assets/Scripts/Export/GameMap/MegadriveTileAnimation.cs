@@ -1,0 +1,33 @@
+using CaldaZa;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace Assets.Scripts.Export.GameMap
+{
+    public class MegadriveTileAnimation
+    {
+        public Scorpion_TileAnim_MD AnimationData = new();
+        public List<int> TileAddresses = new();
+        public List<Scorpion_TileAnimFrame_MD> Frames = new();
+        public IEnumerable<byte> Serialize()
+        {
+            List<byte> bytes = new List<byte>();
+
+            AnimationData.Tiles = TileAddresses.Count();
+
+            bytes.AddRange(Functions.GetBytes(AnimationData, 4));
+            foreach (var ta in TileAddresses)
+            {
+                Functions_ByteSerialization.AddWord(bytes, ta);
+            }
+            foreach (var f in Frames)
+            {
+                bytes.AddRange(Functions.GetBytes(f, 132));
+            }
+
+            return bytes;
+        }
+    }
+}

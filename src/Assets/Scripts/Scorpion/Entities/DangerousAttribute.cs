@@ -1,0 +1,8 @@
+using System;
+
+namespace Scorpion.Entities
+{
+    internal class DangerousAttribute : Attribute
+    {
+    }
+}

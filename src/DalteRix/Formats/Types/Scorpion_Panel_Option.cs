@@ -1,0 +1,9 @@
+using System.Collections.Generic;using NIO;namespace CaldaZa{using static Core.Conversion;using static Log;public class Scorpion_Panel_Option:BlitzType{
+public BlitzWord X;public const int X_Offset=0;public BlitzWord Y;public const int Y_Offset=2;public BlitzWord Up;public const int Up_Offset=4;public BlitzWord Down;public const int Down_Offset=6;public BlitzWord Left;public const int Left_Offset=8;public BlitzWord Right;public const int Right_Offset=10;public Scorpion_Panel_Bob Icon=new Scorpion_Panel_Bob();public const int Icon_Offset=12;public BlitzWord AnimColumns;public const int AnimColumns_Offset=12+8;public BlitzWord AnimDelay;public const int AnimDelay_Offset=12+8+2;public BlitzWord RestoreStart;public const int RestoreStart_Offset=12+8+4;public BlitzWord RestoreWidth;public const int RestoreWidth_Offset=12+8+6;
+public const int SizeOf=28;public void FromByteArray(IList<byte> array,int offset){
+X.FromByteArray(array,offset);Y.FromByteArray(array,2+offset);Up.FromByteArray(array,4+offset);Down.FromByteArray(array,6+offset);Left.FromByteArray(array,8+offset);Right.FromByteArray(array,Right_Offset+offset);Icon.FromByteArray(array,Icon_Offset+offset);AnimColumns.FromByteArray(array,AnimColumns_Offset+offset);AnimDelay.FromByteArray(array,AnimDelay_Offset+offset);RestoreStart.FromByteArray(array,RestoreStart_Offset+offset);RestoreWidth.FromByteArray(array,RestoreWidth_Offset+offset);
+}public void ToByteArray(IList<byte> array,int offset){
+X.ToByteArray(array,offset);Y.ToByteArray(array,2+offset);Up.ToByteArray(array,4+offset);Down.ToByteArray(array,6+offset);Left.ToByteArray(array,8+offset);Right.ToByteArray(array,Right_Offset+offset);Icon.ToByteArray(array,Icon_Offset+offset);AnimColumns.ToByteArray(array,AnimColumns_Offset+offset);AnimDelay.ToByteArray(array,AnimDelay_Offset+offset);RestoreStart.ToByteArray(array,RestoreStart_Offset+offset);RestoreWidth.ToByteArray(array,RestoreWidth_Offset+offset);
+}
+}
+}

@@ -1,0 +1,15 @@
+using Assets;
+using Assets.Scripts;
+using NAudio.Vorbis;
+using UnityEngine;
+using UnityEngine.Networking;
+using AudioType = UnityEngine.AudioType;
+
+namespace Assets.Scripts.Containers
+{
+    public class SoundContainerOgg : SoundContainerUnity
+    {
+        public override AudioType AudioType => AudioType.OGGVORBIS;
+        public override string Extension => "ogg";
+    }
+}

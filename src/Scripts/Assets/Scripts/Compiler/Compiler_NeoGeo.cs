@@ -1,0 +1,738 @@
+using Assets.Scripts.Compiler;
+using Assets.Scripts.Export.GameBlock;
+using Assets.Scripts.Export.GamePanel;
+using Assets.Scripts.Export.GameMap;
+using Assets.Scripts.ScorpionImage;
+using Assets.Scripts.XML.MameNeoGeo;
+using BigGustave;
+using CaldaZa;
+using Scorpion;
+using Scorpion.Entities;
+using Scorpion.Export;
+using Scorpion.Import;
+using Scorpion.Import.Tiled;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+using UnityEngine;
+
+namespace Assets.Scripts.Compiler
+{
+	public class Compiler_NeoGeo : Compiler_MegaNeo
+	{
+		private NeoGeoXML xml;
+
+		public static int[] xFlipTable = new int[]
+		{
+			15,
+			13,
+			11,
+			9,
+			7,
+			5,
+			3,
+			1,
+			-1,
+			-3,
+			-5,
+			-7,
+			-9,
+			-11,
+			-13,
+			-15
+		};
+
+		internal List<List<int>> FixTiles = Functions_MegaDrive.CreatePatternList(64, true);
+
+		internal List<List<int>> SpriteTiles = Functions_MegaDrive.CreatePatternList(256, false);
+
+		public Compiler_NeoGeo.ADPCM_Collection ADPCM = new Compiler_NeoGeo.ADPCM_Collection();
+
+		private short subframeIndex = -32767;
+
+		private int ErrorFontId;
+
+		private int dataAreaSize;
+
+		public Compiler_NeoGeo(bool debugMode, bool isCD) : base(debugMode)
+		{
+			this.ErrorFontId = this.RequestFont(ErrorFont, Functions_Drawing.GetPaletteDict(ProjectPalette, GraphicModes.BP8, false, 0));
+			bool flag = this.ErrorFontId != 2;
+			if (flag)
+			{
+				throw new SimpleException("Font error");
+			}
+			NeoGeoSoftware neoGeoSoftware = new NeoGeoSoftware
+			{
+				name = SaveData.ProjectNameSafe,
+				description = "Scorpion Engine game for Neo Geo",
+				year = DateTime.Now.Year.ToString(),
+				publisher = "ValsaVo"
+			};
+			this.xml = new NeoGeoXML();
+			this.xml.software.Add(neoGeoSoftware);
+			neoGeoSoftware.sharedfeats = new List<NeoGeoSharedFeat>
+			{
+				new NeoGeoSharedFeat
+				{
+					name = "release",
+					value = "MVS,AES"
+				},
+				new NeoGeoSharedFeat
+				{
+					name = "compatibility",
+					value = "MVS,AES"
+				}
+			};
+			NeoGeoPart neoGeoPart = new NeoGeoPart
+			{
+				name = "cart",
+				@interface = "neo_cart"
+			};
+			neoGeoSoftware.parts.Add(neoGeoPart);
+			List<byte> programBytes = new List<byte>(Singleton<ResourceManager>.Instance.neogeorom.bytes);
+			this.DefineDataArea("maincpu", 16, "big");
+			Compiler_Base.PatchRom_W(programBytes, Project.NGH, 264);
+			Compiler_MegaNeo.SetFakeAllocmem(programBytes, 580);
+			this.PrecompileCode(Compilers.neogeo);
+			this.CompileCode(CrunchMode.NoCrunch);
+			GamePanel<Compiler_MegaNeo>.ExportAll(this);
+			GameBlock.ExportAll(this, true);
+			CartridgeBank cartridgeBank = Assets.Scripts.Export.GameImage.GameImage.ExportAll(this, true);
+			CartridgeBank cartridgeBank2 = global::Scorpion.Export.GameActor.ExportAll(this, null);
+			Assets.Scripts.Export.GameMap.GameMap<Compiler_NeoGeo>.ExportAll(this);
+			CartridgeBank cartridgeBank3 = global::Scorpion.Export.GameAnimation.ExportAll(this, null);
+			CartridgeBank cartridgeBank4 = global::Scorpion.Export.GameAnimationFrame.ExportAll(this, null);
+			Scorpion_Project_Sound scorpion_Project_Sound = new Scorpion_Project_Sound();
+			this.SoundBytes.AddRange(Functions.GetBytes(scorpion_Project_Sound, 28));
+			foreach (GameSound gameSound in this.Sound)
+			{
+				bool flag2 = gameSound.Clip == null;
+				if (!flag2)
+				{
+					gameSound.Channel = this.ADPCM.LookupTable.Count;
+					List<byte> list = new List<byte>();
+					this.SoundBytes.AddRange(gameSound.ConvertToBytes(list, Compilers.neogeo, MDSoundDrivers.MDSDRV));
+					this.ADPCM.RequestSample(gameSound.IsMusic, gameSound.ID, list, gameSound.Clip.frequency);
+				}
+			}
+			this.Cartridge.AddBank("PS", 0, this.SoundBytes.ToArray(), CrunchMode.NoCrunch, "Project sound", -1);
+			this.AddProjectHeader(Compilers.neogeo, CrunchMode.NoCrunch);
+			ValueTuple<CartridgeBank, CartridgeBank> valueTuple = this.AddMiscData();
+			CartridgeBank banks_MD = valueTuple.Item1;
+			CartridgeBank banks_ = valueTuple.Item2;
+			this.PatchCartridgeToROM(programBytes, 0, 382);
+			this.PatchRedirects(programBytes);
+			Compiler_MegaNeo.PostFixROM(programBytes, cartridgeBank, null, cartridgeBank4, cartridgeBank2, cartridgeBank3, banks_MD, banks_);
+			Compiler_Base.PatchRom_L(programBytes, programBytes.Count, 266);
+			if (isCD)
+			{
+				for (int i = 0; i < 4; i++)
+				{
+					byte value = programBytes[100 + i];
+					programBytes[100 + i] = programBytes[100 + i + 4];
+					programBytes[100 + i + 4] = value;
+				}
+				programBytes[263] = 2;
+				this.PushRom("SCORPION.PRG", 0L, "load16_word_swap", programBytes, 0);
+			}
+			else
+			{
+				this.SwapWords(programBytes);
+				this.PushRom("scorpion.p1", 0L, "load16_word_swap", programBytes, 512);
+			}
+			bool flag3 = this.FixTiles.Count >= 4096;
+			if (flag3)
+			{
+				throw new SimpleException("Fix tiles limit exceeded");
+			}
+			List<byte> list2 = new List<byte>();
+			foreach (List<int> list3 in this.FixTiles)
+			{
+				for (int j = 0; j < list3.Count - 1; j += 2)
+				{
+					int num = list3[j];
+					int num2 = list3[j + 1] << 4;
+					list2.Add((byte)(num | num2));
+				}
+			}
+			this.DefineDataArea("fixed", 0, null);
+			if (isCD)
+			{
+				this.PushRom("SCORPION.FIX", 0L, null, list2, 0);
+			}
+			else
+			{
+				this.PushRom("scorpion.s1", 0L, null, list2, 128);
+			}
+			List<byte>[] array = new List<byte>[]
+			{
+				new List<byte>(),
+				new List<byte>()
+			};
+			foreach (List<int> list4 in this.SpriteTiles)
+			{
+				bool flag4 = list4 == null;
+				if (flag4)
+				{
+					for (int k = 0; k < 64; k++)
+					{
+						array[0].Add(0);
+						array[1].Add(1);
+					}
+				}
+				else
+				{
+					for (int l = 0; l < 4; l++)
+					{
+						int num3 = ((l < 2) ? 8 : 0);
+						int num4 = ((l % 2 == 1) ? 8 : 0);
+						for (int m = 0; m < 8; m++)
+						{
+							for (int n = 0; n < 4; n++)
+							{
+								int num5 = 1 << n;
+								byte b = 0;
+								for (int num6 = 0; num6 < 8; num6++)
+								{
+									bool flag5 = (list4[num3 + num6 + (num4 + m) * 16] & num5) == num5;
+									if (flag5)
+									{
+										b |= (byte)(1 << num6);
+									}
+								}
+								array[n / 2].Add(b);
+							}
+						}
+					}
+				}
+			}
+			this.DefineDataArea("sprites", 0, null);
+			if (isCD)
+			{
+				List<byte> list5 = new List<byte>();
+				int count = array[0].Count;
+				for (int num7 = 0; num7 < count; num7 += 2)
+				{
+					list5.Add(array[0][num7 + 1]);
+					list5.Add(array[0][num7]);
+					list5.Add(array[1][num7 + 1]);
+					list5.Add(array[1][num7]);
+				}
+				this.PushRom("SCORPION.SPR", 0L, "load16_byte", list5, 0);
+			}
+			else
+			{
+				for (int num8 = 0; num8 < 2; num8++)
+				{
+					this.PushRom(string.Format("scorpion.c{0}", num8 + 1), (long)num8, "load16_byte", array[num8], 128);
+				}
+			}
+			string text = "mzs_driver.m1";
+			List<byte> list6 = File.ReadAllBytes(Application.streamingAssetsPath + "/plugins/mzs/" + text).ToList<byte>();
+			this.DefineDataArea("audiocpu", 0, null);
+			list6.Add(3);
+			list6.Add(0);
+			list6.Add(0);
+			this.ADPCM.ExportLookupTable(list6);
+			if (isCD)
+			{
+				this.PushRom("SCORPION.Z80", 0L, null, list6, 0);
+			}
+			else
+			{
+				this.PushRom(text, 0L, null, list6, 256);
+			}
+			this.DefineDataArea("ymsnd", 0, null);
+			if (isCD)
+			{
+				this.PushRom("SCORPION.PCM", 0L, null, this.ADPCM.VROM, 0);
+			}
+			else
+			{
+				this.PushRom("scorpion.v1", 0L, null, this.ADPCM.VROM, 256);
+			}
+			if (isCD)
+			{
+				StringBuilder stringBuilder = new StringBuilder();
+				stringBuilder.Append("SCORPION.FIX,0,0\r\n");
+				stringBuilder.Append("SCORPION.Z80,0,0\r\n");
+				stringBuilder.Append("SCORPION.PCM,0,0\r\n");
+				stringBuilder.Append("SCORPION.SPR,0,0\r\n");
+				stringBuilder.Append("SCORPION.PRG,0,0\r\n");
+				Compiler_NeoGeo.GenerateSecurity("IPL.TXT", stringBuilder.ToString());
+				Compiler_NeoGeo.GenerateSecurity("ABS.TXT", "Abstracted by SNK corporation");
+				Compiler_NeoGeo.GenerateSecurity("BIB.TXT", "Bibliographiced by SNK corporation");
+				Compiler_NeoGeo.GenerateSecurity("CPY.TXT", "Copyright by SNK corporation");
+				Functions.SafeDelete(SaveData.CUEPath);
+				Functions.SafeDelete(SaveData.ISOPath);
+				Functions.SafeDelete(SaveData.CHDPath);
+				Functions.ConvertFile("ExportPlatforms/NeoGeoCD/mkisofs", string.Format("-iso-level 1 -o {0}.iso -pad -N -V \"{0}\" *.*", SaveData.ProjectNameSafe, SaveData.ProjectNameSafeShort.ToUpperInvariant()), SaveData.ProjectOutputPath);
+				ProjectManager.GenerateCUE(SaveData.CUEPath);
+				Functions.ConvertFile("ExportPlatforms/NeoGeoCD/chdman", string.Format("createcd -i {0}.cue -o {0}.chd", SaveData.ProjectNameSafe), SaveData.ProjectOutputPath);
+			}
+			else
+			{
+				XmlSerializer xmlSerializer = new XmlSerializer(typeof(NeoGeoXML));
+				using (UTF8StringWriter utf8StringWriter = new UTF8StringWriter())
+				{
+					XmlWriterSettings settings = new XmlWriterSettings
+					{
+						Indent = true,
+						Encoding = Encoding.UTF8
+					};
+					XmlSerializerNamespaces xmlSerializerNamespaces = new XmlSerializerNamespaces();
+					xmlSerializerNamespaces.Add("", "");
+					byte[] bytes;
+					using (XmlWriter xmlWriter = XmlWriter.Create(utf8StringWriter, settings))
+					{
+						xmlWriter.WriteDocType("softwarelist", null, "softwarelist.dtd", null);
+						xmlSerializer.Serialize(xmlWriter, this.xml, xmlSerializerNamespaces);
+						bytes = Encoding.UTF8.GetBytes(utf8StringWriter.ToString());
+					}
+					File.WriteAllBytes(SaveData.ProjectOutputNeoHashPath, bytes);
+				}
+			}
+			base.Finished();
+		}
+
+		private void DefineDataArea(string name, int width = 0, string endianness = null)
+		{
+			NeoGeoDataArea neoGeoDataArea = new NeoGeoDataArea
+			{
+				name = name,
+				endianness = endianness,
+				size = Compiler_NeoGeo.FormatHex(0L)
+			};
+			bool flag = width > 0;
+			if (flag)
+			{
+				neoGeoDataArea.width = width.ToString();
+			}
+			this.dataAreaSize = 0;
+			this.xml.software.Last<NeoGeoSoftware>().parts.Last<NeoGeoPart>().dataareas.Add(neoGeoDataArea);
+		}
+
+		private static void GenerateSecurity(string title, string text)
+		{
+			List<byte> list = Encoding.ASCII.GetBytes(text.ToString()).ToList<byte>();
+			list.Add(26);
+			File.WriteAllBytes(SaveData.ProjectOutputPath + title, list.ToArray());
+		}
+
+		internal int RequestFixPatternDataTable(Png bm, PaletteDictionary paletteDictionary, int columns)
+		{
+			List<List<int>> list = new List<List<int>>();
+			int num = bm.Width / columns;
+			for (int i = 0; i < columns; i++)
+			{
+				for (int j = 0; j < bm.Height; j += 8)
+				{
+					for (int k = 0; k < bm.Width; k += 8)
+					{
+						int num2;
+						list.Add(Compiler_NeoGeo.GetFixPattern(bm, paletteDictionary, k + i * num, j, out num2));
+					}
+				}
+			}
+			return Functions_NeoGeo.FindOrAddFixTileRange(this.FixTiles, list);
+		}
+
+		public int RequestFixPattern(Png Bitmap, PaletteDictionary palette, int x, int y, int startingPaletteLine, bool alwaysAdd = false)
+		{
+			int num;
+			List<int> fixPattern = Compiler_NeoGeo.GetFixPattern(Bitmap, palette, x, y, out num);
+			bool flag = alwaysAdd;
+			int result;
+			if (flag)
+			{
+				this.FixTiles.Add(fixPattern);
+				result = this.FixTiles.Count - 1;
+			}
+			else
+			{
+				result = ((num >> 4) + startingPaletteLine << 12 | Functions_NeoGeo.FindOrAddFixTile(this.FixTiles, fixPattern));
+			}
+			return result;
+		}
+
+		private static List<int> GetFixPattern(Png Bitmap, PaletteDictionary palette, int x, int y, out int maxColor)
+		{
+			List<int> list = new List<int>();
+			maxColor = 0;
+			for (int i = 4; i >= 0; i -= 4)
+			{
+				for (int j = 0; j < 4; j += 2)
+				{
+					for (int k = 0; k < 8; k++)
+					{
+						for (int l = 0; l < 2; l++)
+						{
+							byte b;
+							palette.TryGetIndex(Bitmap, x + j + i + l, y + k, 16, out b, false, false);
+							maxColor = Math.Max(maxColor, (int)b);
+							list.Add((int)(b & 15));
+						}
+					}
+				}
+			}
+			return list;
+		}
+
+		private void Align(List<byte> programBytes, int alignment)
+		{
+			bool flag = alignment == 0;
+			if (!flag)
+			{
+				alignment *= 1024;
+				while (programBytes.Count % alignment != 0)
+				{
+					programBytes.Add(0);
+				}
+			}
+		}
+
+		private void SwapWords(List<byte> bytes)
+		{
+			for (int i = 0; i < bytes.Count; i += 2)
+			{
+				byte b = bytes[i];
+				bytes[i] = bytes[i + 1];
+				bytes[i + 1] = b;
+			}
+		}
+
+		private void PushRom(string path, long offset, string loadFlag, List<byte> bytes, int byteAlignment)
+		{
+			bool flag = bytes.Count == 0;
+			if (flag)
+			{
+				bytes.Add(0);
+			}
+			this.Align(bytes, byteAlignment);
+			File.WriteAllBytes(SaveData.ProjectOutputPath + path, bytes.ToArray());
+			NeoGeoRom neoGeoRom = new NeoGeoRom
+			{
+				offset = Compiler_NeoGeo.FormatHex(offset),
+				loadflag = loadFlag
+			};
+			neoGeoRom.Configure(SaveData.ProjectOutputPath + path);
+			NeoGeoDataArea neoGeoDataArea = this.xml.software.Last<NeoGeoSoftware>().parts.Last<NeoGeoPart>().dataareas.Last<NeoGeoDataArea>();
+			this.dataAreaSize += bytes.Count;
+			neoGeoDataArea.size = Compiler_NeoGeo.FormatHex((long)this.dataAreaSize);
+			neoGeoDataArea.roms.Add(neoGeoRom);
+		}
+
+		public static string FormatSize(string path)
+		{
+			return Compiler_NeoGeo.FormatHex(new FileInfo(path).Length);
+		}
+
+		public static string FormatHex(long value)
+		{
+			return "0x" + value.ToString("x6");
+		}
+
+		internal static string FormatCRC(string path)
+		{
+			return Functions_ByteSerialization.CountCrc(File.ReadAllBytes(path)).ToString("x");
+		}
+
+		internal static string FormatSHA(string path)
+		{
+			string result;
+			using (HashAlgorithm hashAlgorithm = SHA1.Create())
+			{
+				result = BitConverter.ToString(hashAlgorithm.ComputeHash(File.ReadAllBytes(path))).ToLowerInvariant().Replace("-", "");
+			}
+			return result;
+		}
+
+		internal void AlignSprites(int alignment)
+		{
+			while (this.SpriteTiles.Count % alignment != 0)
+			{
+				this.SpriteTiles.Add(null);
+			}
+		}
+
+		internal int RequestSprite(List<int> newSprite, int palette)
+		{
+			for (int i = 0; i < this.SpriteTiles.Count; i++)
+			{
+				List<int> list = this.SpriteTiles[i];
+				bool flag = list == null;
+				if (flag)
+				{
+					this.SpriteTiles[i] = newSprite;
+					return this.SpriteRequestResult(i, palette, 0, 0, 0);
+				}
+				for (int j = 0; j < 2; j++)
+				{
+					for (int k = 0; k < 2; k++)
+					{
+						bool flag2 = true;
+						for (int l = 0; l < list.Count; l++)
+						{
+							bool flag3 = list[l] == newSprite[this.FlipAddress(l, k, j)];
+							if (!flag3)
+							{
+								flag2 = false;
+								break;
+							}
+						}
+						bool flag4 = flag2;
+						if (flag4)
+						{
+							return this.SpriteRequestResult(i, palette, k, j, 0);
+						}
+					}
+				}
+			}
+			int count = this.SpriteTiles.Count;
+			this.SpriteTiles.Add(newSprite);
+			return this.SpriteRequestResult(count, palette, 0, 0, 0);
+		}
+
+		private int FlipAddress(int i, int xflip, int yflip)
+		{
+			bool flag = xflip == 1;
+			if (flag)
+			{
+				i += Compiler_NeoGeo.xFlipTable[i & 15];
+			}
+			bool flag2 = yflip == 1;
+			if (flag2)
+			{
+				int num = i & 15;
+				int num2 = i >> 4;
+				i = num + 240 - (num2 << 4);
+			}
+			return i;
+		}
+
+		private int SpriteRequestResult(int value, int palette, int xflip = 0, int yflip = 0, int animFrameCount = 0)
+		{
+			int num = value & 65535;
+			int num2 = (value << 4 & 15728640) | num | (xflip << 16) | (yflip << 17) | (animFrameCount << 16) | (palette << 24);
+			return num2 >> 16 | num2 << 16;
+		}
+
+		public int RequestSprite(PaletteDictionary palDictionary, IScorpionImage image, int palette, int x, int y, bool xFlipped)
+		{
+			List<int> list = new List<int>();
+			for (int i = 0; i < 16; i++)
+			{
+				for (int j = 0; j < 16; j++)
+				{
+					byte item;
+					palDictionary.TryGetIndex(image, x + j, y + i, 16, out item, xFlipped, false);
+					list.Add((int)item);
+				}
+			}
+			return this.RequestSprite(list, palette);
+		}
+
+		public int RequestTileSprite(PaletteDictionary basePaletteDictionary, PaletteDictionary[] subPaletteDictionaries, List<Png> pngs, List<int> tiles, List<TiledData> tileData, int animFrameCount = 0)
+		{
+			bool flag = pngs.Count == 0;
+			int result;
+			if (flag)
+			{
+				result = 0;
+			}
+			else
+			{
+				List<int> list = Enumerable.ToList<int>(new int[256]);
+				int num = 0;
+				for (int i = 0; i < pngs.Count; i++)
+				{
+					Png png = pngs[i];
+					int num2 = png.Width / 16;
+					int num3 = tiles[i] % num2 * 16;
+					int num4 = tiles[i] / num2 * 16;
+					PaletteDictionary dictionaryForPaletteLines = PaletteDictionary.GetDictionaryForPaletteLines(Compilers.neogeo, tileData[i], basePaletteDictionary, subPaletteDictionaries, ref num, 0, 0);
+					int num5 = 0;
+					for (int j = 0; j < 16; j++)
+					{
+						for (int k = 0; k < 16; k++)
+						{
+							byte pindex;
+							bool flag2 = dictionaryForPaletteLines.TryGetIndex(png, num3 + k, num4 + j, 16, out pindex, false, false);
+							if (flag2)
+							{
+								list[k + j * 16] = (int)pindex;
+								num5 = Math.Max(num5, (int)pindex);
+							}
+						}
+					}
+					num = Math.Max(num, num5 / 16);
+				}
+				bool flag3 = animFrameCount > 0;
+				if (flag3)
+				{
+					int count = this.SpriteTiles.Count<List<int>>();
+					this.SpriteTiles.Add(list);
+					result = this.SpriteRequestResult(count, num, 0, 0, animFrameCount);
+				}
+				else
+				{
+					result = this.RequestSprite(list, num);
+				}
+			}
+			return result;
+		}
+
+		internal override int NameTableLookupSizeBytes
+		{
+			get
+			{
+				return 4;
+			}
+		}
+
+		internal short RequestSubframeIndex(short sprites)
+		{
+			short result = this.subframeIndex;
+			this.subframeIndex += sprites;
+			return result;
+		}
+
+		internal int RequestNumberFont(string font, PaletteDictionary paletteDict)
+		{
+			bool flag = string.IsNullOrEmpty(font) || !Singleton<Manager>.Instance.NumberFontDictionary.ContainsKey(font);
+			int result;
+			if (flag)
+			{
+				result = this.ErrorFontId + 16;
+			}
+			else
+			{
+				result = this.RequestNumberFont(Singleton<Manager>.Instance.NumberFontDictionary[font].AsPNG, paletteDict);
+			}
+			return result;
+		}
+
+		internal int RequestFont(string font, PaletteDictionary paletteDict)
+		{
+			bool flag = string.IsNullOrEmpty(font) || !Singleton<Manager>.Instance.FontDictionary.ContainsKey(font);
+			int result;
+			if (flag)
+			{
+				result = this.ErrorFontId;
+			}
+			else
+			{
+				result = this.RequestFont(Singleton<Manager>.Instance.FontDictionary[font].AsPNG, paletteDict);
+			}
+			return result;
+		}
+
+		internal int RequestFont(Png img, PaletteDictionary paletteDict)
+		{
+			int num = img.Width / 32;
+			int num2 = img.Height / 7;
+			List<List<int>> fixList = new List<List<int>>();
+			for (int i = 0; i < 2; i++)
+			{
+				for (int j = 0; j < 32; j++)
+				{
+					int num3;
+					fixList.Add(Compiler_NeoGeo.GetFixPattern(img, paletteDict, num * j, num2 * i, out num3));
+				}
+			}
+			return Functions_NeoGeo.FindOrAddFixTileRange(this.FixTiles, fixList);
+		}
+
+		internal int RequestNumberFont(Png img, PaletteDictionary paletteDict)
+		{
+			int num = img.Width / 10;
+			List<List<int>> fixList = new List<List<int>>();
+			for (int i = 0; i < 10; i++)
+			{
+				int num2;
+				fixList.Add(Compiler_NeoGeo.GetFixPattern(img, paletteDict, num * i, 0, out num2));
+			}
+			return Functions_NeoGeo.FindOrAddFixTileRange(this.FixTiles, fixList);
+		}
+
+		public class ADPCM_Collection
+		{
+			public List<byte> VROM = new List<byte>();
+
+			public List<Compiler_NeoGeo.ADPCM_Collection.LookupTableData> LookupTable = new List<Compiler_NeoGeo.ADPCM_Collection.LookupTableData>();
+
+			public void ExportLookupTable(List<byte> bytes)
+			{
+				bytes.Add((byte)this.LookupTable.Count);
+				foreach (Compiler_NeoGeo.ADPCM_Collection.LookupTableData lookupTableData in this.LookupTable)
+				{
+					bytes.Add((byte)lookupTableData.Start);
+					bytes.Add((byte)(lookupTableData.Start >> 8));
+					bytes.Add((byte)lookupTableData.End);
+					bytes.Add((byte)(lookupTableData.End >> 8));
+				}
+			}
+
+			public void RequestSample(bool adpcmb, string id, List<byte> bytes, long hz)
+			{
+				string text = Application.temporaryCachePath + "/" + id + ".wav";
+				File.WriteAllBytes(text, bytes.ToArray());
+				if (adpcmb)
+				{
+					bytes = Functions.ConvertFileToBytes("plugins/adpcm/ADPCMb_Encode.exe", "-e \"" + text + "\"", id);
+				}
+				else
+				{
+					bytes = Functions.ConvertFileToBytes("plugins/adpcm/adpcma_32.exe", "\"" + text + "\"", id);
+				}
+				while ((bytes.Count & 255) != 0)
+				{
+					bytes.Add(128);
+				}
+				bool flag = !adpcmb;
+				if (flag)
+				{
+					int count = bytes.Count;
+					bool flag2 = count > 1048576;
+					if (flag2)
+					{
+						throw new SimpleException("ADPCM-A samples must be less than 1mb when encoded, check " + id);
+					}
+					while (this.VROM.Count >> 20 != this.VROM.Count + count >> 20)
+					{
+						this.VROM.Add(0);
+					}
+				}
+				Compiler_NeoGeo.ADPCM_Collection.LookupTableData lookupTableData = new Compiler_NeoGeo.ADPCM_Collection.LookupTableData
+				{
+					Start = this.VROM.Count / 256
+				};
+				this.LookupTable.Add(lookupTableData);
+				this.VROM.AddRange(bytes);
+				lookupTableData.End = this.VROM.Count / 256 - 2;
+				if (adpcmb)
+				{
+					lookupTableData = new Compiler_NeoGeo.ADPCM_Collection.LookupTableData
+					{
+						Start = (int)(hz * 65535L / 55555L),
+						End = 65488
+					};
+					this.LookupTable.Add(lookupTableData);
+				}
+			}
+
+			public class LookupTableData
+			{
+				public int Start;
+
+				public int End;
+			}
+		}
+	}
+}

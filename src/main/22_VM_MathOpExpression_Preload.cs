@@ -1,0 +1,42 @@
+using M68K_CSharp;
+using Scorpion.Entities;
+using System.Collections.Generic;
+using static Assets.Scripts.VM.MathOpExpression;
+
+namespace Assets.Scripts.VM
+{
+	internal class MathOpExpression_Preload_Tag : MathOpExpression_Preload_Actor
+	{
+		internal enum DataTypes {Generic, VarData, ControlData, AnimationData }
+
+		DataTypes DataType;
+
+		public MathOpExpression_Preload_Tag(int entity, DataTypes dataType, int offset, ExpansionModes expansionMode) : base(entity, offset, expansionMode) { DataType = dataType; }
+
+		public override void Serialize(List<byte> bytes, DataRegisters dataRegister, bool fractionAllowed, out ExpansionModes expansionMode)
+		{
+			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, EntityId * 4, AddressRegisters.A3));
+
+			switch (DataType)
+			{
+				case DataTypes.Generic:
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 68, AddressRegisters.A3));
+					break;
+				case DataTypes.VarData:
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 68, AddressRegisters.A3));
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 176, AddressRegisters.A3));
+					break;
+				case DataTypes.AnimationData:
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 72, AddressRegisters.A3));
+					break;
+				case DataTypes.ControlData:
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 110, AddressRegisters.A3));
+					break;
+			}
+
+			// Get salient information like position/velocity
+			bytes.AddRange(M68K.MOVE(Functions.ToSize(ExpansionMode), AddressRegisters.A3, Offset, dataRegister));
+			expansionMode = ExpansionMode;
+		}
+	}
+}
