@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using SFB;
 using Newtonsoft.Json.Linq;
 using Assets.Scripts.Entities;
-using Assets.Scripts.GameSystems.Logic;
 using Newtonsoft.Json.Serialization;
 using Scorpion.Entities;
 

@@ -5,7 +5,6 @@ using Scorpion.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using U7IO;
 using static M68K_CSharp.M68K;
 using static MegadriveOps;
 

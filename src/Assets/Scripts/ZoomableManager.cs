@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TMPro;
-using Assets.Scripts.Views;
 using UnityEngine;
 
 namespace Assets.Scripts {

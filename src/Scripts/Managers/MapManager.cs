@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Scorpion.Entities;
-using Scorpion.Tiled;
 using Scorpion.XML;
 using System.Linq;
 using Object = Scorpion.XML.Object;
@@ -770,7 +769,7 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 				SelectedTileset.EditWithExternalTool();
 				return;
 			case "edittilesetimage":
-				Scorpion.Tiled.Functions.EditWithExternalTool(SaveData.ProjectPath + "\\" + SelectedTileset.Image_RelativeToProject);
+				Functions.EditWithExternalTool(SaveData.ProjectPath + "\\" + SelectedTileset.Image_RelativeToProject);
 				return;
 
 			case "newevent":
@@ -859,7 +858,7 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 				return;
 
 			case "newtileset":
-				Scorpion.Tiled.Functions.OpenFileFullPath("Select image for tileset", (string imgpath)=>
+				Functions.OpenFileFullPath("Select image for tileset", (string imgpath)=>
 				{
 					// bail if no path selected
 					if (!string.IsNullOrWhiteSpace(imgpath))

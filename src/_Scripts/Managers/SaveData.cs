@@ -1,4 +1,3 @@
-using SimpleFileBrowser;
 using System;
 using System.IO;
 using System.Drawing.Imaging;

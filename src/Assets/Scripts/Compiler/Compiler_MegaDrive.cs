@@ -7,7 +7,6 @@ using CaldaZa;
 using UnityEngine;
 using Scorpion.Entities;
 using Scorpion.Export;
-using ScaleExtensions;
 using System.Text;
 using System;
 using System.Runtime.Serialization.Formatters.Binary;

@@ -2,7 +2,6 @@ using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Assets.Scripts.Editor;
 using BigGustave;
 using CaldaZa;
 using Scorpion.Entities;

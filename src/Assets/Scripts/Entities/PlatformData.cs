@@ -1,9 +1,7 @@
 using Scorpion.Entities;
 using System.Collections.Generic;
-using Scorpion.PLATFORM_CONFIGS;
 using CaldaZa;
 using Newtonsoft.Json;
-using Ookii.Dialogs;
 using Assets.Scripts.Compiler;
 
 namespace Assets.Scripts.Entities

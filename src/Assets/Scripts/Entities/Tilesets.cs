@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CaldaZa;
 using Scorpion.Entities;
-using Scorpion.PLATFORM_CONFIGS;
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -1,7 +1,6 @@
 using System.Drawing;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Experimental.UIElements;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 

@@ -1,4 +1,4 @@
-using System.Collections.Generic;using NIO;namespace CaldaZa{using static Core.Conversion;using static Log;public class Scorpion_Panel_Icon:BlitzType{
+using System.Collections.Generic;namespace CaldaZa{public class Scorpion_Panel_Icon:BlitzType{
 public BlitzWord X;public const int X_Offset=0;public BlitzWord Y;public const int Y_Offset=2;public Scorpion_Panel_Bob Bob=new Scorpion_Panel_Bob();public const int Bob_Offset=4;
 public const int SizeOf=12;public void FromByteArray(IList<byte> array,int offset){
 X.FromByteArray(array,offset);Y.FromByteArray(array,2+offset);Bob.FromByteArray(array,4+offset);

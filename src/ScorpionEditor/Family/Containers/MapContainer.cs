@@ -1,7 +1,6 @@
 using Assets.Scripts.Containers.ContainerInterfaces;
 using Assets.Scripts.Entities;
 using Assets.Scripts.ScorpionCSV;
-using Assets.Scripts.ScorpionCSV.Entities;
 using Newtonsoft.Json;
 using Scorpion.Entities;
 using Scorpion.XML;

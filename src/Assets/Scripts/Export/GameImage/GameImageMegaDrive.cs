@@ -5,7 +5,6 @@ using System.Linq;
 using Assets.Scripts.Compiler;
 using Assets.Scripts.ScorpionImage;
 using BigGustave;
-using ScaleExtensions;
 using Scorpion.Entities;
 
 namespace Assets.Scripts.Export.GameImage

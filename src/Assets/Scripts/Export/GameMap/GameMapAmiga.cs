@@ -9,7 +9,6 @@ using BigGustave;
 using Scorpion;
 using Scorpion.Entities;
 using Scorpion.Import.Tiled;
-using static Scorpion.Import.Tiled.TiledTileDefinitions;
 
 namespace Assets.Scripts.Export.GameMap
 {

@@ -7,7 +7,6 @@ using Assets.Scripts.VM;
 using BigGustave;
 using CaldaZa;
 using ColorMine.ColorSpaces;
-using ScaleExtensions;
 using Scorpion.Entities;
 using Scorpion.Import.Tiled;
 

@@ -12,9 +12,7 @@ using Scorpion.Entities;
 
 using static Scorpion.Entities.PanelElement;
 
-using ScaleExtensions;
 
-using Assets.Scripts.Board;
 using Assets.Scripts.Compiler;
 
 namespace Assets.Scripts.Export.GamePanel

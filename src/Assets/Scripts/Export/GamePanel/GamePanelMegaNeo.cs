@@ -1,4 +1,3 @@
-using Assets.Scripts.Board;
 using Assets.Scripts.Compiler;
 using Assets.Scripts.VM;
 

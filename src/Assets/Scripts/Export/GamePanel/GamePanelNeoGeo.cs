@@ -8,9 +8,7 @@ using CaldaZa;
 
 using Scorpion.Entities;
 
-using ScaleExtensions;
 
-using Assets.Scripts.Board;
 using Assets.Scripts.Compiler;
 
 namespace Assets.Scripts.Export.GamePanel

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Scripts;
 using Assets.Scripts.Compiler;
 using Assets.Scripts.Entities;
-using Assets.Scripts.Entities.Panels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -1,7 +1,6 @@
 using Assets.Scripts;
 using Assets.Scripts.Compiler;
 using Assets.Scripts.Entities;
-using Assets.Scripts.Entities.Panels;
 using Newtonsoft.Json;
 
 namespace Scorpion.Entities

@@ -1,15 +1,12 @@
 using BigGustave;
-using ColorMineCore.Pigments;
 using Newtonsoft.Json;
 using NUnit.Framework;
 using Assets;
 using Assets.Scripts;
-using Assets.Scripts.Components;
 using Assets.Scripts.Entities;
 using Assets.Scripts.ScorpionImage;
 using RetroAnimator.Entities;
 using Scorpion.Entities;
-using Unity.IO.Compression;
 
 
 namespace Assets.Scripts.Containers

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Assets.Scripts.Compiler;
 using Assets.Scripts.ScorpionImage;
 using RetroAnimator.Entities;
-using Assets.Scripts.Components;
+using Assets.Scripts.Entities;
 using Assets.Scripts.Containers.ContainerInterfaces;
 using Scorpion.Entities;
 using System;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Converters;
 using Assets.Scripts;
 using Newtonsoft.Json;
 using Scorpion.Entities;

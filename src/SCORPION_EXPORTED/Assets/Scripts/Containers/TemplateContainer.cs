@@ -1,4 +1,3 @@
-using Assets.Scripts.Converters;
 using Scorpion.Entities;
 using Scorpion.XML;
 using System.IO.Compression;

@@ -1,5 +1,4 @@
 using BigGustave;
-using Assets.Scripts.Components.AnimationFrameEditors;
 using Scorpion.Entities;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,14 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Scorpion.Data;
-using Scorpion.Error;
-using Scorpion.Gfx;
-using Scorpion.Level;
-using Scorpion.Tools;
 using System;
 using System.IO;
 using System.Windows.Forms;
-using static Scorpion.Entities.Message;
 
 namespace Scorpion.Entities {
     [JsonConverter(typeof(StringEnumConverter))]

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Compiler
+{
+    public enum Compilers
+    {
+        none,
+        amiga,
+        megadrive,
+        neogeo
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Assets.Scripts.Containers.ContainerInterfaces
+{
+    public interface IAnimationStripContainer
+    {
+        IEnumerable<IAnimationStripFrame> Frames { get; }
+        List<string> Images { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Assets.Scripts.Containers.ContainerInterfaces
+{
+    public interface IMusicContainer
+    {
+    }
+}

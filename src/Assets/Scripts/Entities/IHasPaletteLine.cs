@@ -1,0 +1,6 @@
+namespace Scorpion.Entities
+{
+    public interface IHasPaletteLine
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Scorpion.Entities
+{
+    public class Project_Anim5MetaData
+    {
+    }
+}

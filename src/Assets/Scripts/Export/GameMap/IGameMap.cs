@@ -1,0 +1,6 @@
+namespace Assets.Scripts.Export.GameMap
+{
+    public interface IGameMap
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Assets.Scripts.Export.GamePanel
+{
+    public interface IGamePanel
+    {
+    }
+}

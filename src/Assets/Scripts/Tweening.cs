@@ -1,0 +1,9 @@
+namespace Assets.Scripts
+{
+    public static class Tweening
+    {
+        public enum EaseType
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Assets.Scripts.VM
+{
+    public enum MathOpTypes
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AutofixLayout : MonoBehaviour
+{
+    public void RefreshUI()
+    {
+    }
+}
