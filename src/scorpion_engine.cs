@@ -341,7 +341,9 @@ namespace Scorpion.Entities {
         [InlineDocument("Long: 4 Four, slower. Recommended for large score variables")]
         Long = 2,
         [InlineDocument("Fractional: 4 bytes, slower. Use '.' or ',' on end of variable name for fraction mode")]
-        Fraction = 3
+        Fraction = 3,
+        [Dangerous]
+        None = Byte
     }
     
     [JsonConverter(typeof(StringEnumConverter)), Flags]

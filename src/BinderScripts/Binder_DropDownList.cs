@@ -64,9 +64,9 @@ public class Binder_DropDownList : Binder_Base
             var values = Manager.Instance.GetDropdownValues(SourceID);
             if (SortAlphabetically)
                 values.Sort((x, y) => x.Value.CompareTo(y.Value));
-            foreach (var (k, v) in values)
+            foreach (var kv in values)
             {
-                AddDDL(Functions.TrimToLowerInvariant(k), v, boundValue);
+                AddDDL(Functions.TrimToLowerInvariant(kv.Key), kv.Value, boundValue);
             }
             CustomDropdown.SetupDropdown();
         }

@@ -48,7 +48,7 @@ public class Binder_Visibility : Binder_Base
 			}
 		}
 
-		if (Feature != TargetPlatformFeatures.None)
+		if (Feature != TargetPlatformFeatures.none)
 		{
 			if (ProjectManager.ProjectContainer == null)
 				return;

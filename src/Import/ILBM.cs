@@ -171,7 +171,7 @@ namespace Scorpion.Import
 				if (len % 2 != 0) ++len;
 
 				BitArray data = new BitArray(IsCompressed ? Decompress(br, (int)(len * Height), body) : body);
-				Scorpion.Functions_ByteSerialization.ReverseBitOrder(data);
+				Functions_ByteSerialization.ReverseBitOrder(data);
 
 				BitArray[] planes = new BitArray[BitsPerPixel];
 				byte[] data2 = new byte[(int)(Width * Height)];

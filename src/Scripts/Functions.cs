@@ -148,7 +148,7 @@ public static class Functions
     }
     public static bool IsBackground(this PanelSlot panel) => panel == PanelSlot.Parallax_MD || panel.IsAmigaBackground();
     public static bool IsAmigaBackground(this PanelSlot panel) => panel == PanelSlot.AmigaCopperSky || panel == PanelSlot.AmigaSpriteParallax;
-    public static bool LeftFacing(this LookDirs lookdir) => lookdir == LookDirs.left || lookdir == LookDirs.none || lookdir == LookDirs.downleft;
+    public static bool LeftFacing(this LookDirs lookdir) => lookdir == LookDirs.left || lookdir == LookDirs.upleft || lookdir == LookDirs.downleft;
     public static bool RightFacing(this LookDirs lookdir) => lookdir == LookDirs.right || lookdir == LookDirs.upright || lookdir == LookDirs.downright;
     public static bool UpFacing(this LookDirs lookdir) => lookdir == LookDirs.up || lookdir == LookDirs.upright || lookdir == LookDirs.upleft;
     public static bool DownFacing(this LookDirs lookdir) => lookdir == LookDirs.down || lookdir == LookDirs.downright || lookdir == LookDirs.downleft;
@@ -202,8 +202,8 @@ public static class Functions
         return value.Trim().ToLowerInvariant();
     }
 
-    public static int FlipX(this Scorpion.Entities.LookDirs lookDir) => lookDir == Scorpion.Entities.LookDirs.left || lookDir == Scorpion.Entities.LookDirs.none || lookDir == Scorpion.Entities.LookDirs.downleft ? -1 : 1;
-    public static int FlipY(this Scorpion.Entities.LookDirs lookDir) => lookDir == Scorpion.Entities.LookDirs.up || lookDir == Scorpion.Entities.LookDirs.none || lookDir == Scorpion.Entities.LookDirs.upright ? -1 : 1;
+    public static int FlipX(this Scorpion.Entities.LookDirs lookDir) => lookDir == Scorpion.Entities.LookDirs.left || lookDir == Scorpion.Entities.LookDirs.upleft || lookDir == Scorpion.Entities.LookDirs.downleft ? -1 : 1;
+    public static int FlipY(this Scorpion.Entities.LookDirs lookDir) => lookDir == Scorpion.Entities.LookDirs.up || lookDir == Scorpion.Entities.LookDirs.upleft || lookDir == Scorpion.Entities.LookDirs.upright ? -1 : 1;
 
     internal static bool SafeEndsWith(this string variable, string value)
     {
@@ -259,6 +259,7 @@ public static class Functions
         if (expansionMode == ExpansionModes.Fraction) return (int)(value * 65536);
         return (int)value;
     }
+    public static int To68K(this ExpansionModes expansionMode, double value) => value.To68K(expansionMode);
     public static M68K_CSharp.Sizes Size(this double value)
     {
         if (value.IsFractional()) return Sizes.L;
@@ -518,6 +519,7 @@ public static class Functions
 
     public static bool IsActorControlPointer(this string variable) => variable != "controller" && variable.StartsWith("control");
     public static bool IsActorAnimationPointer(this string variable) => variable != "animation" && variable.StartsWith("animation");
+    public static int TryGetOffsetSafe(this string id, string context) => VM_Label.TryGetOffsetSafe(id, context);
     public static bool IsActorReadOnly(this string variable) => variable == "tag" || variable.StartsWith("defaultvar") || variable.IsActorAnimationPointer() || variable == "xfacing" || variable == "yfacing";
 
     /// <summary>
@@ -644,7 +646,7 @@ public static class Functions
         foreach (var b in binders) b.ViewModel = (IViewModel)vm;
     }
 
-    public static byte[] GetBytes(this CaldaZa.BlitzType t, int size)
+    public static byte[] GetBytes<T>(this T t, int size) where T : CaldaZa.BlitzType
     {
         var result = new byte[size];
         t.ToByteArray(result);
@@ -848,7 +850,7 @@ public static class Functions
     #endregion
 
     #region File Access
-    internal static T Deserialize<T>(string source)
+    internal static T Deserialize<T>(this string source)
     {
         var jsonSerializerSettings = new JsonSerializerSettings
         {
@@ -975,7 +977,7 @@ public static class Functions
     }
 
 
-    internal static double ParseValue(string value, string context)
+    internal static double ParseValue(this string value, string context)
     {
         var result = 0d;
         try

@@ -44,7 +44,7 @@ namespace Assets.Scripts.VM
 		/// <summary>
 		/// Will generate the bytecode for expanding existing data register
 		/// </summary>
-		public static ExpansionModes Expand(List<byte> bytes, DataRegisters dataRegister, ExpansionModes oldExpandMode, ExpansionModes newExpandMode, bool fractionAllowed)
+		public static ExpansionModes Expand(List<byte> bytes, DataRegisters dataRegister, ExpansionModes oldExpandMode, ExpansionModes newExpandMode, bool fractionAllowed = true)
 		{
 			bool doNothing = oldExpandMode >= newExpandMode;
 			if (fractionAllowed == false && newExpandMode == ExpansionModes.Fraction)

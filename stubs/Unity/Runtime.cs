@@ -159,6 +159,22 @@ namespace UnityEngine
         public static bool fullScreen;
     }
 
+    public static class QualitySettings
+    {
+        public static int vSyncCount;
+        public static int qualityLevel { get; private set; }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { qualityLevel = index; }
+    }
+
+    [Flags]
+    public enum CopyTextureSupport { None = 0, Basic = 1, Copy3D = 2, DifferentTypes = 4, TextureToRT = 8, RTToTexture = 16 }
+
+    public static class SystemInfo
+    {
+        /// <summary>No graphics device: textures are copied on the CPU.</summary>
+        public static CopyTextureSupport copyTextureSupport => CopyTextureSupport.None;
+    }
+
     public static class Cursor
     {
         public static bool visible = true;

@@ -194,7 +194,7 @@ public static class Functions_Drawing
     /// Calculates the CRC32 Checksum of the byte stream.
     /// crc is the starting value of the checksum (0 works fine here).
     /// </summary>
-    private static uint Crc32(byte[] stream, int offset, int length, uint crc)
+    internal static uint Crc32(byte[] stream, int offset, int length, uint crc)
     {
         if (crcTable == null)
         {

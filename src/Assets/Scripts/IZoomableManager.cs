@@ -2,5 +2,6 @@ namespace Assets.Scripts
 {
     public interface IZoomableManager
     {
+        int ZoomScale { get; }
     }
 }

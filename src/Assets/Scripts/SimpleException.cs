@@ -8,5 +8,9 @@ namespace Assets.Scripts
         public SimpleException(string message) : base(message)
         {
         }
+
+        public SimpleException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
     }
 }

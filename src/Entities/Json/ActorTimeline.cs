@@ -53,7 +53,7 @@ namespace Scorpion.Entities
             GetTimelineFrame(value).BezierPoints[offset] = point;
         }
 
-        public Vector2 GetPosition(int value, LookDirs direction)
+        public Vector2 GetPosition(int value, LookDirs direction = LookDirs.na)
         {
             if (value == 0)
             {

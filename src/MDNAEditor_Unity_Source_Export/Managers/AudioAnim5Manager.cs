@@ -439,17 +439,17 @@ public class AudioAnim5Manager : ManagerBase<AudioAnim5Manager>
             case "findreferencesanim5":
                 if (SelectedAnim5 == null)
                     return;
-                Manager.ReferencesPopUp(SelectedAnim5.ID, default(SearchMode));
+                Manager.ReferencesPopUp(SelectedAnim5.ID);
                 break;
             case "findreferencessound":
                 if (SelectedSound == null)
                     return;
-                Manager.ReferencesPopUp(SelectedSound.ID, default(SearchMode));
+                Manager.ReferencesPopUp(SelectedSound.ID);
                 break;
             case "findreferencesmusic":
                 if (SelectedMusic == null)
                     return;
-                Manager.ReferencesPopUp(SelectedMusic.ID, default(SearchMode));
+                Manager.ReferencesPopUp(SelectedMusic.ID);
                 break;
             case "testsound":
                 if (IsMML)
@@ -565,7 +565,7 @@ public class AudioAnim5Manager : ManagerBase<AudioAnim5Manager>
 
                         Manager.Instance.RefreshData();
                         ResetView();
-                    }, useBackdrop: true);
+                    });
                 break;
             default:
                 base.DoAction(parameter); return;

@@ -131,6 +131,12 @@ namespace Scorpion.Entities
 
             [InlineDocument("Schedule Event: Trigger a codeblock on this level after a number of frames")]
             ScheduleEventOnLevel,
+
+            [Dangerous]
+            ifGoto,
+
+            [Dangerous]
+            ifGosub,
         }
         [JsonConverter(typeof(StringEnumConverter))]
         public enum DisplayOperationTypes

@@ -10,7 +10,7 @@ public class SoundTestManager : Singleton<SoundTestManager> {
     internal IViewModel ViewModel;
     string Binding;
 
-    public void Open(string id, IViewModel vm, string binding) {
+    public void Open(string id, IViewModel vm = null, string binding = null) {
         ViewModel = null;
 
         LastSound = GetSound(id);

@@ -539,7 +539,7 @@ namespace Assets.Scripts.Compiler
 		private string SavePanel(GamePanelAmiga panel, Compiler_Base compiler, string largestMapGFX, StringBuilder log)
 		{
 			CrunchMode crunchMode = compiler.Project.CrunchMode;
-			if (panel.ForceCrunch && crunchMode == CrunchMode.None)
+			if (panel.ForceCrunch && crunchMode == CrunchMode.NoCrunch)
 			{
 				crunchMode = CrunchMode.Implode;
 			}

@@ -380,7 +380,7 @@ namespace Assets.Scripts.Compiler
                     soundRow.ToByteArray(megaDriveRom, soundBankPosition);
                 }
             }
-            PostFixROM(megaDriveRom, imageBank, projectPatternsBank, frameBank, actorBank, animationBank, miscBanks.flags, miscBanks.layout);
+            PostFixROM(megaDriveRom, imageBank, projectPatternsBank, frameBank, actorBank, animationBank, miscBanks.Item1, miscBanks.Item2);
 
             UInt16 headerCode = 0;
 

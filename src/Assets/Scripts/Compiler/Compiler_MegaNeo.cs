@@ -199,7 +199,7 @@ namespace Assets.Scripts.Compiler
             int BaseCartridgeSize = rom.Count;
 
             var cartridgeBytes = Cartridge.GetBytes(BaseCartridgeSize, XOffset);
-            print("Cartridge base size: " + cartridgeBytes.Count);
+            UnityEngine.MonoBehaviour.print("Cartridge base size: " + cartridgeBytes.Count);
             rom.AddRange(cartridgeBytes);
 
             PatchRom_L(rom, BaseCartridgeSize + XOffset, HeaderAddress);

@@ -5,6 +5,8 @@ namespace Assets.Scripts.Compiler
         none,
         amiga,
         megadrive,
-        neogeo
+        neogeo,
+        atari,
+        All
     }
 }

@@ -80,7 +80,7 @@ public class BlockContainer : ContainerBaseJSON<Block>, ITilesetObject, IHasPale
 	}
 
 	public static bool RequiresAutogenCodeblock(BlockCollisionOverRide collisionOverride, string collisionEvent) {
-		return collisionOverride != BlockCollisionOverRide.None && !collisionEvent.IsNullOrWhiteSpace ();
+		return collisionOverride != BlockCollisionOverRide.Default && !collisionEvent.IsNullOrWhiteSpace ();
 	}
 
 	string GenerateCollisionCodeblock(string autoGenName, BlockCollisionOverRide collisionOverride, string collisionEvent) {
@@ -88,7 +88,7 @@ public class BlockContainer : ContainerBaseJSON<Block>, ITilesetObject, IHasPale
 			return autoGenName + ID;
 		}
 
-		if (collisionOverride != BlockCollisionOverRide.None) {
+		if (collisionOverride != BlockCollisionOverRide.Default) {
 			return GetBlockOverrideCodeblock (collisionOverride);
 		}
 

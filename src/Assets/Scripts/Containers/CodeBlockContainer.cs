@@ -80,7 +80,7 @@ public class CodeBlockContainer : ContainerBaseJSON<CodeBlock> {
 
 	CodeBlockContainer GetCodeBlockForLabel(string label) {
 		label = label.TrimToLowerInvariant ();
-		Dictionary<string, CodeBlockContainer> codeBlocks = Singleton<Manager>.Instance.CodeBlockDictionary;
+		SortedDictionary<string, CodeBlockContainer> codeBlocks = Singleton<Manager>.Instance.CodeBlockDictionary;
 		if (codeBlocks.ContainsKey (label)) {
 			return codeBlocks [label];
 		}
@@ -127,7 +127,7 @@ public class CodeBlockContainer : ContainerBaseJSON<CodeBlock> {
 				}
 				break;
 			case CodeBlockCommand.Categories.Actor:
-				if (line.ActorOperationType == CodeBlockCommand.ActorOperationTypes.YieldOnActor || line.ActorOperationType == CodeBlockCommand.ActorOperationTypes.ScheduleEventOnActor) {
+				if (line.ActorOperationType == CodeBlockCommand.ActorOperationTypes.Yield || line.ActorOperationType == CodeBlockCommand.ActorOperationTypes.ScheduleEvent) {
 					throw new SimpleException (yieldError);
 				}
 				break;

@@ -1,3 +1,6 @@
 public interface IContainerBase
 {
+    string FolderPath { get; }
+    float DirtyDelay { get; set; }
+    void Save();
 }

@@ -13,6 +13,8 @@ using Assets.Scripts.Containers;
 using Assets.Scripts.Containers.ContainerInterfaces;
 using Assets.Scripts.Entities;
 using Assets.Scripts.Import;
+using static Assets.Scripts.Tweening;
+using static Bezier;
 using ColorMine.ColorSpaces.Conversions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -856,7 +858,7 @@ public class Manager : Singleton<Manager> {
                         }
                     } else {
                         if (File.Exists(level.Value.RainbowImagePath))
-                            panelData.PanelImagePath = level.Value.FolderPath.GetRelativePath(level.Value.RainbowImagePath);
+                            panelData.PanelImagePath = Functions.GetRelativePath(level.Value.FolderPath, level.Value.RainbowImagePath);
                         else {
                             panelData.PanelImagePath = baseFileName + ".blank.png";
                             var bitmap = new System.Drawing.Bitmap(16, 256);
@@ -905,7 +907,7 @@ public class Manager : Singleton<Manager> {
         switch (sourceID.ToLowerInvariant()) {
             case "winuaeconfigurations":
                 foreach (var path in Directory.GetFiles(SaveData.ProjectPath, "*.uae")) {
-                    var relativePath = path.GetRelativePath(SaveData.ProjectPath);
+                    var relativePath = Functions.GetRelativePath(SaveData.ProjectPath, path);
                     result.Add(new KeyValuePair<string, string>(relativePath, relativePath));
                 }
                 break;

@@ -766,7 +766,7 @@ namespace Scorpion.Entities
                 condition = conditional.Conditions[i++];
                 conditionals.Add(condition);
 
-            } while (condition.ComparisonNext != ComparisonNext.None);
+            } while (condition.ComparisonNext != ComparisonNext.End);
             
             return conditionals;
         }

@@ -6,6 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Graphics = System.Drawing.Graphics;
 
 public class FontManager : ManagerBase<FontManager>
 {

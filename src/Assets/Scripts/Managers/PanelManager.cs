@@ -1,4 +1,5 @@
 using Assets.Scripts;
+using Compiler = Assets.Scripts.Compiler;
 using Assets.Scripts.Containers.ContainerInterfaces;
 using Newtonsoft.Json;
 using Scorpion.Entities;
@@ -1451,7 +1452,7 @@ public class PanelManager : Assets.Scripts.ZoomableManager<PanelManager>
 
             outputImg.Save(path);
             SelectedPanelContainer.Data.PanelImagePath = Functions.GetRelativePath(SelectedPanelContainer.FolderPath, path);
-            SelectedPanelContainer.SetDirty();
+            SelectedPanelContainer.SetDirty(true, true);
             RefreshUI();
         });
     }

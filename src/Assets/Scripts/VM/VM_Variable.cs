@@ -110,7 +110,7 @@ namespace Assets.Scripts.VM
             return stringVariable;
         }
 
-        internal static (VM_Variable variable, string arrayAccess) TryGet(string variable)
+        internal static (VM_Variable variableData, string arrayAccess) TryGet(string variable)
         {
             if (string.IsNullOrWhiteSpace(variable))
             {

@@ -198,7 +198,7 @@ namespace Scorpion.Export
         private static void WriteColor(DebugDatabase DebugInfo, string name, int lineId, string index, bool fast)
         {
             SetInterruptRegisters(name, lineId, new string[] { index }, null, DebugInfo);
-            AppendCoreOperation(name, lineId, (fast ? CoreTypes.PaletteSet : CoreTypes.PaletteWrite), DebugInfo);
+            AppendCoreOperation(name, lineId, (fast ? CoreTypes.PaletteSetFast : CoreTypes.PaletteSet), DebugInfo);
         }
 
         private static void ReadColor(DebugDatabase DebugInfo, string name, int lineId, string index)

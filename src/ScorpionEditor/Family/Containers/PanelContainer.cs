@@ -329,7 +329,7 @@ public class PanelContainer : ContainerBaseJSON<Panel>, ICopperRainbowContainer
         {
             switch (element.PanelElementType)
             {
-                case PanelElement.PanelElementTypes.NumberFont:
+                case PanelElement.PanelElementTypes.Digits:
                     Functions.Match(element.NumberFont, word, ref count);
                     break;
                 case PanelElement.PanelElementTypes.Text:

@@ -67,7 +67,7 @@ public class ProjectContainer : ContainerBaseJSON<Project>
         return count;
     }
     
-    internal int FixFrames(int sourceFrames, int minFrames)
+    internal int FixFrames(int sourceFrames, int minFrames = 0)
     {
         sourceFrames = Mathf.Max(minFrames, sourceFrames);
 

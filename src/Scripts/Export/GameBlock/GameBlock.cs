@@ -29,7 +29,7 @@ namespace Assets.Scripts.Export.GameBlock
         {
             GameBlock NewBlock;
 
-            switch (Assets.Scripts.Manager.Compiler)
+            switch (Manager.Compiler)
             {
                 case Compiler.Compilers.amiga:
                     NewBlock = new GameBlockAmiga();
@@ -90,7 +90,7 @@ namespace Assets.Scripts.Export.GameBlock
         }
         
 
-        internal static List<byte> ExportAll(Compiler.Compiler_Base compiler, bool toCartridge)
+        internal static List<byte> ExportAll(Compiler.Compiler_Base compiler, bool toCartridge = false)
         {
             List<byte> Export = new List<byte>();
 

@@ -1,5 +1,6 @@
 using Assets.Scripts;
 using Assets.Scripts.Containers.ContainerInterfaces;
+using Assets.Scripts.ScorpionImage;
 using Scorpion.Entities;
 using System;
 using System.Collections.Generic;
@@ -681,12 +682,12 @@ public class ActorManager : ZoomableManager<ActorManager>
 					{
 						Vector2 vector = SelectedActorContainer.Data.ActorTimeline.GetPosition(TimelineSlider, PreviewDirection);
 						string infoString = string.Format("Frame X:{0} Y:{1} ", Mathf.RoundToInt(vector.x), Mathf.RoundToInt(vector.y)) ;
-						if (SelectedActorContainer.Data.ActorTimeline.GetTimelineFrame(TimelineSlider).Bezier >= Bezier.BezierType.Linear)
+						if (SelectedActorContainer.Data.ActorTimeline.GetTimelineFrame(TimelineSlider).Bezier >= Bezier.BezierType.quadratic)
 						{
 							Vector2Int bezier = SelectedActorContainer.Data.ActorTimeline.GetBezier(TimelineSlider, 0, PreviewDirection);
 							infoString += string.Format("Bezier X:{0} Y:{1} ", bezier.x, bezier.y);
 						}
-						if (SelectedActorContainer.Data.ActorTimeline.GetTimelineFrame(TimelineSlider).Bezier >= Bezier.BezierType.Silly)
+						if (SelectedActorContainer.Data.ActorTimeline.GetTimelineFrame(TimelineSlider).Bezier >= Bezier.BezierType.cubic)
 						{
 							Vector2Int bezier = SelectedActorContainer.Data.ActorTimeline.GetBezier(TimelineSlider, 1, PreviewDirection);
 							infoString += string.Format("Bezier X:{0} Y:{1} ", bezier.x, bezier.y);

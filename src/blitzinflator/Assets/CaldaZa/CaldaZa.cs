@@ -142,7 +142,7 @@ namespace CaldaZa
 
     public interface BlitzType
     {
-        void ToByteArray(IList<byte> array, int offset);
+        void ToByteArray(IList<byte> array, int offset = 0);
         void FromByteArray(IList<byte> array, int offset);
     }
 }

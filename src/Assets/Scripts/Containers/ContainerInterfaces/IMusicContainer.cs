@@ -1,6 +1,13 @@
+using UnityEngine.Events;
+
 namespace Assets.Scripts.Containers.ContainerInterfaces
 {
     public interface IMusicContainer
     {
+        string ID { get; }
+        string FilePath { get; }
+        void Copy(UnityAction<string> newID);
+        void Rename(UnityAction<string> newID);
+        void Delete();
     }
 }

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 namespace Assets.Scripts.Containers.ContainerInterfaces
 {
     public interface IRetroAnimatorPropertyContainer
     {
+        Dictionary<string, string> Properties { get; }
     }
 }

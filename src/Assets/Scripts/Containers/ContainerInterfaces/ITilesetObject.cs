@@ -1,6 +1,11 @@
+using System.Drawing;
+
 namespace Assets.Scripts.Containers.ContainerInterfaces
 {
     public interface ITilesetObject
     {
+        string Name { get; }
+        int TileID { get; }
+        Bitmap IconImage { get; }
     }
 }

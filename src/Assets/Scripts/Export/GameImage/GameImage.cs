@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using Assets.Scripts.Compiler;
 using Assets.Scripts.Containers.ContainerInterfaces;
+using Assets.Scripts.ScorpionImage;
 using BigGustave;
 using Scorpion.Entities;
 

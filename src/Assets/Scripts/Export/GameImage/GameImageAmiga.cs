@@ -182,12 +182,12 @@ namespace Assets.Scripts.Export.GameImage
           List<byte> spriteBytes = new List<byte>();
 
           //Add a sprite
-          var spriteType = AnimationStrip.SpriteTypes.Horizontal;
+          var spriteType = AnimationStrip.SpriteTypes.Attached_16colors;
           int firstPalette = ProjectManager.ProjectContainer.Data.SpriteStart;
           int spriteCount = 8;
-          if (SourceFrame.SpriteType != AnimationStrip.SpriteTypes.Horizontal)
+          if (SourceFrame.SpriteType != AnimationStrip.SpriteTypes.Attached_16colors)
           {
-            spriteType = AnimationStrip.SpriteTypes.Vertical;
+            spriteType = SourceFrame.SpriteType;
             switch (SourceFrame.SpriteType)
             {
               case AnimationStrip.SpriteTypes.Channel_8_to_1:
@@ -226,7 +226,7 @@ namespace Assets.Scripts.Export.GameImage
             throw new SimpleException("Multiplexed sprites cannot be wider than " + wordWidth + " pixels");
 
           Functions_ByteSerialization.AddSprite(spriteBytes, Palette, convImg, out var sprStartP, out var spriteModulo,
-                  rect, SourceFrame.XFlipped, spriteType == AnimationStrip.SpriteTypes.Horizontal, firstPalette,
+                  rect, SourceFrame.XFlipped, spriteType == AnimationStrip.SpriteTypes.Attached_16colors, firstPalette,
                   (compiler as Compiler.Compiler_Amiga).ImageSizeLog);
 
           blitzImg.Multiplexes = SourceFrame.Multiplexes;
@@ -234,7 +234,7 @@ namespace Assets.Scripts.Export.GameImage
             spriteCount = Compiler.Compiler_Base.Instance_Amiga.Project.AvailableSprites;
 
           //Make sure an extra sprite isn't used up
-          if (spriteType == AnimationStrip.SpriteTypes.Horizontal && spriteCount % 2 == 1)
+          if (spriteType == AnimationStrip.SpriteTypes.Attached_16colors && spriteCount % 2 == 1)
             spriteCount--;
           blitzImg.MaxSprite = (byte)(spriteCount - sprStartP);
 
@@ -264,7 +264,7 @@ namespace Assets.Scripts.Export.GameImage
           spriteInfo._channels = sprStartP;
           spriteInfo._nextoff = spriteModulo;
           //Custom colors
-          if (spriteType == AnimationStrip.SpriteTypes.Horizontal)
+          if (spriteType == AnimationStrip.SpriteTypes.Attached_16colors)
             spriteInfo._flags = -1;
 
           blitzImg.SpriteInfo = Functions_ByteSerialization.FindOrAddRange(compiler.SpriteBytes, Functions.GetBytes(spriteInfo, 14).ToList(), 14, true);
@@ -275,7 +275,7 @@ namespace Assets.Scripts.Export.GameImage
           {
             spriteBytes.Clear();
             Functions_ByteSerialization.AddSprite(spriteBytes, Palette, FlashImage, out sprStartP, out spriteModulo,
-              rect, SourceFrame.XFlipped, spriteType == AnimationStrip.SpriteTypes.Horizontal, firstPalette,
+              rect, SourceFrame.XFlipped, spriteType == AnimationStrip.SpriteTypes.Attached_16colors, firstPalette,
               (compiler as Compiler.Compiler_Amiga).ImageSizeLog);
 
             CaldaZa.Scorpion_SpriteInfo flashSpriteInfo = new CaldaZa.Scorpion_SpriteInfo

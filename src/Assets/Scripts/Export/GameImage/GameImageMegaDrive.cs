@@ -161,7 +161,7 @@ namespace Assets.Scripts.Export.GameImage
 
               //Find this sprite in project
               if (SourceContainer.Streamed)
-                subframe.Pattern = (ushort)(compiler as Compiler.Compiler_MegaDrive).MD_StreamedPatterns.FindSpritePattern(trimmedSubPixelsX);
+                subframe.Pattern = (ushort)trimmedSubPixelsX.FindSpritePattern((compiler as Compiler.Compiler_MegaDrive).MD_StreamedPatterns);
               else if (linkedMap == 0)
                 subframe.Pattern = (ushort) (compiler as Compiler.Compiler_MegaDrive).FindProjectSpritePatterns(trimmedSubPixelsX);
               else

@@ -1,7 +1,10 @@
 namespace Assets.Scripts.Export.GameMap
 {
-    public abstract partial class GameMap<T>
+    public partial class GameMap<T>
     {
-        public abstract int MapRestrictionInt { get; }
+        /// <summary>
+        /// The map's memory restrictions as the engine reads them; a map without platform rules has none.
+        /// </summary>
+        public virtual int MapRestrictionInt => (int)Scorpion.Entities.MapRestrictions.None;
     }
 }

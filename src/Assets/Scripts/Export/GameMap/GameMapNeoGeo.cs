@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Scripts.Compiler;
 using Scorpion.Entities;
 using Scorpion.Import.Tiled;
+using CaldaZa;
 
 namespace Assets.Scripts.Export.GameMap
 {

@@ -109,8 +109,8 @@ namespace Assets.Scripts.Export.GamePanel
                 AlignRight = (BlitzByte)Data.IsRightAligned,
                 ParallaxX = (sbyte)Data.ParallaxMultiplierX,
                 ParallaxY = (sbyte)Data.ParallaxMultiplierY,
-                FadeInMusic = (byte)Data.FadeInMusic,
-                FadeOutMusic = (byte)Data.FadeOutMusic,
+                FadeInMusic = (BlitzByte)Data.FadeInMusic,
+                FadeOutMusic = (BlitzByte)Data.FadeOutMusic,
 
                 FireIndicator = new Scorpion_Panel_Icon(),
                 Talkpad = new PrintableArea

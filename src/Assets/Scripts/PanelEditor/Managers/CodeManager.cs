@@ -1061,7 +1061,7 @@ public class CodeManager : ManagerBase<CodeManager>, IConditionalViewModel
                 UpdateAll(p => p.ParallaxY = value);
                 break;
             default:
-                UpdateAll(p => p.SetValue(parameter, value));
+                UpdateAll(p => p.SetValue(parameter, value, ""));
                 break;
         }
         FinishedUpdatingCode();
@@ -1439,8 +1439,6 @@ public class CodeManager : ManagerBase<CodeManager>, IConditionalViewModel
                 {
                     case BasicOperationTypes.Goto:
                     case BasicOperationTypes.Gosub:
-                    case BasicOperationTypes.ifGoto:
-                    case BasicOperationTypes.ifGosub:
                         PopupListGoto.BigListOpen();
                         break;
                     case BasicOperationTypes.SetVariable:

@@ -33,5 +33,8 @@ namespace CaldaZa
         public static implicit operator bool(BlitzByte d) {
             return (d.value != 0);
         }
+        public static explicit operator BlitzByte(System.Enum d) {
+            return new BlitzByte() { value = (byte)System.Convert.ToInt64(d) };
+        }
     }
 }

@@ -38,6 +38,12 @@ namespace CaldaZa
         public static implicit operator bool(BlitzLong d) {
             return (d.value != 0);
         }
+        public static implicit operator BlitzLong(long d) {
+            return new BlitzLong() { value = (int)d };
+        }
+        public static implicit operator BlitzLong(BlitzWord d) {
+            return new BlitzLong() { value = d.value };
+        }
 
     }
 }

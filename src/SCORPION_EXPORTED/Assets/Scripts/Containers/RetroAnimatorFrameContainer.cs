@@ -122,7 +122,7 @@ namespace Assets.Scripts.Containers
         private static void syncroniseMeleeBox(ColRect colRect, string tag, FrameEvent syncEvent)
         {
             syncEvent.Tag = tag;
-            syncEvent.FrameEventType = colRect.IsHurtBox ? FrameEventType.HurtBox : FrameEventType.HitBox;
+            syncEvent.FrameEventType = colRect.IsHurtBox ? FrameEventType.HurtBox : FrameEventType.MeleeBox;
             syncEvent.ColorR = colRect.ColorR;
             syncEvent.ColorG = colRect.ColorG;
             syncEvent.ColorB = colRect.ColorB;
@@ -187,7 +187,7 @@ namespace Assets.Scripts.Containers
                 }
 
                 Png playerImage = Functions_Drawing.LoadPng(raContainer.GetFullPath(sprite.FramePath));
-                playerImage.EdgeRectangle(container, sprite.XFlip);
+                playerImage.EdgeRectangle(container, sprite.XFlip, 0);
 
                 int spriteX = sprite.HandleX;
                 minX = Math.Min(minX, spriteX);

@@ -804,7 +804,7 @@ public class ActorContainer : ContainerBaseJSON<Actor>, ITilesetObject
 		return null;
 	}
 
-	internal int SuggestedNudgeX(int x, bool spawningOnMap)
+	internal int SuggestedNudgeX(int x, bool spawningOnMap = false)
 	{
 		if (this.LockedToParent && this.IsRotation)
 			return 0;
@@ -822,7 +822,7 @@ public class ActorContainer : ContainerBaseJSON<Actor>, ITilesetObject
 		return (x * 16) + Data.NudgeX;
 	}
 
-	internal int SuggestedNudgeY(int y, bool spawningOnMap)
+	internal int SuggestedNudgeY(int y, bool spawningOnMap = false)
 	{
 		if (this.LockedToParent && this.IsRotation)
 			return (int)Math.Sqrt(Data.NudgeX * Data.NudgeX + Data.NudgeY * Data.NudgeY);
@@ -887,12 +887,12 @@ public class ActorContainer : ContainerBaseJSON<Actor>, ITilesetObject
 				if (id == 0)
 				{
 					var bezier = GetTimelineFrame(timelineSlider).Bezier;
-					return bezier >= TimelineBezier.Back;
+					return bezier >= Bezier.BezierType.quadratic;
 				}
 				else
 				{
 					var bezier = GetTimelineFrame(timelineSlider).Bezier;
-					return bezier >= TimelineBezier.SemiSmooth;
+					return bezier >= Bezier.BezierType.cubic;
 				}
 		}
 		return false;

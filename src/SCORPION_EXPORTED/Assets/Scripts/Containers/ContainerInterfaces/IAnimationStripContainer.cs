@@ -1,3 +1,4 @@
+using Assets.Scripts.Compiler;
 using BigGustave;
 using Scorpion.Entities;
 using System.Collections.Generic;

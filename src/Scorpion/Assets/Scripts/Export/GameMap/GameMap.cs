@@ -15,6 +15,7 @@ using Scorpion.XML;
 using Math = System.Math;
 using Word = CaldaZa.BlitzWord;
 using Byte = CaldaZa.BlitzByte;
+using Frame = Scorpion.XML.Frame;
 
 namespace Assets.Scripts.Export.GameMap
 {
@@ -201,7 +202,7 @@ namespace Assets.Scripts.Export.GameMap
 								var frame = animation.GetFrame(0);
 								try
 								{
-									var box = actor.IconImageBase.EdgeRectangle(animation, frame.XFlipped, frame.TransparentModulus(gfxMode), (uint)int.MaxValue);
+									var box = actor.IconImageBase.EdgeRectangle(animation, frame.XFlipped, frame.TransparentModulus(gfxMode), int.MaxValue);
 									originX -= box.X;
 									originY -= box.Y;
 									originX -= animation.GetFrame(0).HandleX;
@@ -703,7 +704,7 @@ namespace Assets.Scripts.Export.GameMap
 			}
 		}
 
-        protected (int HeaderSize, int ActorSize) ExportHeaderAndActors(Compiler_Base compiler, CrunchMode crunchMode, CrunchMode actorCrunchMode) {
+        protected (int HeaderSize, int ActorSize) ExportHeaderAndActors(Compiler_Base compiler, CrunchMode crunchMode, CrunchMode actorCrunchMode = CrunchMode.NoCrunch) {
 			if (ActorList.Count > compiler.ProjectContainer.MaxDormantActors) {
 				throw new SimpleException("Too many actors in map " + NumericID + " consider increasing max dormant actors to at least " + ActorList.Count + " (slightly more is safer in case newly spawned actors need to be recycled).");
 			}

@@ -92,7 +92,9 @@ namespace Scorpion.Entities {
         cd_music,
         pico,
         track_disk,
-        neogeo_aes
+        neogeo_aes,
+        [Dangerous]
+        None = none
     }
 
     #region SpriteModes
@@ -257,6 +259,8 @@ namespace Scorpion.Entities {
         AmigaSpritePanel,
         [Dangerous]
         Debug,
+        [Dangerous]
+        Main = Middle,
     }
 
     [JsonConverter(typeof(StringEnumConverter))]

@@ -22,7 +22,7 @@ public class LookupManager : ManagerBase<LookupManager>
 
     private UnityAction<string> Callback;
 
-    public void PopUp(List<KeyValuePair<string, string>> values, string lastSelectedValue, UnityAction<string> callback, string listName, bool alphabetical)
+    public void PopUp(List<KeyValuePair<string, string>> values, string lastSelectedValue, UnityAction<string> callback, string listName, bool alphabetical = false)
     {
         ListName.text = listName;
         if (string.IsNullOrWhiteSpace(lastSelectedValue))
