@@ -127,6 +127,7 @@ public static class EditorScene
         { "KeyframeTemplate", new[] { typeof(Image), typeof(Binder_DragObject) } },
         { "KeyframeEventTemplate", new[] { typeof(Image) } },
         { "DotTemplate", new[] { typeof(Image) } },
+        { "PaletteEntryTemplate", new[] { typeof(Image) } },
     };
 
     /// <summary>Gives every empty serialized field of the component an object of its own, as the scene does.</summary>
@@ -148,6 +149,8 @@ public static class EditorScene
             {
                 var go = Child(isTemplate ? prefabs : component.gameObject, field.Name);
                 var part = go.AddComponent(type);
+                if (TemplateParts.TryGetValue(field.Name, out var parts))
+                    foreach (var extra in parts) Wire(go.AddComponent(extra));
                 if (part is Binder_DropDownList) Wire(go.AddComponent<CustomDropdown>());
                 Wire(part);
                 field.SetValue(component, part);

@@ -29,22 +29,25 @@ public class HostSession
 {
     readonly TextWriter output;
     List<KeyValuePair<string, string>> shownLookup;
+    string shownScreen;
 
     public HostSession(TextWriter output)
     {
         this.output = output;
-        ModalWindowManager.WindowOpened += window =>
-        {
-            var overlay = OverlayManager.Instance;
-            output.WriteLine($"[{window.titleText}] {window.descriptionText}");
-            if (overlay != null && overlay.PromptGameObject.activeSelf)
-                output.WriteLine($"  (prompt: \"{overlay.PromptInput.text}\")");
-        };
+    }
+
+    void ShowWindow(ModalWindowManager window)
+    {
+        var overlay = OverlayManager.Instance;
+        output.WriteLine($"[{window.titleText}] {window.descriptionText}");
+        if (overlay != null && overlay.PromptGameObject.activeSelf)
+            output.WriteLine($"  (prompt: \"{overlay.PromptInput.text}\")");
     }
 
     /// <summary>Loads the scene; Manager.OnEnable opens the .sproject given on the command line, or the last one.</summary>
     public void Start()
     {
+        ModalWindowManager.WindowOpened += ShowWindow;
         Application.QuitRequested = false;
         EditorScene.Load();
         Frames(2);
@@ -52,14 +55,16 @@ public class HostSession
     }
 
     /// <summary>Quits as the player does: OnApplicationQuit on every behaviour (Manager saves all).</summary>
-    public void Quit() => Application.RunQuit();
+    public void Quit()
+    {
+        Application.RunQuit();
+        ModalWindowManager.WindowOpened -= ShowWindow;
+    }
 
     void Describe()
     {
-        var manager = Manager.Instance;
-        output.WriteLine(manager.MainWindow.gameObject.activeSelf
-            ? $"Project: {SaveData.ProjectFile}"
-            : "Start screen: New project, Open project, Import PICO-8, Import Backbone");
+        if (!Manager.Instance.MainWindow.gameObject.activeSelf)
+            output.WriteLine("(start screen: NewScorpionProject, OpenScorpionProject, ImportPico8Project, ImportBackboneProject)");
     }
 
     public void Frames(int count)
@@ -67,8 +72,20 @@ public class HostSession
         for (int i = 0; i < count; i++)
         {
             PlayerLoop.Frame();
+            ShowScreen();
             ShowLookup();
         }
+    }
+
+    /// <summary>The open screen, when it changes.</summary>
+    void ShowScreen()
+    {
+        var manager = Manager.Instance;
+        var screen = !manager.MainWindow.gameObject.activeSelf ? null
+            : EditorScene.Screens.Select(t => UnityEngine.Object.FindObjectOfType(t)).FirstOrDefault(c => c != null)?.GetType().Name;
+        if (screen == shownScreen) return;
+        shownScreen = screen;
+        if (screen != null) output.WriteLine($"(screen {screen}, project {SaveData.ProjectFile})");
     }
 
     void ShowLookup()

@@ -26,7 +26,7 @@ public class ResourceManager : Singleton<ResourceManager> {
         if (File.Exists(path)) {
             return (File.ReadAllText(path) == text);
         }
-        path = SaveData.ProjectPath + "\\" + file_name;
+        path = SaveData.ProjectPath + "/" + file_name;
         if (File.Exists(path)) {
             return (File.ReadAllText(path) == text);
         }

@@ -50,7 +50,7 @@ public static class SaveData {
         set => SetValue("WorkbenchExportPath", value);
     }
 
-    public static string ProjectPath => Path.GetDirectoryName(ProjectFile) + "\\";
+    public static string ProjectPath => Path.GetDirectoryName(ProjectFile) + "/";
 
     public static string SafeProjectPath {
         get {
@@ -61,7 +61,7 @@ public static class SaveData {
 
     public static string PlatformAssetsPath {
         get {
-            var path = ProjectPath + "\\platform_assets\\";
+            var path = ProjectPath + "/platform_assets/";
             if (!Directory.Exists(path)) {
                 Directory.CreateDirectory(path);
             }
@@ -74,7 +74,7 @@ public static class SaveData {
         set => SetValue("ProjectFile", value);
     }
 
-    public static string TiledProjectPath => ProjectPath + "\\" + Path.GetFileNameWithoutExtension(ProjectFile) + ".tiled-project";
+    public static string TiledProjectPath => ProjectPath + "/" + Path.GetFileNameWithoutExtension(ProjectFile) + ".tiled-project";
 
     public static string WebExportPath {
         get {
@@ -100,7 +100,7 @@ public static class SaveData {
     public static string ProjectOutputBasePath => Functions.FixPath(ProjectPath + "output\\");
     public static string ProjectOutputPath => Functions.FixPath(ProjectOutputBasePath + Singleton<Manager>.Instance.ProjectBase.Data.TargetPlatform + "\\");
     public static string ProjectOutputNeoHashPath => ProjectOutputPath + "NeoGeo.xml";
-    public static string StartupSequencePath => ProjectOutputPath + @"\S\Startup-Sequence";
+    public static string StartupSequencePath => ProjectOutputPath + @"/S/Startup-Sequence";
     public static string ADFPath => ProjectOutputPath + (ProjectName + ".adf");
     public static bool Is32X => Singleton<Manager>.Instance.ProjectBase.TargetPlatformContainer.HasFeature(TargetPlatformFeatures.megadrive_32x);
     public static string ProjectMegaDriveFile => Is32X ? ProjectName + ".32x" : ProjectName + ".bin";

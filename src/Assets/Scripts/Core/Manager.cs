@@ -540,7 +540,7 @@ public class Manager : Singleton<Manager> {
                     var retroAnimatorProject = new RetroAnimatorProjectContainer {FilePath = file};
                     foreach (var animationName in retroAnimatorProject.Data.Animations.Keys) {
                         var id = baseName + "_" + animationName;
-                        AnimationStripDictionary.Add(id, new RetroAnimatorStripContainer(id, retroAnimatorProject.Data.Animations[animationName], retroAnimatorProject, Path.GetDirectoryName(file) + "\\", false));
+                        AnimationStripDictionary.Add(id, new RetroAnimatorStripContainer(id, retroAnimatorProject.Data.Animations[animationName], retroAnimatorProject, Path.GetDirectoryName(file) + "/", false));
                     }
                 } catch {
                 }
@@ -712,11 +712,11 @@ public class Manager : Singleton<Manager> {
             return;
         string data_folder = Path.GetDirectoryName(path);
 
-        SetDefaultIcon(data_folder + "\\");
+        SetDefaultIcon(data_folder + "/");
 
-        File.WriteAllBytes(data_folder + "\\defaultfont.font.png", Singleton<ResourceManager>.Instance.defaultFont.bytes);
-        File.WriteAllBytes(data_folder + "\\defaultnumberfont.numberfont.png", Singleton<ResourceManager>.Instance.defaultNumberFont.bytes);
-        File.WriteAllText(data_folder + "\\startup.codeblock", Functions.ToJSON(new CodeBlock()));
+        File.WriteAllBytes(data_folder + "/defaultfont.font.png", Singleton<ResourceManager>.Instance.defaultFont.bytes);
+        File.WriteAllBytes(data_folder + "/defaultnumberfont.numberfont.png", Singleton<ResourceManager>.Instance.defaultNumberFont.bytes);
+        File.WriteAllText(data_folder + "/startup.codeblock", Functions.ToJSON(new CodeBlock()));
         File.WriteAllText(path, Functions.ToJSON(Project.Create()));
     }
 
@@ -1537,19 +1537,19 @@ public class Manager : Singleton<Manager> {
         GenerateTileset(true, 16, ActorTileset, Singleton<ResourceManager>.Instance.TilesetTemplateBG, "actors", true);
         GenerateTileset(false, 16, BlockTileset, Singleton<ResourceManager>.Instance.TilesetTemplateBG, "blocks", false);
         GenerateTileset(true, 256, TemplateTileset, Singleton<ResourceManager>.Instance.BigTemplateTemplateBG, "templates", true);
-        Directory.CreateDirectory(SaveData.ProjectPath + "\\templates\\");
+        Directory.CreateDirectory(SaveData.ProjectPath + "/templates/");
         HashSet<string> preserveTemplates = new HashSet<string>();
         foreach (var actor in ActorDictionary) {
             if (actor.Value.TileID >= 0) {
                 new TemplateContainer {
-                    FilePath = SaveData.ProjectPath + "\\templates\\" + actor.Key + ".tx",
+                    FilePath = SaveData.ProjectPath + "/templates/" + actor.Key + ".tx",
                     Data = new Template(actor.Value.TileID, actor.Value.IconImage)
                 }.Save();
                 preserveTemplates.Add(actor.Key.TrimToLowerInvariant());
             }
         }
         
-        foreach (var file in Functions.FindFiles("*.tx", SaveData.ProjectPath + "\\templates\\")) {
+        foreach (var file in Functions.FindFiles("*.tx", SaveData.ProjectPath + "/templates/")) {
             var name = Path.GetFileNameWithoutExtension(file).TrimToLowerInvariant();
             if (!preserveTemplates.Contains(name)) {
                 File.Delete(file);
@@ -1627,7 +1627,7 @@ public class Manager : Singleton<Manager> {
             return null;
         var platform = ProjectBase.Data.TargetPlatform;
         while (platform != null) {
-            var platformOverride = SaveData.ProjectPath + "platform_assets\\" + platform + "\\" + path;
+            var platformOverride = SaveData.ProjectPath + "platform_assets/" + platform + "/" + path;
             if (File.Exists(platformOverride)) {
                 return platformOverride;
             }
