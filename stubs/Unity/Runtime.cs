@@ -49,8 +49,8 @@ namespace UnityEngine
         /// <summary>The folder of the program's data; settings.savedata lives in its parent.</summary>
         public static string dataPath = Path.Combine(Base, "Data");
         public static string streamingAssetsPath = Path.Combine(Base, "StreamingAssets");
-        public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "Scorpion", "persistent");
-        public static string temporaryCachePath = Path.Combine(Path.GetTempPath(), "Scorpion", "cache");
+        public static string persistentDataPath = Path.Combine(Base, "Persistent");
+        public static string temporaryCachePath = Path.Combine(Base, "Temp");
         public static int targetFrameRate = 60;
         public static bool runInBackground = true;
         public static bool isFocused = true;
