@@ -900,6 +900,7 @@ public static class Functions
 
     private static void FinishOpenExternalFile(string path)
     {
+        Debug.Log("Opening " + path);
         using (var p = new Process())
         {
             p.StartInfo.FileName = path;

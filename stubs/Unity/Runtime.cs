@@ -27,7 +27,7 @@ namespace UnityEngine
         public static void LogError(object message) => Send(message, LogType.Error);
         public static void LogError(object message, Object context) => Send(message, LogType.Error);
         public static void LogErrorFormat(string format, params object[] args) => Send(string.Format(format, args), LogType.Error);
-        public static void LogException(Exception exception) => Send(exception.GetType().FullName + ": " + exception.Message, LogType.Exception, exception.StackTrace);
+        public static void LogException(Exception exception) => Send(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace);
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void Assert(bool condition) { if (!condition) Send("Assertion failed", LogType.Assert); }
         public static void Assert(bool condition, object message) { if (!condition) Send(message, LogType.Assert); }

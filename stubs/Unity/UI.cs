@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events
@@ -35,9 +36,14 @@ namespace UnityEngine.Events
             {
                 var parameters = method.GetParameters();
                 object[] call = parameters.Length == 0 ? null : argument != null ? new[] { argument } : args;
-                method.Invoke(target, call);
+                try { method.Invoke(target, call); }
+                catch (TargetInvocationException ex) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
             }
-            foreach (var d in runtime.ToList()) d.DynamicInvoke(args);
+            foreach (var d in runtime.ToList())
+            {
+                try { d.DynamicInvoke(args); }
+                catch (TargetInvocationException ex) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
+            }
         }
 
         internal UnityEventBase CloneFor(Dictionary<Object, Object> map)

@@ -148,7 +148,7 @@ public class PanelContainer : ContainerBaseJSON<Panel>, ICopperRainbowContainer
     {
         get
         {
-            return FolderPath + @"\" + Data.ParallaxOverlayPath;
+            return FolderPath + "/" + Data.ParallaxOverlayPath;
         }
         set
         {
