@@ -130,6 +130,12 @@ public static class EditorScene
         { "PaletteEntryTemplate", new[] { typeof(Image) } },
     };
 
+    /// <summary>The size the scene's layout gives a root whose width the code reads (the actor timeline's keyframe bar).</summary>
+    static readonly Dictionary<string, Vector2> LaidOutSizes = new Dictionary<string, Vector2>
+    {
+        { "KeyframeRoot", new Vector2(500, 16) },
+    };
+
     /// <summary>Gives every empty serialized field of the component an object of its own, as the scene does.</summary>
     static void Wire(Component component)
     {
@@ -157,7 +163,14 @@ public static class EditorScene
             }
             else if (type == typeof(Transform) || type == typeof(RectTransform))
             {
-                field.SetValue(component, Child(component.gameObject, field.Name).transform);
+                var transform = Child(component.gameObject, field.Name).transform;
+                if (LaidOutSizes.TryGetValue(field.Name, out var size)) ((RectTransform)transform).sizeDelta = size;
+                field.SetValue(component, transform);
+            }
+            else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                // Unity deserializes a serialized list the scene leaves empty as an empty list.
+                field.SetValue(component, Activator.CreateInstance(type));
             }
         }
     }
