@@ -1,3 +1,4 @@
+using Assets.Scripts.Containers.ContainerInterfaces;
 using Scorpion.Entities;
 using System;
 using UnityEngine;
@@ -15,7 +16,33 @@ public class AnimationManagerEventVisibility
 public class AnimationManager : ManagerBase<AnimationManager>
 {
     public Transform AnimationListRoot;
-    public string SelectedAnimationID;
+    public Transform FrameListRoot;
+    private string _selectedAnimationID;
+    private int SelectedFrameID;
+
+    public string SelectedAnimationID
+    {
+        get
+        {
+            return _selectedAnimationID;
+        }
+        set
+        {
+            _selectedAnimationID = value;
+            SelectedFrameID = 0;
+            RefreshFrameList();
+        }
+    }
+
+    IAnimationStripContainer SelectedAnimation
+    {
+        get
+        {
+            if (SelectedAnimationID == null || !Manager.Instance.AnimationStripDictionary.ContainsKey(SelectedAnimationID))
+                return null;
+            return Manager.Instance.AnimationStripDictionary[SelectedAnimationID];
+        }
+    }
 
     internal void Open(string id)
     {
@@ -34,7 +61,23 @@ public class AnimationManager : ManagerBase<AnimationManager>
             data.ID = nameof(SelectedAnimationID);
             data.Value = item;
         }
+        RefreshFrameList();
         RefreshUI();
+    }
+
+    void RefreshFrameList()
+    {
+        Functions.DestroyChildren(FrameListRoot);
+        if (SelectedAnimation == null)
+            return;
+        for (int i = 0; i < SelectedAnimation.FrameCount; i++)
+        {
+            var frame = Instantiate(Manager.Instance.GenericListTemplate);
+            frame.transform.SetParent(FrameListRoot, false);
+            frame.ID = nameof(SelectedFrameID);
+            frame.Value = i.ToString();
+            frame.OverrideLabel = "Frame " + i + " (" + SelectedAnimation.GetFrame(i).DurationString() + ")";
+        }
     }
 
     public override string GetValue(string parameter)
@@ -43,6 +86,8 @@ public class AnimationManager : ManagerBase<AnimationManager>
         {
             case "selectedanimationid":
                 return SelectedAnimationID;
+            case "selectedframeid":
+                return SelectedFrameID.ToString();
         }
         return base.GetValue(parameter);
     }
@@ -53,6 +98,9 @@ public class AnimationManager : ManagerBase<AnimationManager>
         {
             case "selectedanimationid":
                 SelectedAnimationID = value;
+                break;
+            case "selectedframeid":
+                SelectedFrameID = value.ToInt();
                 break;
         }
         RefreshUI();
