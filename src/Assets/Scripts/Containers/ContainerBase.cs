@@ -160,6 +160,7 @@ public abstract class ContainerBase<T> : IContainerBase {
 			if (path.TrimToLowerInvariant () != FilePath.TrimToLowerInvariant ()) {
 				File.Delete (FilePath);
 			}
+			Singleton<Manager>.Instance.DirtyObjects.Remove (this);
 			Singleton<Manager>.Instance.RefreshData ();
 			newID.Invoke (Path.GetFileNameWithoutExtension (path).Split ('.') [0].TrimToLowerInvariant ());
 		}));
@@ -172,6 +173,7 @@ public abstract class ContainerBase<T> : IContainerBase {
 
 		Singleton<OverlayManager>.Instance.Confirm ("Warning", "Are you sure you wish to delete " + ID, () => {
 			File.Delete (FilePath);
+			Singleton<Manager>.Instance.DirtyObjects.Remove (this);
 			Singleton<Manager>.Instance.RefreshData ();
 
 		}, true, true);
