@@ -130,6 +130,13 @@ public static class EditorScene
         { "PaletteEntryTemplate", new[] { typeof(Image) } },
     };
 
+    /// <summary>The lists the code opens itself: their bound ID, value source and list name, as the scene sets them.</summary>
+    static readonly Dictionary<string, string[]> DropDownLists = new Dictionary<string, string[]>
+    {
+        { "PopupListGoto", new[] { "commandgoto", "labels", "Goto" } },
+        { "PopupListVariable", new[] { "commandvariable", "variables+set", "Variable" } },
+    };
+
     /// <summary>Gives every empty serialized field of the component an object of its own, as the scene does.</summary>
     static void Wire(Component component)
     {
@@ -152,6 +159,12 @@ public static class EditorScene
                 if (TemplateParts.TryGetValue(field.Name, out var parts))
                     foreach (var extra in parts) Wire(go.AddComponent(extra));
                 if (part is Binder_DropDownList) Wire(go.AddComponent<CustomDropdown>());
+                if (part is Binder_DropDownList list && DropDownLists.TryGetValue(field.Name, out var binding))
+                {
+                    list.ID = binding[0];
+                    list.SourceID = binding[1];
+                    list.BigListName = binding[2];
+                }
                 Wire(part);
                 field.SetValue(component, part);
             }
