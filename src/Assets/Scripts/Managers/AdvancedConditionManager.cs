@@ -16,7 +16,7 @@ public class AdvancedConditionManager : ManagerBase<AdvancedConditionManager>
     {
         ConditionalViewModel = vm;
         Command = command;
-        base.Open();
+        gameObject.SetActive(true);
         ResetView();
     }
 
@@ -83,5 +83,16 @@ public class AdvancedConditionManager : ManagerBase<AdvancedConditionManager>
         }
         ConditionalViewModel.OnExternalChange();
         RefreshUI();
+    }
+
+    public override void DoAction(string parameter)
+    {
+        switch (parameter.ToLowerInvariant())
+        {
+            case "close":
+                gameObject.SetActive(false);
+                return;
+        }
+        base.DoAction(parameter);
     }
 }
