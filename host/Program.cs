@@ -28,7 +28,7 @@ public class Program
 public class HostSession
 {
     readonly TextWriter output;
-    List<KeyValuePair<string, string>> shownLookup;
+    string shownLookup;
     string shownScreen;
 
     public HostSession(TextWriter output)
@@ -92,11 +92,10 @@ public class HostSession
     {
         var lookup = LookupManager.Instance;
         if (lookup == null || !lookup.gameObject.activeSelf) { shownLookup = null; return; }
-        if (shownLookup == lookup.Values) return;
-        shownLookup = lookup.Values;
-        output.WriteLine($"<{lookup.ListName.text}>");
-        foreach (var pair in lookup.Values)
-            output.WriteLine(pair.Key == pair.Value ? $"  {pair.Value}" : $"  {pair.Value}: {pair.Key}");
+        var shown = $"<{lookup.ListName.text}>" + string.Concat(lookup.Values.Select(pair => "\n  " + (pair.Key == pair.Value ? pair.Value : $"{pair.Value}: {pair.Key}")));
+        if (shown == shownLookup) return;
+        shownLookup = shown;
+        output.WriteLine(shown);
     }
 
     /// <summary>Runs one action line, then two frames so that what it started (coroutines, windows) shows.</summary>
@@ -151,7 +150,7 @@ public class HostSession
     void Type(string text)
     {
         var overlay = OverlayManager.Instance;
-        if (overlay.gameObject.activeSelf && overlay.PromptGameObject.activeSelf)
+        if (overlay.ModalWindowManager.isOn && overlay.PromptGameObject.activeSelf)
             overlay.PromptInput.text = text;
         else if (LookupManager.Instance.gameObject.activeSelf)
             LookupManager.Instance.InputField.text = text;
