@@ -73,11 +73,11 @@ namespace Assets.Scripts.Import
 
             List<String> report = new List<string>();
 
-            File.WriteAllBytes(outputFolderPath + "\\amiga_ocs.palette.png", Singleton<ResourceManager>.Instance.pico8Palette.bytes);
-            Directory.CreateDirectory(outputFolderPath + "\\maps");
-            Directory.CreateDirectory(outputFolderPath + "\\code");
-            Directory.CreateDirectory(outputFolderPath + "\\panels");
-            Directory.CreateDirectory(outputFolderPath + "\\sprites");
+            File.WriteAllBytes(outputFolderPath + "/amiga_ocs.palette.png", Singleton<ResourceManager>.Instance.pico8Palette.bytes);
+            Directory.CreateDirectory(outputFolderPath + "/maps");
+            Directory.CreateDirectory(outputFolderPath + "/code");
+            Directory.CreateDirectory(outputFolderPath + "/panels");
+            Directory.CreateDirectory(outputFolderPath + "/sprites");
 
             string[] lines = File.ReadAllLines(picoPath);
             foreach (string line in lines)
@@ -88,7 +88,7 @@ namespace Assets.Scripts.Import
 
             TilesetContainer tileset = new TilesetContainer
             {
-                FilePath = outputFolderPath + "\\maps\\base.tileset.tsx"
+                FilePath = outputFolderPath + "/maps/base.tileset.tsx"
             };
             tileset.Data.name = "base";
             tileset.Data.image = new TileSetImage
@@ -114,7 +114,7 @@ namespace Assets.Scripts.Import
 
             MapContainer map = new MapContainer
             {
-                FilePath = outputFolderPath + "\\maps\\map.tmx"
+                FilePath = outputFolderPath + "/maps/map.tmx"
             };
             map.Data = new Scorpion.XML.Map(map.FilePath, tileset.FilePath, importer.MapTiles, null, null);
             map.Save();
@@ -123,7 +123,7 @@ namespace Assets.Scripts.Import
             {
                 CodeBlockContainer codeblock = new CodeBlockContainer
                 {
-                    FilePath = outputFolderPath + "\\code\\" + c.Key + ".codeblock"
+                    FilePath = outputFolderPath + "/code/" + c.Key + ".codeblock"
                 };
                 codeblock.Data.Commands.Clear();
                 foreach (String cmd in c.Value)
@@ -135,8 +135,8 @@ namespace Assets.Scripts.Import
 
             PanelContainer panel = new PanelContainer
             {
-                FilePath = outputFolderPath + "\\panels\\label.panel",
-                ImagePath = "panels\\label.png",
+                FilePath = outputFolderPath + "/panels/label.panel",
+                ImagePath = "panels/label.png",
             };
             panel.Data.GFXMode = GraphicModes.BP4;
             panel.Save();
@@ -145,9 +145,9 @@ namespace Assets.Scripts.Import
             var bmpData = importer.Label.LockBits(new Rectangle(0, 0, 320, 256), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
             Marshal.Copy(importer.LabelBytes, 0, bmpData.Scan0, importer.LabelBytes.Length);
             importer.Label.UnlockBits(bmpData);
-            importer.Label.Save(outputFolderPath + "\\panels\\label.png");
+            importer.Label.Save(outputFolderPath + "/panels/label.png");
 
-            importer.GFX.Save(outputFolderPath + "\\maps\\GFX.png");
+            importer.GFX.Save(outputFolderPath + "/maps/GFX.png");
             for (int i = 0; i < 256; i++)
             {
                 int x = i % 16;
@@ -158,7 +158,7 @@ namespace Assets.Scripts.Import
                 {
                     g.DrawImage(importer.GFX, new Rectangle(0, 0, 16, 16), new Rectangle(x * 16, y * 16, 16, 16), GraphicsUnit.Pixel);
                 }
-                thisSprite.Save(String.Format("{0}\\sprites\\{1:D3}.png", outputFolderPath, i));
+                thisSprite.Save(String.Format("{0}/sprites/{1:D3}.png", outputFolderPath, i));
             }
 
             return report;
