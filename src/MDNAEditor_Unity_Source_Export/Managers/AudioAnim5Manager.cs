@@ -548,7 +548,7 @@ public class AudioAnim5Manager : ManagerBase<AudioAnim5Manager>
                         var wavs = Functions.FindFiles("*.wav");
                         foreach (string wav in wavs)
                         {
-                            string mml = Path.GetDirectoryName(wav) + "\\" + Path.GetFileNameWithoutExtension(wav) + ".mml";
+                            string mml = Path.GetDirectoryName(wav) + "/" + Path.GetFileNameWithoutExtension(wav) + ".mml";
                             if (File.Exists(mml)) continue;
 
                             StringBuilder mmlFile = new StringBuilder();
