@@ -72,7 +72,7 @@ public class TilesetContainer : ContainerBaseXML<TileSet>
     internal void ConfigureImage(System.Drawing.Bitmap sourceImage)
     {
         var fileName = Functions.FileNameOnly(FilePath);
-        var path = System.IO.Path.GetDirectoryName(FilePath) + "\\";
+        var path = System.IO.Path.GetDirectoryName(FilePath) + "/";
         sourceImage.Save($"{path}{fileName}.tileset.png");
         Data.image = new TileSetImage
         {

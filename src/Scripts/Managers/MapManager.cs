@@ -750,6 +750,7 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 				{
 					SelectedTilesetID = newID;
 					SelectedTileset.Data.image.source = SelectedTileset.GetEntityRelativePath(tilesetPath);
+					SelectedTileset.IsDirty = true;
 					RefreshUI();
 				}));
 				return;
@@ -759,6 +760,7 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 				{
 					SelectedTilesetID = newID;
 					SelectedTileset.Data.image.source = SelectedTileset.GetEntityRelativePath(tilesetpath2);
+					SelectedTileset.IsDirty = true;
 					RefreshUI();
 				}));
 				return;
@@ -929,7 +931,7 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 					if (string.IsNullOrWhiteSpace(newPath))
 						return;
 
-					var destinationDir = System.IO.Path.GetDirectoryName(newPath) + "\\";
+					var destinationDir = System.IO.Path.GetDirectoryName(newPath) + "/";
 
 					var mapContainer = new MapContainer();
 					mapContainer.FilePath = (newPath);

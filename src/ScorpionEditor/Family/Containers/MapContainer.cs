@@ -485,11 +485,11 @@ public class MapContainer : ContainerBaseXML<Map>, ICopperRainbowContainer
                     var mapTileset = new MapContainer_Tileset
                     {
                         firstGid = tileset.firstgid,
-                        bitmap = BitmapHandler.LoadBitmap(SaveData.ProjectPath + "\\" + container.Image_RelativeToProject),
+                        bitmap = BitmapHandler.LoadBitmap(SaveData.ProjectPath + "/" + container.Image_RelativeToProject),
                     };
 
                     mapTileset.texture = new Texture2D(2, 2);
-                    ImageConversion.LoadImage(mapTileset.texture, File.ReadAllBytes(SaveData.ProjectPath + "\\" + container.Image_RelativeToProject));
+                    ImageConversion.LoadImage(mapTileset.texture, File.ReadAllBytes(SaveData.ProjectPath + "/" + container.Image_RelativeToProject));
                     mapTileset.columns = mapTileset.bitmap.Width / 16;
                     tilesets.Add(mapTileset);
                 }
