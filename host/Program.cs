@@ -138,6 +138,10 @@ public class HostSession
     void Key(string[] words)
     {
         var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+        // Keys reach the screen, not the last clicked widget, unless a text field has the focus.
+        var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+        if (selected != null && selected.GetComponent<TMPro.TMP_InputField>() == null)
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
         foreach (var modifier in words.Skip(2))
             Input.Press(modifier == "ctrl" ? KeyCode.LeftControl : modifier == "shift" ? KeyCode.LeftShift : modifier == "alt" ? KeyCode.LeftAlt : (KeyCode)Enum.Parse(typeof(KeyCode), modifier, true));
         Input.Press(key);
