@@ -42,7 +42,7 @@ namespace Assets.Scripts.Compiler
 
 			if (!ProjectContainer.HasFeature(TargetPlatformFeatures.track_disk))
 			{
-				Directory.CreateDirectory(SaveData.ProjectOutputPath + @"\S");
+				Directory.CreateDirectory(SaveData.ProjectOutputPath + @"/S");
 			}
 
 			foreach (Anim5Container anim5 in Singleton<Manager>.Instance.Anim5Dictionary.Values)
@@ -355,7 +355,7 @@ namespace Assets.Scripts.Compiler
 			if (ProjectContainer.HasFeature(TargetPlatformFeatures.track_disk))
 			{
 				byte[] dname = Encoding.ASCII.GetBytes("Scorpion Engine ");
-				List<byte> adf = File.ReadAllBytes(Application.streamingAssetsPath + @"\plugins\amiga_boot_sector\bootsector.bin").ToList();
+				List<byte> adf = File.ReadAllBytes(Application.streamingAssetsPath + @"/plugins/amiga_boot_sector/bootsector.bin").ToList();
 				if (adf.Count != 1024) throw new SimpleException("Boot sector is not 1024 bytes (corrupted?)");
 				List<byte> gamecustomdisk = Singleton<ResourceManager>.Instance.gamecustomdisk.bytes.ToList();
 				int codelen = GetLong(gamecustomdisk, 28)*4;
