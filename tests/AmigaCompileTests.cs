@@ -1,0 +1,112 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+public class AmigaCompileTests
+{
+    const string Startup = @"{ ""Commands"": [
+        { ""Category"": ""Variable"", ""VariableType"": ""Variable"", ""Variable"": ""score"", ""Expression"": ""0"" },
+        { ""Category"": ""Base"", ""BasicOperationType"": ""Label"", ""Label"": ""mainloop"" },
+        { ""Category"": ""Base"", ""BasicOperationType"": ""Wait"", ""Frames"": ""10"" },
+        { ""Category"": ""Base"", ""BasicOperationType"": ""SetVariable"", ""Variable"": ""score"", ""Expression"": ""score + 1"" },
+        { ""Category"": ""Base"", ""BasicOperationType"": ""Goto"", ""Goto"": ""mainloop"" } ] }";
+
+    /// <summary>A project for the target: startup codeblock, indexed palette, icon.</summary>
+    static void WriteProject(Editor editor, string target, string startup)
+    {
+        File.WriteAllText(editor.InFolder("game.sproject"), "{ \"TargetPlatform\": \"" + target + "\", \"StartupCodeBlock\": \"startup\" }");
+        File.WriteAllText(editor.InFolder("startup.codeblock"), startup);
+        File.Copy(Path.Combine(EditorScene.ResourcesPath, "splashScreensAmiga.Free.png"), editor.InFolder(target + ".palette.png"), true);
+        File.Copy(Path.Combine(EditorScene.ResourcesPath, "defaultIcon.info"), editor.InFolder("defaulticon.info"), true);
+    }
+
+    static int Long(byte[] b, int i) => b[i] << 24 | b[i + 1] << 16 | b[i + 2] << 8 | b[i + 3];
+
+    [Fact]
+    public void F5CompilesTheHardDiskGameWithItsCartridgeBankTable()
+    {
+        using (var editor = new Editor())
+        {
+            WriteProject(editor, "amiga_ocs", Startup);
+            var output = editor.Run("Manager OpenScorpionProject", editor.InFolder("game.sproject"), "key F5");
+
+            Assert.True(output.Contains("[Success!] Compiled to"), output);
+            var folder = editor.InFolder("output/amiga_ocs/");
+            foreach (var file in new[] { "game", "game-crunched", "game.info" }) Assert.True(File.Exists(folder + file), file);
+            var cartridge = File.ReadAllBytes(folder + "cartridge.se");
+            var version = Encoding.UTF8.GetBytes(Manager.Instance.Version);
+            Assert.Equal(version, cartridge.Skip(cartridge.Length - version.Length));
+
+            // the bank table: a long (its end), then 18 bytes a bank: type, id, crunch, offset, size on disk, size in memory
+            int end = Long(cartridge, 0);
+            var banks = Enumerable.Range(0, (end - 4) / 18).Select(i => 4 + i * 18).ToList();
+            Assert.Equal(4 + banks.Count * 18, end);
+            var types = banks.Select(b => Encoding.ASCII.GetString(cartridge, b, 2)).ToList();
+            foreach (var type in new[] { "PH", "PD", "VC", "VR", "PL", "DB", "AB" }) Assert.Contains(type, types);
+            foreach (var b in banks)
+            {
+                int offset = Long(cartridge, b + 6), size = Long(cartridge, b + 10);
+                Assert.InRange(offset, end, cartridge.Length - version.Length - size);
+                // an imploded bank holds the "IMP!" data and unpacks to its size in memory
+                if (cartridge[b + 5] == 1)
+                {
+                    Assert.Equal("IMP!", Encoding.ASCII.GetString(cartridge, offset, 4));
+                    Assert.Equal(Long(cartridge, b + 14), Long(cartridge, offset + 4));
+                }
+            }
+
+            var log = File.ReadAllText(editor.InFolder("output/build.amiga_ocs.log"));
+            Assert.Contains("Accounted memory total", log);
+            Assert.Contains("=== Codeblocks by compiled size ===", log);
+            Assert.Contains("startup: ", log);
+            Assert.True(File.Exists(editor.InFolder("output/debug.amiga_ocs.json")));
+        }
+    }
+
+    [Fact]
+    public void F5OnTheTrackDiskTargetWritesABootableAdf()
+    {
+        using (var editor = new Editor())
+        {
+            WriteProject(editor, "amiga_ocs_adf", Startup);
+            File.WriteAllText(editor.InFolder("amiga_ocs_adf.platformdata"), "{ \"CrunchMode\": \"ZX0\" }");
+            var output = editor.Run("Manager OpenScorpionProject", editor.InFolder("game.sproject"), "key F5");
+
+            Assert.True(output.Contains("[Success!] Compiled to"), output);
+            var adf = File.ReadAllBytes(editor.InFolder("output/amiga_ocs_adf/" + Path.GetFileName(editor.Folder) + ".adf"));
+            Assert.Equal(901120, adf.Length);
+            Assert.Equal("DOS\0", Encoding.ASCII.GetString(adf, 0, 4));
+            // the boot block checksum: the sum of its 256 longs with carry comes to all ones
+            ulong sum = 0;
+            for (int i = 0; i < 256; i++)
+            {
+                sum += (uint)Long(adf, i * 4);
+                if (sum > 0xffffffff) sum = (sum + 1) & 0xffffffff;
+            }
+            Assert.Equal(0xffffffffUL, sum);
+            // the cartridge follows the code and filesystem, at the block the boot block names
+            int cartridge = (adf[30] << 8 | adf[31]) * 512;
+            Assert.InRange(Long(adf, cartridge + 4 + 6), cartridge + Long(adf, cartridge), adf.Length);
+            Assert.Contains(Manager.Instance.Version, Encoding.ASCII.GetString(adf, cartridge, adf.Length - cartridge));
+        }
+    }
+
+    [Fact]
+    public void AStartupCodeblockWithoutCommandsIsRefusedAndTheNextCompileWorks()
+    {
+        using (var editor = new Editor())
+        {
+            WriteProject(editor, "amiga_ocs", "{ \"Commands\": [] }");
+            var output = editor.Run("Manager OpenScorpionProject", editor.InFolder("game.sproject"), "key F5");
+
+            Assert.Contains("[Error Compiling] Startup codeblock has no commands", output);
+            Assert.False(File.Exists(editor.InFolder("output/amiga_ocs/cartridge.se")));
+
+            File.WriteAllText(editor.InFolder("startup.codeblock"), Startup);
+            output = editor.Run("confirm", "key F5");
+            Assert.True(output.Contains("[Success!] Compiled to"), output);
+            Assert.True(File.Exists(editor.InFolder("output/amiga_ocs/cartridge.se")));
+        }
+    }
+}
