@@ -342,11 +342,11 @@ namespace Scorpion.Export
             {
                 using (var rs = new RawSourceWaveStream(ms, new WaveFormat(Clip.frequency, bits, 1)))
                 {
-                    using (var convStream = new WaveFormatConversionStream(new WaveFormat(toFrequency, bits, 1), rs))
+                    using (var convStream = bits == 16 ? null : new WaveFormatConversionStream(new WaveFormat(toFrequency, bits, 1), rs))
                     {
                         using (var ms2 = new MemoryStream())
                         {
-                            WaveFileWriter.WriteWavFileToStream(ms2, convStream);
+                            WaveFileWriter.WriteWavFileToStream(ms2, (IWaveProvider)convStream ?? new NAudio.Wave.SampleProviders.SampleToWaveProvider16(new NAudio.Wave.SampleProviders.WdlResamplingSampleProvider(rs.ToSampleProvider(), toFrequency)));
                             return ms2.ToArray();
                         }
                     }
