@@ -50,7 +50,7 @@ namespace UnityEngine
         public static string dataPath = Path.Combine(Base, "Data");
         public static string streamingAssetsPath = Path.Combine(Base, "StreamingAssets");
         public static string persistentDataPath = Path.Combine(Base, "Persistent");
-        public static string temporaryCachePath = Path.Combine(Base, "Temp");
+        public static string temporaryCachePath = Directory.CreateDirectory(Path.Combine(Base, "Temp")).FullName;
         public static int targetFrameRate = 60;
         public static bool runInBackground = true;
         public static bool isFocused = true;
