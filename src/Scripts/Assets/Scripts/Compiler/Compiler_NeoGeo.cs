@@ -272,7 +272,7 @@ namespace Assets.Scripts.Compiler
 				Functions.SafeDelete(SaveData.CUEPath);
 				Functions.SafeDelete(SaveData.ISOPath);
 				Functions.SafeDelete(SaveData.CHDPath);
-				Functions.ConvertFile("ExportPlatforms/NeoGeoCD/mkisofs", string.Format("-iso-level 1 -o {0}.iso -pad -N -V \"{0}\" *.*", SaveData.ProjectNameSafe, SaveData.ProjectNameSafeShort.ToUpperInvariant()), SaveData.ProjectOutputPath);
+				Functions.ConvertFile("ExportPlatforms/NeoGeoCD/mkisofs", string.Format("-iso-level 1 -o {0}.iso -pad -N -V \"{1}\" *.*", SaveData.ProjectNameSafe, SaveData.ProjectNameSafeShort.ToUpperInvariant()), SaveData.ProjectOutputPath);
 				ProjectManager.GenerateCUE(SaveData.CUEPath);
 				Functions.ConvertFile("ExportPlatforms/NeoGeoCD/chdman", string.Format("createcd -i {0}.cue -o {0}.chd", SaveData.ProjectNameSafe), SaveData.ProjectOutputPath);
 			}
