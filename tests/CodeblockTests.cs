@@ -43,7 +43,7 @@ public class CodeblockTests
             Assert.False(File.Exists(editor.InFolder("level2.codeblock")));
             editor.Run("CodeManager DoAction delete", "confirm");
             Assert.False(File.Exists(editor.InFolder("level3.codeblock")));
-            Assert.Equal(new[] { "level1", "startup" }, Manager.Instance.CodeBlockDictionary.Keys);
+            Assert.Equal(new[] { "level1", "startup" }, Manager.Instance.CodeBlockDictionary.Where(p => !p.Value.IsStandardLibrary).Select(p => p.Key));
 
             var shown = editor.Run("CodeManager SetValue selectedcodeblock level1", "CodeManager DoAction findreferences", "pick startup");
             Assert.Contains("startup: Codeblock: startup (1 refs)", shown);
