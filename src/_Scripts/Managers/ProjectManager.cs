@@ -97,6 +97,31 @@ public class ProjectManager : ManagerBase<ProjectManager>
 
     public override void ResetView()
     {
+        if (ProjectContainer != null && !File.Exists(ProjectPalettePath))
+        {
+            File.WriteAllBytes(ProjectPalettePath, Singleton<ResourceManager>.Instance.defaultPalette.bytes);
+        }
         RefreshUI();
+    }
+
+    public override string GetValue(string parameter)
+    {
+        switch (parameter)
+        {
+            case "targetplatform":
+                return ProjectContainer.Data.TargetPlatform;
+        }
+        return base.GetValue(parameter);
+    }
+
+    public override void SetValue(string parameter, string value)
+    {
+        switch (parameter)
+        {
+            case "targetplatform":
+                ProjectContainer.SetTargetPlatform(value);
+                Manager.Instance.RefreshData();
+                break;
+        }
     }
 }
