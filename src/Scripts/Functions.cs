@@ -1070,12 +1070,12 @@ public static class Functions
     {
         if (workingDirectory == null)
         {
-            workingDirectory = Application.temporaryCachePath + "\\temp\\";
+            workingDirectory = Application.temporaryCachePath + "/temp/";
             if (!Directory.Exists(workingDirectory)) Directory.CreateDirectory(workingDirectory);
         }
 
         Process decompiler_proc = new Process();
-        decompiler_proc.StartInfo.FileName = Application.streamingAssetsPath + "\\" + toolPath;
+        decompiler_proc.StartInfo.FileName = Application.streamingAssetsPath + "/" + toolPath;
         decompiler_proc.StartInfo.WorkingDirectory = workingDirectory;
 
         decompiler_proc.StartInfo.Arguments = arguments;

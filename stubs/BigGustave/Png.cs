@@ -46,10 +46,17 @@ namespace BigGustave
 
         /// <summary>
         /// Colour of a pixel; an indexed image also gives the palette index.
-        /// none: transparent (alpha below 255, or an index that is a multiple of transparentModulus when that is above 0).
+        /// none: transparent (alpha below 255, or an index that is a multiple of transparentModulus when that is above 0),
+        /// or outside the image (the exporters read whole 8x8 tiles past a sprite's edge).
         /// </summary>
         public TryGetPixelResult TryGetPixelRgb(int x, int y, int transparentModulus, out Pixel pixel, out byte index)
         {
+            if (x < 0 || y < 0 || x >= Width || y >= Height)
+            {
+                pixel = new Pixel(0, 0, 0, 0);
+                index = 0;
+                return TryGetPixelResult.none;
+            }
             pixel = GetPixel(x, y);
             if (palette != null)
             {

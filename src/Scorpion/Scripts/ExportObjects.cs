@@ -342,11 +342,11 @@ namespace Scorpion.Export
             {
                 using (var rs = new RawSourceWaveStream(ms, new WaveFormat(Clip.frequency, bits, 1)))
                 {
-                    using (var convStream = new WaveFormatConversionStream(new WaveFormat(toFrequency, bits, 1), rs))
+                    var convStream = new NAudio.Wave.SampleProviders.WdlResamplingSampleProvider(rs.ToSampleProvider(), toFrequency);
                     {
                         using (var ms2 = new MemoryStream())
                         {
-                            WaveFileWriter.WriteWavFileToStream(ms2, convStream);
+                            WaveFileWriter.WriteWavFileToStream(ms2, bits == 8 ? new SampleToWaveProvider8(convStream) : convStream.ToWaveProvider16());
                             return ms2.ToArray();
                         }
                     }

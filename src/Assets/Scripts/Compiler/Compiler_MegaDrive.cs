@@ -86,10 +86,10 @@ namespace Assets.Scripts.Compiler
                     }
                     break;
                 case MDSoundDrivers.XGM:
-                    Cartridge.AddBank("MC", 0, File.ReadAllBytes(Application.streamingAssetsPath + "\\plugins\\xgm\\stop_xgm.bin"), CrunchMode.NoCrunch, "XGM Null song", 2); // null xgm file - off
+                    Cartridge.AddBank("MC", 0, File.ReadAllBytes(Application.streamingAssetsPath + "/plugins/xgm/stop_xgm.bin"), CrunchMode.NoCrunch, "XGM Null song", 2); // null xgm file - off
                     // push the XGM plugin into the ROM
-                    Cartridge.AddBank("XG", -1, File.ReadAllBytes(Application.streamingAssetsPath + "\\plugins\\xgm\\plugin_xgm.bin"), CrunchMode.NoCrunch, "XGM 68K Plugin Driver", 2);
-                    Cartridge.AddBank("XG", 0, File.ReadAllBytes(Application.streamingAssetsPath + "\\plugins\\xgm\\z80_xgm.bin"), CrunchMode.NoCrunch, "XGM Core Driver", 2);
+                    Cartridge.AddBank("XG", -1, File.ReadAllBytes(Application.streamingAssetsPath + "/plugins/xgm/plugin_xgm.bin"), CrunchMode.NoCrunch, "XGM 68K Plugin Driver", 2);
+                    Cartridge.AddBank("XG", 0, File.ReadAllBytes(Application.streamingAssetsPath + "/plugins/xgm/z80_xgm.bin"), CrunchMode.NoCrunch, "XGM Core Driver", 2);
                     AddSounds();
                     break;
                 case MDSoundDrivers.Pico:
@@ -114,9 +114,9 @@ namespace Assets.Scripts.Compiler
                             sbMml.Append(" \"" + sourceFilePath + "\" ");
                         }
                         // do MDSDRV things here
-                        string outPath = Functions.ConvertFile(@"plugins\mdsdrv\mdslink.exe", sbMml.ToString(), null);
-                        string mdsSeq = outPath + "\\mdsseq.bin";
-                        string mdsPcm = outPath + "\\mdspcm.bin";
+                        string outPath = Functions.ConvertFile(@"plugins/mdsdrv/mdslink.exe", sbMml.ToString(), null);
+                        string mdsSeq = outPath + "/mdsseq.bin";
+                        string mdsPcm = outPath + "/mdspcm.bin";
                         if (!File.Exists(mdsSeq))
                         {
                             throw new SimpleException("Unable to compile MDS Sequence - corrupt MML file?");
@@ -126,7 +126,7 @@ namespace Assets.Scripts.Compiler
                             throw new SimpleException("Unable to compile MDS Samples - corrupt MML file?");
                         }
 
-                        Cartridge.AddBank("MS", 0, File.ReadAllBytes(Application.streamingAssetsPath + @"\plugins\mdsdrv\mdsdrv.bin"), CrunchMode.NoCrunch, "MDS Bin file");
+                        Cartridge.AddBank("MS", 0, File.ReadAllBytes(Application.streamingAssetsPath + @"/plugins/mdsdrv/mdsdrv.bin"), CrunchMode.NoCrunch, "MDS Bin file");
                         Cartridge.AddBank("MS", 1, File.ReadAllBytes(mdsSeq), CrunchMode.NoCrunch, "MDS Sequence file");
                         Cartridge.AddBank("MS", 2, File.ReadAllBytes(mdsPcm), CrunchMode.NoCrunch, "MDS PCM file", 64 << 9);
                         MonoBehaviour.print(mdsSeq);
@@ -405,7 +405,7 @@ namespace Assets.Scripts.Compiler
             // 0 = null sound
             Scorpion_Project_Sound nullSfx = new Scorpion_Project_Sound();
             SoundBytes.AddRange(Functions.GetBytes<Scorpion_Project_Sound>(nullSfx, 28));
-            SoundSamples.Add(Cartridge.AddBank("XG", 1, File.ReadAllBytes(Application.streamingAssetsPath + @"\plugins\xgm\null.raw"), CrunchMode.NoCrunch, "XGM Null sound", 256));
+            SoundSamples.Add(Cartridge.AddBank("XG", 1, File.ReadAllBytes(Application.streamingAssetsPath + @"/plugins/xgm/null.raw"), CrunchMode.NoCrunch, "XGM Null sound", 256));
 
             foreach (GameSound gameSound in Sound)
             {

@@ -622,7 +622,7 @@ public class Manager : Singleton<Manager> {
         foreach (var file in Directory.GetFiles(SaveData.ProjectPath, ext, SearchOption.AllDirectories)) {
             var xgcFile = Path.ChangeExtension(file, ".xgc");
             if (FileNeedsReplacing(file, xgcFile)) {
-                Functions.ConvertFile("plugins\\xgm\\xgmtool.exe", "\"" + file + "\"  \"" + xgcFile + "\"", null);
+                Functions.ConvertFile("plugins/xgm/xgmtool.exe", "\"" + file + "\"  \"" + xgcFile + "\"", null);
             }
         }
     }
