@@ -1,5 +1,5 @@
 // Stand-in for PicoAdp: the Sega Pico ADPCM encoder the Mega Drive compiler calls.
-// The Pico plays sound on a NEC uPD7759 (640 kHz clock) fed in slave mode. The exact stream the original tool writes
+// The Pico plays sound on a NEC uPD7759 fed in slave mode, clocked at 1.28 MHz (twice the chip's standard 640 kHz). The exact stream the original tool writes
 // is not known here; this one follows the uPD7759 format as the MAME and PicoDrive decoders read it:
 // - one start byte, which the chip discards;
 // - blocks of 256 nibbles (header 0x40 | (divider - 1), then 128 bytes), the last one of n nibbles
@@ -26,7 +26,7 @@ namespace PicoAdp
             public int Value;
         }
 
-        private const int Clock = 640000;
+        private const int Clock = 1280000;
 
         private static readonly int[,] Steps =
         {

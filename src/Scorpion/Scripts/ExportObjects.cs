@@ -313,10 +313,10 @@ namespace Scorpion.Export
                 {
                     PicoAdpManager.PicoDiv div = PicoAdpManager.GetBestDiv(Clip.frequency);
                     var wavBytes = ConvertAudioStream(Get16BitData(), 16, div.Frequency);
-                    var wavShorts = new short[wavBytes.Length / 2];
+                    var wavShorts = new short[(wavBytes.Length - 44) / 2];
                     for (int i = 0; i < wavShorts.Length; i++)
                     {
-                        wavShorts[i] = (short)((wavBytes[i * 2 + 1] << 8) | wavBytes[i * 2]);
+                        wavShorts[i] = (short)((wavBytes[44 + i * 2 + 1] << 8) | wavBytes[44 + i * 2]);
                     }
                     (byte[] picoBytes, int realLength) = PicoAdpManager.Encode(wavShorts, div.Value);
                     GFXBundle.AddRange(picoBytes);
