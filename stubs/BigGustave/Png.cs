@@ -47,7 +47,7 @@ namespace BigGustave
         /// <summary>
         /// Colour of a pixel; an indexed image also gives the palette index.
         /// none: transparent (alpha below 255, or an index that is a multiple of transparentModulus when that is above 0),
-        /// or outside the image (sprite tiles are read in whole 16-pixel blocks past its edge).
+        /// or outside the image (the exporters read whole tiles past an image's edge).
         /// </summary>
         public TryGetPixelResult TryGetPixelRgb(int x, int y, int transparentModulus, out Pixel pixel, out byte index)
         {

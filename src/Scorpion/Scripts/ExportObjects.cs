@@ -313,10 +313,10 @@ namespace Scorpion.Export
                 {
                     PicoAdpManager.PicoDiv div = PicoAdpManager.GetBestDiv(Clip.frequency);
                     var wavBytes = ConvertAudioStream(Get16BitData(), 16, div.Frequency);
-                    var wavShorts = new short[wavBytes.Length / 2];
+                    var wavShorts = new short[(wavBytes.Length - 44) / 2];
                     for (int i = 0; i < wavShorts.Length; i++)
                     {
-                        wavShorts[i] = (short)((wavBytes[i * 2 + 1] << 8) | wavBytes[i * 2]);
+                        wavShorts[i] = (short)((wavBytes[44 + i * 2 + 1] << 8) | wavBytes[44 + i * 2]);
                     }
                     (byte[] picoBytes, int realLength) = PicoAdpManager.Encode(wavShorts, div.Value);
                     GFXBundle.AddRange(picoBytes);
@@ -342,11 +342,11 @@ namespace Scorpion.Export
             {
                 using (var rs = new RawSourceWaveStream(ms, new WaveFormat(Clip.frequency, bits, 1)))
                 {
-                    using (var convStream = bits == 16 ? null : new WaveFormatConversionStream(new WaveFormat(toFrequency, bits, 1), rs))
+                    var convStream = new NAudio.Wave.SampleProviders.WdlResamplingSampleProvider(rs.ToSampleProvider(), toFrequency);
                     {
                         using (var ms2 = new MemoryStream())
                         {
-                            WaveFileWriter.WriteWavFileToStream(ms2, (IWaveProvider)convStream ?? new NAudio.Wave.SampleProviders.SampleToWaveProvider16(new NAudio.Wave.SampleProviders.WdlResamplingSampleProvider(rs.ToSampleProvider(), toFrequency)));
+                            WaveFileWriter.WriteWavFileToStream(ms2, bits == 8 ? new SampleToWaveProvider8(convStream) : convStream.ToWaveProvider16());
                             return ms2.ToArray();
                         }
                     }
