@@ -36,7 +36,12 @@ public class FontAndAudioTests
 
             editor.Run("FontManager DoAction newfont", Ttf, "type 12", "confirm", "type 10", "confirm", "confirm", editor.InFolder("sans.font.png"));
             using (var image = new System.Drawing.Bitmap(editor.InFolder("sans.font.png")))
+            {
                 Assert.Equal(new[] { 12 * 32, 10 * 7 }, new[] { image.Width, image.Height });
+                // character 65 ('A') sits in row 1, column 1; its cell holds drawn pixels
+                var cell = Enumerable.Range(0, 12 * 10).Select(i => image.GetPixel(12 + i % 12, 10 + i / 12).A);
+                Assert.Contains(cell, alpha => alpha > 0);
+            }
             Assert.Contains("sans", Manager.Instance.FontDictionary.Keys);
 
             editor.Run("FontManager SetValue selectedfontid sans", "FontManager DoAction renamefont", editor.InFolder("body.font.png"));
