@@ -38,9 +38,10 @@ public class FontAndAudioTests
             using (var image = new System.Drawing.Bitmap(editor.InFolder("sans.font.png")))
             {
                 Assert.Equal(new[] { 12 * 32, 10 * 7 }, new[] { image.Width, image.Height });
-                // character 65 ('A') sits in row 1, column 1; its cell holds drawn pixels
-                var cell = Enumerable.Range(0, 12 * 10).Select(i => image.GetPixel(12 + i % 12, 10 + i / 12).A);
-                Assert.Contains(cell, alpha => alpha > 0);
+                // the printable characters 33-126 are drawn into their cells (32 a row, from character 32)
+                var drawn = Enumerable.Range(33, 94).Count(c => Enumerable.Range(0, 12 * 10)
+                    .Any(i => image.GetPixel(c % 32 * 12 + i % 12, (c - 32) / 32 * 10 + i / 12).A > 0));
+                Assert.True(drawn >= 90, drawn + " of 94 cells drawn");
             }
             Assert.Contains("sans", Manager.Instance.FontDictionary.Keys);
 
