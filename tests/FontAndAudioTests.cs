@@ -45,7 +45,8 @@ public class FontAndAudioTests
             }
             Assert.Contains("sans", Manager.Instance.FontDictionary.Keys);
 
-            editor.Run("FontManager SetValue selectedfontid sans", "FontManager DoAction renamefont", editor.InFolder("body.font.png"));
+            editor.Run("FontManager SetValue selectedfontid sans", "FontManager SetValue lineheight 12", "FontManager DoAction renamefont", editor.InFolder("body.font.png"));
+            Assert.Contains("= 12", editor.Run("FontManager GetValue lineheight"));
             Assert.False(File.Exists(editor.InFolder("sans.font.png")));
             Assert.Equal(new[] { "body", "defaultfont" }, Manager.Instance.FontDictionary.Keys.OrderBy(k => k));
             Assert.Equal("body", FontManager.Instance.SelectedFontID);

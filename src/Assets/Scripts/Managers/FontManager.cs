@@ -207,8 +207,15 @@ public class FontManager : ManagerBase<FontManager>
                 });
                 return;
             case "renamefont":
+                var oldFontID = SelectedFont.ID;
                 SelectedFont.Rename(delegate (string newid)
                 {
+                    var fontMetaData = Manager.Instance.ProjectBase.Data.FontMetaData;
+                    if (fontMetaData.TryGetValue(oldFontID, out var fontSettings) && fontMetaData.Remove(oldFontID))
+                    {
+                        fontMetaData[newid] = fontSettings;
+                        Manager.Instance.ProjectBase.IsDirty = true;
+                    }
                     SelectedFontID = newid;
                     ResetView();
                 });
@@ -227,8 +234,15 @@ public class FontManager : ManagerBase<FontManager>
                 });
                 return;
             case "renamenumberfont":
+                var oldNumberFontID = SelectedNumberFont.ID;
                 SelectedNumberFont.Rename(delegate (string newid)
                 {
+                    var numberFontMetaData = Manager.Instance.ProjectBase.Data.NumberFontMetaData;
+                    if (numberFontMetaData.TryGetValue(oldNumberFontID, out var numberFontSettings) && numberFontMetaData.Remove(oldNumberFontID))
+                    {
+                        numberFontMetaData[newid] = numberFontSettings;
+                        Manager.Instance.ProjectBase.IsDirty = true;
+                    }
                     SelectedNumberFontID = newid;
                     ResetView();
                 });
