@@ -1,6 +1,5 @@
 using Assets;
 using Assets.Scripts;
-using NAudio.Vorbis;
 using UnityEngine;
 using UnityEngine.Networking;
 using AudioType = UnityEngine.AudioType;
