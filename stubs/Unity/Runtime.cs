@@ -16,7 +16,6 @@ namespace UnityEngine
         {
             var text = message?.ToString() ?? "Null";
             Console.WriteLine(type == LogType.Log ? text : $"{type}: {text}");
-            if (type == LogType.Exception && Environment.GetEnvironmentVariable("SCORPION_TRACE") != null) Console.WriteLine(stackTrace);
             Application.Raise(text, stackTrace ?? "", type);
         }
         public static void Log(object message) => Send(message, LogType.Log);
