@@ -1439,6 +1439,8 @@ public class CodeManager : ManagerBase<CodeManager>, IConditionalViewModel
                 {
                     case BasicOperationTypes.Goto:
                     case BasicOperationTypes.Gosub:
+                    case BasicOperationTypes.ifGoto:
+                    case BasicOperationTypes.ifGosub:
                         PopupListGoto.BigListOpen();
                         break;
                     case BasicOperationTypes.SetVariable:
