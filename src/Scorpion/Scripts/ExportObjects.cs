@@ -409,7 +409,7 @@ namespace Scorpion.Export
             }
             for (int i = 0; i < Clip.samples; i++)
             {
-                samples[i + prePadding] = (byte)Math.Round(output[i] * 127.5f - 0.5f);
+                samples[i + prePadding] = (byte)(int)Math.Round(output[i] * 127.5f - 0.5f);
             }
             return samples;
         }
