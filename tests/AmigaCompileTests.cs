@@ -12,13 +12,12 @@ public class AmigaCompileTests
         { ""Category"": ""Base"", ""BasicOperationType"": ""SetVariable"", ""Variable"": ""score"", ""Expression"": ""score + 1"" },
         { ""Category"": ""Base"", ""BasicOperationType"": ""Goto"", ""Goto"": ""mainloop"" } ] }";
 
-    /// <summary>A project for the target: startup codeblock, indexed palette, icon.</summary>
+    /// <summary>A project for the target: startup codeblock, indexed palette; no icon, which the hard-disk compile writes.</summary>
     static void WriteProject(Editor editor, string target, string startup)
     {
         File.WriteAllText(editor.InFolder("game.sproject"), "{ \"TargetPlatform\": \"" + target + "\", \"StartupCodeBlock\": \"startup\" }");
         File.WriteAllText(editor.InFolder("startup.codeblock"), startup);
         File.Copy(Path.Combine(EditorScene.ResourcesPath, "splashScreensAmiga.Free.png"), editor.InFolder(target + ".palette.png"), true);
-        File.Copy(Path.Combine(EditorScene.ResourcesPath, "defaultIcon.info"), editor.InFolder("defaulticon.info"), true);
     }
 
     static int Long(byte[] b, int i) => b[i] << 24 | b[i + 1] << 16 | b[i + 2] << 8 | b[i + 3];

@@ -71,6 +71,7 @@ public class ProjectManager : ManagerBase<ProjectManager>
             switch (Manager.Compiler)
             {
                 case Compilers.amiga:
+                    Manager.SetDefaultIcon(SaveData.ProjectPath);
                     new Compiler_Amiga(ProjectContainer.PlatformData.MemorySaver, false);
                     break;
                 case Compilers.megadrive:
