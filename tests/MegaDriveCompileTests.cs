@@ -72,10 +72,20 @@ public class MegaDriveCompileTests
         {
             WriteProject(editor, "megadrive");
             WriteWav(editor.InFolder("jump.wav"), 11025, Enumerable.Range(0, 2000).Select(i => (short)(8000 * Math.Sin(i / 4.0))).ToArray());
+            // a VGM of two frames (converted to XGM at load), played as music, and a Bottom panel loaded by the startup codeblock
+            var vgm = new byte[0x43];
+            Array.Copy(new byte[] { (byte)'V', (byte)'g', (byte)'m', (byte)' ', 0x3f, 0, 0, 0, 0x50, 1 }, vgm, 10);
+            vgm[0x34] = 0x0c;
+            Array.Copy(new byte[] { 0x62, 0x62, 0x66 }, 0, vgm, 0x40, 3);
+            File.WriteAllBytes(editor.InFolder("theme.vgm"), vgm);
+            WritePng(editor.InFolder("hud.png"), 320, 32, (x, y) => (x / 8 + y / 8) % Palette.Length);
+            File.WriteAllText(editor.InFolder("hud.panel"), "{ \"PanelImagePath\": \"hud.png\", \"PanelSlot\": \"Bottom\" }");
+            File.WriteAllText(editor.InFolder("startup.codeblock"), "{ \"Commands\": [ { \"Category\": \"Audio\", \"AudioOperationType\": \"PlayMusic\", \"Music\": \"theme\" }, "
+                + "{ \"Category\": \"Audio\", \"AudioOperationType\": \"PlaySound\", \"Sound\": \"jump\" }, { \"Category\": \"Display\", \"DisplayOperationType\": \"SetPanelBottom\", \"Values\": { \"PanelBottom\": \"hud\" } } ] }");
 
             var output = editor.Run("Manager OpenScorpionProject", editor.InFolder("game.sproject"), "key F5");
 
-            Assert.Contains("[Success!]", output);
+            Assert.True(output.Contains("[Success!]"), output);
             var name = Path.GetFileName(editor.Folder);
             var rom = File.ReadAllBytes(editor.InFolder("output/megadrive/" + name + ".bin"));
             Assert.Equal(0, rom.Length % (128 * 1024));
@@ -89,7 +99,9 @@ public class MegaDriveCompileTests
 
             var banks = Banks(rom);
             Assert.All(banks.Values, bank => Assert.InRange(bank.offset + bank.size, Long(rom, 0x31a), rom.Length));
-            Assert.Contains(("XG", 2), banks.Keys);
+            // the sound bank holds the sine's 8-bit samples, negative half included
+            var (soundOffset, soundSize) = banks[("XG", 2)];
+            Assert.InRange(rom.Skip(soundOffset).Take(soundSize).Count(b => b >= 0x80), soundSize * 2 / 5, soundSize * 3 / 5);
             Assert.True(File.Exists(editor.InFolder("output/build.megadrive.log")));
             Assert.True(File.Exists(editor.InFolder("output/debug.megadrive.json")));
         }
