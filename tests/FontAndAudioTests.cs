@@ -38,10 +38,12 @@ public class FontAndAudioTests
             using (var image = new System.Drawing.Bitmap(editor.InFolder("sans.font.png")))
             {
                 Assert.Equal(new[] { 12 * 32, 10 * 7 }, new[] { image.Width, image.Height });
-                // the printable characters 33-126 are drawn into their cells (32 a row, from character 32)
-                var drawn = Enumerable.Range(33, 94).Count(c => Enumerable.Range(0, 12 * 10)
-                    .Any(i => image.GetPixel(c % 32 * 12 + i % 12, (c - 32) / 32 * 10 + i / 12).A > 0));
-                Assert.True(drawn >= 90, drawn + " of 94 cells drawn");
+                // the printable characters 33-126 are drawn into their cells (32 a row, from character 32) with their own glyphs
+                string Cell(int c) => string.Concat(Enumerable.Range(0, 12 * 10)
+                    .Select(i => image.GetPixel(c % 32 * 12 + i % 12, (c - 32) / 32 * 10 + i / 12).A > 0 ? '#' : '.'));
+                Assert.NotEqual(Cell('A'), Cell('B'));
+                var distinct = Enumerable.Range(33, 94).Select(Cell).Distinct().Count();
+                Assert.True(distinct >= 90, distinct + " of 94 cells distinct");
             }
             Assert.Contains("sans", Manager.Instance.FontDictionary.Keys);
 

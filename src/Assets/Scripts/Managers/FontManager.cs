@@ -173,7 +173,9 @@ public class FontManager : ManagerBase<FontManager>
                                     return;
                                 var pfc = new System.Drawing.Text.PrivateFontCollection();
                                 pfc.AddFontFile(path);
-                                using (var font = new System.Drawing.Font(new FontFamily(pfc.Families[0].Name, pfc), fontSize, GraphicsUnit.Pixel))
+                                var familyName = pfc.Families[0].Name;
+                                // libgdiplus (Mono) draws a file's private family as empty boxes; the installed family of that name draws its glyphs
+                                using (var font = FontFamily.Families.Any(f => f.Name == familyName) ? new System.Drawing.Font(familyName, fontSize, GraphicsUnit.Pixel) : new System.Drawing.Font(new FontFamily(familyName, pfc), fontSize, GraphicsUnit.Pixel))
                                 using (var bm = new System.Drawing.Bitmap(cellWidth * 32, cellHeight * 7))
                                 using (var g = Graphics.FromImage(bm))
                                 {
