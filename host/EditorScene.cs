@@ -34,9 +34,6 @@ public static class EditorScene
     /// <summary>Builds the scene with every object inactive, wires it, then starts it as Unity loads a scene.</summary>
     public static void Load()
     {
-        // Under Mono, libgdiplus draws text with a font loaded from a file (FontManager's newfont) only once
-        // its font map has been set up, which a lookup of a system font does, as the desktop has done when Unity starts.
-        _ = System.Drawing.FontFamily.GenericSansSerif;
         foreach (var root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
             UnityEngine.Object.DestroyImmediate(root);
         var roots = Build();
