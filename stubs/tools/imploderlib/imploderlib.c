@@ -5,8 +5,9 @@
  * (0 when crunching gains nothing; the caller then keeps the original bytes).
  *
  * Layout: "IMP!", unpacked length, offset E of the table; the crunched stream fills
- * bytes 0..E-1 (its first 12 bytes are kept at E), read from its end; at E+12 the first literal run length,
- * E+16 the initial bit buffer, E+17 the odd flag (a byte of padding at E-1), E+18 eight distance base words,
+ * bytes 0..E-1 (its first 12 bytes are kept at E as three longs in reverse order), read from its end; at E+12
+ * the first literal run length, E+16 the pad flag (bit 7 clear: a byte of padding at E-1), E+17 the initial
+ * bit buffer, E+18 eight distance base words,
  * E+34 twelve distance bit counts; E+46 is the end.
  */
 #include <stdint.h>
@@ -260,15 +261,15 @@ uint32_t implode_bytes(uint8_t *buffer, uint32_t size, uint8_t mode)
     }
     if (s.failed || s.length < 12) goto done;
 
-    /* the stream is read backwards from E (less one byte of padding when the odd flag is set): E is even */
+    /* the stream is read backwards from E (less one byte of padding when its length is odd): E is even */
     uint32_t odd = s.length & 1;
     uint32_t end = s.length + odd;
     if (end < 12 || end + TAIL >= size) goto done;
     uint8_t tail[TAIL];
     memset(tail, 0, sizeof(tail));
     put_long(tail + 12, first_literals);
-    tail[16] = 0x80;
-    tail[17] = (uint8_t)odd;
+    tail[16] = odd ? 0 : 0x80;
+    tail[17] = 0x80;
     for (int k = 0; k < 4; k++)
     {
         uint32_t base1 = 1u << bits[k];
@@ -281,7 +282,7 @@ uint32_t implode_bytes(uint8_t *buffer, uint32_t size, uint8_t mode)
     memcpy(tail + 34, bits, 12);
     buffer[end - 1] = 0;
     for (uint32_t k = 0; k < s.length; k++) buffer[end - odd - 1 - k] = s.bytes[k];
-    memcpy(tail, buffer, 12);
+    for (int k = 0; k < 3; k++) memcpy(tail + k * 4, buffer + 8 - k * 4, 4);
     memcpy(buffer + end, tail, TAIL);
     memcpy(buffer, "IMP!", 4);
     put_long(buffer + 4, size);
