@@ -8,7 +8,7 @@
  * bytes 0..E-1 (its first 12 bytes are kept at E as three longs in reverse order), read from its end; at E+12
  * the first literal run length, E+16 the pad flag (bit 7 clear: a byte of padding at E-1), E+17 the initial
  * bit buffer, E+18 eight distance base words,
- * E+34 twelve distance bit counts; E+46 is the end.
+ * E+34 twelve distance bit counts; E+46 a checksum long (7 plus the sum of the words before it); E+50 is the end.
  */
 #include <stdint.h>
 #include <stdlib.h>
@@ -264,7 +264,7 @@ uint32_t implode_bytes(uint8_t *buffer, uint32_t size, uint8_t mode)
     /* the stream is read backwards from E (less one byte of padding when its length is odd): E is even */
     uint32_t odd = s.length & 1;
     uint32_t end = s.length + odd;
-    if (end < 12 || end + TAIL >= size) goto done;
+    if (end < 12 || end + TAIL + 4 >= size) goto done;
     uint8_t tail[TAIL];
     memset(tail, 0, sizeof(tail));
     put_long(tail + 12, first_literals);
@@ -287,7 +287,10 @@ uint32_t implode_bytes(uint8_t *buffer, uint32_t size, uint8_t mode)
     memcpy(buffer, "IMP!", 4);
     put_long(buffer + 4, size);
     put_long(buffer + 8, end);
-    result = end + TAIL;
+    uint32_t sum = 7;
+    for (uint32_t k = 0; k < end + TAIL; k += 2) sum += (uint32_t)(buffer[k] << 8 | buffer[k + 1]);
+    put_long(buffer + end + TAIL, sum);
+    result = end + TAIL + 4;
 
 done:
     free(data);
