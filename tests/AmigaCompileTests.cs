@@ -47,11 +47,19 @@ public class AmigaCompileTests
             {
                 int offset = Long(cartridge, b + 6), size = Long(cartridge, b + 10);
                 Assert.InRange(offset, end, cartridge.Length - version.Length - size);
-                // an imploded bank holds the "IMP!" data and unpacks to its size in memory
+                // an imploded bank holds the "IMP!" data and unpacks to its size in memory, by Debian's ancient (an independent decoder) too
                 if (cartridge[b + 5] == 1)
                 {
                     Assert.Equal("IMP!", Encoding.ASCII.GetString(cartridge, offset, 4));
                     Assert.Equal(Long(cartridge, b + 14), Long(cartridge, offset + 4));
+                    File.WriteAllBytes(editor.InFolder("bank.imp"), cartridge.Skip(offset).Take(size).ToArray());
+                    File.Delete(editor.InFolder("bank.raw"));
+                    using (var ancient = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ancient", "decompress bank.imp bank.raw") { WorkingDirectory = editor.Folder, UseShellExecute = false }))
+                    {
+                        ancient.WaitForExit();
+                        Assert.Equal(0, ancient.ExitCode);
+                    }
+                    Assert.Equal(Long(cartridge, b + 14), new FileInfo(editor.InFolder("bank.raw")).Length);
                 }
             }
 
