@@ -30,6 +30,7 @@ public class HostSession
     readonly TextWriter output;
     string shownLookup;
     string shownScreen;
+    KeyCode[] held = { };
 
     public HostSession(TextWriter output)
     {
@@ -103,6 +104,8 @@ public class HostSession
     {
         var words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0 || words[0].StartsWith("#")) return;
+        if (words[0] == "hold") { held = words.Skip(1).Select(KeyOf).ToArray(); return; }
+        foreach (var key in held) Input.Press(key);
         try
         {
             switch (words[0])
@@ -120,6 +123,11 @@ public class HostSession
         catch (Exception ex)
         {
             Debug.LogException(ex is TargetInvocationException t ? t.InnerException : ex);
+        }
+        finally
+        {
+            foreach (var key in held) Input.Release(key);
+            held = new KeyCode[0];
         }
         Frames(2);
     }
@@ -143,12 +151,14 @@ public class HostSession
         if (selected != null && selected.GetComponent<TMPro.TMP_InputField>() == null)
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
         foreach (var modifier in words.Skip(2))
-            Input.Press(modifier == "ctrl" ? KeyCode.LeftControl : modifier == "shift" ? KeyCode.LeftShift : modifier == "alt" ? KeyCode.LeftAlt : (KeyCode)Enum.Parse(typeof(KeyCode), modifier, true));
+            Input.Press(KeyOf(modifier));
         Input.Press(key);
         Frames(1);
         Input.ReleaseAll();
         Frames(1);
     }
+
+    static KeyCode KeyOf(string word) => word == "ctrl" ? KeyCode.LeftControl : word == "shift" ? KeyCode.LeftShift : word == "alt" ? KeyCode.LeftAlt : (KeyCode)Enum.Parse(typeof(KeyCode), word, true);
 
     /// <summary>Text typed into the open prompt, or else into the open lookup list's filter.</summary>
     void Type(string text)

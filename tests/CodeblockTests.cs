@@ -20,13 +20,6 @@ public class CodeblockTests
 
     static List<CodeBlockCommand> Commands => CodeManager.Instance.SelectedCodeBlock.Data.Commands;
 
-    static void Click(Editor editor, KeyCode modifier, string line)
-    {
-        Input.Press(modifier);
-        editor.Run(line);
-        Input.ReleaseAll();
-    }
-
     [Fact]
     public void CodeblocksAreCreatedFilteredCopiedRenamedDeletedAndFound()
     {
@@ -68,9 +61,7 @@ public class CodeblockTests
                 Commands.Select(c => c.Category == CodeBlockCommand.Categories.Conditional ? (c.ConditionType == CodeBlockCommand.ConditionalOperationTypes.Condition ? c.Conditions[0].ToString() : c.ConditionType.ToString())
                     : c.BasicOperationType == CodeBlockCommand.BasicOperationTypes.Label ? c.Label : c.BasicOperationType == CodeBlockCommand.BasicOperationTypes.Goto ? c.Goto : c.Variable + " = " + c.Expression));
 
-            editor.Run("CodeManager SetValue line_1 1");
-            Click(editor, KeyCode.LeftShift, "CodeManager SetValue line_3 3");
-            Click(editor, KeyCode.LeftControl, "CodeManager SetValue line_2 2");
+            editor.Run("CodeManager SetValue line_1 1", "hold shift", "CodeManager SetValue line_3 3", "hold ctrl", "CodeManager SetValue line_2 2");
             Assert.Equal(new[] { 1, 3 }, CodeManager.Instance.SelectedLines.OrderBy(l => l));
             editor.Run("key C ctrl");
             Assert.Equal(2, JsonConvert.DeserializeObject<List<CodeBlockCommand>>(GUIUtility.systemCopyBuffer).Count);
