@@ -93,7 +93,8 @@ public class HostSession
     {
         var lookup = LookupManager.Instance;
         if (lookup == null || !lookup.gameObject.activeSelf) { shownLookup = null; return; }
-        var shown = $"<{lookup.ListName.text}>" + string.Concat(lookup.Values.Select(pair => "\n  " + (pair.Key == pair.Value ? pair.Value : $"{pair.Value}: {pair.Key}")));
+        var shown = $"<{lookup.ListName.text}>" + string.Concat(lookup.VariableList.Where(row => row.gameObject.activeSelf)
+            .Select(row => "\n  " + (row.OverrideLabel == row.Value ? row.Value : $"{row.Value}: {row.OverrideLabel}")));
         if (shown == shownLookup) return;
         shownLookup = shown;
         output.WriteLine(shown);
@@ -172,14 +173,15 @@ public class HostSession
             throw new InvalidOperationException("Nothing to type into");
     }
 
-    /// <summary>A click on the row of the open lookup list whose value (or label) is the given text.</summary>
+    /// <summary>A click on the shown row of the open lookup list whose value (or label) is the given text.</summary>
     void Pick(string value)
     {
         var lookup = LookupManager.Instance;
         if (!lookup.gameObject.activeSelf) throw new InvalidOperationException("No list is open");
-        var row = lookup.VariableList.FirstOrDefault(r => r.Value == value)
-            ?? lookup.VariableList.FirstOrDefault(r => string.Equals(r.Value, value, StringComparison.OrdinalIgnoreCase) || r.OverrideLabel == value)
-            ?? throw new InvalidOperationException("Not in the list: " + value);
+        var rows = lookup.VariableList.Where(r => r.gameObject.activeSelf).ToList();
+        var row = rows.FirstOrDefault(r => r.Value == value)
+            ?? rows.FirstOrDefault(r => string.Equals(r.Value, value, StringComparison.OrdinalIgnoreCase) || r.OverrideLabel == value);
+        if (row == null) { output.WriteLine("(not shown in the list: " + value + ")"); return; }
         row.GetComponent<UnityEngine.UI.Button>().Click();
     }
 

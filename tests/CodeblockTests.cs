@@ -50,13 +50,14 @@ public class CodeblockTests
     {
         using (var editor = Open())
         {
-            editor.Run("CodeManager SetValue selectedcodeblock startup",
+            var shown = editor.Run("CodeManager SetValue selectedcodeblock startup",
                 "CodeManager DoAction adddecvar", "type score", "confirm", "type 0", "confirm",
                 "CodeManager DoAction addsetvar", "pick score", "CodeManager SetValue commandexpression score + 1",
                 "CodeManager DoAction addcondition", "CodeManager SetValue commandleftside score",
                 "CodeManager SetValue commandcomparison GreaterThan", "CodeManager SetValue commandrightside 3",
                 "CodeManager DoAction addcommand", "pick Base", "pick Label", "CodeManager SetValue commandlabel top",
-                "CodeManager DoAction addgoto", "pick top");
+                "CodeManager DoAction addgoto", "type to", "pick startup", "pick top");
+            Assert.Contains("<Goto>\n  top\n(not shown in the list: startup)", shown);
             Assert.Equal(new[] { "score = 0", "score = score + 1", "score > 3", "top", "top", "EndCondition" },
                 Commands.Select(c => c.Category == CodeBlockCommand.Categories.Conditional ? (c.ConditionType == CodeBlockCommand.ConditionalOperationTypes.Condition ? c.Conditions[0].ToString() : c.ConditionType.ToString())
                     : c.BasicOperationType == CodeBlockCommand.BasicOperationTypes.Label ? c.Label : c.BasicOperationType == CodeBlockCommand.BasicOperationTypes.Goto ? c.Goto : c.Variable + " = " + c.Expression));
