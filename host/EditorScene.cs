@@ -97,6 +97,7 @@ public static class EditorScene
         using (var md5 = MD5.Create())
             manager.Hash = md5.ComputeHash(Encoding.UTF8.GetBytes(manager.Version));
         Wire(manager);
+        manager.ScaleSlider.onValueChanged.AddPersistentListener(manager, nameof(Manager.SetUIScale));
         return new List<GameObject> { eventSystem, resources, canvas, managerObject };
     }
 

@@ -6,8 +6,10 @@ public class StartTests
     [Fact]
     public void OpeningAProjectFillsTheDictionariesAndWritesTheTilesets()
     {
+        SaveData.Scale = 0.5;
         using (var editor = new Editor())
         {
+            Assert.Equal(1100, Manager.Instance.CanvasScaler.referenceResolution.y);
             File.WriteAllText(editor.InFolder("game.sproject"), "{ \"TargetPlatform\": \"amiga_ocs\", \"StartupCodeBlock\": \"startup\" }");
             File.WriteAllText(editor.InFolder("startup.codeblock"), "{ \"Commands\": [] }");
             File.Copy(Path.Combine(EditorScene.ResourcesPath, "defaultFont.png"), editor.InFolder("My Font.font.png"));
