@@ -30,6 +30,7 @@ public class HostSession
     readonly TextWriter output;
     string shownLookup;
     string shownScreen;
+    KeyCode[] held = { };
 
     public HostSession(TextWriter output)
     {
@@ -92,7 +93,8 @@ public class HostSession
     {
         var lookup = LookupManager.Instance;
         if (lookup == null || !lookup.gameObject.activeSelf) { shownLookup = null; return; }
-        var shown = $"<{lookup.ListName.text}>" + string.Concat(lookup.Values.Select(pair => "\n  " + (pair.Key == pair.Value ? pair.Value : $"{pair.Value}: {pair.Key}")));
+        var shown = $"<{lookup.ListName.text}>" + string.Concat(lookup.VariableList.Where(row => row.gameObject.activeSelf)
+            .Select(row => "\n  " + (row.OverrideLabel == row.Value ? row.Value : $"{row.Value}: {row.OverrideLabel}")));
         if (shown == shownLookup) return;
         shownLookup = shown;
         output.WriteLine(shown);
@@ -103,6 +105,8 @@ public class HostSession
     {
         var words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0 || words[0].StartsWith("#")) return;
+        if (words[0] == "hold") { held = words.Skip(1).Select(KeyOf).ToArray(); return; }
+        foreach (var key in held) Input.Press(key);
         try
         {
             switch (words[0])
@@ -120,6 +124,11 @@ public class HostSession
         catch (Exception ex)
         {
             Debug.LogException(ex is TargetInvocationException t ? t.InnerException : ex);
+        }
+        finally
+        {
+            foreach (var key in held) Input.Release(key);
+            held = new KeyCode[0];
         }
         Frames(2);
     }
@@ -143,12 +152,14 @@ public class HostSession
         if (selected != null && selected.GetComponent<TMPro.TMP_InputField>() == null)
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
         foreach (var modifier in words.Skip(2))
-            Input.Press(modifier == "ctrl" ? KeyCode.LeftControl : modifier == "shift" ? KeyCode.LeftShift : modifier == "alt" ? KeyCode.LeftAlt : (KeyCode)Enum.Parse(typeof(KeyCode), modifier, true));
+            Input.Press(KeyOf(modifier));
         Input.Press(key);
         Frames(1);
         Input.ReleaseAll();
         Frames(1);
     }
+
+    static KeyCode KeyOf(string word) => word == "ctrl" ? KeyCode.LeftControl : word == "shift" ? KeyCode.LeftShift : word == "alt" ? KeyCode.LeftAlt : (KeyCode)Enum.Parse(typeof(KeyCode), word, true);
 
     /// <summary>Text typed into the open prompt, or else into the open lookup list's filter.</summary>
     void Type(string text)
@@ -162,14 +173,15 @@ public class HostSession
             throw new InvalidOperationException("Nothing to type into");
     }
 
-    /// <summary>A click on the row of the open lookup list whose value (or label) is the given text.</summary>
+    /// <summary>A click on the shown row of the open lookup list whose value (or label) is the given text.</summary>
     void Pick(string value)
     {
         var lookup = LookupManager.Instance;
         if (!lookup.gameObject.activeSelf) throw new InvalidOperationException("No list is open");
-        var row = lookup.VariableList.FirstOrDefault(r => r.Value == value)
-            ?? lookup.VariableList.FirstOrDefault(r => string.Equals(r.Value, value, StringComparison.OrdinalIgnoreCase) || r.OverrideLabel == value)
-            ?? throw new InvalidOperationException("Not in the list: " + value);
+        var rows = lookup.VariableList.Where(r => r.gameObject.activeSelf).ToList();
+        var row = rows.FirstOrDefault(r => r.Value == value)
+            ?? rows.FirstOrDefault(r => string.Equals(r.Value, value, StringComparison.OrdinalIgnoreCase) || r.OverrideLabel == value);
+        if (row == null) { output.WriteLine("(not shown in the list: " + value + ")"); return; }
         row.GetComponent<UnityEngine.UI.Button>().Click();
     }
 

@@ -20,13 +20,6 @@ public class CodeblockTests
 
     static List<CodeBlockCommand> Commands => CodeManager.Instance.SelectedCodeBlock.Data.Commands;
 
-    static void Click(Editor editor, KeyCode modifier, string line)
-    {
-        Input.Press(modifier);
-        editor.Run(line);
-        Input.ReleaseAll();
-    }
-
     [Fact]
     public void CodeblocksAreCreatedFilteredCopiedRenamedDeletedAndFound()
     {
@@ -57,20 +50,19 @@ public class CodeblockTests
     {
         using (var editor = Open())
         {
-            editor.Run("CodeManager SetValue selectedcodeblock startup",
+            var shown = editor.Run("CodeManager SetValue selectedcodeblock startup",
                 "CodeManager DoAction adddecvar", "type score", "confirm", "type 0", "confirm",
                 "CodeManager DoAction addsetvar", "pick score", "CodeManager SetValue commandexpression score + 1",
                 "CodeManager DoAction addcondition", "CodeManager SetValue commandleftside score",
                 "CodeManager SetValue commandcomparison GreaterThan", "CodeManager SetValue commandrightside 3",
                 "CodeManager DoAction addcommand", "pick Base", "pick Label", "CodeManager SetValue commandlabel top",
-                "CodeManager DoAction addgoto", "pick top");
+                "CodeManager DoAction addgoto", "type to", "pick startup", "pick top");
+            Assert.Contains("<Goto>\n  top\n(not shown in the list: startup)", shown);
             Assert.Equal(new[] { "score = 0", "score = score + 1", "score > 3", "top", "top", "EndCondition" },
                 Commands.Select(c => c.Category == CodeBlockCommand.Categories.Conditional ? (c.ConditionType == CodeBlockCommand.ConditionalOperationTypes.Condition ? c.Conditions[0].ToString() : c.ConditionType.ToString())
                     : c.BasicOperationType == CodeBlockCommand.BasicOperationTypes.Label ? c.Label : c.BasicOperationType == CodeBlockCommand.BasicOperationTypes.Goto ? c.Goto : c.Variable + " = " + c.Expression));
 
-            editor.Run("CodeManager SetValue line_1 1");
-            Click(editor, KeyCode.LeftShift, "CodeManager SetValue line_3 3");
-            Click(editor, KeyCode.LeftControl, "CodeManager SetValue line_2 2");
+            editor.Run("CodeManager SetValue line_1 1", "hold shift", "CodeManager SetValue line_3 3", "hold ctrl", "CodeManager SetValue line_2 2");
             Assert.Equal(new[] { 1, 3 }, CodeManager.Instance.SelectedLines.OrderBy(l => l));
             editor.Run("key C ctrl");
             Assert.Equal(2, JsonConvert.DeserializeObject<List<CodeBlockCommand>>(GUIUtility.systemCopyBuffer).Count);
