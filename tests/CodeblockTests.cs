@@ -55,10 +55,10 @@ public class CodeblockTests
                 "CodeManager DoAction addsetvar", "pick score", "CodeManager SetValue commandexpression score + 1",
                 "CodeManager DoAction addcondition", "CodeManager SetValue commandleftside score",
                 "CodeManager SetValue commandcomparison GreaterThan", "CodeManager SetValue commandrightside 3",
-                "CodeManager DoAction addcommand", "pick Base", "pick Label", "CodeManager SetValue commandlabel top",
-                "CodeManager DoAction addgoto", "type to", "pick startup", "pick top");
-            Assert.Contains("<Goto>\n  top\n(not shown in the list: startup)", shown);
-            Assert.Equal(new[] { "score = 0", "score = score + 1", "score > 3", "top", "top", "EndCondition" },
+                "CodeManager DoAction addcommand", "pick Base", "pick Label", "CodeManager SetValue commandlabel loop",
+                "CodeManager DoAction addgoto", "type loo", "pick startup", "pick loop");
+            Assert.Contains("<Goto>\n  loop\n(not shown in the list: startup)", shown);
+            Assert.Equal(new[] { "score = 0", "score = score + 1", "score > 3", "loop", "loop", "EndCondition" },
                 Commands.Select(c => c.Category == CodeBlockCommand.Categories.Conditional ? (c.ConditionType == CodeBlockCommand.ConditionalOperationTypes.Condition ? c.Conditions[0].ToString() : c.ConditionType.ToString())
                     : c.BasicOperationType == CodeBlockCommand.BasicOperationTypes.Label ? c.Label : c.BasicOperationType == CodeBlockCommand.BasicOperationTypes.Goto ? c.Goto : c.Variable + " = " + c.Expression));
 
@@ -69,7 +69,7 @@ public class CodeblockTests
 
             editor.Run("CodeManager SetValue line_5 5", "key V ctrl");
             Assert.Equal(8, Commands.Count);
-            Assert.Equal("top", Commands[7].Label);
+            Assert.Equal("loop", Commands[7].Label);
             editor.Run("key Z ctrl");
             Assert.Equal(6, Commands.Count);
             editor.Run("key Y ctrl");
