@@ -197,6 +197,10 @@ public class HostSession
             toggle.isOn = true;
             Frames(1);
         }
+        // A click on a bound button or field takes the focus from the text field that had it.
+        var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+        if (selected != null && selected.GetComponent<TMPro.TMP_InputField>() != null)
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
         var rest = Rest(line, 2);
         var methods = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public)
             .Where(m => string.Equals(m.Name, methodName, StringComparison.OrdinalIgnoreCase)).ToList();

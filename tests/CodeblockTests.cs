@@ -81,6 +81,9 @@ public class CodeblockTests
             Assert.Equal(CodeBlockCommand.BasicOperationTypes.Wait, Commands[1].BasicOperationType);
             var saved = JObject.Parse(File.ReadAllText(editor.InFolder("startup.codeblock")));
             Assert.Equal(7, ((JArray)saved["Commands"]).Count);
+            // a click on a line takes the focus from the Intellibox field, so Ctrl+C copies that line
+            editor.Run("CodeManager SetValue line_1 1", "key C ctrl");
+            Assert.Equal(CodeBlockCommand.BasicOperationTypes.Wait, Assert.Single(JsonConvert.DeserializeObject<List<CodeBlockCommand>>(GUIUtility.systemCopyBuffer)).BasicOperationType);
         }
     }
 
