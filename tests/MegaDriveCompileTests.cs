@@ -72,7 +72,7 @@ public class MegaDriveCompileTests
         {
             WriteProject(editor, "megadrive");
             WriteWav(editor.InFolder("jump.wav"), 11025, Enumerable.Range(0, 2000).Select(i => (short)(8000 * Math.Sin(i / 4.0))).ToArray());
-            // a VGM of two frames (converted to XGM at load), played as music, and a Bottom panel loaded by the startup codeblock
+            // a VGM of two frames (converted to XGM at load), played as music, a Bottom panel loaded by the startup codeblock, and a maths and a direction command
             var vgm = new byte[0x43];
             Array.Copy(new byte[] { (byte)'V', (byte)'g', (byte)'m', (byte)' ', 0x3f, 0, 0, 0, 0x50, 1 }, vgm, 10);
             vgm[0x34] = 0x0c;
@@ -81,7 +81,9 @@ public class MegaDriveCompileTests
             WritePng(editor.InFolder("hud.png"), 320, 32, (x, y) => (x / 8 + y / 8) % Palette.Length);
             File.WriteAllText(editor.InFolder("hud.panel"), "{ \"PanelImagePath\": \"hud.png\", \"PanelSlot\": \"Bottom\" }");
             File.WriteAllText(editor.InFolder("startup.codeblock"), "{ \"Commands\": [ { \"Category\": \"Audio\", \"AudioOperationType\": \"PlayMusic\", \"Music\": \"theme\" }, "
-                + "{ \"Category\": \"Audio\", \"AudioOperationType\": \"PlaySound\", \"Sound\": \"jump\" }, { \"Category\": \"Display\", \"DisplayOperationType\": \"SetPanelBottom\", \"Values\": { \"PanelBottom\": \"hud\" } } ] }");
+                + "{ \"Category\": \"Audio\", \"AudioOperationType\": \"PlaySound\", \"Sound\": \"jump\" }, { \"Category\": \"Display\", \"DisplayOperationType\": \"SetPanelBottom\", \"Values\": { \"PanelBottom\": \"hud\" } }, "
+                + "{ \"Category\": \"Maths\", \"Values\": { \"MathsOperationType\": \"DistanceManhattan\", \"MathX\": \"dice\", \"MathY\": \"1\" }, \"Variable\": \"option\", \"XPosition\": \"3\", \"YPosition\": \"4\" }, "
+                + "{ \"Category\": \"Actor\", \"ActorOperationType\": \"SetDirection\", \"LookDirection\": \"look_left\" } ] }");
 
             var output = editor.Run("Manager OpenScorpionProject", editor.InFolder("game.sproject"), "key F5");
 
