@@ -89,6 +89,10 @@ namespace Assets.Scripts.ScorpionCSV
                     }
                 }
             }
+            if (lines.Count == 0)
+            {
+                return rows;
+            }
             char delimiter = GetColumnDelimeter(lines);
             List<String> columnHeaders = SpitRow(lines[0], delimiter);
 
@@ -130,6 +134,10 @@ namespace Assets.Scripts.ScorpionCSV
                 foreach (String key in rows[0].Columns.Keys)
                 {
                     String val = rows[i].Columns[key];
+                    if (val != null && val.IndexOf(PossibleDelimiters[0]) >= 0)
+                    {
+                        val = "\"" + val + "\"";
+                    }
                     buffer.Append(val == null ? "" : val);
                     buffer.Append(PossibleDelimiters[0]);
                 }
@@ -173,9 +181,9 @@ namespace Assets.Scripts.ScorpionCSV
         {
             String headerRow = rows[0];
 
-            foreach (char c in headerRow)
+            foreach (char c in PossibleDelimiters)
             {
-                if (PossibleDelimiters.Contains(c))
+                if (headerRow.IndexOf(c) >= 0)
                 {
                     return c;
                 }
