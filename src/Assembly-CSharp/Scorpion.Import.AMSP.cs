@@ -238,7 +238,7 @@ namespace Scorpion.Import
 			}
 			if (!force)
 			{
-				AMSP_Anim existingAnimReq = AnimationRequests.FirstOrDefault(p => p.FirstFrame == animRequest.FirstFrame && p.TotalFrames == animRequest.TotalFrames && p.FrameDelay == animRequest.FrameDelay && p.Flipped == animRequest.Flipped);
+				AMSP_Anim existingAnimReq = AnimationRequests.FirstOrDefault(p => p.FirstFrame == animRequest.FirstFrame && p.TotalFrames == animRequest.TotalFrames && p.FrameDelay == animRequest.FrameDelay && p.Flipped == animRequest.Flipped && p.PreventMovement == animRequest.PreventMovement && p.OnFinish == animRequest.OnFinish);
 				if(existingAnimReq != null)
 				{
 					return existingAnimReq.Name;
