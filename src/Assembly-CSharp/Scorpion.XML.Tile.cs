@@ -272,7 +272,7 @@ namespace Scorpion.XML
 			{
 				foreach (string property in TileProperties)
 				{
-					if (!properties.Any(p => p.name.ToLowerInvariant() == property))
+					if (properties == null || !properties.Any(p => p.name.ToLowerInvariant() == property))
 					{
 						return true;
 					}
