@@ -557,11 +557,11 @@ namespace Assets.Scripts.Compiler
         {
             int AbsoluteOffset = thisPattern.FindPattern(this.MD_StreamedPatterns);
 
-            // top ten bits aren't needed for pattern lookup
+            // top five bits aren't needed for pattern lookup
             // but we want to add these bits when referencing AbsoluteOffset for palette/priority
             int flipData = AbsoluteOffset & 0xf800;
 
-            int lookupValue = AbsoluteOffset & 0x3ff;
+            int lookupValue = AbsoluteOffset & 0x7ff;
 
             // now the project lookup
             int ProjectPatternOffset = MD_Pattern_Lookup.IndexOf(lookupValue);
