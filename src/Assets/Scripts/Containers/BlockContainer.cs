@@ -115,7 +115,7 @@ public class BlockContainer : ContainerBaseJSON<Block>, ITilesetObject, IHasPale
 		Functions.Match (Data.Divert_PlayerCollision, word, ref total);
 		Functions.Match (Data.Divert_PlayerHit, word, ref total);
 		Functions.Match (Data.Divert_PlayerOverlap, word, ref total);
-		Functions.Match (Data.Divert_PlayerOverlap, word, ref total);
+		Functions.Match (Data.Divert_ProjectileCollision, word, ref total);
 		Functions.Match (Data.OnAnimationFrame, word, ref total);
 		return total;
 	}
