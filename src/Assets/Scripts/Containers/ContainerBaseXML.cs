@@ -27,7 +27,8 @@ public abstract class ContainerBaseXML<T> : ContainerBase<T> where T : IRepairab
 					}
 					return entity;
 				}
-			} catch (Exception) {
+			} catch (Exception e) {
+				Debug.LogWarning ("Cannot parse " + FilePath + ": " + e.Message);
 				return new T ();
 			}
 		}
