@@ -245,7 +245,7 @@ namespace Assets.Scripts.Export.GameMap
 
             for (int y = 0; y < fullHeight; y++)
             {
-                var bytePos = ((y - 1) % compiler.ProjectContainer.YFillSize) * ySize;
+                var bytePos = ((y - 1 + compiler.ProjectContainer.YFillSize) % compiler.ProjectContainer.YFillSize) * ySize;
                 Functions_ByteSerialization.AddLong(mapData, bytePos);
             }
 
