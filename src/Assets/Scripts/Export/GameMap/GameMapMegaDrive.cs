@@ -283,7 +283,7 @@ namespace Assets.Scripts.Export.GameMap
                             {
                                 for(var iy = 0; iy < Container.Data.height;iy++)
                                 {
-                                    if (TileMap[ix, iy].UniqueID == pair.Key)
+                                    if (TileMap[ix, iy] != null && TileMap[ix, iy].UniqueID == pair.Key)
                                     {
                                         target.TileAddresses.Add(ix+iy*fullWidth);
                                     }
