@@ -291,7 +291,7 @@ namespace Assets.Scripts.Export.GamePanel
                         {
                             var font = Manager.Instance.FontDictionary[element.Font];
                             _element.PanelElementType = (BlitzWord)(int)type;
-                            _element.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, 32, 7, font.MetaData.LineHeight, font.MetaData.SpaceWidth);
+                            _element.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, 32, 7, font.MetaData.SpaceWidth, font.MetaData.LineHeight);
                         }
 
                         elementHeight = _element.Image.Height / bpDepth;
@@ -528,7 +528,7 @@ namespace Assets.Scripts.Export.GamePanel
                     foregrounds[y] = isForeground;
                     horizons[y] = parallaxSliceMode == AmigaParallaxSliceModes.Horizon;
 
-                    var isPlainColor = uniquePalette.Count < 2 && uniquePalette.Contains(rainbow2[0]);
+                    var isPlainColor = uniquePalette.Count < 2 && uniquePalette.Contains(spriteRegisters[0]);
                     if (parallaxSliceMode == AmigaParallaxSliceModes.Horizon)
                     {
                         if (Compiler_Amiga.Instance.Project.PlatformData.GFXMode > GraphicModes.BP4 && Compiler_Amiga.Instance.Project.SafetyRails)
