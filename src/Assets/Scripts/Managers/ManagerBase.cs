@@ -26,9 +26,10 @@ public abstract class ManagerBase<T> : Singleton<T>, IViewModel where T : MonoBe
                 keys.Add(item.Value);
             }
         }
+        if (keys.Count == 0) return null;
         if (container == null) return dictionary.FirstOrDefault(p => p.Value == keys[0]).Key;
         int offset = keys.IndexOf(container) + delta;
-        if (offset < 0) offset += keys.Count;
+        if (offset < 0) offset = (offset % keys.Count + keys.Count) % keys.Count;
         else if (offset >= keys.Count) offset -= keys.Count;
         return dictionary.FirstOrDefault(p => p.Value == keys[offset]).Key;
     }
