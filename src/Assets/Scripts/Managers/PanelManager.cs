@@ -1225,7 +1225,7 @@ public class PanelManager : Assets.Scripts.ZoomableManager<PanelManager>
             var colorsArray = lineColors.ToArray();
 
             // draw the colors
-            for (var i = 0; i < 4; i++)
+            for (var i = 0; i < colorsArray.Length; i++)
             {
                 for (var xx = 0; xx < 8; xx++)
                 {
