@@ -188,6 +188,7 @@ public class CodeManager : ManagerBase<CodeManager>, IConditionalViewModel
                     break;
                 case Functions.PressedCommandTypes.Undo:
                     SelectedCodeBlock.PopFromUndoBuffer();
+                    SelectedLines.RemoveWhere(i => i >= SelectedCodeBlock.Data.Commands.Count);
                     SelectedCodeBlockID = SelectedCodeBlockID;
                     break;
                 case Functions.PressedCommandTypes.Redo:
@@ -643,7 +644,8 @@ public class CodeManager : ManagerBase<CodeManager>, IConditionalViewModel
                 ResetView();
                 return;
             case "selectedcodeblock":
-                SelectedLineID = 0;
+                SelectedLines.Clear();
+                SelectedLines.Add(0);
                 EventSystem.current.SetSelectedGameObject(null);
                 SelectedCodeBlockID = value;
                 return;
