@@ -268,6 +268,12 @@ namespace Assets.Scripts.VM
                 Values[keyInt] = value;
             }
 
+            //Phase align byte lookup tables
+            if (Size == 1 && Values.Count % 2 == 1)
+            {
+                Values.Add(0);
+            }
+
             AddVariable(id, codeblock);
         }
 
