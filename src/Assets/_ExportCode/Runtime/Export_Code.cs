@@ -1289,6 +1289,7 @@ namespace Scorpion.Export
             VM_Command_Divert divert = AppendDivert(name, line, null, DebugInfo, debugline);
             lastIfStack.Diverts.Add(divert);
             lastIfStack.LastIf.DestinationIfFalse = Compiler_Base.Instance.VM_Offset;
+            ConfigureConditionalSetupOperations(name, line, command.FilteredConditions(), DebugInfo);
             debugline = DebugInfo.AddLine(name, line, Compiler_Base.Instance.VM_Offset, "");
             Compiler_Base.Instance.VM_Offset += new VM_Command_If(lastIfStack, command.FilteredConditions(), VM_Command_If.ConditionTypes.If, debugline).Length;
 
