@@ -37,8 +37,8 @@ public class Binder_DragObject : Assets.Scripts.Generic.PixelDraggable
     public override void Drag(int x, int y)
     {
         Vector = new Vector2Int(
-            DragOnX ? (_originalPosition.x + x) : 0,
-            DragOnY ? (_originalPosition.y - y) : 0);
+            DragOnX ? (_originalPosition.x + x) : _originalPosition.x,
+            DragOnY ? (_originalPosition.y - y) : _originalPosition.y);
     }
 
     public override void EndDrag()
