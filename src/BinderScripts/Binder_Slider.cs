@@ -12,7 +12,8 @@ public class Binder_Slider : Binder_Base
 
 	public override void RefreshUI()
 	{
-		Slider.value = BoundValue.ToInt();
+		int boundValue = BoundValue.ToInt();
 		Slider.maxValue = ViewModel.GetValue(ID + "_max").ToInt();
+		Slider.value = boundValue;
 	}
 }
