@@ -132,7 +132,7 @@ namespace Assets.Scripts.Export.GamePanel
             {
                 scpEle.X /= 8;
                 scpEle.Y /= 8;
-                scpEle.RestoreStart /= 8;
+                scpEle.RestoreStart = element.SuggestedX / 16 * 16 / 8;
             }
             else
             {
