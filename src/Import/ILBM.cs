@@ -53,6 +53,7 @@ namespace Scorpion.Import
 						/* Check if PBM or ILBM */
 						if (!CheckID(read, PBM_ID) && !CheckID(read, ILBM_ID))
 							return null;
+						imgdata.IsChunky = CheckID(read, PBM_ID);
 						while (br.BaseStream.Position < br.BaseStream.Length - 1)
 						{
 							/* Read chunks */
@@ -72,7 +73,7 @@ namespace Scorpion.Import
 								imgdata.colormap = br.ReadBytes(size);
 							}
 							/* Skip what's not read for peace of mind */
-							br.BaseStream.Seek(curpos + size, System.IO.SeekOrigin.Begin);
+							br.BaseStream.Seek(curpos + size + (size & 1), System.IO.SeekOrigin.Begin);
 						}
 					}
 				}
@@ -90,6 +91,7 @@ namespace Scorpion.Import
 			int BitsPerPixel;
 			bool IsCompressed;
 			Mask MaskType;
+			internal bool IsChunky;
 			internal byte[] colormap; // palette info
 			internal static int lastMaxPalette = 0;
 			/* Decompresses a RLE compressed ILBM file */
@@ -166,11 +168,13 @@ namespace Scorpion.Import
 			public void ReadPixels2(System.IO.BinaryReader br, byte[] body, System.Drawing.Bitmap bm)
 			{
 				// Line length in bytes
-				int len = (Width + 7 >> 3) * BitsPerPixel;
+				int planeLen = (Width + 15 >> 4) * 2;
+				int len = IsChunky ? Width : planeLen * (BitsPerPixel + (MaskType == Mask.Masked ? 1 : 0));
 				// must be an even number
 				if (len % 2 != 0) ++len;
 
-				BitArray data = new BitArray(IsCompressed ? Decompress(br, (int)(len * Height), body) : body);
+				byte[] raw = IsCompressed ? Decompress(br, (int)(len * Height), body) : body;
+				BitArray data = new BitArray(raw);
 				Functions_ByteSerialization.ReverseBitOrder(data);
 
 				BitArray[] planes = new BitArray[BitsPerPixel];
@@ -179,16 +183,25 @@ namespace Scorpion.Import
 
 				for (int y = 0; y < Height; y++)
 				{
+					if (IsChunky)
+					{
+						Array.Copy(raw, y * len, data2, y * Width, Width);
+						continue;
+					}
 					for (int j = 0; j < BitsPerPixel; ++j)
+					{
+						b = (y * len + j * planeLen) * 8;
 						for (int x = 0; x < Width; ++x)
 						{
 							if (data[b])
 								data2[x + y * Width] |= (byte)(1 << j);
 							b = (b + 1);
 						}
+					}
 				}
 				var locked = bm.LockBits(new System.Drawing.Rectangle(0, 0, this.Width, this.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, bm.PixelFormat);
-				Marshal.Copy(data2, 0, locked.Scan0, data2.Length);
+				for (int y = 0; y < Height; y++)
+					Marshal.Copy(data2, y * Width, locked.Scan0 + y * locked.Stride, Width);
 				bm.UnlockBits(locked);
 			}
 			private unsafe void ReadPixels(System.IO.BinaryReader br, byte[] body, System.Drawing.Bitmap bm)
