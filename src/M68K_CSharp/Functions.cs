@@ -33,7 +33,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] ADD(Sizes size, int fromDataAddress, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.Add, (byte)size, 0x04, 0x7, (byte)dataRegister, AddLong(fromDataAddress));
+            return GeneralOp(GeneralOpModes.Add, (byte)size, 0x01, 0x7, (byte)dataRegister, AddLong(fromDataAddress));
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] AND(Sizes size, int fromDataAddress, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.And, (byte)size, 0x04, 0x7, (byte)dataRegister, AddLong(fromDataAddress));
+            return GeneralOp(GeneralOpModes.And, (byte)size, 0x01, 0x7, (byte)dataRegister, AddLong(fromDataAddress));
         }
 
         /// <summary>
@@ -129,8 +129,6 @@ namespace M68K_CSharp
             else
                 list.AddWord(value);
 
-            list.AddLong(destination);
-
             return list.ToArray();
         }
 
@@ -163,7 +161,7 @@ namespace M68K_CSharp
         {
             destinationOffset -= 2; //offset is from the beginning of the next instruction, and we want it from the end of this one
 
-            if (ignoreError)
+            if (!ignoreError)
             {
                 if (destinationOffset > 0x7FFF || destinationOffset < -0x8000)
                     throw new Exception("Bcc range too large");
@@ -429,7 +427,7 @@ namespace M68K_CSharp
                 size,
                 (byte)4, MoveModes.Data,
                 0x1, MoveModes.Data,
-                AddWord(fromData).AddLong(toDataAddress)
+                Add(size, fromData, Sizes.L, toDataAddress)
                 );
         }
 
@@ -751,7 +749,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] EOR(Sizes size, DataRegisters source, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.Eor, (byte)(((byte)size) | 0b100), source, destination);
+            return GeneralOp(GeneralOpModes.Eor, (byte)(((byte)size) | 0b100), destination, source);
         }
 
         /// <summary>
@@ -759,7 +757,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] OR(Sizes size, int fromDataAddress, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.Or, (byte)size, 0x04, 0x7, (byte)dataRegister, AddLong(fromDataAddress));
+            return GeneralOp(GeneralOpModes.Or, (byte)size, 0x01, 0x7, (byte)dataRegister, AddLong(fromDataAddress));
         }
 
         /// <summary>
@@ -815,7 +813,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] SUB(Sizes size, int fromDataAddress, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.Sub, (byte)size, 0x04, 0x7, (byte)dataRegister, AddLong(fromDataAddress));
+            return GeneralOp(GeneralOpModes.Sub, (byte)size, 0x01, 0x7, (byte)dataRegister, AddLong(fromDataAddress));
         }
 
         /// <summary>
