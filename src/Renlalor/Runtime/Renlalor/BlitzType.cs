@@ -35,7 +35,9 @@ namespace CaldaZa
 
         public void ToByteArray(IList<Byte> array, int offset)
         {
-            array.AddBytes(BitConverter.GetBytes(Value));
+            byte[] bytes = BitConverter.GetBytes(Value);
+            for (int i = 0; i < bytes.Length; i++)
+                if (offset + i < array.Count) array[offset + i] = bytes[i]; else array.Add(bytes[i]);
         }
     }
 
@@ -55,7 +57,9 @@ namespace CaldaZa
 
         public void ToByteArray(IList<Byte> array, int offset)
         {
-            array.AddBytes(BitConverter.GetBytes(Value));
+            byte[] bytes = BitConverter.GetBytes(Value);
+            for (int i = 0; i < bytes.Length; i++)
+                if (offset + i < array.Count) array[offset + i] = bytes[i]; else array.Add(bytes[i]);
         }
     }
 
@@ -75,7 +79,9 @@ namespace CaldaZa
 
         public void ToByteArray(IList<Byte> array, int offset)
         {
-            array.AddBytes(BitConverter.GetBytes(Value));
+            byte[] bytes = BitConverter.GetBytes(Value);
+            for (int i = 0; i < bytes.Length; i++)
+                if (offset + i < array.Count) array[offset + i] = bytes[i]; else array.Add(bytes[i]);
         }
     }
 
@@ -95,7 +101,9 @@ namespace CaldaZa
 
         public void ToByteArray(IList<Byte> array, int offset)
         {
-            array.AddBytes(BitConverter.GetBytes(Value));
+            byte[] bytes = BitConverter.GetBytes(Value);
+            for (int i = 0; i < bytes.Length; i++)
+                if (offset + i < array.Count) array[offset + i] = bytes[i]; else array.Add(bytes[i]);
         }
     }
 
@@ -115,7 +123,7 @@ namespace CaldaZa
 
         public void ToByteArray(IList<Byte> array, int offset)
         {
-            array.Add(Value);
+            if (offset < array.Count) array[offset] = Value; else array.Add(Value);
         }
     }
 
@@ -135,7 +143,7 @@ namespace CaldaZa
 
         public void ToByteArray(IList<Byte> array, int offset)
         {
-            array.Add((byte)Value);
+            if (offset < array.Count) array[offset] = (byte)Value; else array.Add((byte)Value);
         }
     }
     public interface BlitzType
