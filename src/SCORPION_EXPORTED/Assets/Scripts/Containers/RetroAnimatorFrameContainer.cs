@@ -147,6 +147,10 @@ namespace Assets.Scripts.Containers
         }
         internal void SaveEventContainer()
         {
+            if (XFlipped)
+            {
+                EventContainer.Flip();
+            }
             frameData.SetEvents(EventContainer);
             int i = 0;
             List<KeyValuePair<string, ColRect>> colRects = frameSource.ColRects.ToList();
@@ -159,6 +163,10 @@ namespace Assets.Scripts.Containers
                     frameSource.ColRects[ev.Tag] = colRects[i].Value;
                 }
                 i++;
+            }
+            if (XFlipped)
+            {
+                EventContainer.Flip();
             }
         }
 
