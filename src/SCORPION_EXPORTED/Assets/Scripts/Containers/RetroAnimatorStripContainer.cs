@@ -19,6 +19,7 @@ namespace Assets.Scripts.Containers
         public RetroAnimatorProjectContainer Parent;
 
         private List<IAnimationStripFrame> _frames;
+        private bool _xflipped;
 
         public bool IsEditable { get { return false; } }
 
@@ -50,6 +51,7 @@ namespace Assets.Scripts.Containers
 
         private void LinkFrames(bool xflipped)
         {
+            _xflipped = xflipped;
             _frames = new List<IAnimationStripFrame>();
             foreach (var frame in Data.FrameData)
             {
@@ -98,7 +100,7 @@ namespace Assets.Scripts.Containers
                 raFrame.SaveEventContainer();
             }
 
-            LinkFrames(false);
+            LinkFrames(_xflipped);
             Parent.IsDirty = true;
         }
 
