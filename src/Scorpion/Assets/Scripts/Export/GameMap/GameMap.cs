@@ -77,7 +77,7 @@ namespace Assets.Scripts.Export.GameMap
 			{
 				gameMap = compiler.MapsAndAssetBundles[parent];
 				CustomPalette = gameMap.CustomPalette;
-				if (!String.IsNullOrWhiteSpace(gameMap.Container.Parent))
+				if (!String.IsNullOrWhiteSpace(gameMap.Container?.Parent))
 					throw new SimpleException(ID + " is parented to another child map, " + gameMap.ID);
 			}
 			return (gameMap).NumericID;
