@@ -324,7 +324,8 @@ namespace Scorpion.Export
                 }
                 else if (compiler == Compilers.megadrive && soundDriver == MDSoundDrivers.XGM)
                 {
-                    var wavBytes = ConvertAudioStream(Get8BitData(0), 8, 14000);
+                    var wavBytes = ConvertAudioStream(Get8BitData(0).Select(b => (byte)(b ^ 0x80)).ToArray(), 8, 14000);
+                    for (int i = 46; i < wavBytes.Length; i++) wavBytes[i] ^= 0x80;
                     GFXBundle.AddRange(wavBytes.Skip(44));
                     while (GFXBundle.Count % 256 != 0)
                     {
