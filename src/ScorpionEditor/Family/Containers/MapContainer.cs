@@ -493,9 +493,10 @@ public class MapContainer : ContainerBaseXML<Map>, ICopperRainbowContainer
                     mapTileset.columns = mapTileset.bitmap.Width / 16;
                     tilesets.Add(mapTileset);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-
+                    Debug.LogWarning("Could not load tileset " + tileset.source + ": " + e.Message);
+                    tilesets.Add(new MapContainer_Tileset { firstGid = tileset.firstgid });
                 }
             }
 
@@ -557,7 +558,7 @@ public class MapContainer : ContainerBaseXML<Map>, ICopperRainbowContainer
 
             foreach (var tileset in tilesets)
             {
-                tileset.bitmap.Dispose();
+                tileset.bitmap?.Dispose();
             }
         }
         return _mapTexture;
