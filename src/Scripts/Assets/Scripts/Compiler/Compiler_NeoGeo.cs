@@ -333,7 +333,7 @@ namespace Assets.Scripts.Compiler
 			{
 				for (int j = 0; j < bm.Height; j += 8)
 				{
-					for (int k = 0; k < bm.Width; k += 8)
+					for (int k = 0; k < num; k += 8)
 					{
 						int num2;
 						list.Add(Compiler_NeoGeo.GetFixPattern(bm, paletteDictionary, k + i * num, j, out num2));
