@@ -656,7 +656,7 @@ namespace Scorpion.Entities
                     result = true;
                     break;
                 case MoveTypes._cpu_ghost:
-                    MoveType = MoveTypes._cpu_ghost;
+                    MoveType = MoveTypes.cpu;
                     Flags |= Flags.ghostThruWalls;
                     result = true;
                     break;
