@@ -883,7 +883,6 @@ namespace Scorpion.Entities
                         SetActorCategory(target);
                         if (Manager.Instance.AnimationStripDictionary.ContainsKey(subExpression))
                         {
-                            Category = Categories.Actor;
                             ActorOperationType = ActorOperationTypes.SetAnimation;
                             Animation = subExpression;
                             return;
@@ -965,7 +964,7 @@ namespace Scorpion.Entities
                 case "else":
                     Category = Categories.Conditional;
                     ConditionType = ConditionalOperationTypes.ElseIf;
-                    ParseCondition(SplitFormula(GetSubExpression(strings, strings[1] == "if" ? 2 : 1)));
+                    ParseCondition(SplitFormula(GetSubExpression(strings, strings.Length > 1 && strings[1] == "if" ? 2 : 1)));
                     return;
             }
             if (strings.Length >= 2 && Manager.Instance.ValidVariables(true, false, false, false).ContainsKey(strings[0]))
@@ -1673,7 +1672,7 @@ namespace Scorpion.Entities
             if (Category == Categories.Dialogue)
             {
                 if (DialogueOperationType == DialogueOperationTypes.DialogueChoice && 
-                    string.IsNullOrWhiteSpace(Variable))
+                    !Variable.IsNoneOrEmpty())
                 {
                     var conditions = this.FilteredConditions();
                     conditions[0].LeftSide = Variable;
