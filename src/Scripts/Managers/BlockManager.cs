@@ -311,6 +311,7 @@ public class BlockManager : ZoomableManager<BlockManager>
         switch (parameter.ToLowerInvariant())
         {
             case "changeimage":
+                if (SelectedBlock == null) return;
                 Functions.OpenImage("Select Image for Block",
                     (path) =>
                     {
@@ -327,6 +328,7 @@ public class BlockManager : ZoomableManager<BlockManager>
                     });
                 return;
             case "copyblock":
+                if (SelectedBlock == null) return;
                 SelectedBlock.Copy((value) =>
                 {
                     Manager.Instance.BlockDictionary[value].Data.BumpTilesetID();
@@ -335,6 +337,7 @@ public class BlockManager : ZoomableManager<BlockManager>
                 });
                 break;
             case "renameblock":
+                if (SelectedBlock == null) return;
                 {
                     var selectedBlock = SelectedBlock;
                     SelectedBlockID = null;
@@ -342,6 +345,7 @@ public class BlockManager : ZoomableManager<BlockManager>
                 }
                 return;
             case "deleteblock":
+                if (SelectedBlock == null) return;
                 {
                     var referencing = Manager.Instance.LevelsContainsTileID(SelectedBlock.Data.TileID, true);
                     if (referencing != null)
@@ -357,6 +361,7 @@ public class BlockManager : ZoomableManager<BlockManager>
                 }
                 break;
             case "editimage":
+                if (SelectedBlock == null) return;
                 Functions.EditWithExternalTool(SelectedBlock.ImagePath);
                 break;
             case "findreferences":
