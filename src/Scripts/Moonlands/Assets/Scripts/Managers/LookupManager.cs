@@ -54,7 +54,7 @@ public class LookupManager : ManagerBase<LookupManager>
         filterValue = value.TrimToLowerInvariant();
         foreach (var v in VariableList)
         {
-            var b = v.Value.TrimToLowerInvariant().Contains(filterValue);
+            var b = v.OverrideLabel.TrimToLowerInvariant().Contains(filterValue);
             if (b == false && v.Value == LastSelectedValue)
             {
                 LastSelectedValue = ""; //LastSelectedValue would be hidden, then
@@ -140,7 +140,7 @@ public class LookupManager : ManagerBase<LookupManager>
             int currIndex = filteredValues.FindIndex(p => p.Value == LastSelectedValue) + amount;
             if (currIndex < 0)
             {
-                currIndex += filteredValues.Count();
+                currIndex = (currIndex % filteredValues.Count() + filteredValues.Count()) % filteredValues.Count();
             }
             else if (currIndex >= filteredValues.Count())
             {
