@@ -28,7 +28,7 @@ public class SoundTestManager : Singleton<SoundTestManager> {
 
         gameObject.SetActive(true);
         if (vm != null) {
-            PlaySound(null, LastSound, vm, vm.GetValue(binding));
+            PlaySound(null, LastSound, null, vm.GetValue(binding));
         }
         else {
             PlaySound(null, LastSound);
