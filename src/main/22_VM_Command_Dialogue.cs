@@ -182,6 +182,8 @@ namespace Assets.Scripts.VM
 			foreach (var variableOverride in VariableOverrides)
 			{
 				var (variable, variableError) = VM_Variable.TryGet(variableOverride.VariableName);
+				if (variable == null)
+					throw new SimpleException($"Unknown print variable '{variableOverride.VariableName}'");
 				if (variable != null)
 				{
 					var fileOverride = new VariableOverride()
