@@ -1435,6 +1435,7 @@ public class ActorManager : ZoomableManager<ActorManager>
 				}, "Select an animation", true);
 				return;
 			case "copyactor":
+				if (SelectedActorContainer == null) return;
 				SelectedActorContainer.Copy(value =>
 				{
 					Manager.Instance.ActorDictionary[value].Data.BumpTilesetID();
@@ -1443,11 +1444,13 @@ public class ActorManager : ZoomableManager<ActorManager>
 				});
 				return;
 			case "renameactor":
+				if (SelectedActorContainer == null) return;
 				var oldActor = SelectedActorContainer;
 				SelectedActorID = null;
 				oldActor.Rename(value => SelectedActorID = value);
 				return;
 			case "deleteactor":
+				if (SelectedActorContainer == null) return;
 				{
 					var associatedLevel = Manager.Instance.LevelsContainsTileID(SelectedActorContainer.Data.TileID, false);
 					if (associatedLevel != null)
