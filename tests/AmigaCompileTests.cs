@@ -100,7 +100,45 @@ public class AmigaCompileTests
     }
 
     [Fact]
-    public void AStartupCodeblockWithoutCommandsIsRefusedAndTheNextCompileWorks()
+    public void F5CompilesAMapInAnAssetBundleAByteLookUpTableAnElseIfOnABlockAndASpriteParallaxPanel()
+    {
+        using (var editor = new Editor())
+        {
+            WriteProject(editor, "amiga_ocs", @"{ ""Commands"": [
+                { ""Category"": ""Variable"", ""VariableType"": ""LookUpTable"", ""VariableExpansionMode"": ""Byte"", ""Variable"": ""table"", ""Values"": { ""File"": ""table.txt"" } },
+                { ""Category"": ""Variable"", ""VariableType"": ""Variable"", ""Variable"": ""score"", ""Expression"": ""0"" },
+                { ""Category"": ""Conditional"", ""ConditionType"": ""Condition"", ""Conditions"": [ { ""LeftSide"": ""score"", ""Comparison"": ""Equals"", ""RightSide"": ""3"" } ] },
+                { ""Category"": ""Conditional"", ""ConditionType"": ""ElseIf"", ""Conditions"": [ { ""LeftSide"": ""block_type"", ""Comparison"": ""Equals"", ""RightSide"": ""2"" } ] },
+                { ""Category"": ""Base"", ""BasicOperationType"": ""SetVariable"", ""Variable"": ""score"", ""Expression"": ""score + 1"" },
+                { ""Category"": ""Conditional"", ""ConditionType"": ""EndCondition"" },
+                { ""Category"": ""Base"", ""BasicOperationType"": ""Wait"", ""Frames"": ""10"" } ] }");
+            File.WriteAllText(editor.InFolder("table.txt"), "1\n2\n3\n");
+            File.WriteAllText(editor.InFolder("forest.assetbundle"), "{}");
+            File.WriteAllText(editor.InFolder("level.tmx"), "<map version=\"1.2\" orientation=\"orthogonal\" width=\"20\" height=\"20\" tilewidth=\"16\" tileheight=\"16\">"
+                + "<properties><property name=\"parent\" type=\"string\" value=\"forest\"/></properties>"
+                + "<tileset firstgid=\"1\" source=\"Actors.tsx\"/><tileset firstgid=\"257\" source=\"Blocks.tsx\"/>"
+                + "<layer id=\"1\" name=\"blocks\" width=\"20\" height=\"20\"><data encoding=\"csv\">\n" + string.Join(",\n", Enumerable.Repeat(string.Join(",", Enumerable.Repeat("0", 20)), 20)) + "\n</data></layer>"
+                + "<objectgroup id=\"2\" name=\"events\"/></map>");
+            // a sprite parallax row whose first pixels (the sprite colour registers) are transparent
+            using (var bitmap = new System.Drawing.Bitmap(1056, 4))
+            {
+                for (int y = 0; y < 4; y++)
+                    for (int x = 0; x < 1056; x++)
+                        bitmap.SetPixel(x, y, y == 1 && x < 32 ? System.Drawing.Color.Transparent : System.Drawing.Color.Black);
+                bitmap.Save(editor.InFolder("sky.png"), System.Drawing.Imaging.ImageFormat.Png);
+            }
+            File.WriteAllText(editor.InFolder("sky.panel"), "{ \"PanelImagePath\": \"sky.png\", \"PanelSlot\": \"AmigaSpriteParallax\" }");
+
+            var output = editor.Run("Manager OpenScorpionProject", editor.InFolder("game.sproject"), "ProjectManager SetValue xoffset 16", "key F5");
+
+            Assert.True(output.Contains("[Success!] Compiled to"), output);
+            // the ELSE IF reads the block under the actor before it compares it
+            Assert.Contains("Core operation'BlockGet'", File.ReadAllText(editor.InFolder("output/debug.amiga_ocs.json")));
+        }
+    }
+
+    [Fact]
+    public void AStartupCodeblockWithoutCommandsOrPrintingAnUnknownVariableIsRefusedAndTheNextCompileWorks()
     {
         using (var editor = new Editor())
         {
@@ -110,8 +148,14 @@ public class AmigaCompileTests
             Assert.Contains("[Error Compiling] Startup codeblock has no commands", output);
             Assert.False(File.Exists(editor.InFolder("output/amiga_ocs/cartridge.se")));
 
-            File.WriteAllText(editor.InFolder("startup.codeblock"), Startup);
+            File.WriteAllText(editor.InFolder("startup.codeblock"), "{ \"Commands\": [ { \"Category\": \"Dialogue\", \"DialogueOperationType\": \"Print_Panel\", \"Expression\": \"Lives {nosuch}\" } ] }");
             output = editor.Run("confirm", "key F5");
+            Assert.Contains("[Error Compiling] Cannot compile line codeblock startup / line 1. Unknown print variable 'nosuch'", output);
+
+            // the editor saves the codeblock it repaired before the file is written again
+            editor.Run("confirm", "frames 200");
+            File.WriteAllText(editor.InFolder("startup.codeblock"), Startup);
+            output = editor.Run("key F5");
             Assert.True(output.Contains("[Success!] Compiled to"), output);
             Assert.True(File.Exists(editor.InFolder("output/amiga_ocs/cartridge.se")));
         }

@@ -65,6 +65,11 @@ public class BlockAndMapTests
             Assert.True(File.Exists(editor.InFolder("brick.block")));
             Assert.Contains("[Warning] Are you sure you wish to delete brick2", output);
             Assert.False(File.Exists(editor.InFolder("brick2.block")));
+
+            // with the filter hiding every block, nothing is selected: the block actions and Up do nothing
+            Assert.DoesNotContain("Exception", editor.Run("BlockManager SetValue filter zzz", "BlockManager DoAction copyblock", "BlockManager DoAction renameblock",
+                "BlockManager DoAction deleteblock", "BlockManager DoAction editimage", "BlockManager DoAction changeimage", "key UpArrow"));
+            Assert.True(File.Exists(editor.InFolder("brick.block")));
         }
     }
 

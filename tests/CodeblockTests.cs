@@ -70,11 +70,13 @@ public class CodeblockTests
             editor.Run("CodeManager SetValue line_5 5", "key V ctrl");
             Assert.Equal(8, Commands.Count);
             Assert.Equal("loop", Commands[7].Label);
-            editor.Run("key Z ctrl");
+            // the undone lines are no longer selected, so a copy after the undo copies nothing
+            Assert.DoesNotContain("Exception", editor.Run("key Z ctrl", "key C ctrl"));
             Assert.Equal(6, Commands.Count);
+            Assert.Empty(JsonConvert.DeserializeObject<List<CodeBlockCommand>>(GUIUtility.systemCopyBuffer));
             editor.Run("key Y ctrl");
             Assert.Equal(8, Commands.Count);
-            editor.Run("key X ctrl");
+            editor.Run("CodeManager SetValue line_6 6", "hold shift", "CodeManager SetValue line_7 7", "key X ctrl");
             Assert.Equal(6, Commands.Count);
 
             editor.Run("CodeManager SetValue line_0 0", "CodeManager Intellibox wait 10", "frames 200");
@@ -84,6 +86,19 @@ public class CodeblockTests
             // a click on a line takes the focus from the Intellibox field, so Ctrl+C copies that line
             editor.Run("CodeManager SetValue line_1 1", "key C ctrl");
             Assert.Equal(CodeBlockCommand.BasicOperationTypes.Wait, Assert.Single(JsonConvert.DeserializeObject<List<CodeBlockCommand>>(GUIUtility.systemCopyBuffer)).BasicOperationType);
+
+            // the new command list filters by the labels shown; Up with one row shown keeps it
+            Assert.Contains("Audio: Audio: Commands that affect sound and music", editor.Run("CodeManager DoAction addcommand", "type sound and music"));
+            Assert.DoesNotContain("Exception", editor.Run("key UpArrow"));
+            Assert.Equal("Audio", LookupManager.Instance.LastSelectedValue);
+            editor.Run("key Escape");
+
+            // typed commands: an animation for the player, and a bare ELSE IF
+            File.WriteAllText(editor.InFolder("walk.animstrip"), "{ \"Frames\": [] }");
+            Assert.DoesNotContain("Exception", editor.Run("Manager RefreshData", "CodeManager SetValue line_0 0", "CodeManager Intellibox player walk", "CodeManager Intellibox elseif"));
+            Assert.Equal(CodeBlockCommand.Categories.Player, Commands[1].Category);
+            Assert.Equal("walk", Commands[1].Animation);
+            Assert.Equal(CodeBlockCommand.ConditionalOperationTypes.ElseIf, Commands[2].ConditionType);
         }
     }
 

@@ -6,6 +6,7 @@ using Assets.Scripts;
 using Assets.Scripts.ScorpionCSV;
 using BigGustave;
 using CaldaZa;
+using M68K_CSharp;
 using Scorpion.Import;
 using Xunit;
 
@@ -54,6 +55,12 @@ public class CoreRuleTests
 
             File.WriteAllLines(file, new[] { "Name;Speed;Foreground", "clouds;3" });
             Assert.ThrowsAny<ArgumentException>(() => ScorpionCSV.Deserialize<Row>(file));
+
+            // a value holding the delimiter reads back whole; an empty file has no rows
+            ScorpionCSV.Serialize(file, new List<Row> { new Row { Name = "far, hills", Speed = 2 } });
+            Assert.Equal(new[] { "far, hills:2" }, ScorpionCSV.Deserialize<Row>(file).Select(r => r.Name + ":" + r.Speed));
+            File.WriteAllText(file, "");
+            Assert.Empty(ScorpionCSV.Deserialize<Row>(file));
         }
         finally
         {
@@ -85,6 +92,20 @@ public class CoreRuleTests
         {
             File.Delete(file);
         }
+    }
+
+    [Fact]
+    public void The68000EncoderReadsMemoryByAbsoluteLongAndWritesConstantsAndEorAsTheCpuReadsThem()
+    {
+        Assert.Equal(new byte[] { 0xd0, 0x79, 0x00, 0xdf, 0xf1, 0x80 }, M68K.ADD(Sizes.W, 0xdff180, DataRegisters.D0));
+        Assert.Equal(new byte[] { 0x92, 0x79, 0x00, 0xdf, 0xf1, 0x80 }, M68K.SUB(Sizes.W, 0xdff180, DataRegisters.D1));
+        Assert.Equal(new byte[] { 0xc0, 0x79, 0x00, 0xdf, 0xf1, 0x80 }, M68K.AND(Sizes.W, 0xdff180, DataRegisters.D0));
+        Assert.Equal(new byte[] { 0x80, 0x79, 0x00, 0xdf, 0xf1, 0x80 }, M68K.OR(Sizes.W, 0xdff180, DataRegisters.D0));
+        Assert.Equal(new byte[] { 0x0a, 0x42, 0x12, 0x34 }, M68K.EORConstant(Sizes.W, 0x1234, DataRegisters.D2));
+        Assert.Equal(new byte[] { 0xbf, 0x41 }, M68K.EOR(Sizes.W, DataRegisters.D7, DataRegisters.D1));
+        // a constant into a hardware register: an immediate of the move's size
+        Assert.Equal(new byte[] { 0x33, 0xfc, 0x00, 0x04, 0x00, 0xdf, 0xf1, 0x80 }, M68K.MOVE(Sizes.W, 4, 0xdff180));
+        Assert.Equal(new byte[] { 0x23, 0xfc, 0x00, 0x01, 0x00, 0x00, 0x00, 0xdf, 0xf1, 0x80 }, M68K.MOVE(Sizes.L, 0x10000, 0xdff180));
     }
 
     [Fact]

@@ -98,6 +98,11 @@ public class FontAndAudioTests
             Assert.Contains("\"jump\": {", project);
             Assert.Contains("\"Priority\": 3", project);
             Assert.Contains("\"Channel\": 2", project);
+
+            // the sound test of a Play Sound command plays at the command's period and keeps it
+            File.WriteAllText(editor.InFolder("startup.codeblock"), "{ \"Commands\": [ { \"Category\": \"Audio\", \"AudioOperationType\": \"PlaySound\", \"Sound\": \"jump\", \"Expression\": \"300\" } ] }");
+            editor.Run("Manager RefreshData", "CodeManager SetValue selectedcodeblock startup", "CodeManager SetValue line_0 0", "CodeManager DoAction testsound");
+            Assert.Equal("300", CodeManager.Instance.SelectedCodeBlock.Data.Commands[0].Expression);
         }
     }
 

@@ -104,6 +104,9 @@ public class MegaDriveCompileTests
             // the sound bank holds the sine's 8-bit samples, negative half included
             var (soundOffset, soundSize) = banks[("XG", 2)];
             Assert.InRange(rom.Skip(soundOffset).Take(soundSize).Count(b => b >= 0x80), soundSize * 2 / 5, soundSize * 3 / 5);
+            // resampled to 14 kHz as signed samples, the sine stays smooth through zero
+            var sine = rom.Skip(soundOffset + 2).Take(2000).Select(b => (int)(sbyte)b).ToArray();
+            Assert.True(sine.Zip(sine.Skip(1), (a, b) => Math.Abs(a - b)).Max() < 16);
             Assert.True(File.Exists(editor.InFolder("output/build.megadrive.log")));
             Assert.True(File.Exists(editor.InFolder("output/debug.megadrive.json")));
         }

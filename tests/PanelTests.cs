@@ -109,6 +109,12 @@ public class PanelTests
                 "pick vertical", "type 100", "confirm", editor.InFolder("wall_shifted.png"));
             using (var image = new Bitmap(editor.InFolder("wall_shifted.png")))
                 Assert.Equal(new Size(1056, 100), image.Size);
+            // a tile of fewer than four colours too
+            using (var plain = new Bitmap(32, 32)) plain.Save(editor.InFolder("plain.png"), ImageFormat.Png);
+            File.WriteAllText(editor.InFolder("plain.panel"), "{ \"PanelImagePath\": \"plain.png\" }");
+            editor.Run("Manager RefreshData", "PanelManager SetValue selectedpanelid plain", "PanelManager DoAction generateparallax",
+                "pick vertical", "type 100", "confirm", editor.InFolder("plain_shifted.png"));
+            Assert.True(File.Exists(editor.InFolder("plain_shifted.png")));
 
             // The wrong image for the chosen pattern stops before the save dialog.
             var output = editor.Run("PanelManager SetValue selectedpanelid wide", "PanelManager DoAction generateparallax", "pick vertical", "confirm", "frames 5");
