@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static M68K_CSharp.M68K;
-using static MegadriveOps;
 
 namespace Assets.Scripts.VM
 {

@@ -6,7 +6,6 @@ using System.Text;
 using Newtonsoft.Json;
 using NAudio.Wave;
 using CaldaZa;
-using static CaldaZa.BlitzStructure;
 using Scorpion;
 using Assets.Scripts.Export.GameBlock;
 using Assets.Scripts.VM;

@@ -8,7 +8,6 @@ using Assets.Scripts.Containers;
 
 using UnityEngine;
 
-using static LoadingManager;
 using static ProjectManager;
 using Scorpion.Entities;
 

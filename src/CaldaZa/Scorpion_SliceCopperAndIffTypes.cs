@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 
 namespace CaldaZa {
-public static class BlitzStructure {
-}
-
 public class Scorpion_ParallaxSlice : BlitzType {
 	public BlitzWord SliceLine;
 	public const int SliceLine_Offset = 0x00;
