@@ -926,11 +926,11 @@ namespace Assets.Scripts.Compiler
 
             if (compiler == Compilers.amiga)
             {
-                bytesToBank = Functions.GetBytes(Header_Amiga, 4376).ToList();
+                bytesToBank = Functions.GetBytes(Header_Amiga, Scorpion_Project_Header.SizeOf).ToList();
             }
             else
             {
-                bytesToBank = Functions.GetBytes(Header_MegaDrive, 3290).ToList();
+                bytesToBank = Functions.GetBytes(Header_MegaDrive, Scorpion_Project_Header_MD.SizeOf).ToList();
             }
             Cartridge.AddBank("PH", 0, bytesToBank.ToArray(), crunchMode, "Project Header", -1);
 

@@ -86,7 +86,7 @@ namespace Assets.Scripts.Export.GameBlock
 
         protected virtual IEnumerable<byte> Export(Compiler.Compiler_Base compiler)
         {
-            return Functions.GetBytes(BlockHeader, 68);
+            return Functions.GetBytes(BlockHeader, CaldaZa.Scorpion_BlockData.SizeOf);
         }
         
 

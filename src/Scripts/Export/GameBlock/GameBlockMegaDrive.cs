@@ -23,7 +23,7 @@ namespace Assets.Scripts.Export.GameBlock
             if (BlockImage != null && !Data.IsInvisible)
             {
                 if (Palette == null)
-                    return Functions.GetBytes(BlockHeader, 68);
+                    return Functions.GetBytes(BlockHeader, CaldaZa.Scorpion_BlockData.SizeOf);
 
                 PaletteDictionary MainPalette = Functions_Drawing.GetPaletteDict(Palette, GraphicModes.BP6, false, 0);
                 PaletteDictionary[] SubPalettes = Functions_Drawing.GetSubPaletteDictionaries(Palette, 4);

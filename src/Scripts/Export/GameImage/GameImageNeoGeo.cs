@@ -75,7 +75,7 @@ namespace Assets.Scripts.Export.GameImage
                     Subframe.DeltaX = SourceFrame.FlipOnX(Subframe.DeltaX, part.Image.Width);
 
                     // Write header info for the current subframe
-                    SubframeData.AddRange(Functions.GetBytes(Subframe, 12));
+                    SubframeData.AddRange(Functions.GetBytes(Subframe, Scorpion_ImageData_Subframe_Neo.SizeOf));
 
                     // Write address table for the current subframe
                     for (int i = 0; i < SubframeWidth; i++)
@@ -90,7 +90,7 @@ namespace Assets.Scripts.Export.GameImage
             }
 
             List<byte> ExportBuilder = new List<byte>();
-            ExportBuilder.AddRange(Functions.GetBytes(Final, 10));
+            ExportBuilder.AddRange(Functions.GetBytes(Final, Scorpion_ImageData_Neo.SizeOf));
             ExportBuilder.AddRange(SubframeData);
 
             FinishExport(compiler, ExportBuilder, true);
