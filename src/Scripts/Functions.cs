@@ -643,7 +643,7 @@ public static class Functions
     public static void BindChildren<T>(this T vm) where T : MonoBehaviour, IViewModel
     {
         var binders = vm.GetComponentsInChildren<Binder_Base>();
-        foreach (var b in binders) b.ViewModel = (IViewModel)vm;
+        foreach (var b in binders) b.ViewModel = vm;
     }
 
     public static byte[] GetBytes<T>(this T t, int size) where T : CaldaZa.BlitzType

@@ -709,32 +709,32 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 				}
 				return;
 			case "copymap":
-				SelectedMap.Copy((UnityAction<string>)((string newid) =>
+				SelectedMap.Copy((string newid) =>
 				{
 					SelectedMapID = newid;
 					RefreshUI();
-				}));
+				});
 				return;
 			case "copyassetbundle":
-				SelectedAssetBundle.Copy((UnityAction<string>)((string newid) =>
+				SelectedAssetBundle.Copy((string newid) =>
 				{
 					SelectedAssetBundleId = newid;
 					RefreshUI();
-				}));
+				});
 				return;
 			case "renamemap":
-				SelectedMap.Rename((UnityAction<string>)((string newid) =>
+				SelectedMap.Rename((string newid) =>
 				{
 					SelectedMapID = newid;
 					RefreshUI();
-				}));
+				});
 				return;
 			case "renameassetbundle":
-				SelectedAssetBundle.Rename((UnityAction<string>)((string newid) =>
+				SelectedAssetBundle.Rename((string newid) =>
 				{
 					SelectedAssetBundleId = newid;
 					RefreshUI();
-				}));
+				});
 				return;
 			case "deletemap":
 				SelectedMap.Delete();
@@ -746,23 +746,23 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 				string tilesetPath = SelectedTileset.GetFullPath(SelectedTileset.Data.image.source);
 
 				// when we copy, keep the image reference
-				SelectedTileset.Copy((UnityAction<string>)((string newID) =>
+				SelectedTileset.Copy((string newID) =>
 				{
 					SelectedTilesetID = newID;
 					SelectedTileset.Data.image.source = SelectedTileset.GetEntityRelativePath(tilesetPath);
 					SelectedTileset.IsDirty = true;
 					RefreshUI();
-				}));
+				});
 				return;
 			case "renametileset":
 				string tilesetpath2 = SelectedTileset.GetFullPath(SelectedTileset.Data.image.source);
-				SelectedTileset.Rename((UnityAction<string>)((string newID) =>
+				SelectedTileset.Rename((string newID) =>
 				{
 					SelectedTilesetID = newID;
 					SelectedTileset.Data.image.source = SelectedTileset.GetEntityRelativePath(tilesetpath2);
 					SelectedTileset.IsDirty = true;
 					RefreshUI();
-				}));
+				});
 				return;
 			case "deletetileset":
 				SelectedTileset.Delete();
@@ -899,7 +899,7 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 		string path = paths[0];
 
 
-		using (System.Drawing.Bitmap sourceBM = (System.Drawing.Bitmap)BitmapHandler.LoadBitmap(path))
+		using (System.Drawing.Bitmap sourceBM = BitmapHandler.LoadBitmap(path))
 		{
 			var sourceBM2 = sourceBM;
 
@@ -908,7 +908,7 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 			var tiles = Functions_Drawing.GetUniqueTiles(sourceBM2);
 
 			// on with the original show
-			using (System.Drawing.Bitmap sourceBM22 = (System.Drawing.Bitmap)BitmapHandler.LoadBitmap(path))
+			using (System.Drawing.Bitmap sourceBM22 = BitmapHandler.LoadBitmap(path))
 			{
 
 				var width = sourceBM22.Width / 16;

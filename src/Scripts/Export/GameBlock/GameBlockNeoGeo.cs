@@ -16,7 +16,7 @@ namespace Assets.Scripts.Export.GameBlock
 
             // Only one needed
             if (!Data.IsInvisible)
-                BlockHeader.Address = (compiler as Assets.Scripts.Compiler.Compiler_NeoGeo).RequestSprite(PaletteToUse, (Assets.Scripts.ScorpionImage.IScorpionImage)BlockImage, Data.PaletteLineNeo, Data.X, Data.Y, false);
+                BlockHeader.Address = (compiler as Assets.Scripts.Compiler.Compiler_NeoGeo).RequestSprite(PaletteToUse, BlockImage, Data.PaletteLineNeo, Data.X, Data.Y, false);
 
             return base.Export(compiler);
         }

@@ -80,7 +80,7 @@ public class ActorManager : ZoomableManager<ActorManager>
 		}
 		if (SelectedActorContainer != null)
 		{
-			List<Vector2Int> dotList = SelectedActorContainer.GetTimelinePreview((LookDirs)PreviewDirection);
+			List<Vector2Int> dotList = SelectedActorContainer.GetTimelinePreview(PreviewDirection);
 			for (int i = 0; i < dotList.Count; ++i)
 			{
 				GameObject dotObject;
@@ -108,7 +108,7 @@ public class ActorManager : ZoomableManager<ActorManager>
 		{
 			if (SelectedActorContainer != null && SelectedActorContainer.HasTimeline)
 			{
-				List<Vector2Int> timelineList = SelectedActorContainer.GetTimelinePreview((LookDirs)PreviewDirection);
+				List<Vector2Int> timelineList = SelectedActorContainer.GetTimelinePreview(PreviewDirection);
 				return Mathf.Min(_timelineSlider, timelineList.Count);
 			}
 			return 0;
@@ -263,7 +263,7 @@ public class ActorManager : ZoomableManager<ActorManager>
 		{
 			if (actorContainer != null)
 			{
-				nudge += actorContainer.GetBezier(TimelineSlider, bezierOffset.Value, (LookDirs)PreviewDirection);
+				nudge += actorContainer.GetBezier(TimelineSlider, bezierOffset.Value, PreviewDirection);
 			}
 		}
 		else
@@ -311,13 +311,13 @@ public class ActorManager : ZoomableManager<ActorManager>
 			case "bezier1":
 				{
 					Vector2Int oldNudge2 = GetNudge(PreviewAnimation, SelectedActorContainer, 0);
-					SelectedActorContainer.MoveBezier(TimelineSlider, 0, value.x, oldNudge2.x, value.y, oldNudge2.y, (LookDirs)PreviewDirection);
+					SelectedActorContainer.MoveBezier(TimelineSlider, 0, value.x, oldNudge2.x, value.y, oldNudge2.y, PreviewDirection);
 				}
 				break;
 			case "bezier2":
 				{
 					Vector2Int oldNudge2 = GetNudge(PreviewAnimation, SelectedActorContainer, 1);
-					SelectedActorContainer.MoveBezier(TimelineSlider, 1, value.x, oldNudge2.x, value.y, oldNudge2.y, (LookDirs)PreviewDirection);
+					SelectedActorContainer.MoveBezier(TimelineSlider, 1, value.x, oldNudge2.x, value.y, oldNudge2.y, PreviewDirection);
 				}
 				break;
 			case "nudge":
@@ -654,9 +654,9 @@ public class ActorManager : ZoomableManager<ActorManager>
 			case "timeline_slider_max":
 				return MaxTimelineFrames.ToString();
 			case "candisabledirection":
-				return (SelectedActorContainer.Data.CanDisableDirection((LookDirs)PreviewDirection) && SelectedActorContainer.Data.CanEnableDirection((LookDirs)PreviewDirection)).ToString();
+				return (SelectedActorContainer.Data.CanDisableDirection(PreviewDirection) && SelectedActorContainer.Data.CanEnableDirection(PreviewDirection)).ToString();
 			case "directionenabled":
-				return (!SelectedActorContainer.Data.DirectionInvalid((LookDirs)PreviewDirection)).ToString();
+				return (!SelectedActorContainer.Data.DirectionInvalid(PreviewDirection)).ToString();
 			case "controlport":
 				return SelectedActorContainer.Data.SuggestedControlPort.ToString();
 			case "tag":
