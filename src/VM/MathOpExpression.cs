@@ -986,8 +986,7 @@ namespace Assets.Scripts.VM
 
 		static void PreloadExpandToFraction(List<byte> byteList, DataRegisters dataRegister, bool fractionAllowed, ref ExpansionModes expansionMode, MathOp mathop)
 		{
-			var valueExpMode = new ExpansionModes();
-			mathop.Preload.Serialize(byteList, DataRegisters.D7, fractionAllowed, out valueExpMode);
+			mathop.Preload.Serialize(byteList, DataRegisters.D7, fractionAllowed, out var valueExpMode);
 
 			valueExpMode = Expand(byteList, DataRegisters.D7, valueExpMode, expansionMode, fractionAllowed);
 			expansionMode = Expand(byteList, dataRegister, expansionMode, valueExpMode, fractionAllowed);

@@ -901,11 +901,9 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 
 		using (System.Drawing.Bitmap sourceBM = BitmapHandler.LoadBitmap(path))
 		{
-			var sourceBM2 = sourceBM;
+			var uniqueTilesBitmap = Functions_Drawing.RemoveDuplicateTiles(sourceBM);
 
-			sourceBM2 = Functions_Drawing.RemoveDuplicateTiles(sourceBM2);
-
-			var tiles = Functions_Drawing.GetUniqueTiles(sourceBM2);
+			var tiles = Functions_Drawing.GetUniqueTiles(uniqueTilesBitmap);
 
 			// on with the original show
 			using (System.Drawing.Bitmap sourceBM22 = BitmapHandler.LoadBitmap(path))
@@ -944,7 +942,7 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 					var tilesetContainer = new TilesetContainer();
 					tilesetContainer.FilePath = (destinationDir + tilesetName);
 
-					tilesetContainer.ConfigureImage(sourceBM2);
+					tilesetContainer.ConfigureImage(uniqueTilesBitmap);
 
 
 					mapContainer.Data = new Map(newPath, (destinationDir + tilesetName), map);
