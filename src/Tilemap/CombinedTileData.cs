@@ -149,9 +149,9 @@ namespace Scorpion.Import.Tiled
 		}
 		internal bool IsAnimated(IGameMap data)
 		{
-			return AnimatedTilesCount(data).Count > 0;
+			return AnimatedTileLayers(data).Count > 0;
 		}
-		internal List<string> AnimatedTilesCount(IGameMap data)
+		internal List<string> AnimatedTileLayers(IGameMap data)
 		{
 			List<string> tiles = new List<string>();
 			for (int i = 0; i < BackgroundTiles.Count; i++)
@@ -187,7 +187,7 @@ namespace Scorpion.Import.Tiled
 		}
 		internal CombinedTileData Verify(IGameMap data, string mapName, int x, int y)
 		{
-			var animatedTiles = AnimatedTilesCount(data);
+			var animatedTiles = AnimatedTileLayers(data);
 			if (animatedTiles.Count > 1)
 				throw new SimpleException(string.Format("There can't be more than one animation on a tile, check map '{0}' at {1}x{2} (layers: {3})", mapName, x, y, string.Join(",", animatedTiles)));
 			if (animatedTiles.Count > 0 && ForegroundTiles.Count > 0)
