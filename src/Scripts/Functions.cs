@@ -306,12 +306,12 @@ public static class Functions
     /// <summary>
     /// Strictly says if the Variable property of the given CodeBlockCommand is an array or not.
     /// </summary>
-    /// <param name="variable"></param>
+    /// <param name="command"></param>
     /// <returns>If the variable is not given or is simple, false. Else, specific check for array-type behaviour.</returns>
-    public static bool IsArray(this CodeBlockCommand variable)
+    public static bool IsArray(this CodeBlockCommand command)
     {
-        if (string.IsNullOrEmpty(variable.Variable) || variable.Category != CodeBlockCommand.Categories.Variable) return false;
-        return variable.VariableType == VariableTypes.Array || variable.VariableType == VariableTypes.String || variable.VariableType == VariableTypes.LookUpTable;
+        if (string.IsNullOrEmpty(command.Variable) || command.Category != CodeBlockCommand.Categories.Variable) return false;
+        return command.VariableType == VariableTypes.Array || command.VariableType == VariableTypes.String || command.VariableType == VariableTypes.LookUpTable;
     }
 
     public static LookDirs Normalise(this LookMoveDirs dir, LookDirs defaultLookDir)
@@ -389,13 +389,13 @@ public static class Functions
 
     public static string FixDecimals(this double value)
     {
-        var string3 = value.ToString(DoubleFixedPoint);
-        if (string3.Contains(".")) 
+        var text = value.ToString(DoubleFixedPoint);
+        if (text.Contains(".")) 
         {
-            var index = string3.IndexOf(".") + 4;
-            if (index < string3.Length) return string3.Substring(0, index);
+            var index = text.IndexOf(".") + 4;
+            if (index < text.Length) return text.Substring(0, index);
         }
-        return string3;
+        return text;
     }
     public static string FixDecimals(this double? value)
     {
@@ -729,13 +729,13 @@ public static class Functions
 
     internal static void LoadEntitiesFromFolder<T, K>(string pattern, SortedDictionary<string, T> dictionary, string folder, bool isStandardLibrary) where T : ContainerBase<K>, new()
     {
-        var actorFiles = Functions.FindFiles(pattern, folder);
-        foreach (var actorFile in actorFiles)
+        var files = Functions.FindFiles(pattern, folder);
+        foreach (var file in files)
         {
-            var actor = new T() { FilePath = actorFile };
-            dictionary[actor.ID] = actor;
-            actor.IsStandardLibrary = isStandardLibrary;
-            actor.Verify(); // We call verify here as the actor now has an ID and won't crash the compiler.
+            var container = new T() { FilePath = file };
+            dictionary[container.ID] = container;
+            container.IsStandardLibrary = isStandardLibrary;
+            container.Verify(); // We call verify here as the actor now has an ID and won't crash the compiler.
         }
     }
 
@@ -755,7 +755,7 @@ public static class Functions
 
     internal static void FixLayout()
     {
-        foreach (var name in GameObject.FindObjectsOfType<LayoutGroup>()) { name.enabled = false; name.enabled = true; }
+        foreach (var layoutGroup in GameObject.FindObjectsOfType<LayoutGroup>()) { layoutGroup.enabled = false; layoutGroup.enabled = true; }
     }
     #endregion
 
@@ -1075,22 +1075,22 @@ public static class Functions
             if (!Directory.Exists(workingDirectory)) Directory.CreateDirectory(workingDirectory);
         }
 
-        Process decompiler_proc = new Process();
-        decompiler_proc.StartInfo.FileName = Application.streamingAssetsPath + "/" + toolPath;
-        decompiler_proc.StartInfo.WorkingDirectory = workingDirectory;
+        Process process = new Process();
+        process.StartInfo.FileName = Application.streamingAssetsPath + "/" + toolPath;
+        process.StartInfo.WorkingDirectory = workingDirectory;
 
-        decompiler_proc.StartInfo.Arguments = arguments;
-        decompiler_proc.StartInfo.RedirectStandardOutput = true;
-        decompiler_proc.StartInfo.RedirectStandardError = true;
-        decompiler_proc.StartInfo.UseShellExecute = false;
-        decompiler_proc.StartInfo.CreateNoWindow = true;
+        process.StartInfo.Arguments = arguments;
+        process.StartInfo.RedirectStandardOutput = true;
+        process.StartInfo.RedirectStandardError = true;
+        process.StartInfo.UseShellExecute = false;
+        process.StartInfo.CreateNoWindow = true;
 
         MonoBehaviour.print("Tool path:" + toolPath);
         MonoBehaviour.print("Arguments: " + arguments);
-        decompiler_proc.Start();
+        process.Start();
       
-        MonoBehaviour.print(decompiler_proc.StandardOutput.ReadToEnd());
-        var error = decompiler_proc.StandardError.ReadToEnd();
+        MonoBehaviour.print(process.StandardOutput.ReadToEnd());
+        var error = process.StandardError.ReadToEnd();
         if (!string.IsNullOrWhiteSpace(error))
         {
             MonoBehaviour.print(error);

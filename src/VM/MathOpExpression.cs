@@ -400,33 +400,33 @@ namespace Assets.Scripts.VM
 		}
 		internal static MathOpExpression_Preload_Base GetActorPreload(string myVariable)
 		{
-			if (myVariable.GetEntityOffsets(out var entityNum, out var offset1, out var components, out var actorNum, out var outputExpansionMode))
+			if (myVariable.GetEntityOffsets(out var entityNum, out var offset, out var components, out _, out var outputExpansionMode))
 			{
 				if (components[1] == "animation")
-					return new MathOpExpression_Preload_AnimationOffset(entityNum, offset1);
+					return new MathOpExpression_Preload_AnimationOffset(entityNum, offset);
 
 				if (components[1] == "frame")
-					return new MathOpExpression_Preload_Frame(entityNum, offset1);
+					return new MathOpExpression_Preload_Frame(entityNum, offset);
 
 				if (components[1] == "tag")
-					return new MathOpExpression_Preload_Tag(entityNum, MathOpExpression_Preload_Tag.DataTypes.Generic, offset1, outputExpansionMode);
+					return new MathOpExpression_Preload_Tag(entityNum, MathOpExpression_Preload_Tag.DataTypes.Generic, offset, outputExpansionMode);
 
 				if (components[1].StartsWith("defaultvar"))
-					return new MathOpExpression_Preload_Tag(entityNum, MathOpExpression_Preload_Tag.DataTypes.VarData, offset1, outputExpansionMode);
+					return new MathOpExpression_Preload_Tag(entityNum, MathOpExpression_Preload_Tag.DataTypes.VarData, offset, outputExpansionMode);
 
 				if (components[1].IsActorControlPointer())
-					return new MathOpExpression_Preload_Tag(entityNum, MathOpExpression_Preload_Tag.DataTypes.ControlData, offset1, outputExpansionMode);
+					return new MathOpExpression_Preload_Tag(entityNum, MathOpExpression_Preload_Tag.DataTypes.ControlData, offset, outputExpansionMode);
 
 				if (components[1].IsActorAnimationPointer())
-					return new MathOpExpression_Preload_Tag(entityNum, MathOpExpression_Preload_Tag.DataTypes.AnimationData, offset1, outputExpansionMode);
+					return new MathOpExpression_Preload_Tag(entityNum, MathOpExpression_Preload_Tag.DataTypes.AnimationData, offset, outputExpansionMode);
 				
 				if(components[1]=="xfacing")
-					return new MathOpExpression_Preload_Facing(entityNum, offset1, 73, 146);
+					return new MathOpExpression_Preload_Facing(entityNum, offset, 73, 146);
 				if (components[1] == "yfacing")
-					return new MathOpExpression_Preload_Facing(entityNum, offset1, 7, 56);
+					return new MathOpExpression_Preload_Facing(entityNum, offset, 7, 56);
 
 				// Normal actor - reserved variable
-				return new MathOpExpression_Preload_Actor(entityNum, offset1, outputExpansionMode);
+				return new MathOpExpression_Preload_Actor(entityNum, offset, outputExpansionMode);
 			}
 
 			return null;

@@ -66,14 +66,14 @@ namespace Assets.Scripts.Entities
 
         public static IEnumerable<CodeblockCommandCondition> Create(string leftSide, Scorpion.Entities.Comparisons comparison, string rightSide)
         {
-            var Pair = new CodeblockCommandCondition()
+            var condition = new CodeblockCommandCondition()
             {
                 LeftSide = leftSide,
                 Comparison = comparison,
                 RightSide = rightSide
             };            
 
-            return new[] { Pair };
+            return new[] { condition };
         }
         #endregion
     }

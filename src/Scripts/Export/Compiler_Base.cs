@@ -377,12 +377,12 @@ namespace Assets.Scripts.Compiler
 
                         string onFrame = animationContainer.GetTriggerCodeblockName(i);
 
-                        var FAF = new Scorpion.Export.GameAnimationFrame(animationContainer.ID, i) { Image = imageIndex, Delay = frameContainer.FixedDuration(), OnFrame = onFrame, HurtBoxes = eventContainer.Events.Where(p => p.FrameEventType == FrameEventType.HurtBox).ToList() };
+                        var animationFrame = new Scorpion.Export.GameAnimationFrame(animationContainer.ID, i) { Image = imageIndex, Delay = frameContainer.FixedDuration(), OnFrame = onFrame, HurtBoxes = eventContainer.Events.Where(p => p.FrameEventType == FrameEventType.HurtBox).ToList() };
                         if (animationContainer.RequiresAutogenCodeblock(i))
                         {
                             AddAutogenCodeblock(onFrame, CodeBlock.GenerateFrameEventCodeblock(animationContainer, i, frameContainer));
                         }
-                        gAnimation.Frames.Add(FAF);
+                        gAnimation.Frames.Add(animationFrame);
                     }
                 }
             }
@@ -433,11 +433,11 @@ namespace Assets.Scripts.Compiler
                         // MDSDRV must have the same group order, otherwise they'll interfere with each other - it's designed to work with a MML per channel, which really is for advanced users,
                         // it's recommended to compile a single MML file per SFX and add it to the same folder, that way it'll work with MDSDRV
                         SortedDictionary<string, List<MMLContainer>> MMLByGroup = new SortedDictionary<string, List<MMLContainer>>();
-                        foreach (var sfxpt2 in Singleton<Manager>.Instance.MMLDictionary.Values)
+                        foreach (var mml in Singleton<Manager>.Instance.MMLDictionary.Values)
                         {
-                            string mmlGroup = sfxpt2.Group;
+                            string mmlGroup = mml.Group;
                             if (!MMLByGroup.ContainsKey(mmlGroup)) MMLByGroup[mmlGroup] = new List<MMLContainer>();
-                            MMLByGroup[mmlGroup].Add(sfxpt2);
+                            MMLByGroup[mmlGroup].Add(mml);
                         }
 
                         foreach (var grp in MMLByGroup.Values)
@@ -960,11 +960,11 @@ namespace Assets.Scripts.Compiler
 
         internal int GetCollision(string actor, string collType, string expireTimer)
         {
-            CollisionTypes built;
+            CollisionTypes collisionType;
 
-            if (Enum.TryParse(collType, out built))
+            if (Enum.TryParse(collType, out collisionType))
             {
-                switch (built)
+                switch (collisionType)
                 {
                     case (CollisionTypes.blockDontStop):
                         collType = "return";
@@ -977,7 +977,7 @@ namespace Assets.Scripts.Compiler
                         else collType = expireTimer;
                         break;
                     default:
-                        return (int)built;
+                        return (int)collisionType;
                 }
             }
 

@@ -276,12 +276,12 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 
 		// list asset bundles
 		Functions.DestroyChildren(AssetBundleListRoot);
-		foreach (var tilesetname in Manager.Instance.AssetBundleDictionary.Keys.OrderBy(p => p))
+		foreach (var assetBundleName in Manager.Instance.AssetBundleDictionary.Keys.OrderBy(p => p))
 		{
 			var inst = Instantiate(Manager.Instance.GenericListTemplate);
 			inst.transform.SetParent(AssetBundleListRoot, false);
 			inst.ID = "SelectedAssetBundleId";
-			inst.Value = tilesetname;
+			inst.Value = assetBundleName;
 		}
 		
 
@@ -293,11 +293,11 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 		switch(parameter.ToLowerInvariant())
 		{
 			case "selectedevent":
-				var objj = SelectedEvent;
-				if (objj == null)
+				var selectedEvent = SelectedEvent;
+				if (selectedEvent == null)
 					return new Rect();
 
-				return new Rect((float)objj.x, (float)objj.y, (float)objj.width, (float)objj.height);
+				return new Rect((float)selectedEvent.x, (float)selectedEvent.y, (float)selectedEvent.width, (float)selectedEvent.height);
 		}
 
 		return base.GetRectangle(parameter);
@@ -308,14 +308,14 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 		switch (parameter.ToLowerInvariant())
 		{
 			case "selectedevent":
-				var objj = SelectedEvent;
-				if (objj == null)
+				var selectedEvent = SelectedEvent;
+				if (selectedEvent == null)
 					return;
 
-				objj.x = value.x = Mathf.Max(0, value.x);
-				objj.y = value.y = Mathf.Max(0, value.y);
-				objj.width = Mathf.Clamp(value.width, 1, (SelectedMap.Data.width * 16) - value.x);
-				objj.height = Mathf.Clamp(value.height, 1, (SelectedMap.Data.height * 16) - value.y);
+				selectedEvent.x = value.x = Mathf.Max(0, value.x);
+				selectedEvent.y = value.y = Mathf.Max(0, value.y);
+				selectedEvent.width = Mathf.Clamp(value.width, 1, (SelectedMap.Data.width * 16) - value.x);
+				selectedEvent.height = Mathf.Clamp(value.height, 1, (SelectedMap.Data.height * 16) - value.y);
 
 				SelectedMap.IsDirty = true;
 
@@ -573,9 +573,9 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 				RefreshEventList();
 				break;
 			case "pushout":
-				Object.Pushouts ppout;
-				System.Enum.TryParse<Object.Pushouts>(value, out ppout);
-				SelectedEvent.Pushout = ppout;
+				Object.Pushouts pushout;
+				System.Enum.TryParse<Object.Pushouts>(value, out pushout);
+				SelectedEvent.Pushout = pushout;
 				SelectedMap.IsDirty = true;
 				RefreshEventList();
 				break;
@@ -841,13 +841,13 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 			case "newassetbundle":
 				StandaloneFileBrowser.SaveFilePanelAsync("Save new asset bundle to", SaveData.ProjectPath, "new_assetbundle", "assetbundle", (path) =>
 				{
-					Assets.Scripts.Entities.AssetBundle asetbu = new Assets.Scripts.Entities.AssetBundle();
+					Assets.Scripts.Entities.AssetBundle assetBundle = new Assets.Scripts.Entities.AssetBundle();
 
 					if (string.IsNullOrWhiteSpace(path))
 						return;
 
 					// save the new data
-					File.WriteAllText(path, Functions.ToJSON<Assets.Scripts.Entities.AssetBundle>(asetbu));
+					File.WriteAllText(path, Functions.ToJSON<Assets.Scripts.Entities.AssetBundle>(assetBundle));
 
 					Manager.Instance.RefreshData();
 
@@ -906,18 +906,18 @@ public class MapManager : Assets.Scripts.ZoomableManager<MapManager>
 			var tiles = Functions_Drawing.GetUniqueTiles(uniqueTilesBitmap);
 
 			// on with the original show
-			using (System.Drawing.Bitmap sourceBM22 = BitmapHandler.LoadBitmap(path))
+			using (System.Drawing.Bitmap originalBitmap = BitmapHandler.LoadBitmap(path))
 			{
 
-				var width = sourceBM22.Width / 16;
-				var height = sourceBM22.Height / 16;
+				var width = originalBitmap.Width / 16;
+				var height = originalBitmap.Height / 16;
 
 				int[,] map = new int[width, height];
 
 				for (int x = 0; x < width; x++)
 					for (int y = 0; y < height; y++)
 					{
-						var pattern = Functions_Drawing.GetTile(sourceBM22, x, y);
+						var pattern = Functions_Drawing.GetTile(originalBitmap, x, y);
 						int index = Functions_Drawing.FindTile(tiles, pattern) + 512 + 1;
 						map[x, y] = index;
 					}

@@ -527,22 +527,22 @@ public class ActorManager : ZoomableManager<ActorManager>
 		{
 			if (SelectedActorContainer == null)
 				return false.ToString();
-			Enum.TryParse(parameter.Substring("invaliddirectionopacity".Length), out LookDirs returnv);
-			return (SelectedActorContainer.Data.DirectionInvalid(returnv) ? 0.25f : 1).ToString();
+			Enum.TryParse(parameter.Substring("invaliddirectionopacity".Length), out LookDirs lookDir);
+			return (SelectedActorContainer.Data.DirectionInvalid(lookDir) ? 0.25f : 1).ToString();
 		}
 		if (parameter.StartsWith("invaliddirectionidle"))
 		{
 			if (SelectedActorContainer == null)
 				return false.ToString();
-			Enum.TryParse(parameter.Substring("invaliddirectionidle".Length), out LookDirs returnv);
-			return SelectedActorContainer.Data.DirectionInvalidIdle(returnv).ToString();
+			Enum.TryParse(parameter.Substring("invaliddirectionidle".Length), out LookDirs lookDir);
+			return SelectedActorContainer.Data.DirectionInvalidIdle(lookDir).ToString();
 		}
 		if (parameter.StartsWith("invaliddirection"))
 		{
 			if (SelectedActorContainer == null)
 				return false.ToString();
-			Enum.TryParse(parameter.Substring("invaliddirection".Length), out LookDirs returnv);
-			return SelectedActorContainer.Data.DirectionInvalid(returnv).ToString();
+			Enum.TryParse(parameter.Substring("invaliddirection".Length), out LookDirs lookDir);
+			return SelectedActorContainer.Data.DirectionInvalid(lookDir).ToString();
 		}
 		switch (parameter)
 		{
@@ -587,20 +587,20 @@ public class ActorManager : ZoomableManager<ActorManager>
 		if (parameter.StartsWith(ANIMIDLE))
 		{
 			parameter = parameter.Substring(ANIMIDLE.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			return SelectedActorContainer.Data.SuggestedIdle((int)returnv, false);
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			return SelectedActorContainer.Data.SuggestedIdle((int)lookDir, false);
 		}
 		if (parameter.StartsWith(ANIMMOVE))
 		{
 			parameter = parameter.Substring(ANIMMOVE.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			return SelectedActorContainer.Data.SuggestedMove((int)returnv, false);
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			return SelectedActorContainer.Data.SuggestedMove((int)lookDir, false);
 		}
 		if (parameter.StartsWith(ANIMATTACK))
 		{
 			parameter = parameter.Substring(ANIMATTACK.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			return SelectedActorContainer.Data.SuggestedAttack((int)returnv, false);
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			return SelectedActorContainer.Data.SuggestedAttack((int)lookDir, false);
 		}
 		switch (parameter)
 		{
@@ -1000,22 +1000,22 @@ public class ActorManager : ZoomableManager<ActorManager>
 		if (parameter.StartsWith(ANIMIDLE))
 		{
 			parameter = parameter.Substring(ANIMIDLE.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			SelectedActorContainer.Data.Idles[(int)returnv] = value;
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			SelectedActorContainer.Data.Idles[(int)lookDir] = value;
 			return;
 		}
 		if (parameter.StartsWith(ANIMMOVE))
 		{
 			parameter = parameter.Substring(ANIMMOVE.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			SelectedActorContainer.Data.Moves[(int)returnv] = value;
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			SelectedActorContainer.Data.Moves[(int)lookDir] = value;
 			return;
 		}
 		if (parameter.StartsWith(ANIMATTACK))
 		{
 			parameter = parameter.Substring(ANIMATTACK.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			SelectedActorContainer.Data.Attacks[(int)returnv] = value;
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			SelectedActorContainer.Data.Attacks[(int)lookDir] = value;
 			return;
 		}
 		switch (parameter.ToLowerInvariant())
