@@ -376,12 +376,12 @@ namespace Assets.Scripts.Compiler
 
                         string onFrame = animationContainer.GetTriggerCodeblockName(i);
 
-                        var FAF = new Scorpion.Export.GameAnimationFrame(animationContainer.ID, i) { Image = imageIndex, Delay = frameContainer.FixedDuration(), OnFrame = onFrame, HurtBoxes = eventContainer.Events.Where(p => p.FrameEventType == FrameEventType.HurtBox).ToList() };
+                        var animationFrame = new Scorpion.Export.GameAnimationFrame(animationContainer.ID, i) { Image = imageIndex, Delay = frameContainer.FixedDuration(), OnFrame = onFrame, HurtBoxes = eventContainer.Events.Where(p => p.FrameEventType == FrameEventType.HurtBox).ToList() };
                         if (animationContainer.RequiresAutogenCodeblock(i))
                         {
                             AddAutogenCodeblock(onFrame, CodeBlock.GenerateFrameEventCodeblock(animationContainer, i, frameContainer));
                         }
-                        gAnimation.Frames.Add(FAF);
+                        gAnimation.Frames.Add(animationFrame);
                     }
                 }
             }
@@ -432,11 +432,11 @@ namespace Assets.Scripts.Compiler
                         // MDSDRV must have the same group order, otherwise they'll interfere with each other - it's designed to work with a MML per channel, which really is for advanced users,
                         // it's recommended to compile a single MML file per SFX and add it to the same folder, that way it'll work with MDSDRV
                         SortedDictionary<string, List<MMLContainer>> MMLByGroup = new SortedDictionary<string, List<MMLContainer>>();
-                        foreach (var sfxpt2 in Singleton<Manager>.Instance.MMLDictionary.Values)
+                        foreach (var mml in Singleton<Manager>.Instance.MMLDictionary.Values)
                         {
-                            string mmlGroup = sfxpt2.Group;
+                            string mmlGroup = mml.Group;
                             if (!MMLByGroup.ContainsKey(mmlGroup)) MMLByGroup[mmlGroup] = new List<MMLContainer>();
-                            MMLByGroup[mmlGroup].Add(sfxpt2);
+                            MMLByGroup[mmlGroup].Add(mml);
                         }
 
                         foreach (var grp in MMLByGroup.Values)
@@ -925,11 +925,11 @@ namespace Assets.Scripts.Compiler
 
             if (compiler == Compilers.amiga)
             {
-                bytesToBank = Functions.GetBytes(Header_Amiga, 4376).ToList();
+                bytesToBank = Functions.GetBytes(Header_Amiga, Scorpion_Project_Header.SizeOf).ToList();
             }
             else
             {
-                bytesToBank = Functions.GetBytes(Header_MegaDrive, 3290).ToList();
+                bytesToBank = Functions.GetBytes(Header_MegaDrive, Scorpion_Project_Header_MD.SizeOf).ToList();
             }
             Cartridge.AddBank("PH", 0, bytesToBank.ToArray(), crunchMode, "Project Header", -1);
 
@@ -959,11 +959,11 @@ namespace Assets.Scripts.Compiler
 
         internal int GetCollision(string actor, string collType, string expireTimer)
         {
-            CollisionTypes built;
+            CollisionTypes collisionType;
 
-            if (Enum.TryParse(collType, out built))
+            if (Enum.TryParse(collType, out collisionType))
             {
-                switch (built)
+                switch (collisionType)
                 {
                     case (CollisionTypes.blockDontStop):
                         collType = "return";
@@ -976,7 +976,7 @@ namespace Assets.Scripts.Compiler
                         else collType = expireTimer;
                         break;
                     default:
-                        return (int)built;
+                        return (int)collisionType;
                 }
             }
 

@@ -80,7 +80,7 @@ public class ActorManager : ZoomableManager<ActorManager>
 		}
 		if (SelectedActorContainer != null)
 		{
-			List<Vector2Int> dotList = SelectedActorContainer.GetTimelinePreview((LookDirs)PreviewDirection);
+			List<Vector2Int> dotList = SelectedActorContainer.GetTimelinePreview(PreviewDirection);
 			for (int i = 0; i < dotList.Count; ++i)
 			{
 				GameObject dotObject;
@@ -108,7 +108,7 @@ public class ActorManager : ZoomableManager<ActorManager>
 		{
 			if (SelectedActorContainer != null && SelectedActorContainer.HasTimeline)
 			{
-				List<Vector2Int> timelineList = SelectedActorContainer.GetTimelinePreview((LookDirs)PreviewDirection);
+				List<Vector2Int> timelineList = SelectedActorContainer.GetTimelinePreview(PreviewDirection);
 				return Mathf.Min(_timelineSlider, timelineList.Count);
 			}
 			return 0;
@@ -263,7 +263,7 @@ public class ActorManager : ZoomableManager<ActorManager>
 		{
 			if (actorContainer != null)
 			{
-				nudge += actorContainer.GetBezier(TimelineSlider, bezierOffset.Value, (LookDirs)PreviewDirection);
+				nudge += actorContainer.GetBezier(TimelineSlider, bezierOffset.Value, PreviewDirection);
 			}
 		}
 		else
@@ -311,13 +311,13 @@ public class ActorManager : ZoomableManager<ActorManager>
 			case "bezier1":
 				{
 					Vector2Int oldNudge2 = GetNudge(PreviewAnimation, SelectedActorContainer, 0);
-					SelectedActorContainer.MoveBezier(TimelineSlider, 0, value.x, oldNudge2.x, value.y, oldNudge2.y, (LookDirs)PreviewDirection);
+					SelectedActorContainer.MoveBezier(TimelineSlider, 0, value.x, oldNudge2.x, value.y, oldNudge2.y, PreviewDirection);
 				}
 				break;
 			case "bezier2":
 				{
 					Vector2Int oldNudge2 = GetNudge(PreviewAnimation, SelectedActorContainer, 1);
-					SelectedActorContainer.MoveBezier(TimelineSlider, 1, value.x, oldNudge2.x, value.y, oldNudge2.y, (LookDirs)PreviewDirection);
+					SelectedActorContainer.MoveBezier(TimelineSlider, 1, value.x, oldNudge2.x, value.y, oldNudge2.y, PreviewDirection);
 				}
 				break;
 			case "nudge":
@@ -527,22 +527,22 @@ public class ActorManager : ZoomableManager<ActorManager>
 		{
 			if (SelectedActorContainer == null)
 				return false.ToString();
-			Enum.TryParse(parameter.Substring("invaliddirectionopacity".Length), out LookDirs returnv);
-			return (SelectedActorContainer.Data.DirectionInvalid(returnv) ? 0.25f : 1).ToString();
+			Enum.TryParse(parameter.Substring("invaliddirectionopacity".Length), out LookDirs lookDir);
+			return (SelectedActorContainer.Data.DirectionInvalid(lookDir) ? 0.25f : 1).ToString();
 		}
 		if (parameter.StartsWith("invaliddirectionidle"))
 		{
 			if (SelectedActorContainer == null)
 				return false.ToString();
-			Enum.TryParse(parameter.Substring("invaliddirectionidle".Length), out LookDirs returnv);
-			return SelectedActorContainer.Data.DirectionInvalidIdle(returnv).ToString();
+			Enum.TryParse(parameter.Substring("invaliddirectionidle".Length), out LookDirs lookDir);
+			return SelectedActorContainer.Data.DirectionInvalidIdle(lookDir).ToString();
 		}
 		if (parameter.StartsWith("invaliddirection"))
 		{
 			if (SelectedActorContainer == null)
 				return false.ToString();
-			Enum.TryParse(parameter.Substring("invaliddirection".Length), out LookDirs returnv);
-			return SelectedActorContainer.Data.DirectionInvalid(returnv).ToString();
+			Enum.TryParse(parameter.Substring("invaliddirection".Length), out LookDirs lookDir);
+			return SelectedActorContainer.Data.DirectionInvalid(lookDir).ToString();
 		}
 		switch (parameter)
 		{
@@ -587,20 +587,20 @@ public class ActorManager : ZoomableManager<ActorManager>
 		if (parameter.StartsWith(ANIMIDLE))
 		{
 			parameter = parameter.Substring(ANIMIDLE.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			return SelectedActorContainer.Data.SuggestedIdle((int)returnv, false);
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			return SelectedActorContainer.Data.SuggestedIdle((int)lookDir, false);
 		}
 		if (parameter.StartsWith(ANIMMOVE))
 		{
 			parameter = parameter.Substring(ANIMMOVE.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			return SelectedActorContainer.Data.SuggestedMove((int)returnv, false);
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			return SelectedActorContainer.Data.SuggestedMove((int)lookDir, false);
 		}
 		if (parameter.StartsWith(ANIMATTACK))
 		{
 			parameter = parameter.Substring(ANIMATTACK.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			return SelectedActorContainer.Data.SuggestedAttack((int)returnv, false);
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			return SelectedActorContainer.Data.SuggestedAttack((int)lookDir, false);
 		}
 		switch (parameter)
 		{
@@ -654,9 +654,9 @@ public class ActorManager : ZoomableManager<ActorManager>
 			case "timeline_slider_max":
 				return MaxTimelineFrames.ToString();
 			case "candisabledirection":
-				return (SelectedActorContainer.Data.CanDisableDirection((LookDirs)PreviewDirection) && SelectedActorContainer.Data.CanEnableDirection((LookDirs)PreviewDirection)).ToString();
+				return (SelectedActorContainer.Data.CanDisableDirection(PreviewDirection) && SelectedActorContainer.Data.CanEnableDirection(PreviewDirection)).ToString();
 			case "directionenabled":
-				return (!SelectedActorContainer.Data.DirectionInvalid((LookDirs)PreviewDirection)).ToString();
+				return (!SelectedActorContainer.Data.DirectionInvalid(PreviewDirection)).ToString();
 			case "controlport":
 				return SelectedActorContainer.Data.SuggestedControlPort.ToString();
 			case "tag":
@@ -1000,22 +1000,22 @@ public class ActorManager : ZoomableManager<ActorManager>
 		if (parameter.StartsWith(ANIMIDLE))
 		{
 			parameter = parameter.Substring(ANIMIDLE.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			SelectedActorContainer.Data.Idles[(int)returnv] = value;
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			SelectedActorContainer.Data.Idles[(int)lookDir] = value;
 			return;
 		}
 		if (parameter.StartsWith(ANIMMOVE))
 		{
 			parameter = parameter.Substring(ANIMMOVE.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			SelectedActorContainer.Data.Moves[(int)returnv] = value;
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			SelectedActorContainer.Data.Moves[(int)lookDir] = value;
 			return;
 		}
 		if (parameter.StartsWith(ANIMATTACK))
 		{
 			parameter = parameter.Substring(ANIMATTACK.Length);
-			Enum.TryParse(parameter, out LookDirs returnv);
-			SelectedActorContainer.Data.Attacks[(int)returnv] = value;
+			Enum.TryParse(parameter, out LookDirs lookDir);
+			SelectedActorContainer.Data.Attacks[(int)lookDir] = value;
 			return;
 		}
 		switch (parameter.ToLowerInvariant())
