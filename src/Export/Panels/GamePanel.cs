@@ -147,7 +147,7 @@ namespace Assets.Scripts.Export.GamePanel
         {
             foreach (IGamePanel gamePanel in compiler.Panels)
             {
-                var b = gamePanel.Export(out var bubblesBytes);
+                var b = gamePanel.Export(out _);
                 compiler.Cartridge.AddBank("PL", gamePanel.NumericID, b.ToArray(), CrunchMode.NoCrunch, "Panel " + gamePanel.Container.ID, -1);
             }
         }

@@ -181,7 +181,7 @@ namespace Assets.Scripts.VM
 			Functions_ByteSerialization.AddWord(output, VariableOverrides.Count());
 			foreach (var variableOverride in VariableOverrides)
 			{
-				var (variable, variableError) = VM_Variable.TryGet(variableOverride.VariableName);
+				var (variable, _) = VM_Variable.TryGet(variableOverride.VariableName);
 				if (variable == null)
 					throw new SimpleException($"Unknown print variable '{variableOverride.VariableName}'");
 				if (variable != null)

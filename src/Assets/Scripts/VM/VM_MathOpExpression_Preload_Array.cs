@@ -21,7 +21,7 @@ namespace Assets.Scripts.VM
 
 		public override void Serialize(List<byte> bytes, DataRegisters dataRegister, bool fractionAllowed, out ExpansionModes expansionMode)
 		{
-			var (variable, error) = VM_Variable.TryGet(Variable);
+			var (variable, _) = VM_Variable.TryGet(Variable);
 
 			int variableIndexOverride = variable.MemoryOffset * 2;
 
