@@ -137,14 +137,14 @@ namespace Assets.Scripts.VM
 
 		private string NumberCommand(string dialogue, string openTag, byte code)
 		{
-			int wantedRowCloseIndex = dialogue.IndexOf(">");
-			string containsCloseIndex = dialogue.Substring(openTag.Length, wantedRowCloseIndex - openTag.Length);
+			int closeIndex = dialogue.IndexOf(">");
+			string numberText = dialogue.Substring(openTag.Length, closeIndex - openTag.Length);
 
 			CharacterArray.Add(code);
-			int row = int.Parse(containsCloseIndex);
-			Functions_ByteSerialization.AddStringEncodedLong(CharacterArray, row);
+			int number = int.Parse(numberText);
+			Functions_ByteSerialization.AddStringEncodedLong(CharacterArray, number);
 
-			dialogue = dialogue.Substring(wantedRowCloseIndex + 1);
+			dialogue = dialogue.Substring(closeIndex + 1);
 			return dialogue;
 		}
 

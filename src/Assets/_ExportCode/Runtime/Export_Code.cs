@@ -608,13 +608,13 @@ namespace Scorpion.Export
                                 {
                                     case CodeBlockCommand.ConditionalOperationTypes.ForeachActor:
                                         AppendCoreOperation(codeblockId, lineId, CoreTypes.Foreach, DebugInfo);
-                                        VM_Command_Foreach foreach1 = new VM_Command_Foreach();
+                                        VM_Command_Foreach foreachCommand = new VM_Command_Foreach();
                                         AppendIf(codeblockId, lineId, command.FilteredConditions(), DebugInfo);
                                         CheckLabelValid(codeblockId, lineId, command.Goto);
                                         AppendDivert(codeblockId, lineId, command.Goto, DebugInfo);
                                         PopIf(codeblockId, lineId, DebugInfo);
                                         AppendReturn(codeblockId, lineId, false, DebugInfo);
-                                        foreach1.Destination = Compiler_Base.Instance.VM_Offset;
+                                        foreachCommand.Destination = Compiler_Base.Instance.VM_Offset;
                                         break;
                                     case CodeBlockCommand.ConditionalOperationTypes.Condition: AppendIf(codeblockId, lineId, command.FilteredConditions(), DebugInfo); break;
                                     case CodeBlockCommand.ConditionalOperationTypes.For:
@@ -1466,18 +1466,18 @@ namespace Scorpion.Export
             }
 
             string extend = null;
-            int entityOffset, entityId;
+            int entityType, entityVariable;
             string[] property;
             int propertyIndex;
             ExpansionModes expansionMode;
 
-            if (variable.GetEntityOffsets(out entityOffset, out entityId, out property, out propertyIndex, out expansionMode))
+            if (variable.GetEntityOffsets(out entityType, out entityVariable, out property, out propertyIndex, out expansionMode))
             {
                 if (Functions.IsActorReadOnly(property[1]))
                 {
                     throw new SimpleException("Variable " + variable + " is read only");
                 }
-                int entityClassOffset = (entityOffset * 4);
+                int entityClassOffset = (entityType * 4);
                 switch (property[1])
                 {
                     case "xspeed":

@@ -146,8 +146,8 @@ namespace Scorpion.Entities
 
         public bool Repair(IContainerBase containerBase)
         {
-            PanelContainer scorpionFile = containerBase as PanelContainer;
-            scorpionFile.Data = this;
+            PanelContainer panelContainer = containerBase as PanelContainer;
+            panelContainer.Data = this;
             bool wasRepaired = false;
             TalkpadFont = Functions.FixSymbolReference<FontContainer>(TalkpadFont, ref wasRepaired, Manager.Instance.FontDictionary);
 
@@ -215,27 +215,27 @@ namespace Scorpion.Entities
             }
             if (DataVersion <= 3)
             {
-                FireIndicatorPath = scorpionFile.FixOldChildPath(FireIndicatorPath);
+                FireIndicatorPath = panelContainer.FixOldChildPath(FireIndicatorPath);
                 DataVersion = 4;
                 wasRepaired = true;
             }
             if (DataVersion <= 4)
             {
-                ChoiceIndicatorPath = scorpionFile.FixOldChildPath(ChoiceIndicatorPath);
+                ChoiceIndicatorPath = panelContainer.FixOldChildPath(ChoiceIndicatorPath);
                 DataVersion = 5;
                 wasRepaired = true;
             }
             if (DataVersion <= 5)
             {
-                PanelImagePath = scorpionFile.FixOldChildPath(PanelImagePath);
+                PanelImagePath = panelContainer.FixOldChildPath(PanelImagePath);
                 foreach (var element in Elements)
                 {
-                    element.CounterImage1 = scorpionFile.FixOldChildPath(element.CounterImage1);
-                    element.BarImage = scorpionFile.FixOldChildPath(element.BarImage);
+                    element.CounterImage1 = panelContainer.FixOldChildPath(element.CounterImage1);
+                    element.BarImage = panelContainer.FixOldChildPath(element.BarImage);
                 }
                 foreach (var option in Options)
                 {
-                    option.OptionIconPath = scorpionFile.FixOldChildPath(option.OptionIconPath);
+                    option.OptionIconPath = panelContainer.FixOldChildPath(option.OptionIconPath);
                 }
                 DataVersion = 6;
                 wasRepaired = true;
