@@ -9,9 +9,7 @@ namespace Assets.Scripts.VM
 
         public VM_Command_Set(string codeblockName, int codeblockLine, string variable, string operation, DebugDatabase DebugInfo)
         {
-            var tuple = VM_Variable.TryGet(variable);
-            var variableEntity = tuple.Item1;
-            var arrayAccess = tuple.Item2;
+            var (variableEntity, arrayAccess) = VM_Variable.TryGet(variable);
 
             if (variableEntity == null
                 && Functions.GetEntityOffsets(variable, out int type, out int offset, out string[] parts, out int attribIndex, out Scorpion.Entities.ExpansionModes customMode))
