@@ -271,7 +271,7 @@ namespace Scorpion.Export
                 try
                 {
                     debug.Constants.Add(new DebugDatabaseVariable() { Name = constant.Variable, DefaultValue = constant.Expression, CodeBlock = codeblockName });
-                    var createdConstant = new VM_Constant(constant.Variable, constant.Expression.ParseValue("Constant declaration"), "Constant declaration in codeblock " + codeblockName);
+                    new VM_Constant(constant.Variable, constant.Expression.ParseValue("Constant declaration"), "Constant declaration in codeblock " + codeblockName);
                 }
                 catch (Exception)
                 {
@@ -320,19 +320,19 @@ namespace Scorpion.Export
                     switch (variable.VariableType)
                     {
                         case VariableTypes.LookUpTable:
-                            VM_Variable createdTable = new VM_Variable(variable.Variable, codeblockName, variable.GetFile(codeblock), variable.VariableExpansionMode);
+                            new VM_Variable(variable.Variable, codeblockName, variable.GetFile(codeblock), variable.VariableExpansionMode);
                             break;
                         case VariableTypes.HardwareRegister:
-                            VM_Variable createdRegister = new VM_Variable(variable.Variable, variable.Expression.ParseValue(" for " + variable.Expression+ " in " + codeblockName), codeblockName, false, true, variable.VariableExpansionMode);
+                            new VM_Variable(variable.Variable, variable.Expression.ParseValue(" for " + variable.Expression+ " in " + codeblockName), codeblockName, false, true, variable.VariableExpansionMode);
                             break;
                         case VariableTypes.Variable:
-                            VM_Variable createdVariable = new VM_Variable(variable.Variable, variable.Expression.ParseValue(" for " + variable.Expression + " in " + codeblockName), codeblockName, false, false, variable.VariableExpansionMode);
+                            new VM_Variable(variable.Variable, variable.Expression.ParseValue(" for " + variable.Expression + " in " + codeblockName), codeblockName, false, false, variable.VariableExpansionMode);
                             break;
                         case VariableTypes.String:
                             if (string.IsNullOrEmpty(variable.Expression)) {
                                 throw new SimpleException("String variable " + variable.Variable + " is undefined");                            
                             }
-                            VM_Variable createdString = new VM_Variable(variable.Variable, variable.Expression, codeblockName);
+                            new VM_Variable(variable.Variable, variable.Expression, codeblockName);
                             break;
                         case VariableTypes.Array:
                             int arrayLength;
@@ -344,7 +344,7 @@ namespace Scorpion.Export
                             {
                                 arrayLength = variable.Expression.ToInt();
                             }
-                            VM_Variable createdArray = new VM_Variable(variable.Variable, (double)arrayLength, codeblockName, true, false, variable.VariableExpansionMode);
+                            new VM_Variable(variable.Variable, (double)arrayLength, codeblockName, true, false, variable.VariableExpansionMode);
                             break;
                         case VariableTypes.Alias:
                             try
