@@ -344,7 +344,7 @@ namespace Scorpion.Export
                             {
                                 arrayLength = variable.Expression.ToInt();
                             }
-                            new VM_Variable(variable.Variable, (double)arrayLength, codeblockName, true, false, variable.VariableExpansionMode);
+                            new VM_Variable(variable.Variable, arrayLength, codeblockName, true, false, variable.VariableExpansionMode);
                             break;
                         case VariableTypes.Alias:
                             try
