@@ -148,7 +148,7 @@ namespace Scorpion.Import
 						uint r = colormap[j * 3 + 0];
 						uint g = colormap[j * 3 + 1];
 						uint b = colormap[j * 3 + 2];
-						palette[j] = (uint)(0xFF000000 | (r << 16) | (g << 8) | (b));
+						palette[j] = 0xFF000000 | (r << 16) | (g << 8) | (b);
 						lastMaxPalette = j;
 					}
 				}
@@ -173,12 +173,12 @@ namespace Scorpion.Import
 				// must be an even number
 				if (len % 2 != 0) ++len;
 
-				byte[] raw = IsCompressed ? Decompress(br, (int)(len * Height), body) : body;
+				byte[] raw = IsCompressed ? Decompress(br, len * Height, body) : body;
 				BitArray data = new BitArray(raw);
 				Functions_ByteSerialization.ReverseBitOrder(data);
 
 				BitArray[] planes = new BitArray[BitsPerPixel];
-				byte[] data2 = new byte[(int)(Width * Height)];
+				byte[] data2 = new byte[Width * Height];
 				int b = 0;
 
 				for (int y = 0; y < Height; y++)
@@ -208,7 +208,7 @@ namespace Scorpion.Import
 			{
 				int len = (Width + 7 >> 3) * BitsPerPixel; // Line length in bytes
 				if (len % 2 != 0) ++len; // must be an even number
-				byte[] d = IsCompressed ? Decompress(br, (int)(len * Height), body) : body;
+				byte[] d = IsCompressed ? Decompress(br, len * Height, body) : body;
 				int j = 0;
 				int s = 0;
 				var locked = bm.LockBits(new System.Drawing.Rectangle(0, 0, this.Width, this.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, bm.PixelFormat);
@@ -221,7 +221,7 @@ namespace Scorpion.Import
 					for (int y = 0; y < Height; ++y)
 					{
 						j = 0;
-						s = y * (int)(len) * (MaskType == Mask.Masked ? 2 : 1);
+						s = y * len * (MaskType == Mask.Masked ? 2 : 1);
 						if (BitsPerPixel == 8)
 						{
 							Marshal.Copy(d, s, locked.Scan0 + y * locked.Stride, Width);
@@ -233,7 +233,7 @@ namespace Scorpion.Import
 							c = c << j;
 							c = c & 65535;
 							c = c >> (16 - BitsPerPixel);
-							j += (int)BitsPerPixel;
+							j += BitsPerPixel;
 							j %= 8;
 							*(pScan0 + y * locked.Stride + x) = ((byte)(c));
 						}
