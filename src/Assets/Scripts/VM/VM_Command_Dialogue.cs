@@ -32,28 +32,28 @@ namespace Assets.Scripts.VM
 				case -1:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Replace string '{dialogue}'");
 					break;
-				case 6:
+				case BlitzConstants.PanelMaskBit_Dialogue:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Say '{dialogue}'");
 					break;
-				case 1:
+				case BlitzConstants.PanelMaskBit_Top:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Print '{dialogue}' to top panel");
 					break;
-				case 0:
+				case BlitzConstants.PanelMaskBit_Main:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Print '{dialogue}' to middle panel");
 					break;
-				case 2:
+				case BlitzConstants.PanelMaskBit_Bottom:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Print '{dialogue}' to bottom panel");
 					break;
-				case 9:
+				case BlitzConstants.PanelMaskBit_Parallax:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Print '{dialogue}' to parallax");
 					break;
-				case 3:
+				case BlitzConstants.PanelMaskBit_Talkpad:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Print '{dialogue}' to talkpad panel");
 					break;
-				case 4:
+				case BlitzConstants.PanelMaskBit_Quit:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Print '{dialogue}' on quit");
 					break;
-				case 5:
+				case BlitzConstants.PanelMaskBit_Execute:
 					DebugInfo.AddLine(codeblockId, line, Compiler_Base.Instance.VM_Offset, $"Print '{dialogue}' on execute");
 					break;
 			}
@@ -66,40 +66,40 @@ namespace Assets.Scripts.VM
 				if (lower.StartsWith(Environment.NewLine))
 				{
 					dialogue = dialogue.Substring(Environment.NewLine.Length);
-					CharacterArray.Add(0x0A); // new line
+					CharacterArray.Add(BlitzConstants.CODE_LINEBREAK); // new line
 				}
 				else if (lower.StartsWith("<br>"))
 				{
 					dialogue = dialogue.Substring(4);
-					CharacterArray.Add(0x0A); // new line
+					CharacterArray.Add(BlitzConstants.CODE_LINEBREAK); // new line
 				}
 				else if (lower.StartsWith("<row") && lower.Contains(">") && Char.IsNumber(lower[lower.IndexOf(">") - 1]))
 				{
-					dialogue = NumberCommand(dialogue, "<row", 24);
+					dialogue = NumberCommand(dialogue, "<row", BlitzConstants.CODE_ROW);
 				}
 				else if (lower.StartsWith("<col") && lower.Contains(">") && Char.IsNumber(lower[lower.IndexOf(">") - 1]))
 				{
-					dialogue = NumberCommand(dialogue, "<col", 23);
+					dialogue = NumberCommand(dialogue, "<col", BlitzConstants.CODE_COL);
 				}
 				else if (lower.StartsWith("<x") && lower.Contains(">") && Char.IsNumber(lower[lower.IndexOf(">") - 1]))
 				{
-					dialogue = NumberCommand(dialogue, "<x", 21);
+					dialogue = NumberCommand(dialogue, "<x", BlitzConstants.CODE_XPOS);
 				}
 				else if (lower.StartsWith("<y") && lower.Contains(">") && Char.IsNumber(lower[lower.IndexOf(">") - 1]))
 				{
-					dialogue = NumberCommand(dialogue, "<y", 22);
+					dialogue = NumberCommand(dialogue, "<y", BlitzConstants.CODE_YPOS);
 				}
 				else if (lower.StartsWith("<pl") && lower.Contains(">") && Char.IsNumber(lower[lower.IndexOf(">") - 1]))
 				{
-					dialogue = NumberCommand(dialogue, "<pl", 25);
+					dialogue = NumberCommand(dialogue, "<pl", BlitzConstants.CODE_PALLINE);
 				}
 				else if (lower.StartsWith("<pr") && lower.Contains(">") && Char.IsNumber(lower[lower.IndexOf(">") - 1]))
 				{
-					dialogue = NumberCommand(dialogue, "<pr", 26);
+					dialogue = NumberCommand(dialogue, "<pr", BlitzConstants.CODE_PRIORITY);
 				}
 				else if (lower.StartsWith("<") && lower.Contains(">") && Char.IsNumber(lower[lower.IndexOf(">") - 1]))
 				{
-					dialogue = NumberCommand(dialogue, "<", 20);
+					dialogue = NumberCommand(dialogue, "<", BlitzConstants.CODE_WAIT);
 				}
 				else if (lower.StartsWith("{") && lower.Contains("}"))
 				{
@@ -192,15 +192,15 @@ namespace Assets.Scripts.VM
 						VariableOffset = variable.MemoryOffset,
 					};
 					if (variable.IsString)
-						fileOverride.OverrideType = 0;
+						fileOverride.OverrideType = BlitzConstants.OverrideType_String;
 					else if (variable.ExpansionMode == ExpansionModes.Byte)
-						fileOverride.OverrideType = 1;
+						fileOverride.OverrideType = BlitzConstants.OverrideType_Byte;
 					else if (variable.ExpansionMode == ExpansionModes.Word)
-						fileOverride.OverrideType = 2;
+						fileOverride.OverrideType = BlitzConstants.OverrideType_Word;
 					else if (variable.ExpansionMode == ExpansionModes.Long)
-						fileOverride.OverrideType = 3;
+						fileOverride.OverrideType = BlitzConstants.OverrideType_Long;
 					else if (variable.ExpansionMode == ExpansionModes.Fraction)
-						fileOverride.OverrideType = 4;
+						fileOverride.OverrideType = BlitzConstants.OverrideType_Fraction;
 					else
 						throw new SimpleException("Unsupported print variable type");
 

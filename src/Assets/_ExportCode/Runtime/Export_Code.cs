@@ -86,7 +86,7 @@ namespace Scorpion.Export
             if (debugMode)
             {
                 AppendSetVariable("project", 0, "breakpoint", "true", DebugInfo);
-                AppendDialogue(name, lineId, "Warning: Running in DEBUG MODE", 8, 0, DebugInfo);
+                AppendDialogue(name, lineId, "Warning: Running in DEBUG MODE", CaldaZa.BlitzConstants.PanelMaskBit_Debug, 0, DebugInfo);
             }
         }
 
@@ -422,7 +422,7 @@ namespace Scorpion.Export
                             }
                             if (!watchVariable)
                             {
-                                AppendDialogue(codeblockId, lineId, $"{codeblockId}:{lineId} {commandDescription}", 8, 0, DebugInfo);
+                                AppendDialogue(codeblockId, lineId, $"{codeblockId}:{lineId} {commandDescription}", CaldaZa.BlitzConstants.PanelMaskBit_Debug, 0, DebugInfo);
                             }
                         }
                     }
@@ -478,7 +478,7 @@ namespace Scorpion.Export
                                             AppendSetVariable(codeblockId, lineId, command.Variable, "dice", DebugInfo);
                                         }
                                         break;
-                                    case CodeBlockCommand.BasicOperationTypes.Execute: AppendDialogue(codeblockId, lineId, command.Expression, 5, 0, DebugInfo); break;
+                                    case CodeBlockCommand.BasicOperationTypes.Execute: AppendDialogue(codeblockId, lineId, command.Expression, CaldaZa.BlitzConstants.PanelMaskBit_Execute, 0, DebugInfo); break;
                                     case CodeBlockCommand.BasicOperationTypes.PushToStack: PushToStack(codeblockId, lineId, command.Expression, DebugInfo); break;
                                     case CodeBlockCommand.BasicOperationTypes.PopFromStack: PopFromStack(codeblockId, lineId, command.Variable, DebugInfo); break;
                                 }
@@ -554,16 +554,16 @@ namespace Scorpion.Export
                                 switch (command.DialogueOperationType)
                                 {
                                     case CodeBlockCommand.DialogueOperationTypes.Print_Panel:
-                                        if (Compiler_Base.Instance.DebugMode || (command.GetPanelMaskBit != 8))
+                                        if (Compiler_Base.Instance.DebugMode || (command.GetPanelMaskBit != CaldaZa.BlitzConstants.PanelMaskBit_Debug))
                                         {
-                                            if (command.GetPanelMaskBit == 8)
+                                            if (command.GetPanelMaskBit == CaldaZa.BlitzConstants.PanelMaskBit_Debug)
                                             {
                                                 // Save Breakpoint
                                                 PushToStack(codeblockId, lineId, "Breakpoint", DebugInfo);
                                                 AppendSetVariable(codeblockId, lineId, "Breakpoint", "1", DebugInfo); // Don't allow 'Break' to trigger other breaks
                                             }
                                             AppendDialogue(codeblockId, lineId, command.Expression, command.GetPanelMaskBit, command.Padding, DebugInfo);
-                                            if (command.GetPanelMaskBit == 8)
+                                            if (command.GetPanelMaskBit == CaldaZa.BlitzConstants.PanelMaskBit_Debug)
                                             {
                                                 // Restore Breakpoint
                                                 PopFromStack(codeblockId, lineId, "Breakpoint", DebugInfo);
@@ -573,7 +573,7 @@ namespace Scorpion.Export
                                     case CodeBlockCommand.DialogueOperationTypes.Speak:
                                         Compiler_Base.Instance.TalkpadRequired = true;
                                         AppendGosub(codeblockId, lineId, "check_talkpad", DebugInfo);
-                                        AppendDialogue(codeblockId, lineId, command.Expression, 6, 0, DebugInfo);
+                                        AppendDialogue(codeblockId, lineId, command.Expression, CaldaZa.BlitzConstants.PanelMaskBit_Dialogue, 0, DebugInfo);
                                         AppendWait(codeblockId, lineId, command.Frames, command.WaitForFireHit, DebugInfo);
                                         break;
                                     case CodeBlockCommand.DialogueOperationTypes.DialogueChoice:
@@ -587,7 +587,7 @@ namespace Scorpion.Export
                                             // special case for MegaNeo to indent choices
                                             expression = "  " + expression;
                                         }
-                                        AppendDialogue(codeblockId, lineId, expression, 7, 0, DebugInfo);
+                                        AppendDialogue(codeblockId, lineId, expression, CaldaZa.BlitzConstants.PanelMaskBit_Choice, 0, DebugInfo);
                                         if (!AppendRedirect(codeblockId, lineId, command.Goto, DebugInfo))
                                         {
                                             throw new SimpleException($"Unknown divert {command.Goto} on choice");
@@ -1215,10 +1215,10 @@ namespace Scorpion.Export
 
         static void AppendSetAnimation(string name, int lineId, string actorClass, string animation, string frame, bool isLooped, bool isAutoFlip,DebugDatabase DebugInfo)
         {
-            int loopValue = isLooped? 2:1;
+            int loopValue = isLooped? CaldaZa.BlitzConstants.OneShotAnimation_Loop:CaldaZa.BlitzConstants.OneShotAnimation_On;
             if (isAutoFlip)
             {
-                loopValue += 4;
+                loopValue += CaldaZa.BlitzConstants.OneShotAnimation_Flip;
             }
             int actorClassOffset = Array.IndexOf<string>(Functions.EntityTypes, actorClass) * 4;
             SetInterruptRegisters(name, lineId, new string[] { actorClassOffset.ToString(), animation, frame, loopValue.ToString() }, null, DebugInfo);
@@ -1521,7 +1521,7 @@ namespace Scorpion.Export
             if (IsWatchVariable(variable))
             {
                 AppendBreakpoint(name,lineId,DebugInfo);
-                AppendDialogue(name, lineId, string.Format("{0}:{1} SET {2}={3}", name, lineId, variable, "{" + variable + "}"), 8, 0, DebugInfo);
+                AppendDialogue(name, lineId, string.Format("{0}:{1} SET {2}={3}", name, lineId, variable, "{" + variable + "}"), CaldaZa.BlitzConstants.PanelMaskBit_Debug, 0, DebugInfo);
             }                        
         }
 
@@ -1842,7 +1842,7 @@ namespace Scorpion.Export
             if (Manager.Compiler == Compilers.amiga) {
                 AppendGosub(name, lineId, "pre_quit", DebugInfo);
             }
-            AppendDialogue(name, lineId, message, 4, 0, DebugInfo);
+            AppendDialogue(name, lineId, message, CaldaZa.BlitzConstants.PanelMaskBit_Quit, 0, DebugInfo);
         }
 
 
