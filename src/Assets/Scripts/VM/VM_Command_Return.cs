@@ -37,8 +37,8 @@ namespace Assets.Scripts.VM
 			if (ReturnFromStack)
 			{
 				// if (StackPointer > ScriptOffset_Toggle) { ReturnFromStack; }
-				output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, 44, DataRegisters.D0));
-				output.AddRange(M68K.CMP(Sizes.L, AddressRegisters.A1, 48, DataRegisters.D0));
+				output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_CallStackPointer, DataRegisters.D0));
+				output.AddRange(M68K.CMP(Sizes.L, AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_CallStackStart, DataRegisters.D0));
 				output.AddRange(M68K.B(ConditionCodes.GreaterThan, 6));
 			}
 
@@ -48,8 +48,8 @@ namespace Assets.Scripts.VM
 			if (ReturnFromStack)
 			{
 				//ReturnFromStack:
-				output.AddRange(M68K.SUBQ(Sizes.L, 4, AddressRegisters.A1, 44));
-				output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, 44, AddressRegisters.A3));
+				output.AddRange(M68K.SUBQ(Sizes.L, 4, AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_CallStackPointer));
+				output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_CallStackPointer, AddressRegisters.A3));
 				output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, MoveModes.An_In, AddressRegisters.A3, MoveModes.An));
 				output.AddRange(M68K.JMP(AddressRegisters.A3));
 			}

@@ -24,9 +24,9 @@ namespace Assets.Scripts.VM
         public override void GetBytes(List<byte> output)
         {
             output.AddRange(M68K.PEA(18));
-            output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, 44, AddressRegisters.A3));
+            output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_CallStackPointer, AddressRegisters.A3));
             output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A7, MoveModes.An_Plus, AddressRegisters.A3, MoveModes.An_In));
-            output.AddRange(M68K.ADDQ(Sizes.L, 4, AddressRegisters.A1, 44));
+            output.AddRange(M68K.ADDQ(Sizes.L, 4, AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_CallStackPointer));
         }
     }
 }

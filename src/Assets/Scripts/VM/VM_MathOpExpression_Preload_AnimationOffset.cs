@@ -21,7 +21,7 @@ namespace Assets.Scripts.VM
 			// Get animation data
 			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 0x48, dataRegisters));
 			// Subtract from animation base
-			bytes.AddRange(M68K.SUB(Sizes.L, AddressRegisters.A1, 0x28, dataRegisters));
+			bytes.AddRange(M68K.SUB(Sizes.L, AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_ProjectAnimations, dataRegisters));
 			// translation of bytes into frames
 			bytes.AddRange(M68K.LS(Directions.R, Sizes.L, 4, dataRegisters));
 		}

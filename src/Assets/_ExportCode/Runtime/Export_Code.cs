@@ -1775,7 +1775,7 @@ namespace Scorpion.Export
         static void AppendCameraFollow(int actorOffset)
         {
             List<byte> bytes = new List<byte>();
-            bytes.AddRange(M68K_CSharp.M68K.MOVE(M68K_CSharp.Sizes.L, M68K_CSharp.AddressRegisters.A1, actorOffset, M68K_CSharp.AddressRegisters.A1, 52));
+            bytes.AddRange(M68K_CSharp.M68K.MOVE(M68K_CSharp.Sizes.L, M68K_CSharp.AddressRegisters.A1, actorOffset, M68K_CSharp.AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_CameraFollowTarget));
             Compiler_Base.Instance.VM_Offset += (new VM_Command_RawBytes(bytes)).Length;
         }
 
