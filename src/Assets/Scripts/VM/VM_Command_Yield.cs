@@ -71,8 +71,8 @@ namespace Assets.Scripts.VM
             Frames.Serialize(result, DataRegisters.D0);
 
             result.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, YieldEntity, AddressRegisters.A3));
-            result.AddRange(M68K.MOVE(Sizes.W, DataRegisters.D0, AddressRegisters.A3, 64));
-            result.AddRange(M68K.MOVEConstant(Sizes.L, PC, AddressRegisters.A3, 92));
+            result.AddRange(M68K.MOVE(Sizes.W, DataRegisters.D0, AddressRegisters.A3, CaldaZa.Scorpion_ActorShared.Yield_Offset));
+            result.AddRange(M68K.MOVEConstant(Sizes.L, PC, AddressRegisters.A3, CaldaZa.Scorpion_Actor.YieldTo_Offset));
             //Don't write final RTS as that happens outside this command
 
             return result;

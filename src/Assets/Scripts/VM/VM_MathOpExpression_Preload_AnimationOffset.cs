@@ -19,7 +19,7 @@ namespace Assets.Scripts.VM
 			// Find entity
 			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, EntityId * 4, AddressRegisters.A3));
 			// Get animation data
-			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 0x48, dataRegisters));
+			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, CaldaZa.Scorpion_Actor.Animation_Offset, dataRegisters));
 			// Subtract from animation base
 			bytes.AddRange(M68K.SUB(Sizes.L, AddressRegisters.A1, CaldaZa.BlitzConstants.Offset_ProjectAnimations, dataRegisters));
 			// translation of bytes into frames

@@ -19,9 +19,9 @@ namespace Assets.Scripts.VM
 			// Find entity
 			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, EntityId * 4, AddressRegisters.A3));
 			// Get current frame pointer
-			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 80, dataRegister));
+			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, CaldaZa.Scorpion_Actor.Frame_Offset, dataRegister));
 			// Get animation address in A3
-			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 72, AddressRegisters.A3));
+			bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, CaldaZa.Scorpion_Actor.Animation_Offset, AddressRegisters.A3));
 			bytes.AddRange(M68K.SUB(Sizes.L, AddressRegisters.A3, 0, dataRegister));
 			bytes.AddRange(M68K.LS(Directions.R, Sizes.L, 4, dataRegister));
 		}

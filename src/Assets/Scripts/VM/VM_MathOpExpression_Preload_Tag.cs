@@ -20,17 +20,17 @@ namespace Assets.Scripts.VM
 			switch (DataType)
 			{
 				case DataTypes.Generic:
-					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 68, AddressRegisters.A3));
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, CaldaZa.Scorpion_Actor.ActorData_Offset, AddressRegisters.A3));
 					break;
 				case DataTypes.VarData:
-					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 68, AddressRegisters.A3));
-					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 176, AddressRegisters.A3));
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, CaldaZa.Scorpion_Actor.ActorData_Offset, AddressRegisters.A3));
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, CaldaZa.Scorpion_ActorData.VarData_Offset, AddressRegisters.A3));
 					break;
 				case DataTypes.AnimationData:
-					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 72, AddressRegisters.A3));
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, CaldaZa.Scorpion_Actor.Animation_Offset, AddressRegisters.A3));
 					break;
 				case DataTypes.ControlData:
-					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, 110, AddressRegisters.A3));
+					bytes.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A3, CaldaZa.Scorpion_Actor.Control_Offset, AddressRegisters.A3));
 					break;
 			}
 

@@ -336,7 +336,7 @@ namespace Assets.Scripts.VM
                         bytes.AddRange(M68K_CSharp.M68K.MOVE(M68K_CSharp.Sizes.L, M68K_CSharp.AddressRegisters.A1, EntityType * 4, M68K_CSharp.AddressRegisters.A3));
 
                         //Dereference A3's memory location
-                        bytes.AddRange(M68K_CSharp.M68K.MOVE(M68K_CSharp.Sizes.L, M68K_CSharp.AddressRegisters.A3, 110, M68K_CSharp.AddressRegisters.A3));
+                        bytes.AddRange(M68K_CSharp.M68K.MOVE(M68K_CSharp.Sizes.L, M68K_CSharp.AddressRegisters.A3, CaldaZa.Scorpion_Actor.Control_Offset, M68K_CSharp.AddressRegisters.A3));
                         return true;
                     }
             }
