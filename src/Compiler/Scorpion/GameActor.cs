@@ -50,7 +50,7 @@ namespace Scorpion.Export {
         internal IEnumerable<byte> Export(Compiler_Base compiler, ref double PlatformSnap) {
             CaldaZa.Scorpion_ActorData actorData = new CaldaZa.Scorpion_ActorData();
             CaldaZa.Scorpion_VarData varData = GetVarData();
-            actorData.VarData = Compiler_Base.Instance.MiscBytes.FindOrAddRange(varData.GetBytes(18).ToList(), 2);
+            actorData.VarData = Compiler_Base.Instance.MiscBytes.FindOrAddRange(varData.GetBytes(CaldaZa.Scorpion_VarData.SizeOf).ToList(), 2);
             short projectileId = Get(Data.AttackProjectile);
             List<byte> patternBytes = getPatternBytes();
             CaldaZa.Scorpion_AttackData attackData = new CaldaZa.Scorpion_AttackData {
@@ -217,8 +217,8 @@ namespace Scorpion.Export {
                     Height = (byte)actH,
                 };
             }
-            actorData.Attack = (CaldaZa.BlitzLong)Compiler_Base.Instance.AttackBytes.FindOrAddRange(attackData.GetBytes(88).ToList(), 88);
-            return actorData.GetBytes(180);
+            actorData.Attack = (CaldaZa.BlitzLong)Compiler_Base.Instance.AttackBytes.FindOrAddRange(attackData.GetBytes(CaldaZa.Scorpion_AttackData.SizeOf).ToList(), 88);
+            return actorData.GetBytes(CaldaZa.Scorpion_ActorData.SizeOf);
         }
 
         private List<byte> getPatternBytes() {

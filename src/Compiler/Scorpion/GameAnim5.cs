@@ -42,7 +42,7 @@ namespace Scorpion.Export {
                 data.Interface.BPDepth = (CaldaZa.BlitzByte)Header.BP;
                 data.Interface.IsEHB = (CaldaZa.BlitzByte)((CAMG.Flags.value & 128) == 128);
             }
-            return data.GetBytes(792);
+            return data.GetBytes(CaldaZa.Scorpion_Project_Anim5.SizeOf);
         }
     }
 }

@@ -204,7 +204,7 @@ namespace Assets.Scripts.VM
 					else
 						throw new SimpleException("Unsupported print variable type");
 
-					output.AddRange(fileOverride.GetBytes(6));
+					output.AddRange(fileOverride.GetBytes(VariableOverride.SizeOf));
 				}
 			}
 			output.AddRange(CharacterArray);
