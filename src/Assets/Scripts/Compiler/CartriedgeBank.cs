@@ -73,7 +73,7 @@ namespace Assets.Scripts.Compiler
             var banksToAdd = new List<CartridgeBank>(Banks);
 
             var headerBytes = new List<byte>();
-            var eofOffset = Banks.Count * 18 + 4; //Leave 4 bytes at the start to write out the header size
+            var eofOffset = Banks.Count * CaldaZa.Scorpion_CartridgeBank.SizeOf + 4; //Leave 4 bytes at the start to write out the header size
 
             //Write out the header size
             Functions_ByteSerialization.AddLong(headerBytes, eofOffset);
@@ -113,7 +113,7 @@ namespace Assets.Scripts.Compiler
                 ct.SizeOnDisk = (CaldaZa.BlitzLong)bank.OutBytes.Length;
                 ct.SizeInMemory = (CaldaZa.BlitzLong)bank.SourceBytes.Length;
 
-                returnBytes.AddRange(Functions.GetBytes(ct, 18));
+                returnBytes.AddRange(Functions.GetBytes(ct, CaldaZa.Scorpion_CartridgeBank.SizeOf));
                 data.AddRange(bank.OutBytes);
             }
 

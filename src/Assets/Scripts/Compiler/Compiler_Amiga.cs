@@ -38,7 +38,7 @@ namespace Assets.Scripts.Compiler
 		public Compiler_Amiga(MemorySaver memorySaver, bool debugMode) : base(debugMode)
 		{
 			Scorpion_ImageData scorpion_ImageData = new() { WidthM1 = -1, HeightM1 = -1 };
-			ImageBytes.AddRange(Functions.GetBytes(scorpion_ImageData, 44).ToList());
+			ImageBytes.AddRange(Functions.GetBytes(scorpion_ImageData, Scorpion_ImageData.SizeOf).ToList());
 
 			if (!ProjectContainer.HasFeature(TargetPlatformFeatures.track_disk))
 			{
@@ -146,7 +146,7 @@ namespace Assets.Scripts.Compiler
 			Header_Amiga.BPLCon4 = (BlitzWord)bpl4bits;
 
 			Scorpion_SpriteInfo scorpion_SpriteInfo = new();
-			SpriteBytes.AddRange(Functions.GetBytes(scorpion_SpriteInfo, 14).ToList());
+			SpriteBytes.AddRange(Functions.GetBytes(scorpion_SpriteInfo, Scorpion_SpriteInfo.SizeOf).ToList());
 
 			//Palettes
 			GameImage.ExportAll(this, false);
@@ -228,15 +228,15 @@ namespace Assets.Scripts.Compiler
 			projectOutput.AddRange(ImageBytes);
 
 			//Sprites!
-			Header_Amiga.SpriteCount = (BlitzWord)(SpriteBytes.Count / 14);
+			Header_Amiga.SpriteCount = (BlitzWord)(SpriteBytes.Count / Scorpion_SpriteInfo.SizeOf);
 			Log.AppendLine("Sprites: " + Header_Amiga.SpriteCount);
 			Log.AppendLine("Sprites Data Size: " + SpriteBytes.Count);
 			projectOutput.AddRange(SpriteBytes);
 
 			//Attacks!
-			Log.AppendLine("Attack Data: " + (AttackBytes.Count / 88));
+			Log.AppendLine("Attack Data: " + (AttackBytes.Count / Scorpion_AttackData.SizeOf));
 			Log.AppendLine("Attack Data Size: " + AttackBytes.Count);
-			Functions_ByteSerialization.AddWord(projectOutput, AttackBytes.Count / 88);
+			Functions_ByteSerialization.AddWord(projectOutput, AttackBytes.Count / Scorpion_AttackData.SizeOf);
 			projectOutput.AddRange(AttackBytes);
 			
 			//MiscBytes (Used for Collision Property Bids)
@@ -512,7 +512,7 @@ namespace Assets.Scripts.Compiler
 				scorpion_Interface.B[i] = (BlitzByte)palette[i].B;
 			}
 			PaletteDictionary paletteDict = Functions_Drawing.GetPaletteDict(palette, gfxMode, false, 0);
-			outputBytes.AddRange(Functions.GetBytes(scorpion_Interface, 788));
+			outputBytes.AddRange(Functions.GetBytes(scorpion_Interface, Scorpion_Interface.SizeOf));
 
 			if (panel.Data.PanelSlot == PanelSlot.AmigaSpritePanel)
 			{

@@ -368,12 +368,12 @@ namespace Assets.Scripts.Compiler
 
             if (ProjectContainer.Suggested_MDSoundDriver == MDSoundDrivers.XGM || ProjectContainer.Suggested_MDSoundDriver == MDSoundDrivers.Pico)
             {
-                int soundsFound = soundBank.OutBytes.Count() / 28;
+                int soundsFound = soundBank.OutBytes.Count() / Scorpion_Project_Sound.SizeOf;
 
                 // now onto the project sound bank - unfortunately we have to loop through it and find the sound effect table that was pushed
                 for (int i = 0; i < soundsFound; ++i)
                 {
-                    int soundBankPosition = i * 28 + soundBank.RealOffset;
+                    int soundBankPosition = i * Scorpion_Project_Sound.SizeOf + soundBank.RealOffset;
                     Scorpion_Project_Sound soundRow = new Scorpion_Project_Sound();
                     soundRow.FromByteArray(megaDriveRom, soundBankPosition);
                     soundRow.sfx_ptr = SoundSamples[i].RealOffset;
@@ -404,7 +404,7 @@ namespace Assets.Scripts.Compiler
         {
             // 0 = null sound
             Scorpion_Project_Sound nullSfx = new Scorpion_Project_Sound();
-            SoundBytes.AddRange(Functions.GetBytes<Scorpion_Project_Sound>(nullSfx, 28));
+            SoundBytes.AddRange(Functions.GetBytes<Scorpion_Project_Sound>(nullSfx, Scorpion_Project_Sound.SizeOf));
             SoundSamples.Add(Cartridge.AddBank("XG", 1, File.ReadAllBytes(Application.streamingAssetsPath + @"/plugins/xgm/null.raw"), CrunchMode.NoCrunch, "XGM Null sound", 256));
 
             foreach (GameSound gameSound in Sound)

@@ -65,9 +65,9 @@ namespace Assets.Scripts.Compiler
 
         protected static void PostFixROM(List<byte> rom, CartridgeBank imageBank, CartridgeBank streamedPatternsBank, CartridgeBank frameBank, CartridgeBank actorBank, CartridgeBank animationBank, CartridgeBank varBank, CartridgeBank attackBank)
         {
-            for(int i = 0; i < frameBank.OutBytes.Count() / 16; i++)
+            for(int i = 0; i < frameBank.OutBytes.Count() / Scorpion_AnimationFrame.SizeOf; i++)
             {
-                var f = frameBank.RealOffset + i * 16;
+                var f = frameBank.RealOffset + i * Scorpion_AnimationFrame.SizeOf;
                 var frame = new Scorpion_AnimationFrame();
                 frame.FromByteArray(rom, f);
                 frame.ImageData = frame.ImageData + imageBank.VirtualOffset; 
@@ -81,7 +81,7 @@ namespace Assets.Scripts.Compiler
                 {
                     var imageData = new Scorpion_ImageData_MD();
                     imageData.FromByteArray(rom, byteOffset + imageBank.RealOffset);
-                    byteOffset += 10;
+                    byteOffset += Scorpion_ImageData_MD.SizeOf;
 
                     for (int i = 0; i < imageData.SubframeCount; i++)
                     {
@@ -91,25 +91,25 @@ namespace Assets.Scripts.Compiler
                         imageSubData.PatternOffset = imageSubData.PatternOffset + streamedPatternsBank.VirtualOffset;
 
                         imageSubData.ToByteArray(rom, byteOffset + imageBank.RealOffset);
-                        byteOffset += 14;
+                        byteOffset += Scorpion_ImageData_Subframe_MD.SizeOf;
                     }
                 }
             }
 
 
-            for(int i = 0; i < animationBank.OutBytes.Count() / 16; i++)
+            for(int i = 0; i < animationBank.OutBytes.Count() / Scorpion_Animation.SizeOf; i++)
             {
-                var f = animationBank.RealOffset + i * 16;
+                var f = animationBank.RealOffset + i * Scorpion_Animation.SizeOf;
                 var anim = new Scorpion_Animation();
                 anim.FromByteArray(rom, f);
-                anim.FirstFrame = anim.FirstFrame * 16 + frameBank.VirtualOffset;
-                anim.LoopFrame  = anim.LoopFrame * 16 + frameBank.VirtualOffset;
+                anim.FirstFrame = anim.FirstFrame * Scorpion_AnimationFrame.SizeOf + frameBank.VirtualOffset;
+                anim.LoopFrame  = anim.LoopFrame * Scorpion_AnimationFrame.SizeOf + frameBank.VirtualOffset;
                 anim.ToByteArray(rom, f);
             }
 
-            for(int i = 0; i < attackBank.OutBytes.Count() / 88; i++)
+            for(int i = 0; i < attackBank.OutBytes.Count() / Scorpion_AttackData.SizeOf; i++)
             {
-                var fromIndex = attackBank.RealOffset + i * 88;
+                var fromIndex = attackBank.RealOffset + i * Scorpion_AttackData.SizeOf;
                 var attack = new Scorpion_AttackData();
 
                 for(int o = 0; o < 9; o++)
@@ -122,15 +122,15 @@ namespace Assets.Scripts.Compiler
                 for(int q = 0; q < 9; q++)
                 {
                     if(attack.Anims[q] > 0)
-                        attack.Anims[q] = attack.Anims[q] * 16 + animationBank.VirtualOffset;
+                        attack.Anims[q] = attack.Anims[q] * Scorpion_Animation.SizeOf + animationBank.VirtualOffset;
                 }
 
                 attack.ToByteArray(rom, fromIndex);
             }
 
-            for(int i = 1; i < actorBank.OutBytes.Count() / 180; i++)
+            for(int i = 1; i < actorBank.OutBytes.Count() / Scorpion_ActorData.SizeOf; i++)
             {
-                var f = actorBank.RealOffset + i * 180;
+                var f = actorBank.RealOffset + i * Scorpion_ActorData.SizeOf;
                 var act = new Scorpion_ActorData();
                 act.FromByteArray(rom, f);
 
@@ -140,10 +140,10 @@ namespace Assets.Scripts.Compiler
                 for(int q = 0; q < 9; q++)
                 {
                     if(act.Anims_Idle[q] > 0)
-                        act.Anims_Idle[q] = act.Anims_Idle[q] * 16 + animationBank.VirtualOffset;
+                        act.Anims_Idle[q] = act.Anims_Idle[q] * Scorpion_Animation.SizeOf + animationBank.VirtualOffset;
 
                     if(act.Anims_Walk[q] > 0)
-                        act.Anims_Walk[q] = act.Anims_Walk[q] * 16 + animationBank.VirtualOffset;
+                        act.Anims_Walk[q] = act.Anims_Walk[q] * Scorpion_Animation.SizeOf + animationBank.VirtualOffset;
                 }
 
                 act.ToByteArray(rom, f);
