@@ -93,8 +93,8 @@ namespace Assets.Scripts.ScorpionCSV
             {
                 return rows;
             }
-            char delimiter = GetColumnDelimeter(lines);
-            List<String> columnHeaders = SpitRow(lines[0], delimiter);
+            char delimiter = GetColumnDelimiter(lines);
+            List<String> columnHeaders = SplitRow(lines[0], delimiter);
 
             /// parse the rows
             for (int i=1;i<lines.Count;i++)
@@ -106,7 +106,7 @@ namespace Assets.Scripts.ScorpionCSV
                 ScorpionCSVRow row = new ScorpionCSVRow();
                 rows.Add(row);
 
-                List<String> columns = SpitRow(lines[i], delimiter);
+                List<String> columns = SplitRow(lines[i], delimiter);
                 for (int c=0; c< columnHeaders.Count; c++)
                 {
                     row.Columns[columnHeaders[c]] = columns[c];
@@ -149,21 +149,21 @@ namespace Assets.Scripts.ScorpionCSV
             File.WriteAllLines(path, lines);
         }
 
-        private static List<String> SpitRow(String str, char delimiter)
+        private static List<String> SplitRow(String str, char delimiter)
         {
             List<String> columns = new List<string>();
 
             StringBuilder buffer = new StringBuilder();
-            bool insideBounds = false;
+            bool insideQuotes = false;
             foreach (char c in str)
             {
                 if (c == '"')
                 {
-                    insideBounds = !insideBounds;
+                    insideQuotes = !insideQuotes;
                     continue;
                 }
 
-                if (c == delimiter && !insideBounds)
+                if (c == delimiter && !insideQuotes)
                 {
                     columns.Add(buffer.ToString());
                     buffer.Clear();
@@ -177,7 +177,7 @@ namespace Assets.Scripts.ScorpionCSV
             return columns;
         }
 
-        private static char GetColumnDelimeter(List<string> rows)
+        private static char GetColumnDelimiter(List<string> rows)
         {
             String headerRow = rows[0];
 
