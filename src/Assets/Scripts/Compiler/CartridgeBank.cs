@@ -94,11 +94,11 @@ namespace Assets.Scripts.Compiler
                     throw new Exception("Invalid Bank Header " + bank.Header);
                 }
 
-                var ct = new CaldaZa.Scorpion_CartridgeBank();
+                var entry = new CaldaZa.Scorpion_CartridgeBank();
                 var headerChars = System.Text.Encoding.ASCII.GetBytes(bank.Header);
-                ct.BankType = (CaldaZa.BlitzWord)((headerChars[0] << 8) | headerChars[1]);
-                ct.BankId = (CaldaZa.BlitzWord)(bank.Id);
-                ct.CrunchType = (CaldaZa.BlitzWord)(int)bank.CrunchMode;
+                entry.BankType = (CaldaZa.BlitzWord)((headerChars[0] << 8) | headerChars[1]);
+                entry.BankId = (CaldaZa.BlitzWord)(bank.Id);
+                entry.CrunchType = (CaldaZa.BlitzWord)(int)bank.CrunchMode;
 
                 //Each bank is aligned
                 while ((cartridgeBase + eofOffset + data.Count) % bank.Alignment != 0)
@@ -109,11 +109,11 @@ namespace Assets.Scripts.Compiler
                 bank.RealOffset = cartridgeBase + eofOffset + data.Count;
                 bank.VirtualOffset = bank.RealOffset + virtualOffset;
 
-                ct.OffsetInDisk = (CaldaZa.BlitzLong)bank.VirtualOffset;
-                ct.SizeOnDisk = (CaldaZa.BlitzLong)bank.OutBytes.Length;
-                ct.SizeInMemory = (CaldaZa.BlitzLong)bank.SourceBytes.Length;
+                entry.OffsetInDisk = (CaldaZa.BlitzLong)bank.VirtualOffset;
+                entry.SizeOnDisk = (CaldaZa.BlitzLong)bank.OutBytes.Length;
+                entry.SizeInMemory = (CaldaZa.BlitzLong)bank.SourceBytes.Length;
 
-                returnBytes.AddRange(Functions.GetBytes(ct, CaldaZa.Scorpion_CartridgeBank.SizeOf));
+                returnBytes.AddRange(Functions.GetBytes(entry, CaldaZa.Scorpion_CartridgeBank.SizeOf));
                 data.AddRange(bank.OutBytes);
             }
 

@@ -109,7 +109,7 @@ namespace Assets.Scripts.Compiler
 					break;
 			}
 
-			IEnumerable<ProjectCommand> NEScommands = Project.Commands.Where(p => p.JoystickPort == -1 && p.Compiler == Compilers.amiga).ToList();
+			IEnumerable<ProjectCommand> keyboardCommands = Project.Commands.Where(p => p.JoystickPort == -1 && p.Compiler == Compilers.amiga).ToList();
 			List<ProjectCommand> port1commands = Project.Commands.Where(p => p.JoystickPort == 1 && p.Compiler == Compilers.amiga).OrderByDescending(p => p.buttonState).ToList();
 			List<ProjectCommand> port2commands = Project.Commands.Where(p => p.JoystickPort == 0 && p.Compiler == Compilers.amiga).OrderByDescending(p => p.buttonState).ToList();
 
@@ -196,7 +196,7 @@ namespace Assets.Scripts.Compiler
 
 			//key presses
 			initialLength = projectOutput.Count;
-			foreach (ProjectCommand command in NEScommands)
+			foreach (ProjectCommand command in keyboardCommands)
 			{
 				byte key;
 
@@ -204,8 +204,8 @@ namespace Assets.Scripts.Compiler
 				int offset = command.OnPress.TryGetOffsetSafe("On Key Press");
 				if (offset > 0) Header_Amiga.KeyCommands[key] = offset;
 
-				int noNESKeypress = 0b10000000;
-				key |= (byte)noNESKeypress;
+				int keyUpFlag = 0b10000000;
+				key |= (byte)keyUpFlag;
 				offset = command.OnRelease.TryGetOffsetSafe("On Key Release");
 				if (offset > 0) Header_Amiga.KeyCommands[key] = offset;
 			}
@@ -289,7 +289,7 @@ namespace Assets.Scripts.Compiler
 						assetBundle.Value.AddLong(0); // put a long for an empty asset bundle
 					}
 
-					bool b = false;
+					bool isMainMap = false;
 					string source = "(Unknown bundle)";
 					if (assetBundle.Key == 0)
 					{
@@ -301,11 +301,11 @@ namespace Assets.Scripts.Compiler
 							source = $"({map.ID})";
 							AssetBundlesUsed.Remove(map.ID.TrimToLowerInvariant());
 							// main maps only:
-							b = Singleton<Manager>.Instance.MapDictionary.ContainsKey(map.ID);
+							isMainMap = Singleton<Manager>.Instance.MapDictionary.ContainsKey(map.ID);
 						}
 					}
 					Cartridge.AddBank("AB", assetBundle.Key, assetBundle.Value.ToArray(), Project.CrunchMode, "Asset bundle " + assetBundle.Key + " " + source);
-					if (b && assetBundle.Value.Count > AccountedForMapGFXMemory)
+					if (isMainMap && assetBundle.Value.Count > AccountedForMapGFXMemory)
 					{
 						largestMapGFX = "(level gfx bundle " + assetBundle.Key + ")";
 						AccountedForMapGFXMemory = Math.Max(AccountedForMapGFXMemory, assetBundle.Value.Count);
@@ -354,7 +354,7 @@ namespace Assets.Scripts.Compiler
 
 			if (ProjectContainer.HasFeature(TargetPlatformFeatures.track_disk))
 			{
-				byte[] dname = Encoding.ASCII.GetBytes("Scorpion Engine ");
+				byte[] diskFiller = Encoding.ASCII.GetBytes("Scorpion Engine ");
 				List<byte> adf = File.ReadAllBytes(Application.streamingAssetsPath + @"/plugins/amiga_boot_sector/bootsector.bin").ToList();
 				if (adf.Count != 1024) throw new SimpleException("Boot sector is not 1024 bytes (corrupted?)");
 				List<byte> gamecustomdisk = Singleton<ResourceManager>.Instance.gamecustomdisk.bytes.ToList();
@@ -381,17 +381,17 @@ namespace Assets.Scripts.Compiler
 				adf.AddRange(crunchedCodeAndFS);
 				while (adf.Count % 512 != 0)
 				{
-					adf.AddByte(dname[adf.Count()%dname.Count()]);
+					adf.AddByte(diskFiller[adf.Count()%diskFiller.Count()]);
 				}
 				PatchRom_W(adf, adf.Count / 512, 30);
-				var CartSbin = Cartridge.GetBytes(adf.Count,0);
+				var cartridgeBytes = Cartridge.GetBytes(adf.Count,0);
 				PatchRom_W(adf, (Cartridge.TotalHeaderSize+511)/512, 32);
-				adf.AddRange(CartSbin);
+				adf.AddRange(cartridgeBytes);
 				PatchRom_W(adf, (adf.Count + 511) / 512, 34);
 
 				int adfLength = 880 * 1024;
 				if (adf.Count > adfLength) throw new SimpleException($"Game is {(1023 + adf.Count - adfLength) / 1024}kb too large for one disk! Multi disk support will come in future. Consider using ZX0 compression if you are not already.");
-				while (adf.Count < adfLength) adf.AddByte(dname[adf.Count() % dname.Count()]);
+				while (adf.Count < adfLength) adf.AddByte(diskFiller[adf.Count() % diskFiller.Count()]);
 				
 				ulong checksum = 0;
 				for (int i = 0; i < 256; i++)

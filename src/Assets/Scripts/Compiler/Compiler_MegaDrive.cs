@@ -161,11 +161,11 @@ namespace Assets.Scripts.Compiler
                     Compiler_Base.PatchRom_L(megaDriveRom, 0x03f0, patchCounter);
                 }
 
-                byte[] CountryCodes = Singleton<ResourceManager>.Instance.sega32X_header.bytes;
+                byte[] sega32XHeader = Singleton<ResourceManager>.Instance.sega32X_header.bytes;
 
-                for (int patchCounter = 0; patchCounter < CountryCodes.Length; patchCounter++)
+                for (int patchCounter = 0; patchCounter < sega32XHeader.Length; patchCounter++)
                 {
-                    megaDriveRom[0x03f0 + patchCounter] = CountryCodes[patchCounter];
+                    megaDriveRom[0x03f0 + patchCounter] = sega32XHeader[patchCounter];
                 }
 
                 PatchString(megaDriveRom, "SEGA 32X", 0x100, 16);
@@ -218,13 +218,13 @@ namespace Assets.Scripts.Compiler
 
             // Standard MD header
 
-            string J4_string = "J4";
+            string ioSupport = "J4";
             if (Project.SuggestedRead6Buttons)
             {
-                J4_string += "6";
+                ioSupport += "6";
             }
 
-            PatchString(megaDriveRom, J4_string, 0x190, 16);
+            PatchString(megaDriveRom, ioSupport, 0x190, 16);
             int regionsOffset = 0x1f0;
 
             var regionCodes = Project.MDRegion;
@@ -257,13 +257,13 @@ namespace Assets.Scripts.Compiler
             PatchString(megaDriveRom, SaveData.ProjectName, 0x120, 48);
             PatchString(megaDriveRom, SaveData.ProjectName, 0x150, 48);
 
-            string calculateCode = SaveData.ProjectName.GetHashCode().ToString("D8");    // just an 8-digit decimal
-            if (calculateCode.Length > 8)
+            string serialNumber = SaveData.ProjectName.GetHashCode().ToString("D8");    // just an 8-digit decimal
+            if (serialNumber.Length > 8)
             {
-                calculateCode = calculateCode.Substring(calculateCode.Length - 8, 8);
+                serialNumber = serialNumber.Substring(serialNumber.Length - 8, 8);
             }
 
-            PatchString(megaDriveRom, $"GM {calculateCode}-00", 0x180, 14);
+            PatchString(megaDriveRom, $"GM {serialNumber}-00", 0x180, 14);
 
             if (SaveCodeblocks.Count > 1)
             {
@@ -344,19 +344,19 @@ namespace Assets.Scripts.Compiler
             byte[] engineStrapline = System.Text.Encoding.ASCII.GetBytes("Scorpion Engine ");
 
             int padSize = 128 * 1024;                                               
-            int minSizeKB = (megaDriveRom.Count() + padSize - 1) / padSize * padSize;     
+            int paddedRomSize = (megaDriveRom.Count() + padSize - 1) / padSize * padSize;     
 
-            if (minSizeKB > 4096 * 1024 && Project.SafetyRails) 
+            if (paddedRomSize > 4096 * 1024 && Project.SafetyRails) 
             {
                 throw new SimpleException("NO EXTRA BUGS: Exceeded maximum project size (Bank switching is not yet supported). If you know what you're doing, you can switch on extra bugs to ignore this message - but you will break compatibility with Mega CD and 32X addons.");
             }
             
-            if (minSizeKB > 10*1024*1024)
+            if (paddedRomSize > 10*1024*1024)
             {
                 throw new SimpleException("Exceeded maximum possible project size, even breaking MegaCD and 32X compatibility");
             }
 
-            while (megaDriveRom.Count() < minSizeKB)     
+            while (megaDriveRom.Count() < paddedRomSize)     
             {   
                 megaDriveRom.AddByte(engineStrapline[(megaDriveRom.Count() % engineStrapline.Count())]);                       
             }   
@@ -382,17 +382,17 @@ namespace Assets.Scripts.Compiler
             }
             PostFixROM(megaDriveRom, imageBank, projectPatternsBank, frameBank, actorBank, animationBank, miscBanks.Item1, miscBanks.Item2);
 
-            UInt16 headerCode = 0;
+            UInt16 checksum = 0;
 
             for (int i = 0x200; i < megaDriveRom.Count; i += 2)
             {
                 UInt16 nextWord = (UInt16)((megaDriveRom[i] << 8) + (megaDriveRom[i + 1]));
-                headerCode += nextWord;
+                checksum += nextWord;
             }
 
-            PatchRom_W(megaDriveRom, headerCode, 0x18e);
+            PatchRom_W(megaDriveRom, checksum, 0x18e);
 
-            MonoBehaviour.print("MD checksum: " + headerCode);
+            MonoBehaviour.print("MD checksum: " + checksum);
 
             File.WriteAllBytes(SaveData.ProjectMegaDrivePath, megaDriveRom.ToArray());
             Finished();
@@ -441,12 +441,12 @@ namespace Assets.Scripts.Compiler
             }
         }
 
-        internal void AddFontToCartridge(Png bm, int FontId, PaletteDictionary paletteDictionary)
+        internal void AddFontToCartridge(Png font, int fontId, PaletteDictionary paletteDictionary)
         {
             var pattern = Functions_MegaDrive.CreatePatternList(0, false);
 
-            int widthPerChar = bm.Width / 32;
-            int heightPerChar = bm.Height / 7;
+            int widthPerChar = font.Width / 32;
+            int heightPerChar = font.Height / 7;
 
             for (int i = 0; i < 64; ++i)
             {
@@ -460,18 +460,18 @@ namespace Assets.Scripts.Compiler
                     for (int x = 0; x < 8; ++x)
                     {
                         byte index;
-                        paletteDictionary.TryGetIndex(bm, xOffset + x, yOffset + y, 16, out index, false);
+                        paletteDictionary.TryGetIndex(font, xOffset + x, yOffset + y, 16, out index, false);
                         thisPattern.Add(index);
                     }
                 }
                 pattern.Add(thisPattern);
             }
 
-            string name = FontId == 0 ? "Default MD font" : "Font for panel " + FontId;
-            Cartridge.AddBank("FN", FontId, pattern.ConvertPatternsToBytes(), CrunchMode.NoCrunch, name);
+            string name = fontId == 0 ? "Default MD font" : "Font for panel " + fontId;
+            Cartridge.AddBank("FN", fontId, pattern.ConvertPatternsToBytes(), CrunchMode.NoCrunch, name);
         }
 
-        internal void AddNumberFontToMegaDrive(Png png, int NumberFontId, PaletteDictionary paletteDictionary)
+        internal void AddNumberFontToMegaDrive(Png png, int numberFontId, PaletteDictionary paletteDictionary)
         {
             var pattern = Functions_MegaDrive.CreatePatternList(0, false);
 
@@ -494,8 +494,8 @@ namespace Assets.Scripts.Compiler
                 pattern.Add(thisPattern);
             }
 
-            string name = NumberFontId == 0 ? "Default MD number font" : "Number font for panel " + NumberFontId;
-           Cartridge.AddBank("NF", NumberFontId, pattern.ConvertPatternsToBytes(), CrunchMode.NoCrunch, name);
+            string name = numberFontId == 0 ? "Default MD number font" : "Number font for panel " + numberFontId;
+           Cartridge.AddBank("NF", numberFontId, pattern.ConvertPatternsToBytes(), CrunchMode.NoCrunch, name);
 
         }
 
@@ -504,16 +504,16 @@ namespace Assets.Scripts.Compiler
         {
             for (int romPos = 0; romPos <= megaDriveRom.Count - patchOutList.Length; ++romPos)
             {
-                bool foundClass = true;
+                bool matches = true;
                 for (int i = 0; i < patchOutList.Length; ++i)
                 {
                     if (megaDriveRom[romPos + i] != patchOutList[i])
                     {
-                        foundClass = false;
+                        matches = false;
                         break;
                     }
                 }
-                if (foundClass == true)
+                if (matches == true)
                 {
                     throw new SimpleException("Patch error");
                 }

@@ -150,15 +150,15 @@ namespace Assets.Scripts.Compiler
             }
         }
 
-        public static int PatchRom_FindAndReplace(List<byte> megaDriveRom, List<byte> originalBytes, List<byte> newBytes)
+        public static int PatchRom_FindAndReplace(List<byte> rom, List<byte> originalBytes, List<byte> newBytes)
         {
             var occurences = 0;
-            for (var index = 0; index < megaDriveRom.Count - newBytes.Count; index++)
+            for (var index = 0; index < rom.Count - newBytes.Count; index++)
             {
                 var found = true;
                 for(var innerIndex = 0; innerIndex < originalBytes.Count; innerIndex++)
                 {
-                    if(megaDriveRom[index + innerIndex] != originalBytes[innerIndex])
+                    if(rom[index + innerIndex] != originalBytes[innerIndex])
                     {
                         found = false;
                         break;
@@ -170,7 +170,7 @@ namespace Assets.Scripts.Compiler
                     occurences++;
                     for(var replaceIndex = 0; replaceIndex < originalBytes.Count; replaceIndex++)
                     {
-                        megaDriveRom[index + replaceIndex] = newBytes[replaceIndex];
+                        rom[index + replaceIndex] = newBytes[replaceIndex];
                     }
                 }
             }
@@ -180,7 +180,7 @@ namespace Assets.Scripts.Compiler
 
         
 
-        public void PatchCartridgeToROM(List<byte> rom, int XOffset, int HeaderAddress)
+        public void PatchCartridgeToROM(List<byte> rom, int virtualOffset, int headerAddress)
         {
             var xBytes = new List<byte>();
             foreach(var p in JoyCommands1)
@@ -196,13 +196,13 @@ namespace Assets.Scripts.Compiler
             }
             Cartridge.AddBank("CM", 1, xBytes.ToArray(), CrunchMode.NoCrunch, "Commands for Joystick 2");
 
-            int BaseCartridgeSize = rom.Count;
+            int cartridgeBase = rom.Count;
 
-            var cartridgeBytes = Cartridge.GetBytes(BaseCartridgeSize, XOffset);
+            var cartridgeBytes = Cartridge.GetBytes(cartridgeBase, virtualOffset);
             UnityEngine.MonoBehaviour.print("Cartridge base size: " + cartridgeBytes.Count);
             rom.AddRange(cartridgeBytes);
 
-            PatchRom_L(rom, BaseCartridgeSize + XOffset, HeaderAddress);
+            PatchRom_L(rom, cartridgeBase + virtualOffset, headerAddress);
         }
         
         
@@ -236,14 +236,14 @@ namespace Assets.Scripts.Compiler
         }
         internal override void LogMemoryUsage()
         {
-            int macrocosmRam_TotalUsed = 0;
+            int ramUsed = 0;
 
-            AccountForMemory($"RAM reserved for level tiles: (largest level: {LargestLevel})", Header_MegaDrive.Base.MapMemorySize.value, ref macrocosmRam_TotalUsed);
+            AccountForMemory($"RAM reserved for level tiles: (largest level: {LargestLevel})", Header_MegaDrive.Base.MapMemorySize.value, ref ramUsed);
             
-            AccountForActorMemory(ref macrocosmRam_TotalUsed);
+            AccountForActorMemory(ref ramUsed);
 
             Log.AppendLine("");
-            Log.AppendLine("Total: " + macrocosmRam_TotalUsed + " bytes");
+            Log.AppendLine("Total: " + ramUsed + " bytes");
         }
 
         internal void AddToNameTable(List<byte> mapBytes, List<byte> tileBytes)
