@@ -279,16 +279,16 @@ public class ActorContainer : ContainerBaseJSON<Actor>, ITilesetObject
 		return results;
 	}
 
-	private void MatchAnims(Actor_AnimationSet moves, string name, ref int result)
+	private void MatchAnims(Actor_AnimationSet animations, string word, ref int result)
 	{
-		Functions.Match(moves.UpLeft, name, ref result);
-		Functions.Match(moves.Up, name, ref result);
-		Functions.Match(moves.UpRight, name, ref result);
-		Functions.Match(moves.Left, name, ref result);
-		Functions.Match(moves.Right, name, ref result);
-		Functions.Match(moves.DownLeft, name, ref result);
-		Functions.Match(moves.Down, name, ref result);
-		Functions.Match(moves.DownRight, name, ref result);
+		Functions.Match(animations.UpLeft, word, ref result);
+		Functions.Match(animations.Up, word, ref result);
+		Functions.Match(animations.UpRight, word, ref result);
+		Functions.Match(animations.Left, word, ref result);
+		Functions.Match(animations.Right, word, ref result);
+		Functions.Match(animations.DownLeft, word, ref result);
+		Functions.Match(animations.Down, word, ref result);
+		Functions.Match(animations.DownRight, word, ref result);
 	}
 
 	internal void Select()
@@ -678,31 +678,31 @@ public class ActorContainer : ContainerBaseJSON<Actor>, ITilesetObject
 			{
 				if (Data.AccelUp.HasValue && Data.SpeedUp > 0)
 				{
-					var speedX = 0.0;
+					var xSpeed = 0.0;
 					if (PreviewDirection.RightFacing())
 					{
-						speedX = Data.SpeedRight;
+						xSpeed = Data.SpeedRight;
 					}
 					else
 					{
-						speedX = -Data.SpeedLeft;
+						xSpeed = -Data.SpeedLeft;
 					}
+					var x = 0d;
 					var y = 0d;
-					var yspeed = 0d;
-					var gravity = -Data.AccelUp.Value;
+					var ySpeed = -Data.AccelUp.Value;
 					while (result.Count < MaxPreviewTimeline)
 					{
-						y += speedX;
+						x += xSpeed;
 
-						yspeed += gravity;
-						gravity -= Data.AccelUp.Value;
+						y += ySpeed;
+						ySpeed -= Data.AccelUp.Value;
 
-						if (gravity < -Data.SpeedUp) break;
+						if (ySpeed < -Data.SpeedUp) break;
 
 						// Our new vector that represents the position of our actor
 						var newMovementVector = new Vector2Int(
-	                        Mathf.RoundToInt((float)y) + nudge.x,
-							-(Mathf.RoundToInt((float)yspeed) + nudge.y)
+	                        Mathf.RoundToInt((float)x) + nudge.x,
+							-(Mathf.RoundToInt((float)y) + nudge.y)
 						);
 
 						// Add it to our current result.

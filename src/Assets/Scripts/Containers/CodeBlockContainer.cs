@@ -96,13 +96,13 @@ public class CodeBlockContainer : ContainerBaseJSON<CodeBlock> {
 		return null;
 	}
 
-	internal void VerifyGosubYields_Inner(string parentId, int parentLineId, HashSet<string> codeblockCheckHashset) {
-		if (codeblockCheckHashset.Contains (ID)) {
+	internal void VerifyGosubYields_Inner(string parentId, int parentLineNumber, HashSet<string> checkedCodeblocks) {
+		if (checkedCodeblocks.Contains (ID)) {
 			return;
 		}
 
-		codeblockCheckHashset.Add (ID);
-		string yieldError = "Yielding codeblock '" + ID + "' is accessed from GOSUB in '" + parentId + "' at line " + parentLineId + ". Change that line to GOTO (if a return isn't needed) or INLINE (if a return is needed).";
+		checkedCodeblocks.Add (ID);
+		string yieldError = "Yielding codeblock '" + ID + "' is accessed from GOSUB in '" + parentId + "' at line " + parentLineNumber + ". Change that line to GOTO (if a return isn't needed) or INLINE (if a return is needed).";
 		int lineNumber = 0;
 		foreach (CodeBlockCommand line in Data.Commands) {
 			lineNumber++;
@@ -119,7 +119,7 @@ public class CodeBlockContainer : ContainerBaseJSON<CodeBlock> {
 				case CodeBlockCommand.BasicOperationTypes.Goto:
 				case CodeBlockCommand.BasicOperationTypes.InlineCodeblock:
 					if (Singleton<Manager>.Instance.CodeBlockDictionary.ContainsKey (line.Goto)) {
-						Singleton<Manager>.Instance.CodeBlockDictionary [line.Goto].VerifyGosubYields_Inner (parentId, parentLineId, codeblockCheckHashset);
+						Singleton<Manager>.Instance.CodeBlockDictionary [line.Goto].VerifyGosubYields_Inner (parentId, parentLineNumber, checkedCodeblocks);
 					} else if (!Singleton<Manager>.Instance.ValidLabels.Contains (line.Goto)) {
 						throw new SimpleException ("Invalid goto in codeblock " + ID + " at line " + lineNumber);
 					}

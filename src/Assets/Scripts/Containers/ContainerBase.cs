@@ -132,7 +132,7 @@ public abstract class ContainerBase<T> : IContainerBase {
 		}
 	}
 
-	public void Copy(UnityEngine.Events.UnityAction<string> newID) {
+	public void Copy(UnityEngine.Events.UnityAction<string> onDone) {
 		SFB.StandaloneFileBrowser.SaveFilePanelAsync ("Select " + Extension + " Path", FolderPath, "CopyOf_" + ID + "." + Extension, Extension, new System.Action<string>((string path) => {
 			if (path.IsNullOrWhiteSpace ()) {
 				return;
@@ -141,11 +141,11 @@ public abstract class ContainerBase<T> : IContainerBase {
 			byte[] bytes = SerializeCopy ();
 			File.WriteAllBytes (path, bytes);
 			Singleton<Manager>.Instance.RefreshData ();
-			newID.Invoke (Path.GetFileNameWithoutExtension (path).Split('.') [0].TrimToLowerInvariant ());
+			onDone.Invoke (Path.GetFileNameWithoutExtension (path).Split('.') [0].TrimToLowerInvariant ());
 		}));
 	}
 
-	public void Rename(UnityEngine.Events.UnityAction<string> newID) {
+	public void Rename(UnityEngine.Events.UnityAction<string> onDone) {
 		if (FilePath.IsNullOrWhiteSpace ()) {
 			return;
 		}
@@ -162,7 +162,7 @@ public abstract class ContainerBase<T> : IContainerBase {
 			}
 			Singleton<Manager>.Instance.DirtyObjects.Remove (this);
 			Singleton<Manager>.Instance.RefreshData ();
-			newID.Invoke (Path.GetFileNameWithoutExtension (path).Split ('.') [0].TrimToLowerInvariant ());
+			onDone.Invoke (Path.GetFileNameWithoutExtension (path).Split ('.') [0].TrimToLowerInvariant ());
 		}));
 	}
 

@@ -194,15 +194,15 @@ namespace Assets.Scripts.Containers
                     continue;
                 }
 
-                Png playerImage = Functions_Drawing.LoadPng(raContainer.GetFullPath(sprite.FramePath));
-                playerImage.EdgeRectangle(container, sprite.XFlip, 0);
+                Png spriteImage = Functions_Drawing.LoadPng(raContainer.GetFullPath(sprite.FramePath));
+                spriteImage.EdgeRectangle(container, sprite.XFlip, 0);
 
                 int spriteX = sprite.HandleX;
                 minX = Math.Min(minX, spriteX);
                 minY = Math.Min(minY, sprite.HandleY);
-                maxX = Math.Max(maxX, sprite.HandleX + playerImage.Width);
-                maxy = Math.Max(maxy, sprite.HandleY + playerImage.Height);
-                images.Add(playerImage);
+                maxX = Math.Max(maxX, sprite.HandleX + spriteImage.Width);
+                maxy = Math.Max(maxy, sprite.HandleY + spriteImage.Height);
+                images.Add(spriteImage);
             }
 
             int width = maxX - minX + 1;
@@ -257,8 +257,8 @@ namespace Assets.Scripts.Containers
                 bool xFlip = XFlipped;
                 if (sprite.XFlip) xFlip = !xFlip;
 
-                Png playerImage = Functions_Drawing.LoadPng(raContainer.GetFullPath(sprite.FramePath));
-                parts.Add(new ScorpionImagePart(playerImage, sprite.HandleX, sprite.HandleY, xFlip));
+                Png spriteImage = Functions_Drawing.LoadPng(raContainer.GetFullPath(sprite.FramePath));
+                parts.Add(new ScorpionImagePart(spriteImage, sprite.HandleX, sprite.HandleY, xFlip));
             }
             return parts;
         }

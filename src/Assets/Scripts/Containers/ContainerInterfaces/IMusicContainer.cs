@@ -6,8 +6,8 @@ namespace Assets.Scripts.Containers.ContainerInterfaces
     {
         string ID { get; }
         string FilePath { get; }
-        void Copy(UnityAction<string> newID);
-        void Rename(UnityAction<string> newID);
+        void Copy(UnityAction<string> onDone);
+        void Rename(UnityAction<string> onDone);
         void Delete();
     }
 }

@@ -10,8 +10,8 @@ namespace Assets.Scripts.Containers.ContainerInterfaces
         bool IsDirty { get; set; }
         bool CanBeCDMusic { get; }
         AudioClip ToClip(int period);
-        void Copy(UnityAction<string> newID);
-        void Rename(UnityAction<string> newID);
+        void Copy(UnityAction<string> onDone);
+        void Rename(UnityAction<string> onDone);
         void Delete();
     }
 }
