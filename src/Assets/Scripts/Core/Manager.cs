@@ -242,8 +242,8 @@ public class Manager : Singleton<Manager> {
     }
 
     public void AddLabelledConstants<T>(string key, List<KeyValuePair<string, string>> list, SortedDictionary<string, T>.KeyCollection keys) {
-        foreach (var actorName in keys) {
-            list.Add(new KeyValuePair<string, string>(key + actorName, actorName));
+        foreach (var name in keys) {
+            list.Add(new KeyValuePair<string, string>(key + name, name));
         }
     }
 
@@ -1163,8 +1163,8 @@ public class Manager : Singleton<Manager> {
                 GetAllAnimations(result);
                 break;
             case "anim5s":
-                foreach (var actorName in Anim5Dictionary.Keys) {
-                    result.Add(new KeyValuePair<string, string>(actorName, actorName));
+                foreach (var anim5Id in Anim5Dictionary.Keys) {
+                    result.Add(new KeyValuePair<string, string>(anim5Id, anim5Id));
                 }
                 break;
             case "soundtriggers":
@@ -1176,21 +1176,21 @@ public class Manager : Singleton<Manager> {
                 result.Add(new KeyValuePair<string, string>("Cancel Sound - Channel/Priority 3", "trigger_cancelsound3"));
                 goto case "sounds";
             case "cdmusics":
-                foreach (var actorName in SoundDictionary.Keys) {
-                    if (SoundDictionary[actorName].MetaData().IsMusic)
-                        result.Add(new KeyValuePair<string, string>(actorName, actorName));
+                foreach (var soundId in SoundDictionary.Keys) {
+                    if (SoundDictionary[soundId].MetaData().IsMusic)
+                        result.Add(new KeyValuePair<string, string>(soundId, soundId));
                 }
                 break;
             case "sounds":
                 if (Compiler == Compilers.megadrive && ProjectBase.Data.MDSoundDriver == MDSoundDrivers.MDSDRV) {
-                    foreach (var actorName in MMLDictionary.Keys) {
-                        if (!MMLDictionary[actorName].MetaData.IsMusic)
-                            result.Add(new KeyValuePair<string, string>(actorName, actorName));
+                    foreach (var mmlId in MMLDictionary.Keys) {
+                        if (!MMLDictionary[mmlId].MetaData.IsMusic)
+                            result.Add(new KeyValuePair<string, string>(mmlId, mmlId));
                     }
                 } else {
-                    foreach (var actorName in SoundDictionary.Keys) {
-                        if (!SoundDictionary[actorName].MetaData().IsMusic)
-                            result.Add(new KeyValuePair<string, string>(actorName, actorName));
+                    foreach (var soundId in SoundDictionary.Keys) {
+                        if (!SoundDictionary[soundId].MetaData().IsMusic)
+                            result.Add(new KeyValuePair<string, string>(soundId, soundId));
                     }
                 }
                 break;
@@ -1207,47 +1207,47 @@ public class Manager : Singleton<Manager> {
                 if (Compiler == Compilers.megadrive) {
                     switch (ProjectBase.Data.MDSoundDriver) {
                         case MDSoundDrivers.MDSDRV:
-                            foreach (var actorName in MMLDictionary.Keys) {
-                                if (MMLDictionary[actorName].MetaData.IsMusic)
-                                    result.Add(new KeyValuePair<string, string>(actorName, actorName));
+                            foreach (var mmlId in MMLDictionary.Keys) {
+                                if (MMLDictionary[mmlId].MetaData.IsMusic)
+                                    result.Add(new KeyValuePair<string, string>(mmlId, mmlId));
                             }
                             break;
                         case MDSoundDrivers.XGM:
-                            foreach (var actorName in MusicDictionary.Keys) {
-                                result.Add(new KeyValuePair<string, string>(actorName, actorName));
+                            foreach (var musicId in MusicDictionary.Keys) {
+                                result.Add(new KeyValuePair<string, string>(musicId, musicId));
                             }
                             break;
                     }
                 } else {
-                    foreach (var actorName in MusicDictionary.Keys) {
-                        result.Add(new KeyValuePair<string, string>(actorName, actorName));
+                    foreach (var musicId in MusicDictionary.Keys) {
+                        result.Add(new KeyValuePair<string, string>(musicId, musicId));
                     }
                 }
                 break;
             case "assetbundles":
-                foreach (var actorName in AssetBundleDictionary.Keys) {
-                    result.Add(new KeyValuePair<string, string>(actorName, actorName));
+                foreach (var assetBundleId in AssetBundleDictionary.Keys) {
+                    result.Add(new KeyValuePair<string, string>(assetBundleId, assetBundleId));
                 }
                 break;
             case "assetbundles+levels":
-                foreach (var actorName in AssetBundleDictionary.Keys) {
-                    result.Add(new KeyValuePair<string, string>("Asset Bundle: " + actorName, actorName));
+                foreach (var assetBundleId in AssetBundleDictionary.Keys) {
+                    result.Add(new KeyValuePair<string, string>("Asset Bundle: " + assetBundleId, assetBundleId));
                 }
-                foreach (var actorName in MapDictionary.Keys) {
-                    if (string.IsNullOrWhiteSpace(MapDictionary[actorName].Parent))
-                        result.Add(new KeyValuePair<string, string>("Map: " + actorName, actorName));
+                foreach (var mapId in MapDictionary.Keys) {
+                    if (string.IsNullOrWhiteSpace(MapDictionary[mapId].Parent))
+                        result.Add(new KeyValuePair<string, string>("Map: " + mapId, mapId));
                 }
                 break;
             case "backgrounds":
-                foreach (var level in PanelDictionary) {
+                foreach (var panel in PanelDictionary) {
                     switch (Compiler) {
                         case Compilers.amiga:
-                            if (level.Value.Data.PanelSlot.IsAmigaBackground())
-                                result.Add(new KeyValuePair<string, string>(level.Key, level.Key));
+                            if (panel.Value.Data.PanelSlot.IsAmigaBackground())
+                                result.Add(new KeyValuePair<string, string>(panel.Key, panel.Key));
                             break;
                         case Compilers.megadrive:
-                            if (level.Value.Data.PanelSlot == PanelSlot.Parallax_MD)
-                                result.Add(new KeyValuePair<string, string>(level.Key, level.Key));
+                            if (panel.Value.Data.PanelSlot == PanelSlot.Parallax_MD)
+                                result.Add(new KeyValuePair<string, string>(panel.Key, panel.Key));
                             break;
                     }
                 }

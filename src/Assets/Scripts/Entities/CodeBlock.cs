@@ -500,27 +500,27 @@ namespace Scorpion.Entities
         /// <exception cref="SimpleException"></exception>
         public static CodeBlock GenerateFrameEventCodeblock(IAnimationStripContainer container, int frameId, IAnimationStripFrame frame)
         {
-            var AnimationFrame = CodeBlock.AutoGen();
+            var codeBlock = CodeBlock.AutoGen();
 
-            FrameEventContainer fec = container.GetEventContainer(frameId);
+            FrameEventContainer events = container.GetEventContainer(frameId);
 
 
-            for (int id = 0; id < fec.Events.Count; id++)
+            for (int id = 0; id < events.Events.Count; id++)
             {
-                var last = id == fec.Events.Count - 1;
-                var item = fec.Events[id];
+                var last = id == events.Events.Count - 1;
+                var item = events.Events[id];
 
                 if (item.FrameEventType == FrameEventType.HurtBox) continue;
 
                 if (item.IsConditional)
                 {
-                    AnimationFrame.Add_If(item.FilteredConditions());
+                    codeBlock.Add_If(item.FilteredConditions());
                 }
 
 
                 if (item.HasTag)
                 {
-                    AnimationFrame.Add_Set("eventtag", Compiler_Base.ParseTag(item.Tag));
+                    codeBlock.Add_Set("eventtag", Compiler_Base.ParseTag(item.Tag));
                 }
                 switch (item.FrameEventType)
                 {
@@ -531,67 +531,67 @@ namespace Scorpion.Entities
                         }
                         if (last == true)
                         { 
-                            AnimationFrame.Add_Goto(item.Codeblock);
+                            codeBlock.Add_Goto(item.Codeblock);
                         }
                         else
-                            AnimationFrame.Add_Gosub(item.Codeblock);
+                            codeBlock.Add_Gosub(item.Codeblock);
                         break;
                     case FrameEventType.SetVariable:
-                        AnimationFrame.Add_Set(item.Variable, item.Expression);
+                        codeBlock.Add_Set(item.Variable, item.Expression);
                         break;
                     case FrameEventType.SetPosition:
                         if (item.IsGlobal)
                         {
-                            AnimationFrame.Add_Set(item.Variable, item.XFloat.ToInt().ToString() + " + actor_x");
-                            AnimationFrame.Add_Set(item.Expression, item.YFloat.ToInt().ToString()+ " + actor_y");
+                            codeBlock.Add_Set(item.Variable, item.XFloat.ToInt().ToString() + " + actor_x");
+                            codeBlock.Add_Set(item.Expression, item.YFloat.ToInt().ToString()+ " + actor_y");
                         }
                         else
                         {
-                            AnimationFrame.Add_Set(item.Variable, item.XFloat.ToInt());
-                            AnimationFrame.Add_Set(item.Expression, item.YFloat.ToInt());
+                            codeBlock.Add_Set(item.Variable, item.XFloat.ToInt());
+                            codeBlock.Add_Set(item.Expression, item.YFloat.ToInt());
                         }
                         break;
                     case FrameEventType.Sound:
-                        AnimationFrame.Add_Sound(item.Sound, item.Expression);
+                        codeBlock.Add_Sound(item.Sound, item.Expression);
                         break;
                     case FrameEventType.MeleeBox:
-                        AnimationFrame.Add_MeleeBox(item.Box);
+                        codeBlock.Add_MeleeBox(item.Box);
                         break;
                     case FrameEventType.Direction:
-                        AnimationFrame.Add_SetDirection(CodeBlockCommand.Categories.Actor, item.Dir);
+                        codeBlock.Add_SetDirection(CodeBlockCommand.Categories.Actor, item.Dir);
                         break;
                     case FrameEventType.Animation:
-                        AnimationFrame.Add_SetAnimation(CodeBlockCommand.Categories.Actor,item.Animation, item.AnimationFrame, item.AnimationLoop, item.AutoFlip);
+                        codeBlock.Add_SetAnimation(CodeBlockCommand.Categories.Actor,item.Animation, item.AnimationFrame, item.AnimationLoop, item.AutoFlip);
                         break;
                     case FrameEventType.Speed:
-                        AnimationFrame.Add_SetSpeed(CodeBlockCommand.Categories.Actor, item.XFloat, item.YFloat, item.Expression);
+                        codeBlock.Add_SetSpeed(CodeBlockCommand.Categories.Actor, item.XFloat, item.YFloat, item.Expression);
                         break;
                         
                     case FrameEventType.SetType:
-                        AnimationFrame.Add_SetActor(CodeBlockCommand.Categories.Actor, item.Actor, item.ResetMovement, item.ResetAnimation);
+                        codeBlock.Add_SetActor(CodeBlockCommand.Categories.Actor, item.Actor, item.ResetMovement, item.ResetAnimation);
                         break;
                     case FrameEventType.Spawn:
-                        AnimationFrame.Add_SpawnOnActor(CodeBlockCommand.Categories.Actor, item.Actor);
+                        codeBlock.Add_SpawnOnActor(CodeBlockCommand.Categories.Actor, item.Actor);
                         if (item.Box.X != 0 || item.Box.Y != 0)
-                            AnimationFrame.Add_SetPosition(Categories.New, "new_x + " + item.Box.X.ToString(), "new_y + " + item.Box.Y.ToString());
+                            codeBlock.Add_SetPosition(Categories.New, "new_x + " + item.Box.X.ToString(), "new_y + " + item.Box.Y.ToString());
                         if (item.OverrideDirection)
-                            AnimationFrame.Add_SetDirection(Categories.New, item.Dir);
+                            codeBlock.Add_SetDirection(Categories.New, item.Dir);
                         if (item.OverrideSpeed)
-                            AnimationFrame.Add_SetSpeed(Categories.New, item.XFloat, item.YFloat, item.Expression);
+                            codeBlock.Add_SetSpeed(Categories.New, item.XFloat, item.YFloat, item.Expression);
                         break;
                 }
 
                 if (item.IsConditional)
                 {
-                    AnimationFrame.Add_EndIf();
+                    codeBlock.Add_EndIf();
                 }
 
             }
             if (container.IsSynchronised && frameId == 0)
             {
-                AnimationFrame.Add_Advanced(CoreTypes.ActorSyncAnim);
+                codeBlock.Add_Advanced(CoreTypes.ActorSyncAnim);
             }
-            return AnimationFrame;
+            return codeBlock;
         }
 
         internal static CodeBlock GenerateOutOfScreenCodeblock(ActorContainer container)
@@ -602,37 +602,37 @@ namespace Scorpion.Entities
             && string.IsNullOrWhiteSpace(container.SuggestedOutOfScreenDown))
                 return null;
 
-            var CodeBlock = AutoGen();
+            var codeBlock = AutoGen();
             if (!string.IsNullOrWhiteSpace(container.SuggestedOutOfScreenUp))
             {
                 VerifyActorCodeblock(container, container.SuggestedOutOfScreenUp, "Out of screen up");
-                CodeBlock.Add_If("actor_y", Comparisons.LessThan, "camera_y");
-                CodeBlock.Add_Goto(container.SuggestedOutOfScreenUp);
-                CodeBlock.Add_EndIf();
+                codeBlock.Add_If("actor_y", Comparisons.LessThan, "camera_y");
+                codeBlock.Add_Goto(container.SuggestedOutOfScreenUp);
+                codeBlock.Add_EndIf();
             }
             
             if (!string.IsNullOrWhiteSpace(container.SuggestedOutOfScreenDown))
             {
                 VerifyActorCodeblock(container, container.SuggestedOutOfScreenDown, "Out of screen down");
-                CodeBlock.Add_If("actor_y", Comparisons.GreaterThan, "yres + camera_y");
-                CodeBlock.Add_Goto(container.SuggestedOutOfScreenDown);
-                CodeBlock.Add_EndIf();
+                codeBlock.Add_If("actor_y", Comparisons.GreaterThan, "yres + camera_y");
+                codeBlock.Add_Goto(container.SuggestedOutOfScreenDown);
+                codeBlock.Add_EndIf();
             }
             if (!string.IsNullOrWhiteSpace(container.SuggestedOutOfScreenLeft))
             {
                 VerifyActorCodeblock(container, container.SuggestedOutOfScreenLeft, "Out of screen left");
-                CodeBlock.Add_If("actor_x", Comparisons.LessThan, "camera_x");
-                CodeBlock.Add_Goto(container.SuggestedOutOfScreenLeft);
-                CodeBlock.Add_EndIf();
+                codeBlock.Add_If("actor_x", Comparisons.LessThan, "camera_x");
+                codeBlock.Add_Goto(container.SuggestedOutOfScreenLeft);
+                codeBlock.Add_EndIf();
             }
             if (!string.IsNullOrWhiteSpace(container.SuggestedOutOfScreenRight))
             {
                 VerifyActorCodeblock(container, container.SuggestedOutOfScreenRight, "Out of screen right");
-                CodeBlock.Add_If("actor_x", Comparisons.GreaterThan, "xres + camera_x");
-                CodeBlock.Add_Goto(container.SuggestedOutOfScreenRight);
-                CodeBlock.Add_EndIf();
+                codeBlock.Add_If("actor_x", Comparisons.GreaterThan, "xres + camera_x");
+                codeBlock.Add_Goto(container.SuggestedOutOfScreenRight);
+                codeBlock.Add_EndIf();
             }
-            return CodeBlock;
+            return codeBlock;
 
         }
 
@@ -648,20 +648,20 @@ namespace Scorpion.Entities
         /// <returns></returns>
         internal static CodeBlock GenerateBlockCollisionCodeblock(BlockCollisionOverRide collOverride, string divert)
         {
-            var Block = CodeBlock.AutoGen();
+            var codeBlock = CodeBlock.AutoGen();
             switch (collOverride)
             {
                 case BlockCollisionOverRide.Blocked:
-                    Block.Add_Set("block_collision", true);
+                    codeBlock.Add_Set("block_collision", true);
                     break;
                 case BlockCollisionOverRide.PassThrough:
-                    Block.Add_Set("block_collision", false);
+                    codeBlock.Add_Set("block_collision", false);
                     break;
             }
 
-            Block.Add_Goto(divert);
+            codeBlock.Add_Goto(divert);
 
-            return Block;
+            return codeBlock;
 
         }
 
@@ -672,48 +672,48 @@ namespace Scorpion.Entities
         /// <returns></returns>
         internal static CodeBlock GenerateAttackCodeblock(ActorContainer container)
         {
-            var AttackBlock = CodeBlock.AutoGen();
+            var codeBlock = CodeBlock.AutoGen();
             if (container.Data.AttackDelay > 0)
             {
-                AttackBlock.Add_If("actor_attackdelay", Comparisons.GreaterThan, 0);
-                AttackBlock.Add_Set("actor_attackdelay", "actor_attackdelay - 1");
-                AttackBlock.Add_Return();
-                AttackBlock.Add_EndIf();
+                codeBlock.Add_If("actor_attackdelay", Comparisons.GreaterThan, 0);
+                codeBlock.Add_Set("actor_attackdelay", "actor_attackdelay - 1");
+                codeBlock.Add_Return();
+                codeBlock.Add_EndIf();
             }
 
-            AttackBlock.Add_If("actor_animationflags", Comparisons.BitTest, "AnimFlag_PreventAttack");
-            AttackBlock.Add_Return();
-            AttackBlock.Add_EndIf();
+            codeBlock.Add_If("actor_animationflags", Comparisons.BitTest, "AnimFlag_PreventAttack");
+            codeBlock.Add_Return();
+            codeBlock.Add_EndIf();
 
             if (container.Data.SuggestedPlayer)
             {
-                AttackBlock.Add_If("actor_controlfire", Comparisons.Equals, 0);
-                AttackBlock.Add_Return();
-                AttackBlock.Add_EndIf();
+                codeBlock.Add_If("actor_controlfire", Comparisons.Equals, 0);
+                codeBlock.Add_Return();
+                codeBlock.Add_EndIf();
 
-                AttackBlock.Add_If("actor_controlattackcontrols", Comparisons.BitTestZero, "Flag_AutoFire");
-                AttackBlock.Add_If("actor_controlfire", Comparisons.NotEquals, "Button_Hit");
-                AttackBlock.Add_Return();
-                AttackBlock.Add_EndIf();
-                AttackBlock.Add_EndIf();
+                codeBlock.Add_If("actor_controlattackcontrols", Comparisons.BitTestZero, "Flag_AutoFire");
+                codeBlock.Add_If("actor_controlfire", Comparisons.NotEquals, "Button_Hit");
+                codeBlock.Add_Return();
+                codeBlock.Add_EndIf();
+                codeBlock.Add_EndIf();
             }
 
             if (Functions.IsNoneOrEmpty(container.Data.AttackProjectileAmmoVariable) == false)
             {
-                AttackBlock.Add_If(container.Data.AttackProjectileAmmoVariable, Comparisons.LessThanOrEqual, "0");
-                AttackBlock.Add_Return();
-                AttackBlock.Add_EndIf();
-                AttackBlock.Add_Set(container.Data.AttackProjectileAmmoVariable, container.Data.AttackProjectileAmmoVariable + " - 1");
+                codeBlock.Add_If(container.Data.AttackProjectileAmmoVariable, Comparisons.LessThanOrEqual, "0");
+                codeBlock.Add_Return();
+                codeBlock.Add_EndIf();
+                codeBlock.Add_Set(container.Data.AttackProjectileAmmoVariable, container.Data.AttackProjectileAmmoVariable + " - 1");
             }
 
             if (container.Data.AttackDelay > 0)
             {
-                AttackBlock.Add_Set("actor_attackdelay", ProjectManager.ProjectContainer.FixFrames(container.Data.AttackDelay, 1));
+                codeBlock.Add_Set("actor_attackdelay", ProjectManager.ProjectContainer.FixFrames(container.Data.AttackDelay, 1));
             }
 
             if (Functions.IsNoneOrEmpty(container.Data.AttackSound) == false)
             {
-                AttackBlock.Add_Sound(container.Data.AttackSound);
+                codeBlock.Add_Sound(container.Data.AttackSound);
             }
 
             if (!Functions.IsNoneOrEmpty(container.Data.AttackProjectile))
@@ -725,19 +725,19 @@ namespace Scorpion.Entities
                     throw new SimpleException($"Missing projectile {container.Data.AttackProjectile} for {container.ID}");
                 }
                 int shootDir = (int)attack | (int)container.Data.ShootDirType;
-                AttackBlock.Add_ShootActor(CodeBlockCommand.Categories.Actor, shootDir.ToString());
+                codeBlock.Add_ShootActor(CodeBlockCommand.Categories.Actor, shootDir.ToString());
             }
 
             if (container.HasAttackAnimations)
             {
-                AttackBlock.Add_SetAnimation(CodeBlockCommand.Categories.Actor, "trigger_attackanimation", "0", false, false);
+                codeBlock.Add_SetAnimation(CodeBlockCommand.Categories.Actor, "trigger_attackanimation", "0", false, false);
             }
 
             if (Functions.IsNoneOrEmpty(container.Data.DivertAttack) == false)
             {
-                AttackBlock.Add_Goto(container.Data.DivertAttack);
+                codeBlock.Add_Goto(container.Data.DivertAttack);
             }
-            return AttackBlock;
+            return codeBlock;
         }
     }
 
