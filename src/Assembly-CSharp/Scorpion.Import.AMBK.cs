@@ -33,58 +33,58 @@ namespace Scorpion.Import
 			}
 			byte[] bytes = File.ReadAllBytes(path);
 			
-			int currentChecking = 20;
-			CheckRange(bytes, currentChecking, 2);
-			int SampleCount = bytes[currentChecking] << 8 | bytes[currentChecking + 1];
-			currentChecking += 2;
+			int offsetTableOffset = 20;
+			CheckRange(bytes, offsetTableOffset, 2);
+			int sampleCount = bytes[offsetTableOffset] << 8 | bytes[offsetTableOffset + 1];
+			offsetTableOffset += 2;
 
-			for(int i = 0; i < SampleCount; i++)
+			for(int i = 0; i < sampleCount; i++)
 			{
 				//Retrieve metadata
-				CheckRange(bytes, currentChecking, 4);
-				int currentMetaData = bytes[currentChecking] << 24 | bytes[currentChecking + 1] << 16 | bytes[currentChecking + 2] << 8 | bytes[currentChecking + 3];
-				currentMetaData += 20;
-				CheckRange(bytes, currentMetaData, 14);
-				AMBK_Sample SBS = new AMBK_Sample() { Name = Encoding.UTF8.GetString(bytes, currentMetaData, 8).Trim().SymbolSafe() };
-				currentMetaData += 8;
+				CheckRange(bytes, offsetTableOffset, 4);
+				int sampleOffset = bytes[offsetTableOffset] << 24 | bytes[offsetTableOffset + 1] << 16 | bytes[offsetTableOffset + 2] << 8 | bytes[offsetTableOffset + 3];
+				sampleOffset += 20;
+				CheckRange(bytes, sampleOffset, 14);
+				AMBK_Sample sample = new AMBK_Sample() { Name = Encoding.UTF8.GetString(bytes, sampleOffset, 8).Trim().SymbolSafe() };
+				sampleOffset += 8;
 
-				SBS.Frequency = bytes[currentMetaData] << 8 | bytes[currentMetaData + 1];
-				currentMetaData += 2;
+				sample.Frequency = bytes[sampleOffset] << 8 | bytes[sampleOffset + 1];
+				sampleOffset += 2;
 
-				int numberofBytes = bytes[currentMetaData] << 24 | bytes[currentMetaData + 1] << 16 | bytes[currentMetaData + 2] << 8 | bytes[currentMetaData + 3];
-				currentMetaData += 4;
-				CheckRange(bytes, currentMetaData, numberofBytes);
-				List<byte> SBS_Bytes = new List<byte>();
+				int numberofBytes = bytes[sampleOffset] << 24 | bytes[sampleOffset + 1] << 16 | bytes[sampleOffset + 2] << 8 | bytes[sampleOffset + 3];
+				sampleOffset += 4;
+				CheckRange(bytes, sampleOffset, numberofBytes);
+				List<byte> sampleBytes = new List<byte>();
 
 				for(int j = 0; j < numberofBytes; j++)
 				{
-					SBS_Bytes.Add(bytes[currentMetaData]);
-					currentMetaData++;
+					sampleBytes.Add(bytes[sampleOffset]);
+					sampleOffset++;
 				}
 
-				while (SBS_Bytes.Count > 0 && SBS_Bytes[0] == 0)
+				while (sampleBytes.Count > 0 && sampleBytes[0] == 0)
 				{
-					SBS_Bytes.RemoveAt(0);
+					sampleBytes.RemoveAt(0);
 				}
-				while (SBS_Bytes.Count > 0 && SBS_Bytes[SBS_Bytes.Count - 1] == 0)
+				while (sampleBytes.Count > 0 && sampleBytes[sampleBytes.Count - 1] == 0)
 				{
-					SBS_Bytes.RemoveAt(SBS_Bytes.Count - 1);
+					sampleBytes.RemoveAt(sampleBytes.Count - 1);
 				}
 
 				for (int k = 0; k < 10; k++)
 				{
-					SBS_Bytes.Insert(0, 0);
-					SBS_Bytes.Add(0);
+					sampleBytes.Insert(0, 0);
+					sampleBytes.Add(0);
 				}
 
-				if(SBS_Bytes.Count%2 == 1)
+				if(sampleBytes.Count%2 == 1)
 				{
-					SBS_Bytes.Add(0);
+					sampleBytes.Add(0);
 				}
 
-				SBS.Bytes = SBS_Bytes.ToArray();
-				Samples.Add(SBS);
-				currentChecking += 4;
+				sample.Bytes = sampleBytes.ToArray();
+				Samples.Add(sample);
+				offsetTableOffset += 4;
 
 				
 				

@@ -47,19 +47,19 @@ namespace Scorpion.Import
 			int tileHeight = Functions_ByteSerialization.BytesToWord(gfxBytes[8], gfxBytes[9]);
 			int bitDepth = Functions_ByteSerialization.BytesToWord(gfxBytes[10], gfxBytes[11]);
 
-			int headerLocation = gfxBytes.Length-64;
+			int paletteOffset = gfxBytes.Length-64;
 
 			for (int i = 0; i < 32; i++)
 			{
-				int R = gfxBytes[headerLocation];
+				int R = gfxBytes[paletteOffset];
 				R = R << 4 | R;
-				int G = gfxBytes[headerLocation + 1] >> 4;
+				int G = gfxBytes[paletteOffset + 1] >> 4;
 				G = G << 4 | G;
-				int B = gfxBytes[headerLocation + 1] & 0xf;
+				int B = gfxBytes[paletteOffset + 1] & 0xf;
 				B = B << 4 | B;
 
 				PaletteList.Add(Color.FromArgb(255, R, G, B));
-				headerLocation += 2;
+				paletteOffset += 2;
 			}
 
 			if(bitDepth == 6)
@@ -96,9 +96,9 @@ namespace Scorpion.Import
 				currentChecking += 10;
 				CheckRange(gfxBytes, currentChecking, (long)tileWidth * tileHeight * bitDepth / 8);
 
-				AMSP_Sprite tempTile = new AMSP_Sprite(tileWidth, tileHeight, hotspotX, hotspotY);
+				AMSP_Sprite sprite = new AMSP_Sprite(tileWidth, tileHeight, hotspotX, hotspotY);
 
-				SpriteList.Add(tempTile);
+				SpriteList.Add(sprite);
 
 				int baseOffsetx = (I % TilesPerRow) * tileWidth;
 				int baseOffsetY = (I / TilesPerRow) * tileHeight;
@@ -112,30 +112,30 @@ namespace Scorpion.Import
 				{
 					for (int y = 0; y < tileHeight; y++)
 					{
-						int paletteOffset = 0;
+						int colourIndex = 0;
 						int offset = x + y * tileWidth;
 
 						for (int p = 0; p < bitDepth; p++)
 						{
-							int theBit = ((currentChecking * 8) + offset) + (p * tileWidth * tileHeight);
-							int theImage = 8 * (theBit / 8) + (7 - (theBit % 8));
-							if (bits[theImage])
+							int bitIndex = ((currentChecking * 8) + offset) + (p * tileWidth * tileHeight);
+							int bitArrayIndex = 8 * (bitIndex / 8) + (7 - (bitIndex % 8));
+							if (bits[bitArrayIndex])
 							{
-								paletteOffset += 1 << p;
+								colourIndex += 1 << p;
 							}
 						}
-						if (paletteOffset >= this.PaletteList.Count)
+						if (colourIndex >= this.PaletteList.Count)
 						{
 							throw new SimpleException("Could not read sprite bank");
 						}
 						if (readTiles)
 						{
-							this.TileMap.SetPixel(x + baseOffsetx, y + baseOffsetY, this.PaletteList[paletteOffset]);
+							this.TileMap.SetPixel(x + baseOffsetx, y + baseOffsetY, this.PaletteList[colourIndex]);
 						}
 						else
 						{
-							tempTile.Image.SetPixel(x, y, this.PaletteList[paletteOffset]);
-							tempTile.PixelData[x,y] = paletteOffset;
+							sprite.Image.SetPixel(x, y, this.PaletteList[colourIndex]);
+							sprite.PixelData[x,y] = colourIndex;
 						}
 					}
 				}
@@ -171,9 +171,9 @@ namespace Scorpion.Import
 			get
 			{
 				int height = 0;
-				foreach(AMSP_Sprite html in SpriteList)
+				foreach(AMSP_Sprite sprite in SpriteList)
 				{
-					height = Math.Max(height, html.Image.Height);
+					height = Math.Max(height, sprite.Image.Height);
 				}
 				return height;
 			}
@@ -184,9 +184,9 @@ namespace Scorpion.Import
 			get
 			{
 				int width = 0;
-				foreach (AMSP_Sprite html in SpriteList)
+				foreach (AMSP_Sprite sprite in SpriteList)
 				{
-					width = Math.Max(width, html.Image.Width);
+					width = Math.Max(width, sprite.Image.Width);
 				}
 				return width;
 			}
@@ -198,9 +198,9 @@ namespace Scorpion.Import
 			Directory.CreateDirectory(path);
 			for (int i = 0; i < SpriteList.Count; i++)
 			{
-				AMSP_Sprite html = SpriteList[i];
+				AMSP_Sprite sprite = SpriteList[i];
 				string filename = i.ToString("D3") + ".png";
-				html.Image.Save(path + filename);
+				sprite.Image.Save(path + filename);
 			}
 			foreach (AMSP_Anim animreq in AnimationRequests)
 			{
@@ -210,13 +210,13 @@ namespace Scorpion.Import
 				for (int F = 0; F < animreq.TotalFrames; F++)
 				{
 					int imgindex = animreq.FirstFrame - 1 + F;
-					AMSP_Sprite halo = SpriteList[imgindex];
+					AMSP_Sprite sprite = SpriteList[imgindex];
 					Frame newframe = new Frame();
 					newframe.Path = imgindex.ToString("D3") + ".png";
 					newframe.XFlipped = animreq.Flipped;
 					newframe.Duration = animreq.FrameDelay;
-					newframe.HandleX = -halo.HotspotX;
-					newframe.HandleY = -halo.HotspotY;
+					newframe.HandleX = -sprite.HotspotX;
+					newframe.HandleY = -sprite.HotspotY;
 					anim.Frames.Add(newframe);
 				}
 				File.WriteAllText(path + "//" + Name + "_" + animreq.Name + ".animstrip", JsonConvert.SerializeObject(anim));
