@@ -74,7 +74,6 @@ namespace Scorpion.Import
 
 
 			int currentChecking;
-			int imageBit = 0;
 
 			if (readTiles)
 			{
@@ -139,7 +138,6 @@ namespace Scorpion.Import
 						}
 					}
 				}
-				imageBit += tileHeight;
 				currentChecking += tileWidth * tileHeight * bitDepth / 8;
 			}
 

@@ -96,9 +96,9 @@ namespace Assets.Scripts.Compiler
 
                 var entry = new CaldaZa.Scorpion_CartridgeBank();
                 var headerChars = System.Text.Encoding.ASCII.GetBytes(bank.Header);
-                entry.BankType = (CaldaZa.BlitzWord)((headerChars[0] << 8) | headerChars[1]);
-                entry.BankId = (CaldaZa.BlitzWord)(bank.Id);
-                entry.CrunchType = (CaldaZa.BlitzWord)(int)bank.CrunchMode;
+                entry.BankType = (headerChars[0] << 8) | headerChars[1];
+                entry.BankId = bank.Id;
+                entry.CrunchType = (int)bank.CrunchMode;
 
                 //Each bank is aligned
                 while ((cartridgeBase + eofOffset + data.Count) % bank.Alignment != 0)
@@ -109,9 +109,9 @@ namespace Assets.Scripts.Compiler
                 bank.RealOffset = cartridgeBase + eofOffset + data.Count;
                 bank.VirtualOffset = bank.RealOffset + virtualOffset;
 
-                entry.OffsetInDisk = (CaldaZa.BlitzLong)bank.VirtualOffset;
-                entry.SizeOnDisk = (CaldaZa.BlitzLong)bank.OutBytes.Length;
-                entry.SizeInMemory = (CaldaZa.BlitzLong)bank.SourceBytes.Length;
+                entry.OffsetInDisk = bank.VirtualOffset;
+                entry.SizeOnDisk = bank.OutBytes.Length;
+                entry.SizeInMemory = bank.SourceBytes.Length;
 
                 returnBytes.AddRange(Functions.GetBytes(entry, CaldaZa.Scorpion_CartridgeBank.SizeOf));
                 data.AddRange(bank.OutBytes);
@@ -239,7 +239,7 @@ namespace Assets.Scripts.Compiler
                 case Scorpion.Entities.CrunchMode.ZX0:
                     var inFile = Application.temporaryCachePath + "/in.dat";
                     var outFile = Application.temporaryCachePath + "/out.dat";
-                    System.IO.File.WriteAllBytes(inFile, Bytes.ToArray());
+                    System.IO.File.WriteAllBytes(inFile, Bytes);
                     ZX0Process.Start();
                     var result = ZX0Process.StandardOutput.ReadToEnd().Trim().Split(' ');
                     ZX0Process.WaitForExit();

@@ -38,7 +38,7 @@ namespace Assets.Scripts.Compiler
 		public Compiler_Amiga(MemorySaver memorySaver, bool debugMode) : base(debugMode)
 		{
 			Scorpion_ImageData scorpion_ImageData = new() { WidthM1 = -1, HeightM1 = -1 };
-			ImageBytes.AddRange(Functions.GetBytes(scorpion_ImageData, Scorpion_ImageData.SizeOf).ToList());
+			ImageBytes.AddRange(Functions.GetBytes(scorpion_ImageData, Scorpion_ImageData.SizeOf));
 
 			if (!ProjectContainer.HasFeature(TargetPlatformFeatures.track_disk))
 			{
@@ -50,7 +50,7 @@ namespace Assets.Scripts.Compiler
 
 			VM_Constants["agarequired"].Value = (short)(Project.TargetPlatformContainer.Amiga_AGARequired ? -1 : 0);
 			VM_Variables["highcolor"].Values[0] = ((ProjectContainer.Suggested24BitColor || Project.TargetPlatformContainer.Amiga_AGARequired) ? -1 : 0);
-			VM_Variables["agafmode"].Values[0] = (int)Project.FMode;
+			VM_Variables["agafmode"].Values[0] = Project.FMode;
 			VM_Variables["isfloppy"].Values[0] = (Project.TargetPlatformContainer.HasFeature(TargetPlatformFeatures.track_disk) ? -1 : 0);
 			PrecompileCode(Compilers.amiga);
 
@@ -146,7 +146,7 @@ namespace Assets.Scripts.Compiler
 			Header_Amiga.BPLCon4 = (BlitzWord)bpl4bits;
 
 			Scorpion_SpriteInfo scorpion_SpriteInfo = new();
-			SpriteBytes.AddRange(Functions.GetBytes(scorpion_SpriteInfo, Scorpion_SpriteInfo.SizeOf).ToList());
+			SpriteBytes.AddRange(Functions.GetBytes(scorpion_SpriteInfo, Scorpion_SpriteInfo.SizeOf));
 
 			//Palettes
 			GameImage.ExportAll(this, false);

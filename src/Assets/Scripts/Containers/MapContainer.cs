@@ -503,8 +503,7 @@ public class MapContainer : ContainerBaseXML<Map>, ICopperRainbowContainer
             var tiles = new List<int[,]>();
             foreach(var layer in from p in Data.layers where p.IsEnabled() select p)
             {
-                var tiles2 = layer.data.Tiles;
-                tiles.Add(tiles2);
+                tiles.Add(layer.data.Tiles);
             }
 
             for (var x = 0; x < Data.width; x++)
