@@ -26,9 +26,9 @@ namespace Assets.Scripts.Containers
             if (string.IsNullOrWhiteSpace(Data.PaletteImagePath))
                 return defaultPalette;
                         
-            var tempResult = new List<Color>();
-            Functions_Drawing.LoadPalette(tempResult, FolderPath + this.Data.PaletteImagePath);                
-            return tempResult;
+            var palette = new List<Color>();
+            Functions_Drawing.LoadPalette(palette, FolderPath + this.Data.PaletteImagePath);                
+            return palette;
         }
     }
 }
