@@ -38,7 +38,7 @@ namespace Assets.Scripts.Compiler
 		public Compiler_Amiga(MemorySaver memorySaver, bool debugMode) : base(debugMode)
 		{
 			Scorpion_ImageData scorpion_ImageData = new() { WidthM1 = -1, HeightM1 = -1 };
-			ImageBytes.AddRange(Functions.GetBytes(scorpion_ImageData, 44).ToList());
+			ImageBytes.AddRange(Functions.GetBytes(scorpion_ImageData, Scorpion_ImageData.SizeOf));
 
 			if (!ProjectContainer.HasFeature(TargetPlatformFeatures.track_disk))
 			{
@@ -50,7 +50,7 @@ namespace Assets.Scripts.Compiler
 
 			VM_Constants["agarequired"].Value = (short)(Project.TargetPlatformContainer.Amiga_AGARequired ? -1 : 0);
 			VM_Variables["highcolor"].Values[0] = ((ProjectContainer.Suggested24BitColor || Project.TargetPlatformContainer.Amiga_AGARequired) ? -1 : 0);
-			VM_Variables["agafmode"].Values[0] = (int)Project.FMode;
+			VM_Variables["agafmode"].Values[0] = Project.FMode;
 			VM_Variables["isfloppy"].Values[0] = (Project.TargetPlatformContainer.HasFeature(TargetPlatformFeatures.track_disk) ? -1 : 0);
 			PrecompileCode(Compilers.amiga);
 
@@ -109,7 +109,7 @@ namespace Assets.Scripts.Compiler
 					break;
 			}
 
-			IEnumerable<ProjectCommand> NEScommands = Project.Commands.Where(p => p.JoystickPort == -1 && p.Compiler == Compilers.amiga).ToList();
+			IEnumerable<ProjectCommand> keyboardCommands = Project.Commands.Where(p => p.JoystickPort == -1 && p.Compiler == Compilers.amiga).ToList();
 			List<ProjectCommand> port1commands = Project.Commands.Where(p => p.JoystickPort == 1 && p.Compiler == Compilers.amiga).OrderByDescending(p => p.buttonState).ToList();
 			List<ProjectCommand> port2commands = Project.Commands.Where(p => p.JoystickPort == 0 && p.Compiler == Compilers.amiga).OrderByDescending(p => p.buttonState).ToList();
 
@@ -146,7 +146,7 @@ namespace Assets.Scripts.Compiler
 			Header_Amiga.BPLCon4 = (BlitzWord)bpl4bits;
 
 			Scorpion_SpriteInfo scorpion_SpriteInfo = new();
-			SpriteBytes.AddRange(Functions.GetBytes(scorpion_SpriteInfo, 14).ToList());
+			SpriteBytes.AddRange(Functions.GetBytes(scorpion_SpriteInfo, Scorpion_SpriteInfo.SizeOf));
 
 			//Palettes
 			GameImage.ExportAll(this, false);
@@ -196,7 +196,7 @@ namespace Assets.Scripts.Compiler
 
 			//key presses
 			initialLength = projectOutput.Count;
-			foreach (ProjectCommand command in NEScommands)
+			foreach (ProjectCommand command in keyboardCommands)
 			{
 				byte key;
 
@@ -204,8 +204,8 @@ namespace Assets.Scripts.Compiler
 				int offset = command.OnPress.TryGetOffsetSafe("On Key Press");
 				if (offset > 0) Header_Amiga.KeyCommands[key] = offset;
 
-				int noNESKeypress = 0b10000000;
-				key |= (byte)noNESKeypress;
+				int keyUpFlag = 0b10000000;
+				key |= (byte)keyUpFlag;
 				offset = command.OnRelease.TryGetOffsetSafe("On Key Release");
 				if (offset > 0) Header_Amiga.KeyCommands[key] = offset;
 			}
@@ -228,15 +228,15 @@ namespace Assets.Scripts.Compiler
 			projectOutput.AddRange(ImageBytes);
 
 			//Sprites!
-			Header_Amiga.SpriteCount = (BlitzWord)(SpriteBytes.Count / 14);
+			Header_Amiga.SpriteCount = (BlitzWord)(SpriteBytes.Count / Scorpion_SpriteInfo.SizeOf);
 			Log.AppendLine("Sprites: " + Header_Amiga.SpriteCount);
 			Log.AppendLine("Sprites Data Size: " + SpriteBytes.Count);
 			projectOutput.AddRange(SpriteBytes);
 
 			//Attacks!
-			Log.AppendLine("Attack Data: " + (AttackBytes.Count / 88));
+			Log.AppendLine("Attack Data: " + (AttackBytes.Count / Scorpion_AttackData.SizeOf));
 			Log.AppendLine("Attack Data Size: " + AttackBytes.Count);
-			Functions_ByteSerialization.AddWord(projectOutput, AttackBytes.Count / 88);
+			Functions_ByteSerialization.AddWord(projectOutput, AttackBytes.Count / Scorpion_AttackData.SizeOf);
 			projectOutput.AddRange(AttackBytes);
 			
 			//MiscBytes (Used for Collision Property Bids)
@@ -289,7 +289,7 @@ namespace Assets.Scripts.Compiler
 						assetBundle.Value.AddLong(0); // put a long for an empty asset bundle
 					}
 
-					bool b = false;
+					bool isMainMap = false;
 					string source = "(Unknown bundle)";
 					if (assetBundle.Key == 0)
 					{
@@ -301,11 +301,11 @@ namespace Assets.Scripts.Compiler
 							source = $"({map.ID})";
 							AssetBundlesUsed.Remove(map.ID.TrimToLowerInvariant());
 							// main maps only:
-							b = Singleton<Manager>.Instance.MapDictionary.ContainsKey(map.ID);
+							isMainMap = Singleton<Manager>.Instance.MapDictionary.ContainsKey(map.ID);
 						}
 					}
 					Cartridge.AddBank("AB", assetBundle.Key, assetBundle.Value.ToArray(), Project.CrunchMode, "Asset bundle " + assetBundle.Key + " " + source);
-					if (b && assetBundle.Value.Count > AccountedForMapGFXMemory)
+					if (isMainMap && assetBundle.Value.Count > AccountedForMapGFXMemory)
 					{
 						largestMapGFX = "(level gfx bundle " + assetBundle.Key + ")";
 						AccountedForMapGFXMemory = Math.Max(AccountedForMapGFXMemory, assetBundle.Value.Count);
@@ -354,7 +354,7 @@ namespace Assets.Scripts.Compiler
 
 			if (ProjectContainer.HasFeature(TargetPlatformFeatures.track_disk))
 			{
-				byte[] dname = Encoding.ASCII.GetBytes("Scorpion Engine ");
+				byte[] diskFiller = Encoding.ASCII.GetBytes("Scorpion Engine ");
 				List<byte> adf = File.ReadAllBytes(Application.streamingAssetsPath + @"/plugins/amiga_boot_sector/bootsector.bin").ToList();
 				if (adf.Count != 1024) throw new SimpleException("Boot sector is not 1024 bytes (corrupted?)");
 				List<byte> gamecustomdisk = Singleton<ResourceManager>.Instance.gamecustomdisk.bytes.ToList();
@@ -381,17 +381,17 @@ namespace Assets.Scripts.Compiler
 				adf.AddRange(crunchedCodeAndFS);
 				while (adf.Count % 512 != 0)
 				{
-					adf.AddByte(dname[adf.Count()%dname.Count()]);
+					adf.AddByte(diskFiller[adf.Count()%diskFiller.Count()]);
 				}
 				PatchRom_W(adf, adf.Count / 512, 30);
-				var CartSbin = Cartridge.GetBytes(adf.Count,0);
+				var cartridgeBytes = Cartridge.GetBytes(adf.Count,0);
 				PatchRom_W(adf, (Cartridge.TotalHeaderSize+511)/512, 32);
-				adf.AddRange(CartSbin);
+				adf.AddRange(cartridgeBytes);
 				PatchRom_W(adf, (adf.Count + 511) / 512, 34);
 
 				int adfLength = 880 * 1024;
 				if (adf.Count > adfLength) throw new SimpleException($"Game is {(1023 + adf.Count - adfLength) / 1024}kb too large for one disk! Multi disk support will come in future. Consider using ZX0 compression if you are not already.");
-				while (adf.Count < adfLength) adf.AddByte(dname[adf.Count() % dname.Count()]);
+				while (adf.Count < adfLength) adf.AddByte(diskFiller[adf.Count() % diskFiller.Count()]);
 				
 				ulong checksum = 0;
 				for (int i = 0; i < 256; i++)
@@ -512,7 +512,7 @@ namespace Assets.Scripts.Compiler
 				scorpion_Interface.B[i] = (BlitzByte)palette[i].B;
 			}
 			PaletteDictionary paletteDict = Functions_Drawing.GetPaletteDict(palette, gfxMode, false, 0);
-			outputBytes.AddRange(Functions.GetBytes(scorpion_Interface, 788));
+			outputBytes.AddRange(Functions.GetBytes(scorpion_Interface, Scorpion_Interface.SizeOf));
 
 			if (panel.Data.PanelSlot == PanelSlot.AmigaSpritePanel)
 			{

@@ -73,7 +73,7 @@ namespace Assets.Scripts.Compiler
             var banksToAdd = new List<CartridgeBank>(Banks);
 
             var headerBytes = new List<byte>();
-            var eofOffset = Banks.Count * 18 + 4; //Leave 4 bytes at the start to write out the header size
+            var eofOffset = Banks.Count * CaldaZa.Scorpion_CartridgeBank.SizeOf + 4; //Leave 4 bytes at the start to write out the header size
 
             //Write out the header size
             Functions_ByteSerialization.AddLong(headerBytes, eofOffset);
@@ -94,11 +94,11 @@ namespace Assets.Scripts.Compiler
                     throw new Exception("Invalid Bank Header " + bank.Header);
                 }
 
-                var ct = new CaldaZa.Scorpion_CartridgeBank();
+                var entry = new CaldaZa.Scorpion_CartridgeBank();
                 var headerChars = System.Text.Encoding.ASCII.GetBytes(bank.Header);
-                ct.BankType = (CaldaZa.BlitzWord)((headerChars[0] << 8) | headerChars[1]);
-                ct.BankId = (CaldaZa.BlitzWord)(bank.Id);
-                ct.CrunchType = (CaldaZa.BlitzWord)(int)bank.CrunchMode;
+                entry.BankType = (headerChars[0] << 8) | headerChars[1];
+                entry.BankId = bank.Id;
+                entry.CrunchType = (int)bank.CrunchMode;
 
                 //Each bank is aligned
                 while ((cartridgeBase + eofOffset + data.Count) % bank.Alignment != 0)
@@ -109,11 +109,11 @@ namespace Assets.Scripts.Compiler
                 bank.RealOffset = cartridgeBase + eofOffset + data.Count;
                 bank.VirtualOffset = bank.RealOffset + virtualOffset;
 
-                ct.OffsetInDisk = (CaldaZa.BlitzLong)bank.VirtualOffset;
-                ct.SizeOnDisk = (CaldaZa.BlitzLong)bank.OutBytes.Length;
-                ct.SizeInMemory = (CaldaZa.BlitzLong)bank.SourceBytes.Length;
+                entry.OffsetInDisk = bank.VirtualOffset;
+                entry.SizeOnDisk = bank.OutBytes.Length;
+                entry.SizeInMemory = bank.SourceBytes.Length;
 
-                returnBytes.AddRange(Functions.GetBytes(ct, 18));
+                returnBytes.AddRange(Functions.GetBytes(entry, CaldaZa.Scorpion_CartridgeBank.SizeOf));
                 data.AddRange(bank.OutBytes);
             }
 
@@ -239,7 +239,7 @@ namespace Assets.Scripts.Compiler
                 case Scorpion.Entities.CrunchMode.ZX0:
                     var inFile = Application.temporaryCachePath + "/in.dat";
                     var outFile = Application.temporaryCachePath + "/out.dat";
-                    System.IO.File.WriteAllBytes(inFile, Bytes.ToArray());
+                    System.IO.File.WriteAllBytes(inFile, Bytes);
                     ZX0Process.Start();
                     var result = ZX0Process.StandardOutput.ReadToEnd().Trim().Split(' ');
                     ZX0Process.WaitForExit();
