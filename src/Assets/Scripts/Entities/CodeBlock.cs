@@ -502,13 +502,13 @@ namespace Scorpion.Entities
         {
             var codeBlock = CodeBlock.AutoGen();
 
-            FrameEventContainer events = container.GetEventContainer(frameId);
+            FrameEventContainer eventContainer = container.GetEventContainer(frameId);
 
 
-            for (int id = 0; id < events.Events.Count; id++)
+            for (int id = 0; id < eventContainer.Events.Count; id++)
             {
-                var last = id == events.Events.Count - 1;
-                var item = events.Events[id];
+                var last = id == eventContainer.Events.Count - 1;
+                var item = eventContainer.Events[id];
 
                 if (item.FrameEventType == FrameEventType.HurtBox) continue;
 
