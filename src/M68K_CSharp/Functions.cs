@@ -69,7 +69,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] ADDQ(Sizes size, int value, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.SubQ, (byte)size, (byte)dataRegister, 0x00, (byte)(value & 0x07), null);
+            return GeneralOp(GeneralOpModes.AddQ, (byte)size, (byte)dataRegister, 0x00, (byte)(value & 0x07), null);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] ADDQ(Sizes size, int value, AddressRegisters addressRegister, int offset)
         {
-            return GeneralOp(GeneralOpModes.SubQ, (byte)size, (byte)addressRegister, 0x05, (byte)(value & 0x07), AddWord(offset));
+            return GeneralOp(GeneralOpModes.AddQ, (byte)size, (byte)addressRegister, 0x05, (byte)(value & 0x07), AddWord(offset));
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] CMP(Sizes size, DataRegisters source, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.Eor, (byte)size, source, destination);
+            return GeneralOp(GeneralOpModes.Cmp, (byte)size, source, destination);
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] CMP(Sizes size, AddressRegisters source, int sourceOffset, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.Eor, (byte)size, source, sourceOffset, destination);
+            return GeneralOp(GeneralOpModes.Cmp, (byte)size, source, sourceOffset, destination);
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace M68K_CSharp
         {
             if ((offset & 1) == 1)
                 throw new Exception("DIVS not supported by byte offset");
-            return GeneralOp(GeneralOpModes.Or, 0x7, addressRegisters, offset, destination);
+            return GeneralOp(GeneralOpModes.Divs, 0x7, addressRegisters, offset, destination);
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] DIVS(DataRegisters source, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.Or, 0x7, source, destination);
+            return GeneralOp(GeneralOpModes.Divs, 0x7, source, destination);
         }
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace M68K_CSharp
         /// </summary>
         internal static byte[] DIVS(int value, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.Or, 0x7, value, dataRegister);
+            return GeneralOp(GeneralOpModes.Divs, 0x7, value, dataRegister);
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace M68K_CSharp
             byte sizeOp = (byte)size;
             if (direction == Directions.L)
                 sizeOp += (byte)0b100;
-            return GeneralOp(GeneralOpModes.AS, sizeOp, (byte)dataRegister, 0x1, (byte)amount, null);
+            return GeneralOp(GeneralOpModes.LS, sizeOp, (byte)dataRegister, 0x1, (byte)amount, null);
         }
 
         /// <summary>
@@ -666,7 +666,7 @@ namespace M68K_CSharp
         {
             if ((offset & 1) == 1)
                 throw new Exception("Cannot MULS on byte offset");
-            return GeneralOp(GeneralOpModes.And, 0x7, addressRegisters, offset, destination);
+            return GeneralOp(GeneralOpModes.Muls, 0x7, addressRegisters, offset, destination);
         }
         
         /// <summary>
@@ -674,7 +674,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] MULS(DataRegisters source, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.And, 0x7, (byte)source, 0x0, (byte)destination);
+            return GeneralOp(GeneralOpModes.Muls, 0x7, (byte)source, 0x0, (byte)destination);
         }
 
         /// <summary>
@@ -682,7 +682,7 @@ namespace M68K_CSharp
         /// </summary>
         internal static byte[] MULS(int value, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.And, 0x7, value, dataRegister);
+            return GeneralOp(GeneralOpModes.Muls, 0x7, value, dataRegister);
         }
 
         /// <summary>
