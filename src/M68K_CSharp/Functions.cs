@@ -169,7 +169,7 @@ namespace M68K_CSharp
             var bits = new BitArray(16);
 
             SetBits(bits, (byte)conditionCode, 8, 4);
-            SetBits(bits, 0b110, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Bcc, 12, 4);
 
             var list = BitsToBytes(bits);
             list.AddRange(ToWord(destinationOffset));
@@ -313,7 +313,7 @@ namespace M68K_CSharp
         public static byte[] JMP(int toAddress)
         {
             var bits = new BitArray(16);
-            SetBits(bits, 0b100, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Jmp, 12, 4);
             bits[11] = true;
             bits[10] = true;
             bits[9] = true;
@@ -334,7 +334,7 @@ namespace M68K_CSharp
         public static byte[] JMP(AddressRegisters toAddress)
         {
             var bits = new BitArray(16);
-            SetBits(bits, 0b100, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Jmp, 12, 4);
             bits[11] = true;
             bits[10] = true;
             bits[9] = true;
@@ -351,7 +351,7 @@ namespace M68K_CSharp
         public static byte[] JMP(AddressRegisters toAddress, int toOffset)
         {
             var bits = new BitArray(16);
-            SetBits(bits, 0b100, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Jmp, 12, 4);
             bits[11] = true;
             bits[10] = true;
             bits[9] = true;
@@ -373,7 +373,7 @@ namespace M68K_CSharp
         public static byte[] JSR(AddressRegisters toAddress, int toOffset)
         {
             var bits = new BitArray(16);
-            SetBits(bits, 0b100, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Jsr, 12, 4);
             bits[11] = true;
             bits[10] = true;
             bits[9] = true;
