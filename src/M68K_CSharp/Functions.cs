@@ -219,7 +219,7 @@ namespace M68K_CSharp
             
             var bits = new BitArray(16);
             bits[8] = true;
-            SetBits(bits, 0b100, 0, 3);
+            SetBits(bits, (byte)MiscRegisters.ConstData, 0, 3);
             SetBits(bits, 0b111, 3, 3);
             SetBits(bits, (byte)bitRegister, 9, 3);
 
@@ -425,7 +425,7 @@ namespace M68K_CSharp
             }
             return MoveBase(
                 size,
-                (byte)4, MoveModes.Data,
+                (byte)MiscRegisters.ConstData, MoveModes.Data,
                 0x1, MoveModes.Data,
                 Add(size, fromData, Sizes.L, toDataAddress)
                 );
@@ -588,7 +588,7 @@ namespace M68K_CSharp
                 throw new Exception("Address error");
             return MoveBase(
                 size,
-                (byte)0x4, MoveModes.Data,
+                (byte)MiscRegisters.ConstData, MoveModes.Data,
                 (byte)toAddress, MoveModes.D16_An,
                 Add(size, dataValue, Sizes.W, toOffset)
                 );
@@ -645,7 +645,7 @@ namespace M68K_CSharp
                 sections.AddRange(ToLong(value));
             return MoveBase(
                 size,
-                (byte)0x4, MoveModes.Data,
+                (byte)MiscRegisters.ConstData, MoveModes.Data,
                 (byte)dataRegister, MoveModes.Dn,
                 sections
                 );
@@ -915,7 +915,7 @@ namespace M68K_CSharp
         private static byte[] GeneralOp(GeneralOpModes bitwiseMode, byte size, int value, DataRegisters dataRegister)
         {
             var list = new List<byte>();
-            list.AddRange(GeneralOp(bitwiseMode, size, (byte)0x04, 0x7, (byte)dataRegister));
+            list.AddRange(GeneralOp(bitwiseMode, size, (byte)MiscRegisters.ConstData, 0x7, (byte)dataRegister));
             if (size == 2)
             {
                 list.AddRange(ToLong(value));
