@@ -139,7 +139,7 @@ namespace M68K_CSharp
         {
             byte sizeOp = (byte)size;
             if (direction == Directions.L)
-                sizeOp += (byte)0b100;
+                sizeOp += 0b100;
             return GeneralOp(GeneralOpModes.AS, sizeOp, (byte)dataRegister, 0x00, (byte)amount, null);
         }
 
@@ -150,7 +150,7 @@ namespace M68K_CSharp
         {
             byte sizeOp = (byte)size;
             if (direction == Directions.L)
-                sizeOp += (byte)0b100;
+                sizeOp += 0b100;
             return GeneralOp(GeneralOpModes.AS, sizeOp, (byte)destination, 0x4, (byte)source, null);
         }
 
@@ -394,7 +394,7 @@ namespace M68K_CSharp
         {
             byte sizeOp = (byte)size;
             if (direction == Directions.L)
-                sizeOp += (byte)0b100;
+                sizeOp += 0b100;
             return GeneralOp(GeneralOpModes.LS, sizeOp, (byte)dataRegister, 0x1, (byte)amount, null);
         }
 
@@ -449,7 +449,7 @@ namespace M68K_CSharp
         {
             return MoveBase(
                 size,
-                (byte)0x1, MoveModes.Data,
+                0x1, MoveModes.Data,
                 (byte)toAddress, MoveModes.Dn,
                 AddLong(fromAddress)
                 );
