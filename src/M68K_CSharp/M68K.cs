@@ -8,7 +8,7 @@ namespace M68K_CSharp {
         CarrySet,
         NotEqual,
         Equal,
-        OverclowClear,
+        OverflowClear,
         OverflowSet,
         Plus,
         Minus,
