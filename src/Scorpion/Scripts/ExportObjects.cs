@@ -117,7 +117,7 @@ namespace Scorpion.Export
                 Frames.Last().LastFrame = true;
             }
             Compiler_Base.Instance.AnimationFrames.AddRange(Frames);
-            return Functions.GetBytes(exportAnim, 16);
+            return Functions.GetBytes(exportAnim, Scorpion_Animation.SizeOf);
         }
     }
 
@@ -180,7 +180,7 @@ namespace Scorpion.Export
                     };
                     VM_Constant.TryParse(hurtbox.Tag, out double tag);
                     scorpionHurtbox.Tag = (BlitzWord)(int)tag;
-                    bytes.AddRange(Functions.GetBytes(scorpionHurtbox, 6));
+                    bytes.AddRange(Functions.GetBytes(scorpionHurtbox, Scorpion_HurtBox.SizeOf));
                 }
                 exportFrame.HurtBoxes = (BlitzLong)Functions_ByteSerialization.FindOrAddRange(Compiler_Base.Instance.DataBucket, bytes, 2);
             }
@@ -195,7 +195,7 @@ namespace Scorpion.Export
             {
                 exportFrame.ImageData = (BlitzLong)Compiler_Base.Instance.ImgByteMemoryDict[Image];
             }
-            return Functions.GetBytes(exportFrame, 16);
+            return Functions.GetBytes(exportFrame, Scorpion_AnimationFrame.SizeOf);
         }
     }
 
@@ -334,7 +334,7 @@ namespace Scorpion.Export
                     output.sfx_len = (BlitzWord)((GFXBundle.Count + 256 - 1) / 256);
                 }
             }
-            return Functions.GetBytes(output, 28);
+            return Functions.GetBytes(output, Scorpion_Project_Sound.SizeOf);
         }
 
         private byte[] ConvertAudioStream(byte[] sampleData, int bits, int toFrequency)
@@ -461,7 +461,7 @@ namespace Scorpion.Export
             }
             output.X = (BlitzWord)X;
             output.Y = (BlitzWord)Y;
-            return Functions.GetBytes(output, 8);
+            return Functions.GetBytes(output, Scorpion_Project_Teleporter.SizeOf);
         }
     }
 }

@@ -109,7 +109,7 @@ namespace Assets.Scripts.Compiler
 			CartridgeBank cartridgeBank3 = global::Scorpion.Export.GameAnimation.ExportAll(this, null);
 			CartridgeBank cartridgeBank4 = global::Scorpion.Export.GameAnimationFrame.ExportAll(this, null);
 			Scorpion_Project_Sound scorpion_Project_Sound = new Scorpion_Project_Sound();
-			this.SoundBytes.AddRange(Functions.GetBytes(scorpion_Project_Sound, 28));
+			this.SoundBytes.AddRange(Functions.GetBytes(scorpion_Project_Sound, Scorpion_Project_Sound.SizeOf));
 			foreach (GameSound gameSound in this.Sound)
 			{
 				bool flag2 = gameSound.Clip == null;

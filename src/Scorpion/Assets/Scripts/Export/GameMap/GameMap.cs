@@ -159,7 +159,7 @@ namespace Assets.Scripts.Export.GameMap
 			//add paths and cameras first
 			List<byte> pathDat = new List<byte>();
 			Scorpion_Path_Node nullNode = new Scorpion_Path_Node();
-			pathDat.AddRange(nullNode.GetBytes(12));
+			pathDat.AddRange(nullNode.GetBytes(Scorpion_Path_Node.SizeOf));
 			events.Add(new Scorpion_Event());
 
 			foreach (Scorpion.XML.Object mapObject in Container.Data.objects)
@@ -186,7 +186,7 @@ namespace Assets.Scripts.Export.GameMap
 							node.NextNode = MapRoot.NodeCount;
 						}
 
-						pathDat.AddRange(node.GetBytes(12));
+						pathDat.AddRange(node.GetBytes(Scorpion_Path_Node.SizeOf));
 					}
 				} else if (!string.IsNullOrWhiteSpace(mapObject.template)) {
 					string template = Path.GetFileNameWithoutExtension(mapObject.template).TrimToLowerInvariant();
@@ -310,7 +310,7 @@ namespace Assets.Scripts.Export.GameMap
 			MapRoot.EventCount = events.Count;
 			List<byte> eventDat = new List<byte>();
 			foreach (Scorpion_Event eventData in events.OrderBy(p => p.X.value)) {
-				eventDat.AddRange(eventData.GetBytes(32));
+				eventDat.AddRange(eventData.GetBytes(Scorpion_Event.SizeOf));
 			}
 			if (boundsList.Count == 0) {
 				boundsList.Add(
@@ -324,7 +324,7 @@ namespace Assets.Scripts.Export.GameMap
 
 			MapRoot.CameraBoundsCount = (Byte)boundsList.Count;
 			foreach (Scorpion_CameraBounds cameraBounds in boundsList.OrderBy(p => p.XMin.value)) {
-				eventDat.AddRange(cameraBounds.GetBytes(12));
+				eventDat.AddRange(cameraBounds.GetBytes(Scorpion_CameraBounds.SizeOf));
 			}
 
 			outPathData = pathDat.ToArray();
@@ -710,13 +710,13 @@ namespace Assets.Scripts.Export.GameMap
 			}
             List<byte> actorData = new List<byte>();
             foreach (Scorpion_ActorSpawnData data in ActorList)
-                actorData.AddRange(data.GetBytes(28));
+                actorData.AddRange(data.GetBytes(Scorpion_ActorSpawnData.SizeOf));
 
 			int actorSize = compiler.Cartridge.AddBank("MA", NumericID, actorData.ToArray(), actorCrunchMode, "Map actor data for " + Container.ID).CrunchedBytes.Count();
 
 			SetMaxMemorySize(compiler);
 
-			return (compiler.Cartridge.AddBank("MH", NumericID, MapRoot.GetBytes(844), crunchMode, "Header data for map " + ID).CrunchedBytes.Count(), actorSize);
+			return (compiler.Cartridge.AddBank("MH", NumericID, MapRoot.GetBytes(Scorpion_MapRoot.SizeOf), crunchMode, "Header data for map " + ID).CrunchedBytes.Count(), actorSize);
 		}
 
         protected int ExportMapData(Compiler_Base compiler, byte[] outputData, CrunchMode crunchMode = CrunchMode.NoCrunch, MapRestrictions mapRestrictions = MapRestrictions.None) {
