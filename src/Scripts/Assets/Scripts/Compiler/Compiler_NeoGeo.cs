@@ -103,11 +103,11 @@ namespace Assets.Scripts.Compiler
 			this.CompileCode(CrunchMode.NoCrunch);
 			GamePanel<Compiler_MegaNeo>.ExportAll(this);
 			GameBlock.ExportAll(this, true);
-			CartridgeBank cartridgeBank = Assets.Scripts.Export.GameImage.GameImage.ExportAll(this, true);
-			CartridgeBank cartridgeBank2 = global::Scorpion.Export.GameActor.ExportAll(this, null);
+			CartridgeBank imageBank = Assets.Scripts.Export.GameImage.GameImage.ExportAll(this, true);
+			CartridgeBank actorBank = global::Scorpion.Export.GameActor.ExportAll(this, null);
 			Assets.Scripts.Export.GameMap.GameMap<Compiler_NeoGeo>.ExportAll(this);
-			CartridgeBank cartridgeBank3 = global::Scorpion.Export.GameAnimation.ExportAll(this, null);
-			CartridgeBank cartridgeBank4 = global::Scorpion.Export.GameAnimationFrame.ExportAll(this, null);
+			CartridgeBank animationBank = global::Scorpion.Export.GameAnimation.ExportAll(this, null);
+			CartridgeBank frameBank = global::Scorpion.Export.GameAnimationFrame.ExportAll(this, null);
 			Scorpion_Project_Sound scorpion_Project_Sound = new Scorpion_Project_Sound();
 			this.SoundBytes.AddRange(Functions.GetBytes(scorpion_Project_Sound, Scorpion_Project_Sound.SizeOf));
 			foreach (GameSound gameSound in this.Sound)
@@ -116,19 +116,19 @@ namespace Assets.Scripts.Compiler
 				if (!flag2)
 				{
 					gameSound.Channel = this.ADPCM.LookupTable.Count;
-					List<byte> list = new List<byte>();
-					this.SoundBytes.AddRange(gameSound.ConvertToBytes(list, Compilers.neogeo, MDSoundDrivers.MDSDRV));
-					this.ADPCM.RequestSample(gameSound.IsMusic, gameSound.ID, list, gameSound.Clip.frequency);
+					List<byte> sampleBytes = new List<byte>();
+					this.SoundBytes.AddRange(gameSound.ConvertToBytes(sampleBytes, Compilers.neogeo, MDSoundDrivers.MDSDRV));
+					this.ADPCM.RequestSample(gameSound.IsMusic, gameSound.ID, sampleBytes, gameSound.Clip.frequency);
 				}
 			}
 			this.Cartridge.AddBank("PS", 0, this.SoundBytes.ToArray(), CrunchMode.NoCrunch, "Project sound", -1);
 			this.AddProjectHeader(Compilers.neogeo, CrunchMode.NoCrunch);
 			ValueTuple<CartridgeBank, CartridgeBank> valueTuple = this.AddMiscData();
-			CartridgeBank banks_MD = valueTuple.Item1;
-			CartridgeBank banks_ = valueTuple.Item2;
+			CartridgeBank varBank = valueTuple.Item1;
+			CartridgeBank attackBank = valueTuple.Item2;
 			this.PatchCartridgeToROM(programBytes, 0, 382);
 			this.PatchRedirects(programBytes);
-			Compiler_MegaNeo.PostFixROM(programBytes, cartridgeBank, null, cartridgeBank4, cartridgeBank2, cartridgeBank3, banks_MD, banks_);
+			Compiler_MegaNeo.PostFixROM(programBytes, imageBank, null, frameBank, actorBank, animationBank, varBank, attackBank);
 			Compiler_Base.PatchRom_L(programBytes, programBytes.Count, 266);
 			if (isCD)
 			{
@@ -151,62 +151,62 @@ namespace Assets.Scripts.Compiler
 			{
 				throw new SimpleException("Fix tiles limit exceeded");
 			}
-			List<byte> list2 = new List<byte>();
-			foreach (List<int> list3 in this.FixTiles)
+			List<byte> fixBytes = new List<byte>();
+			foreach (List<int> fixTile in this.FixTiles)
 			{
-				for (int j = 0; j < list3.Count - 1; j += 2)
+				for (int j = 0; j < fixTile.Count - 1; j += 2)
 				{
-					int num = list3[j];
-					int num2 = list3[j + 1] << 4;
-					list2.Add((byte)(num | num2));
+					int low = fixTile[j];
+					int high = fixTile[j + 1] << 4;
+					fixBytes.Add((byte)(low | high));
 				}
 			}
 			this.DefineDataArea("fixed", 0, null);
 			if (isCD)
 			{
-				this.PushRom("SCORPION.FIX", 0L, null, list2, 0);
+				this.PushRom("SCORPION.FIX", 0L, null, fixBytes, 0);
 			}
 			else
 			{
-				this.PushRom("scorpion.s1", 0L, null, list2, 128);
+				this.PushRom("scorpion.s1", 0L, null, fixBytes, 128);
 			}
-			List<byte>[] array = new List<byte>[]
+			List<byte>[] planeBytes = new List<byte>[]
 			{
 				new List<byte>(),
 				new List<byte>()
 			};
-			foreach (List<int> list4 in this.SpriteTiles)
+			foreach (List<int> spriteTile in this.SpriteTiles)
 			{
-				bool flag4 = list4 == null;
+				bool flag4 = spriteTile == null;
 				if (flag4)
 				{
 					for (int k = 0; k < 64; k++)
 					{
-						array[0].Add(0);
-						array[1].Add(1);
+						planeBytes[0].Add(0);
+						planeBytes[1].Add(1);
 					}
 				}
 				else
 				{
 					for (int l = 0; l < 4; l++)
 					{
-						int num3 = ((l < 2) ? 8 : 0);
-						int num4 = ((l % 2 == 1) ? 8 : 0);
+						int xOffset = ((l < 2) ? 8 : 0);
+						int yOffset = ((l % 2 == 1) ? 8 : 0);
 						for (int m = 0; m < 8; m++)
 						{
 							for (int n = 0; n < 4; n++)
 							{
-								int num5 = 1 << n;
-								byte b = 0;
-								for (int num6 = 0; num6 < 8; num6++)
+								int planeBit = 1 << n;
+								byte planeByte = 0;
+								for (int bit = 0; bit < 8; bit++)
 								{
-									bool flag5 = (list4[num3 + num6 + (num4 + m) * 16] & num5) == num5;
+									bool flag5 = (spriteTile[xOffset + bit + (yOffset + m) * 16] & planeBit) == planeBit;
 									if (flag5)
 									{
-										b |= (byte)(1 << num6);
+										planeByte |= (byte)(1 << bit);
 									}
 								}
-								array[n / 2].Add(b);
+								planeBytes[n / 2].Add(planeByte);
 							}
 						}
 					}
@@ -215,38 +215,38 @@ namespace Assets.Scripts.Compiler
 			this.DefineDataArea("sprites", 0, null);
 			if (isCD)
 			{
-				List<byte> list5 = new List<byte>();
-				int count = array[0].Count;
+				List<byte> cdSpriteBytes = new List<byte>();
+				int count = planeBytes[0].Count;
 				for (int num7 = 0; num7 < count; num7 += 2)
 				{
-					list5.Add(array[0][num7 + 1]);
-					list5.Add(array[0][num7]);
-					list5.Add(array[1][num7 + 1]);
-					list5.Add(array[1][num7]);
+					cdSpriteBytes.Add(planeBytes[0][num7 + 1]);
+					cdSpriteBytes.Add(planeBytes[0][num7]);
+					cdSpriteBytes.Add(planeBytes[1][num7 + 1]);
+					cdSpriteBytes.Add(planeBytes[1][num7]);
 				}
-				this.PushRom("SCORPION.SPR", 0L, "load16_byte", list5, 0);
+				this.PushRom("SCORPION.SPR", 0L, "load16_byte", cdSpriteBytes, 0);
 			}
 			else
 			{
 				for (int num8 = 0; num8 < 2; num8++)
 				{
-					this.PushRom(string.Format("scorpion.c{0}", num8 + 1), (long)num8, "load16_byte", array[num8], 128);
+					this.PushRom(string.Format("scorpion.c{0}", num8 + 1), (long)num8, "load16_byte", planeBytes[num8], 128);
 				}
 			}
-			string text = "mzs_driver.m1";
-			List<byte> list6 = File.ReadAllBytes(Application.streamingAssetsPath + "/plugins/mzs/" + text).ToList<byte>();
+			string driverFileName = "mzs_driver.m1";
+			List<byte> driverBytes = File.ReadAllBytes(Application.streamingAssetsPath + "/plugins/mzs/" + driverFileName).ToList<byte>();
 			this.DefineDataArea("audiocpu", 0, null);
-			list6.Add(3);
-			list6.Add(0);
-			list6.Add(0);
-			this.ADPCM.ExportLookupTable(list6);
+			driverBytes.Add(3);
+			driverBytes.Add(0);
+			driverBytes.Add(0);
+			this.ADPCM.ExportLookupTable(driverBytes);
 			if (isCD)
 			{
-				this.PushRom("SCORPION.Z80", 0L, null, list6, 0);
+				this.PushRom("SCORPION.Z80", 0L, null, driverBytes, 0);
 			}
 			else
 			{
-				this.PushRom(text, 0L, null, list6, 256);
+				this.PushRom(driverFileName, 0L, null, driverBytes, 256);
 			}
 			this.DefineDataArea("ymsnd", 0, null);
 			if (isCD)
@@ -335,18 +335,17 @@ namespace Assets.Scripts.Compiler
 				{
 					for (int k = 0; k < num; k += 8)
 					{
-						int num2;
-						list.Add(Compiler_NeoGeo.GetFixPattern(bm, paletteDictionary, k + i * num, j, out num2));
+						list.Add(Compiler_NeoGeo.GetFixPattern(bm, paletteDictionary, k + i * num, j, out _));
 					}
 				}
 			}
 			return Functions_NeoGeo.FindOrAddFixTileRange(this.FixTiles, list);
 		}
 
-		public int RequestFixPattern(Png Bitmap, PaletteDictionary palette, int x, int y, int startingPaletteLine, bool alwaysAdd = false)
+		public int RequestFixPattern(Png bitmap, PaletteDictionary palette, int x, int y, int startingPaletteLine, bool alwaysAdd = false)
 		{
 			int num;
-			List<int> fixPattern = Compiler_NeoGeo.GetFixPattern(Bitmap, palette, x, y, out num);
+			List<int> fixPattern = Compiler_NeoGeo.GetFixPattern(bitmap, palette, x, y, out num);
 			bool flag = alwaysAdd;
 			int result;
 			if (flag)
@@ -361,7 +360,7 @@ namespace Assets.Scripts.Compiler
 			return result;
 		}
 
-		private static List<int> GetFixPattern(Png Bitmap, PaletteDictionary palette, int x, int y, out int maxColor)
+		private static List<int> GetFixPattern(Png bitmap, PaletteDictionary palette, int x, int y, out int maxColor)
 		{
 			List<int> list = new List<int>();
 			maxColor = 0;
@@ -374,7 +373,7 @@ namespace Assets.Scripts.Compiler
 						for (int l = 0; l < 2; l++)
 						{
 							byte b;
-							palette.TryGetIndex(Bitmap, x + j + i + l, y + k, 16, out b, false, false);
+							palette.TryGetIndex(bitmap, x + j + i + l, y + k, 16, out b, false, false);
 							maxColor = Math.Max(maxColor, (int)b);
 							list.Add((int)(b & 15));
 						}
@@ -407,14 +406,14 @@ namespace Assets.Scripts.Compiler
 			}
 		}
 
-		private void PushRom(string path, long offset, string loadFlag, List<byte> bytes, int byteAlignment)
+		private void PushRom(string path, long offset, string loadFlag, List<byte> bytes, int alignmentKiB)
 		{
 			bool flag = bytes.Count == 0;
 			if (flag)
 			{
 				bytes.Add(0);
 			}
-			this.Align(bytes, byteAlignment);
+			this.Align(bytes, alignmentKiB);
 			File.WriteAllBytes(SaveData.ProjectOutputPath + path, bytes.ToArray());
 			NeoGeoRom neoGeoRom = new NeoGeoRom
 			{
@@ -509,9 +508,9 @@ namespace Assets.Scripts.Compiler
 			bool flag2 = yflip == 1;
 			if (flag2)
 			{
-				int num = i & 15;
-				int num2 = i >> 4;
-				i = num + 240 - (num2 << 4);
+				int column = i & 15;
+				int row = i >> 4;
+				i = column + 240 - (row << 4);
 			}
 			return i;
 		}
@@ -549,40 +548,40 @@ namespace Assets.Scripts.Compiler
 			else
 			{
 				List<int> list = Enumerable.ToList<int>(new int[256]);
-				int num = 0;
+				int paletteLine = 0;
 				for (int i = 0; i < pngs.Count; i++)
 				{
 					Png png = pngs[i];
-					int num2 = png.Width / 16;
-					int num3 = tiles[i] % num2 * 16;
-					int num4 = tiles[i] / num2 * 16;
-					PaletteDictionary dictionaryForPaletteLines = PaletteDictionary.GetDictionaryForPaletteLines(Compilers.neogeo, tileData[i], basePaletteDictionary, subPaletteDictionaries, ref num, 0, 0);
-					int num5 = 0;
+					int tilesPerRow = png.Width / 16;
+					int sourceX = tiles[i] % tilesPerRow * 16;
+					int sourceY = tiles[i] / tilesPerRow * 16;
+					PaletteDictionary dictionaryForPaletteLines = PaletteDictionary.GetDictionaryForPaletteLines(Compilers.neogeo, tileData[i], basePaletteDictionary, subPaletteDictionaries, ref paletteLine, 0, 0);
+					int maxIndex = 0;
 					for (int j = 0; j < 16; j++)
 					{
 						for (int k = 0; k < 16; k++)
 						{
 							byte pindex;
-							bool flag2 = dictionaryForPaletteLines.TryGetIndex(png, num3 + k, num4 + j, 16, out pindex, false, false);
+							bool flag2 = dictionaryForPaletteLines.TryGetIndex(png, sourceX + k, sourceY + j, 16, out pindex, false, false);
 							if (flag2)
 							{
 								list[k + j * 16] = (int)pindex;
-								num5 = Math.Max(num5, (int)pindex);
+								maxIndex = Math.Max(maxIndex, (int)pindex);
 							}
 						}
 					}
-					num = Math.Max(num, num5 / 16);
+					paletteLine = Math.Max(paletteLine, maxIndex / 16);
 				}
 				bool flag3 = animFrameCount > 0;
 				if (flag3)
 				{
 					int count = this.SpriteTiles.Count<List<int>>();
 					this.SpriteTiles.Add(list);
-					result = this.SpriteRequestResult(count, num, 0, 0, animFrameCount);
+					result = this.SpriteRequestResult(count, paletteLine, 0, 0, animFrameCount);
 				}
 				else
 				{
-					result = this.RequestSprite(list, num);
+					result = this.RequestSprite(list, paletteLine);
 				}
 			}
 			return result;
@@ -635,15 +634,14 @@ namespace Assets.Scripts.Compiler
 
 		internal int RequestFont(Png img, PaletteDictionary paletteDict)
 		{
-			int num = img.Width / 32;
-			int num2 = img.Height / 7;
+			int charWidth = img.Width / 32;
+			int charHeight = img.Height / 7;
 			List<List<int>> fixList = new List<List<int>>();
 			for (int i = 0; i < 2; i++)
 			{
 				for (int j = 0; j < 32; j++)
 				{
-					int num3;
-					fixList.Add(Compiler_NeoGeo.GetFixPattern(img, paletteDict, num * j, num2 * i, out num3));
+					fixList.Add(Compiler_NeoGeo.GetFixPattern(img, paletteDict, charWidth * j, charHeight * i, out _));
 				}
 			}
 			return Functions_NeoGeo.FindOrAddFixTileRange(this.FixTiles, fixList);
@@ -655,8 +653,7 @@ namespace Assets.Scripts.Compiler
 			List<List<int>> fixList = new List<List<int>>();
 			for (int i = 0; i < 10; i++)
 			{
-				int num2;
-				fixList.Add(Compiler_NeoGeo.GetFixPattern(img, paletteDict, num * i, 0, out num2));
+				fixList.Add(Compiler_NeoGeo.GetFixPattern(img, paletteDict, num * i, 0, out _));
 			}
 			return Functions_NeoGeo.FindOrAddFixTileRange(this.FixTiles, fixList);
 		}
@@ -681,15 +678,15 @@ namespace Assets.Scripts.Compiler
 
 			public void RequestSample(bool adpcmb, string id, List<byte> bytes, long hz)
 			{
-				string text = Application.temporaryCachePath + "/" + id + ".wav";
-				File.WriteAllBytes(text, bytes.ToArray());
+				string wavPath = Application.temporaryCachePath + "/" + id + ".wav";
+				File.WriteAllBytes(wavPath, bytes.ToArray());
 				if (adpcmb)
 				{
-					bytes = Functions.ConvertFileToBytes("plugins/adpcm/ADPCMb_Encode.exe", "-e \"" + text + "\"", id);
+					bytes = Functions.ConvertFileToBytes("plugins/adpcm/ADPCMb_Encode.exe", "-e \"" + wavPath + "\"", id);
 				}
 				else
 				{
-					bytes = Functions.ConvertFileToBytes("plugins/adpcm/adpcma_32.exe", "\"" + text + "\"", id);
+					bytes = Functions.ConvertFileToBytes("plugins/adpcm/adpcma_32.exe", "\"" + wavPath + "\"", id);
 				}
 				while ((bytes.Count & 255) != 0)
 				{
