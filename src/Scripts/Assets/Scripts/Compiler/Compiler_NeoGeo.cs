@@ -62,8 +62,7 @@ namespace Assets.Scripts.Compiler
 		public Compiler_NeoGeo(bool debugMode, bool isCD) : base(debugMode)
 		{
 			this.ErrorFontId = this.RequestFont(ErrorFont, Functions_Drawing.GetPaletteDict(ProjectPalette, GraphicModes.BP8, false, 0));
-			bool flag = this.ErrorFontId != 2;
-			if (flag)
+			if (this.ErrorFontId != 2)
 			{
 				throw new SimpleException("Font error");
 			}
@@ -112,8 +111,7 @@ namespace Assets.Scripts.Compiler
 			this.SoundBytes.AddRange(Functions.GetBytes(scorpion_Project_Sound, Scorpion_Project_Sound.SizeOf));
 			foreach (GameSound gameSound in this.Sound)
 			{
-				bool flag2 = gameSound.Clip == null;
-				if (!flag2)
+				if (gameSound.Clip != null)
 				{
 					gameSound.Channel = this.ADPCM.LookupTable.Count;
 					List<byte> sampleBytes = new List<byte>();
@@ -146,8 +144,7 @@ namespace Assets.Scripts.Compiler
 				this.SwapWords(programBytes);
 				this.PushRom("scorpion.p1", 0L, "load16_word_swap", programBytes, 512);
 			}
-			bool flag3 = this.FixTiles.Count >= 4096;
-			if (flag3)
+			if (this.FixTiles.Count >= 4096)
 			{
 				throw new SimpleException("Fix tiles limit exceeded");
 			}
@@ -177,8 +174,7 @@ namespace Assets.Scripts.Compiler
 			};
 			foreach (List<int> spriteTile in this.SpriteTiles)
 			{
-				bool flag4 = spriteTile == null;
-				if (flag4)
+				if (spriteTile == null)
 				{
 					for (int k = 0; k < 64; k++)
 					{
@@ -200,8 +196,7 @@ namespace Assets.Scripts.Compiler
 								byte planeByte = 0;
 								for (int bit = 0; bit < 8; bit++)
 								{
-									bool flag5 = (spriteTile[xOffset + bit + (yOffset + m) * 16] & planeBit) == planeBit;
-									if (flag5)
+									if ((spriteTile[xOffset + bit + (yOffset + m) * 16] & planeBit) == planeBit)
 									{
 										planeByte |= (byte)(1 << bit);
 									}
@@ -309,8 +304,7 @@ namespace Assets.Scripts.Compiler
 				endianness = endianness,
 				size = Compiler_NeoGeo.FormatHex(0L)
 			};
-			bool flag = width > 0;
-			if (flag)
+			if (width > 0)
 			{
 				neoGeoDataArea.width = width.ToString();
 			}
@@ -346,9 +340,8 @@ namespace Assets.Scripts.Compiler
 		{
 			int num;
 			List<int> fixPattern = Compiler_NeoGeo.GetFixPattern(bitmap, palette, x, y, out num);
-			bool flag = alwaysAdd;
 			int result;
-			if (flag)
+			if (alwaysAdd)
 			{
 				this.FixTiles.Add(fixPattern);
 				result = this.FixTiles.Count - 1;
@@ -385,8 +378,7 @@ namespace Assets.Scripts.Compiler
 
 		private void Align(List<byte> programBytes, int alignment)
 		{
-			bool flag = alignment == 0;
-			if (!flag)
+			if (alignment != 0)
 			{
 				alignment *= 1024;
 				while (programBytes.Count % alignment != 0)
@@ -408,8 +400,7 @@ namespace Assets.Scripts.Compiler
 
 		private void PushRom(string path, long offset, string loadFlag, List<byte> bytes, int alignmentKiB)
 		{
-			bool flag = bytes.Count == 0;
-			if (flag)
+			if (bytes.Count == 0)
 			{
 				bytes.Add(0);
 			}
@@ -465,8 +456,7 @@ namespace Assets.Scripts.Compiler
 			for (int i = 0; i < this.SpriteTiles.Count; i++)
 			{
 				List<int> list = this.SpriteTiles[i];
-				bool flag = list == null;
-				if (flag)
+				if (list == null)
 				{
 					this.SpriteTiles[i] = newSprite;
 					return this.SpriteRequestResult(i, palette, 0, 0, 0);
@@ -478,15 +468,13 @@ namespace Assets.Scripts.Compiler
 						bool flag2 = true;
 						for (int l = 0; l < list.Count; l++)
 						{
-							bool flag3 = list[l] == newSprite[this.FlipAddress(l, k, j)];
-							if (!flag3)
+							if (list[l] != newSprite[this.FlipAddress(l, k, j)])
 							{
 								flag2 = false;
 								break;
 							}
 						}
-						bool flag4 = flag2;
-						if (flag4)
+						if (flag2)
 						{
 							return this.SpriteRequestResult(i, palette, k, j, 0);
 						}
@@ -500,13 +488,11 @@ namespace Assets.Scripts.Compiler
 
 		private int FlipAddress(int i, int xflip, int yflip)
 		{
-			bool flag = xflip == 1;
-			if (flag)
+			if (xflip == 1)
 			{
 				i += Compiler_NeoGeo.xFlipTable[i & 15];
 			}
-			bool flag2 = yflip == 1;
-			if (flag2)
+			if (yflip == 1)
 			{
 				int column = i & 15;
 				int row = i >> 4;
@@ -539,9 +525,8 @@ namespace Assets.Scripts.Compiler
 
 		public int RequestTileSprite(PaletteDictionary basePaletteDictionary, PaletteDictionary[] subPaletteDictionaries, List<Png> pngs, List<int> tiles, List<TiledData> tileData, int animFrameCount = 0)
 		{
-			bool flag = pngs.Count == 0;
 			int result;
-			if (flag)
+			if (pngs.Count == 0)
 			{
 				result = 0;
 			}
@@ -562,8 +547,7 @@ namespace Assets.Scripts.Compiler
 						for (int k = 0; k < 16; k++)
 						{
 							byte pindex;
-							bool flag2 = dictionaryForPaletteLines.TryGetIndex(png, sourceX + k, sourceY + j, 16, out pindex, false, false);
-							if (flag2)
+							if (dictionaryForPaletteLines.TryGetIndex(png, sourceX + k, sourceY + j, 16, out pindex, false, false))
 							{
 								list[k + j * 16] = (int)pindex;
 								maxIndex = Math.Max(maxIndex, (int)pindex);
@@ -572,8 +556,7 @@ namespace Assets.Scripts.Compiler
 					}
 					paletteLine = Math.Max(paletteLine, maxIndex / 16);
 				}
-				bool flag3 = animFrameCount > 0;
-				if (flag3)
+				if (animFrameCount > 0)
 				{
 					int count = this.SpriteTiles.Count<List<int>>();
 					this.SpriteTiles.Add(list);
@@ -604,9 +587,8 @@ namespace Assets.Scripts.Compiler
 
 		internal int RequestNumberFont(string font, PaletteDictionary paletteDict)
 		{
-			bool flag = string.IsNullOrEmpty(font) || !Singleton<Manager>.Instance.NumberFontDictionary.ContainsKey(font);
 			int result;
-			if (flag)
+			if (string.IsNullOrEmpty(font) || !Singleton<Manager>.Instance.NumberFontDictionary.ContainsKey(font))
 			{
 				result = this.ErrorFontId + 16;
 			}
@@ -619,9 +601,8 @@ namespace Assets.Scripts.Compiler
 
 		internal int RequestFont(string font, PaletteDictionary paletteDict)
 		{
-			bool flag = string.IsNullOrEmpty(font) || !Singleton<Manager>.Instance.FontDictionary.ContainsKey(font);
 			int result;
-			if (flag)
+			if (string.IsNullOrEmpty(font) || !Singleton<Manager>.Instance.FontDictionary.ContainsKey(font))
 			{
 				result = this.ErrorFontId;
 			}
@@ -692,12 +673,10 @@ namespace Assets.Scripts.Compiler
 				{
 					bytes.Add(128);
 				}
-				bool flag = !adpcmb;
-				if (flag)
+				if (!adpcmb)
 				{
 					int count = bytes.Count;
-					bool flag2 = count > 1048576;
-					if (flag2)
+					if (count > 1048576)
 					{
 						throw new SimpleException("ADPCM-A samples must be less than 1mb when encoded, check " + id);
 					}
