@@ -226,7 +226,7 @@ namespace Scorpion.Export
                 {
                     throw new SimpleException("Song does not exist: " + SourceSong);
                 }
-                return File.ReadAllBytes(SourceSong).ToList().ToArray();
+                return File.ReadAllBytes(SourceSong);
             }
             return null;
         }

@@ -36,7 +36,7 @@ namespace Scorpion.XML
 		{
 			if (properties == null) properties = new List<Property>();
 			var p = properties.FirstOrDefault(t => t.name.TrimToLowerInvariant() == propertyName.TrimToLowerInvariant());
-			return p == null ? null : p;
+			return p;
 		}
 
 		public string GetPropertyValue(string propertyName)

@@ -31,7 +31,7 @@ namespace CaldaZa
 		}
 
         public static implicit operator BlitzQuick(double d) {
-            return new BlitzQuick() { value = (double)d };
+            return new BlitzQuick() { value = d };
         }
         public static implicit operator double(BlitzQuick d) {
             return d.value;

@@ -314,7 +314,7 @@ namespace Assets.Scripts.Compiler
 
 		private static void GenerateSecurity(string title, string text)
 		{
-			List<byte> list = Encoding.ASCII.GetBytes(text.ToString()).ToList<byte>();
+			List<byte> list = Encoding.ASCII.GetBytes(text).ToList<byte>();
 			list.Add(26);
 			File.WriteAllBytes(SaveData.ProjectOutputPath + title, list.ToArray());
 		}
@@ -368,7 +368,7 @@ namespace Assets.Scripts.Compiler
 							byte b;
 							palette.TryGetIndex(bitmap, x + j + i + l, y + k, 16, out b, false, false);
 							maxColor = Math.Max(maxColor, (int)b);
-							list.Add((int)(b & 15));
+							list.Add(b & 15);
 						}
 					}
 				}
@@ -558,7 +558,7 @@ namespace Assets.Scripts.Compiler
 				}
 				if (animFrameCount > 0)
 				{
-					int count = this.SpriteTiles.Count<List<int>>();
+					int count = this.SpriteTiles.Count();
 					this.SpriteTiles.Add(list);
 					result = this.SpriteRequestResult(count, paletteLine, 0, 0, animFrameCount);
 				}
