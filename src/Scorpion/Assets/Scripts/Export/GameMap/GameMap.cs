@@ -113,7 +113,7 @@ namespace Assets.Scripts.Export.GameMap
 			compiler.ExportProjectNameTable();
 		}
 
-		public static IGameMap Import(Compiler.Compiler_Base compiler, string id, MapContainer dataNew, List<Color> customPalette, DebugDatabase debug)
+		public static IGameMap Import(Compiler.Compiler_Base compiler, string id, MapContainer container, List<Color> customPalette, DebugDatabase debug)
 		{
 			IGameMap gameMap;
 			switch (compiler)
@@ -134,7 +134,7 @@ namespace Assets.Scripts.Export.GameMap
 			gameMap.CustomPalette = customPalette;
 
 			gameMap.NumericID = (short)compiler.MapsAndAssetBundles.Count;
-			gameMap.Container = dataNew;
+			gameMap.Container = container;
 
 			debug.Levels[gameMap.NumericID] = id;
 
@@ -167,9 +167,9 @@ namespace Assets.Scripts.Export.GameMap
 				int onceOnlyId;
 				if (mapObject.line != null) {
 					int startNode = MapRoot.NodeCount;
-					List<UnityEngine.Vector2> convToList = mapObject.line.pointsList;
-					for (int i = 0; i < convToList.Count; i++) {
-						UnityEngine.Vector2 nodePoint = convToList[i];
+					List<UnityEngine.Vector2> points = mapObject.line.pointsList;
+					for (int i = 0; i < points.Count; i++) {
+						UnityEngine.Vector2 nodePoint = points[i];
 						Scorpion_Path_Node node = new Scorpion_Path_Node {
 							X = (int)(mapObject.x + nodePoint.x),
 							Y = (int)(mapObject.y + nodePoint.y),
@@ -180,7 +180,7 @@ namespace Assets.Scripts.Export.GameMap
 
 						MapRoot.NodeCount += 1;
 
-						if (i == convToList.Count - 1) {
+						if (i == points.Count - 1) {
 							node.NextNode = startNode;
 						} else {
 							node.NextNode = MapRoot.NodeCount;
@@ -273,25 +273,25 @@ namespace Assets.Scripts.Export.GameMap
 						onceOnlyCount++;
 					}
 					var (variable, _) = VM_Variable.TryGet(mapObject.EnableVariable);
-					int addy = 0;
+					int variableAddress = 0;
 					if (variable != null)
-						addy = variable.EncodedMemoryOffset;
-					var flags = new Scorpion_Event {
+						variableAddress = variable.EncodedMemoryOffset;
+					var mapEvent = new Scorpion_Event {
 						Pushout = (Byte)mapObject.Pushout,
 						OnceOnlyId = (Byte)onceOnlyId,
 						X = (int)mapObject.x,
 						Y = (int)mapObject.y,
 						Width = (int)mapObject.width,
 						Height = (int)mapObject.height,
-						VariableAddress = (BlitzWord)addy,
+						VariableAddress = (BlitzWord)variableAddress,
 						OnEnter = VM_Label.TryGetOffsetSafe(mapObject.OnEnter, "On enter event for map " + ID),
 						OnExit = VM_Label.TryGetOffsetSafe(mapObject.OnExit, "On exit event for map " + ID),
 						OnInteract = VM_Label.TryGetOffsetSafe(mapObject.OnInteract, "On interact event for map " + ID),
 						OnStay = VM_Label.TryGetOffsetSafe(mapObject.OnStay, "On stay event for map " + ID),
 						EventTag = Compiler.Compiler_Base.ParseTag(mapObject.EventTag),
 					};
-					if (flags.Pushout != 0 || flags.OnEnter != 0 || flags.OnStay != 0 || flags.OnInteract != 0 || flags.OnExit != 0)
-						events.Add(flags);
+					if (mapEvent.Pushout != 0 || mapEvent.OnEnter != 0 || mapEvent.OnStay != 0 || mapEvent.OnInteract != 0 || mapEvent.OnExit != 0)
+						events.Add(mapEvent);
 					if (mapObject.IsCameraBoundsZone) {
 						boundsList.Add(
 							new Scorpion_CameraBounds {
@@ -299,7 +299,7 @@ namespace Assets.Scripts.Export.GameMap
 								YMin = (int)mapObject.y,
 								XMax = (int)mapObject.x + (int)mapObject.width,
 								YMax = (int)mapObject.y + (int)mapObject.height,
-								VariableAddress = (BlitzWord)addy
+								VariableAddress = (BlitzWord)variableAddress
 							}
 						);
 					}
@@ -634,7 +634,7 @@ namespace Assets.Scripts.Export.GameMap
 				ts.png = Compiler_Base.Instance.PixelSnoops[texPath];
 				foreach (Tile tile in ts.data.Data.tiles)
 				{
-					var tdt = new TiledData
+					var tiledData = new TiledData
 					{
 						TileSet = ts,
 						AbsoluteId = tile.id + ts.firstGid,
@@ -643,9 +643,9 @@ namespace Assets.Scripts.Export.GameMap
 					foreach (Frame frame in tile.animation)
 					{
 						int delay = (frame.duration + 99) / 100;
-						tdt.Animation.Frames.Add(new TileAnimationFrame { TileID = frame.tileid + set.firstgid, Delay = delay, RawDelay = frame.duration });
+						tiledData.Animation.Frames.Add(new TileAnimationFrame { TileID = frame.tileid + set.firstgid, Delay = delay, RawDelay = frame.duration });
 					}
-					_tileDataDict[tile.id + set.firstgid] = tdt;
+					_tileDataDict[tile.id + set.firstgid] = tiledData;
 				}
 
 				Tilesets.Add(ts);
