@@ -42,34 +42,34 @@ namespace Scorpion.XML
 
 		internal bool Repair()
 		{
-			var Dirty = false;
+			var dirty = false;
 
 			if (properties == null)
 			{
 				properties = new List<Property>();
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (!properties.Any(p => p.name == Manager.Platform))
 			{
 				properties.Add(new Property() {name = Manager.Platform, type = "bool", value = "true"});
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (!properties.Any(p => p.name == "foreground"))
 			{
 				var result = name == "foreground";
 				properties.Add(new Property() {name = "foreground", type = "bool", value = result.ToString()});
-				Dirty = true;
+				dirty = true;
 			}
 			
-			return Dirty;
+			return dirty;
 		}
 
 		public bool IsEnabled()
 		{
-			var enPrecons = properties.FirstOrDefault(p => p.name == Manager.Platform);
-			return enPrecons != null && enPrecons.value == "true";
+			var platformProperty = properties.FirstOrDefault(p => p.name == Manager.Platform);
+			return platformProperty != null && platformProperty.value == "true";
 		}
 
 		#endregion

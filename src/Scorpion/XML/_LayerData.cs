@@ -30,15 +30,15 @@ namespace Scorpion.XML
 		{
 			get
 			{
-				var Rows = text.Trim().Split(new[] {"\r\n", "\r", "\n"}, StringSplitOptions.None);
-				var rowsCount = Rows.Length;
-				var colsCount = Rows[0].Split(',').Length - 1;
+				var rows = text.Trim().Split(new[] {"\r\n", "\r", "\n"}, StringSplitOptions.None);
+				var rowsCount = rows.Length;
+				var colsCount = rows[0].Split(',').Length - 1;
 
 				var result = new int[colsCount, rowsCount];
-				for (var x = 0; x < rowsCount; x++)
+				for (var row = 0; row < rowsCount; row++)
 				{
-					var Cols = Rows[x].Split(',');
-					for (var y = 0; y < colsCount; y++) result[y, x] = Cols[y].ToInt();
+					var cells = rows[row].Split(',');
+					for (var column = 0; column < colsCount; column++) result[column, row] = cells[column].ToInt();
 				}
 
 				return result;

@@ -52,8 +52,8 @@ namespace Scorpion.XML
 			var blockPath = GetBlockPath(thisPath);
 			tilesets.Add(new ExternalTileSet {firstgid = 257, source = blockPath});
 
-			var fullPath = Functions.GetRelativePath(thisPath, tileSetPath);
-			tilesets.Add(new ExternalTileSet {firstgid = 513, source = fullPath});
+			var relativePath = Functions.GetRelativePath(thisPath, tileSetPath);
+			tilesets.Add(new ExternalTileSet {firstgid = 513, source = relativePath});
 
 			new Layer(this, "map", tiles);
 			new Layer(this, "blocks", objTiles);
@@ -116,12 +116,12 @@ namespace Scorpion.XML
 			get
 			{
 				if (this.objectgroups == null) this.objectgroups = new List<ObjectGroup>();
-				var Events = new List<Object>();
+				var result = new List<Object>();
 				foreach (var og in this.objectgroups)
 				foreach (var obj in og.objects)
 					if (obj.IsEvent)
-						Events.Add(obj);
-				return Events;
+						result.Add(obj);
+				return result;
 			}
 		}
 
@@ -131,12 +131,12 @@ namespace Scorpion.XML
 			get
 			{
 				if (this.objectgroups == null) this.objectgroups = new List<ObjectGroup>();
-				var Events = new List<Object>();
+				var result = new List<Object>();
 				foreach (var og in this.objectgroups)
 				foreach (var obj in og.objects)
 					if (!string.IsNullOrWhiteSpace(obj.template))
-						Events.Add(obj);
-				return Events;
+						result.Add(obj);
+				return result;
 			}
 		}
 
@@ -147,11 +147,11 @@ namespace Scorpion.XML
 			get
 			{
 				if (this.objectgroups == null) this.objectgroups = new List<ObjectGroup>();
-				var Events = new List<Object>();
+				var result = new List<Object>();
 				foreach (var og in this.objectgroups)
 				foreach (var obj in og.objects)
-					Events.Add(obj);
-				return Events;
+					result.Add(obj);
+				return result;
 			}
 		}
 
@@ -202,26 +202,26 @@ namespace Scorpion.XML
 		}
 
 
-		public string GetProperty(string name, string defaultName = "")
+		public string GetProperty(string name, string defaultValue = "")
 		{
-			if (this.properties == null) return defaultName;
+			if (this.properties == null) return defaultValue;
 			var p = this.properties.FirstOrDefault(_ => _.name.TrimToLowerInvariant() == name.TrimToLowerInvariant());
-			return p == null ? defaultName : p.value ?? defaultName;
+			return p == null ? defaultValue : p.value ?? defaultValue;
 		}
 
 		public void SetProperty(string name, string type, string value)
 		{
 			if (this.properties == null) this.properties = new List<Property>();
-			var Data = this.properties.FirstOrDefault(p => p.name.ToLowerInvariant() == name.ToLowerInvariant());
-			if (Data == null)
+			var property = this.properties.FirstOrDefault(p => p.name.ToLowerInvariant() == name.ToLowerInvariant());
+			if (property == null)
 			{
-				Data = new Property {name = name, value = value, type = type};
-				this.properties.Add(Data);
+				property = new Property {name = name, value = value, type = type};
+				this.properties.Add(property);
 			}
 			else
 			{
-				Data.type = type;
-				Data.value = value;
+				property.type = type;
+				property.value = value;
 			}
 		}
 
@@ -232,86 +232,86 @@ namespace Scorpion.XML
 
 		public bool Repair(IContainerBase containerBase)
 		{
-			var Dirty = false;
+			var dirty = false;
 
 			if (GetBoolProperty("md_dynamictiles"))
 			{
 				SetProperty("md_tilemodes", "string", TileModesMD.Dynamic.ToString());
 				properties.RemoveAll(p => p.name.ToLowerInvariant() == "md_dynamictiles");
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (GetBoolProperty("solid_top"))
 			{
 				TopPadding = 1;
 				properties.RemoveAll(p => p.name.ToLowerInvariant() == "solid_top");
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (GetBoolProperty("solid_bottom"))
 			{
 				BottomPadding = 1;
 				properties.RemoveAll(p => p.name.ToLowerInvariant() == "solid_bottom");
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (GetBoolProperty("solid_left"))
 			{
 				LeftPadding = 1;
 				properties.RemoveAll(p => p.name.ToLowerInvariant() == "solid_left");
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (GetBoolProperty("solid_right"))
 			{
 				RightPadding = 1;
 				properties.RemoveAll(p => p.name.ToLowerInvariant() == "solid_right");
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (tilesets.Count < 1)
 			{
 				tilesets.Add(new ExternalTileSet());
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (tilesets[0].firstgid != 1)
 			{
 				tilesets[0].firstgid = 1;
-				Dirty = true;
+				dirty = true;
 			}
 
 			var path = GetActorPath(containerBase.FolderPath);
 			if (path != tilesets[0].source)
 			{
 				tilesets[0].source = path;
-				Dirty = true;
+				dirty = true;
 			}
 
 
 			if (tilesets.Count < 2)
 			{
 				tilesets.Add(new ExternalTileSet());
-				Dirty = true;
+				dirty = true;
 			}
 
 			if (tilesets[1].firstgid != 257)
 			{
 				tilesets[1].firstgid = 257;
-				Dirty = true;
+				dirty = true;
 			}
 
 			path = GetBlockPath(containerBase.FolderPath);
 			if (path != tilesets[1].source)
 			{
 				tilesets[1].source = path;
-				Dirty = true;
+				dirty = true;
 			}
 
-			foreach (var layer in layers) Dirty |= layer.Repair();
+			foreach (var layer in layers) dirty |= layer.Repair();
 
 			foreach (var anEvent in events)
-				Dirty |= anEvent.Repair();
+				dirty |= anEvent.Repair();
 			
 
 			if (int.TryParse(GetProperty("FixOffset"), out var offset))
@@ -329,11 +329,11 @@ namespace Scorpion.XML
 					}
 
 					SetProperty("FixOffset", "number", "0");
-					Dirty = true;
+					dirty = true;
 				}
 			}
 
-			return Dirty;
+			return dirty;
 		}
 	}
 }

@@ -88,10 +88,10 @@ public class TilesetContainer : ContainerBaseXML<TileSet>
         Data.tiles = new List<Tile>();
         for (int i = 0; i < tilecount; i++)
         {
-            var set = new Tile() { id = i };
-            set.IsSolid = false;
-            set.IsPlatform = false;
-            Data.tiles.Add(set);
+            var tile = new Tile() { id = i };
+            tile.IsSolid = false;
+            tile.IsPlatform = false;
+            Data.tiles.Add(tile);
         }
         Save();
     }

@@ -1164,11 +1164,11 @@ namespace Scorpion.Entities
             }
         }
 
-        private string GetSubExpression(string[] words, int length)
+        private string GetSubExpression(string[] words, int start)
         {
             if (words.Length == 0)
                 return "";
-            return string.Join(" ", words.SubArray(length, words.Length - length));
+            return string.Join(" ", words.SubArray(start, words.Length - start));
         }
 
         internal bool ContainsReference(CodeBlockContainer container, string word)
@@ -1860,18 +1860,18 @@ namespace Scorpion.Entities
                             break;
 
                         case BasicOperationTypes.Wait:
-                            int test;
-                            if (!int.TryParse(Frames, out test))
+                            int frames;
+                            if (!int.TryParse(Frames, out frames))
                             {
                                 result = $"Wait for '{Frames}' frames";
                                 if (WaitForFireHit)
                                     result += " or for player to press fire";
                             }
-                            else if (test == 0 || string.IsNullOrWhiteSpace(Frames))
+                            else if (frames == 0 || string.IsNullOrWhiteSpace(Frames))
                                 result = $"Wait for player to press fire";
                             else
                             {
-                                result = $"Wait for {Frames} frames ({test / ProjectManager.ProjectContainer.FPS} seconds)";
+                                result = $"Wait for {Frames} frames ({frames / ProjectManager.ProjectContainer.FPS} seconds)";
                                 if (WaitForFireHit)
                                     result += " or for player to press fire";
                             }
@@ -2400,9 +2400,9 @@ namespace Scorpion.Entities
                             break;
 
                         case PaletteOperationTypes.FadeTime:
-                            int v2;
-                            if (int.TryParse(Frames, out v2))
-                                result = $"Fade level in/out takes {Frames} frames ({(v2 / ProjectManager.ProjectContainer.FPS).ToString()} seconds)";
+                            int frames;
+                            if (int.TryParse(Frames, out frames))
+                                result = $"Fade level in/out takes {Frames} frames ({(frames / ProjectManager.ProjectContainer.FPS).ToString()} seconds)";
                             else result = $"Fade level in/out takes '{Frames}' frames";
                             break;
                     }
