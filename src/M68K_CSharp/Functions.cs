@@ -69,7 +69,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] ADDQ(Sizes size, int value, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.SubQ, (byte)size, (byte)dataRegister, 0x00, (byte)(value & 0x07), null);
+            return GeneralOp(GeneralOpModes.AddQ, (byte)size, (byte)dataRegister, 0x00, (byte)(value & 0x07), null);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] ADDQ(Sizes size, int value, AddressRegisters addressRegister, int offset)
         {
-            return GeneralOp(GeneralOpModes.SubQ, (byte)size, (byte)addressRegister, 0x05, (byte)(value & 0x07), AddWord(offset));
+            return GeneralOp(GeneralOpModes.AddQ, (byte)size, (byte)addressRegister, 0x05, (byte)(value & 0x07), AddWord(offset));
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace M68K_CSharp
         {
             byte sizeOp = (byte)size;
             if (direction == Directions.L)
-                sizeOp += (byte)0b100;
+                sizeOp += 0b100;
             return GeneralOp(GeneralOpModes.AS, sizeOp, (byte)dataRegister, 0x00, (byte)amount, null);
         }
 
@@ -150,7 +150,7 @@ namespace M68K_CSharp
         {
             byte sizeOp = (byte)size;
             if (direction == Directions.L)
-                sizeOp += (byte)0b100;
+                sizeOp += 0b100;
             return GeneralOp(GeneralOpModes.AS, sizeOp, (byte)destination, 0x4, (byte)source, null);
         }
 
@@ -169,7 +169,7 @@ namespace M68K_CSharp
             var bits = new BitArray(16);
 
             SetBits(bits, (byte)conditionCode, 8, 4);
-            SetBits(bits, 0b110, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Bcc, 12, 4);
 
             var list = BitsToBytes(bits);
             list.AddRange(ToWord(destinationOffset));
@@ -219,7 +219,7 @@ namespace M68K_CSharp
             
             var bits = new BitArray(16);
             bits[8] = true;
-            SetBits(bits, 0b100, 0, 3);
+            SetBits(bits, (byte)MiscRegisters.ConstData, 0, 3);
             SetBits(bits, 0b111, 3, 3);
             SetBits(bits, (byte)bitRegister, 9, 3);
 
@@ -253,7 +253,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] CMP(Sizes size, DataRegisters source, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.Eor, (byte)size, source, destination);
+            return GeneralOp(GeneralOpModes.Cmp, (byte)size, source, destination);
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] CMP(Sizes size, AddressRegisters source, int sourceOffset, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.Eor, (byte)size, source, sourceOffset, destination);
+            return GeneralOp(GeneralOpModes.Cmp, (byte)size, source, sourceOffset, destination);
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace M68K_CSharp
         {
             if ((offset & 1) == 1)
                 throw new Exception("DIVS not supported by byte offset");
-            return GeneralOp(GeneralOpModes.Or, 0x7, addressRegisters, offset, destination);
+            return GeneralOp(GeneralOpModes.Divs, 0x7, addressRegisters, offset, destination);
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] DIVS(DataRegisters source, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.Or, 0x7, source, destination);
+            return GeneralOp(GeneralOpModes.Divs, 0x7, source, destination);
         }
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace M68K_CSharp
         /// </summary>
         internal static byte[] DIVS(int value, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.Or, 0x7, value, dataRegister);
+            return GeneralOp(GeneralOpModes.Divs, 0x7, value, dataRegister);
         }
 
         /// <summary>
@@ -313,7 +313,7 @@ namespace M68K_CSharp
         public static byte[] JMP(int toAddress)
         {
             var bits = new BitArray(16);
-            SetBits(bits, 0b100, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Jmp, 12, 4);
             bits[11] = true;
             bits[10] = true;
             bits[9] = true;
@@ -334,7 +334,7 @@ namespace M68K_CSharp
         public static byte[] JMP(AddressRegisters toAddress)
         {
             var bits = new BitArray(16);
-            SetBits(bits, 0b100, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Jmp, 12, 4);
             bits[11] = true;
             bits[10] = true;
             bits[9] = true;
@@ -351,7 +351,7 @@ namespace M68K_CSharp
         public static byte[] JMP(AddressRegisters toAddress, int toOffset)
         {
             var bits = new BitArray(16);
-            SetBits(bits, 0b100, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Jmp, 12, 4);
             bits[11] = true;
             bits[10] = true;
             bits[9] = true;
@@ -373,7 +373,7 @@ namespace M68K_CSharp
         public static byte[] JSR(AddressRegisters toAddress, int toOffset)
         {
             var bits = new BitArray(16);
-            SetBits(bits, 0b100, 12, 4);
+            SetBits(bits, (byte)GeneralOpModes.Jsr, 12, 4);
             bits[11] = true;
             bits[10] = true;
             bits[9] = true;
@@ -394,8 +394,8 @@ namespace M68K_CSharp
         {
             byte sizeOp = (byte)size;
             if (direction == Directions.L)
-                sizeOp += (byte)0b100;
-            return GeneralOp(GeneralOpModes.AS, sizeOp, (byte)dataRegister, 0x1, (byte)amount, null);
+                sizeOp += 0b100;
+            return GeneralOp(GeneralOpModes.LS, sizeOp, (byte)dataRegister, 0x1, (byte)amount, null);
         }
 
         /// <summary>
@@ -425,7 +425,7 @@ namespace M68K_CSharp
             }
             return MoveBase(
                 size,
-                (byte)4, MoveModes.Data,
+                (byte)MiscRegisters.ConstData, MoveModes.Data,
                 0x1, MoveModes.Data,
                 Add(size, fromData, Sizes.L, toDataAddress)
                 );
@@ -449,7 +449,7 @@ namespace M68K_CSharp
         {
             return MoveBase(
                 size,
-                (byte)0x1, MoveModes.Data,
+                0x1, MoveModes.Data,
                 (byte)toAddress, MoveModes.Dn,
                 AddLong(fromAddress)
                 );
@@ -588,7 +588,7 @@ namespace M68K_CSharp
                 throw new Exception("Address error");
             return MoveBase(
                 size,
-                (byte)0x4, MoveModes.Data,
+                (byte)MiscRegisters.ConstData, MoveModes.Data,
                 (byte)toAddress, MoveModes.D16_An,
                 Add(size, dataValue, Sizes.W, toOffset)
                 );
@@ -645,7 +645,7 @@ namespace M68K_CSharp
                 sections.AddRange(ToLong(value));
             return MoveBase(
                 size,
-                (byte)0x4, MoveModes.Data,
+                (byte)MiscRegisters.ConstData, MoveModes.Data,
                 (byte)dataRegister, MoveModes.Dn,
                 sections
                 );
@@ -666,7 +666,7 @@ namespace M68K_CSharp
         {
             if ((offset & 1) == 1)
                 throw new Exception("Cannot MULS on byte offset");
-            return GeneralOp(GeneralOpModes.And, 0x7, addressRegisters, offset, destination);
+            return GeneralOp(GeneralOpModes.Muls, 0x7, addressRegisters, offset, destination);
         }
         
         /// <summary>
@@ -674,7 +674,7 @@ namespace M68K_CSharp
         /// </summary>
         public static byte[] MULS(DataRegisters source, DataRegisters destination)
         {
-            return GeneralOp(GeneralOpModes.And, 0x7, (byte)source, 0x0, (byte)destination);
+            return GeneralOp(GeneralOpModes.Muls, 0x7, (byte)source, 0x0, (byte)destination);
         }
 
         /// <summary>
@@ -682,7 +682,7 @@ namespace M68K_CSharp
         /// </summary>
         internal static byte[] MULS(int value, DataRegisters dataRegister)
         {
-            return GeneralOp(GeneralOpModes.And, 0x7, value, dataRegister);
+            return GeneralOp(GeneralOpModes.Muls, 0x7, value, dataRegister);
         }
 
         /// <summary>
@@ -915,7 +915,7 @@ namespace M68K_CSharp
         private static byte[] GeneralOp(GeneralOpModes bitwiseMode, byte size, int value, DataRegisters dataRegister)
         {
             var list = new List<byte>();
-            list.AddRange(GeneralOp(bitwiseMode, size, (byte)0x04, 0x7, (byte)dataRegister));
+            list.AddRange(GeneralOp(bitwiseMode, size, (byte)MiscRegisters.ConstData, 0x7, (byte)dataRegister));
             if (size == 2)
             {
                 list.AddRange(ToLong(value));
