@@ -414,7 +414,7 @@ namespace M68K_CSharp
         }
 
         /// <summary>
-        /// Moves from a memory address to another one
+        /// Moves a constant to a memory address
         /// </summary>
         public static byte[] MOVE(Sizes size, int fromData, int toDataAddress)
         {
