@@ -151,7 +151,7 @@ namespace Assets.Scripts.Entities
                 ButtonState = (BlitzWord)this.buttonState
             };
 
-            return Functions.GetBytes(newCommand, 12);
+            return Functions.GetBytes(newCommand, Scorpion_Project_JoyCommand.SizeOf);
         }
     }
 }

@@ -267,7 +267,7 @@ namespace Assets.Scripts.Export.GameImage
           if (spriteType == AnimationStrip.SpriteTypes.Attached_16colors)
             spriteInfo._flags = -1;
 
-          blitzImg.SpriteInfo = Functions_ByteSerialization.FindOrAddRange(compiler.SpriteBytes, Functions.GetBytes(spriteInfo, 14).ToList(), 14, true);
+          blitzImg.SpriteInfo = Functions_ByteSerialization.FindOrAddRange(compiler.SpriteBytes, Functions.GetBytes(spriteInfo, CaldaZa.Scorpion_SpriteInfo.SizeOf).ToList(), 14, true);
           blitzImg.SpriteFlashInfo = blitzImg.SpriteInfo;
           
           //Flash image
@@ -287,7 +287,7 @@ namespace Assets.Scripts.Export.GameImage
               _flags = spriteInfo._flags,
               AssetBundle = AssetBundleId
             };
-            blitzImg.SpriteFlashInfo = Functions_ByteSerialization.FindOrAddRange(compiler.SpriteBytes, Functions.GetBytes(flashSpriteInfo, 14).ToList(), 14, true);
+            blitzImg.SpriteFlashInfo = Functions_ByteSerialization.FindOrAddRange(compiler.SpriteBytes, Functions.GetBytes(flashSpriteInfo, CaldaZa.Scorpion_SpriteInfo.SizeOf).ToList(), 14, true);
           }
 
         }
@@ -297,7 +297,7 @@ namespace Assets.Scripts.Export.GameImage
 
       compiler.ImgByteDict[NumericID] = blitzImg;
 
-      FinishExport(compiler, Functions.GetBytes(blitzImg, 44).ToList(), true);
+      FinishExport(compiler, Functions.GetBytes(blitzImg, CaldaZa.Scorpion_ImageData.SizeOf).ToList(), true);
     }
 
     class TileHit
@@ -324,7 +324,7 @@ namespace Assets.Scripts.Export.GameImage
       else
         header.BPDepth = (byte)bpDepth;
 
-      outputBytes.AddRange(Functions.GetBytes(header, 6));
+      outputBytes.AddRange(Functions.GetBytes(header, CaldaZa.Scorpion_BobSliceHeader.SizeOf));
 
       //Each hit is a vertical tile
       foreach (var tileHit in tileHits)
@@ -347,7 +347,7 @@ namespace Assets.Scripts.Export.GameImage
           Y = (short)tileHit.Y,
           MaskAddr = Functions_ByteSerialization.FindOrAddRange(gfxOutput, tileHit.maskBytes, 2)
         };
-        outputBytes.AddRange(Functions.GetBytes(bobSlice, 14));
+        outputBytes.AddRange(Functions.GetBytes(bobSlice, CaldaZa.Scorpion_BobSlice.SizeOf));
 
         //Tiles
         for (int ic = 0; ic < tileHit.tileBytes.Length; ic++)

@@ -213,7 +213,7 @@ namespace Assets.Scripts.Export.GameImage
         blitzImg.SubframeCount = (byte)subframes.Count();
       }
       var bankBytes = new List<byte>();
-      bankBytes.AddRange(Functions.GetBytes(blitzImg, 10));
+      bankBytes.AddRange(Functions.GetBytes(blitzImg, CaldaZa.Scorpion_ImageData_MD.SizeOf));
 
       var patternAddrs = new List<int>();
       bool needsMapCheck = (SourceContainer.Streamed == false && linkedMap != 0);
@@ -221,7 +221,7 @@ namespace Assets.Scripts.Export.GameImage
       {
         if (needsMapCheck)
           patternAddrs.Add(bankBytes.Count);
-        bankBytes.AddRange(Functions.GetBytes(subframe, 14));
+        bankBytes.AddRange(Functions.GetBytes(subframe, CaldaZa.Scorpion_ImageData_Subframe_MD.SizeOf));
       }     
 
       int addr = FinishExport(compiler, bankBytes, needsMapCheck);

@@ -80,7 +80,7 @@ namespace Assets.Scripts.Export.GameMap
                         {
                             if (!this.animsList.Contains(animatedTileId)) { this.animsList.Add(animatedTileId); }
                             int index = this.animsList.IndexOf(animatedTileId) + 1;
-                            Functions_ByteSerialization.AddWord(tilesData, (index * 16));
+                            Functions_ByteSerialization.AddWord(tilesData, (index * Scorpion_TileAnim.SizeOf));
                         }
                     }
                 }
@@ -158,7 +158,7 @@ namespace Assets.Scripts.Export.GameMap
             List<byte> bytes_MapAnimFrames = new List<byte>();
             int count = 0;
 
-            bytes_MapAnims.AddRange(Functions.GetBytes(new Scorpion_TileAnim(), 16));
+            bytes_MapAnims.AddRange(Functions.GetBytes(new Scorpion_TileAnim(), Scorpion_TileAnim.SizeOf));
             foreach (string animName in this.animsList)
             {
                 TileAnimation tileAnimation = this.LookUp[animName].GetAnimation(this);
@@ -208,7 +208,7 @@ namespace Assets.Scripts.Export.GameMap
                 {
                     scorpion_TileAnim.FrameDelay = tileAnimation.Frames[0].Delay;
                 }
-                bytes_MapAnims.AddRange(Functions.GetBytes(scorpion_TileAnim, 16));
+                bytes_MapAnims.AddRange(Functions.GetBytes(scorpion_TileAnim, Scorpion_TileAnim.SizeOf));
                 foreach (TileAnimationFrame tileAnimationFrame in tileAnimation.Frames)
                 {
                     int TILE = tileAnimationFrame.MemoryOffset;
@@ -222,7 +222,7 @@ namespace Assets.Scripts.Export.GameMap
                         FrameDelay = tileAnimationFrame.Delay,
                         AnimateProperties = tileAnimationFrame.Data.AnimateProperties,
                     };
-                    bytes_MapAnimFrames.AddRange(Functions.GetBytes(scorpion_TileAnimFrame, 8));
+                    bytes_MapAnimFrames.AddRange(Functions.GetBytes(scorpion_TileAnimFrame, Scorpion_TileAnimFrame.SizeOf));
                 }
                 num5++;
             }
@@ -284,7 +284,7 @@ namespace Assets.Scripts.Export.GameMap
                     scorpion_MapBackground.Rainbow[i] = num;
                 }
             }
-            List<byte> list = Functions.GetBytes(scorpion_MapBackground, 1296).ToList<byte>();
+            List<byte> list = Functions.GetBytes(scorpion_MapBackground, Scorpion_MapBackground.SizeOf).ToList<byte>();
             int num2 = this.compiler.Panels.Count + 1;
             this.compiler.DefaultBackgroundPanelDict[num] = num2;
             this.compiler.Panels.Add(null);

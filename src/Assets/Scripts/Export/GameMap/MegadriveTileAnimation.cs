@@ -17,14 +17,14 @@ namespace Assets.Scripts.Export.GameMap
 
             AnimationData.Tiles = TileAddresses.Count();
 
-            bytes.AddRange(Functions.GetBytes(AnimationData, 4));
+            bytes.AddRange(Functions.GetBytes(AnimationData, Scorpion_TileAnim_MD.SizeOf));
             foreach (var ta in TileAddresses)
             {
                 Functions_ByteSerialization.AddWord(bytes, ta);
             }
             foreach (var f in Frames)
             {
-                bytes.AddRange(Functions.GetBytes(f, 132));
+                bytes.AddRange(Functions.GetBytes(f, Scorpion_TileAnimFrame_MD.SizeOf));
             }
 
             return bytes;

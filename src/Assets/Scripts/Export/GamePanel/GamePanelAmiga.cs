@@ -138,12 +138,12 @@ namespace Assets.Scripts.Export.GamePanel
                     element.RestoreWidth = (BlitzWord)(x2 - element.RestoreStart);
                     element.Y = (BlitzWord)(element.Y * Functions_Drawing.BPDepth(Data.GFXMode));
 
-                    optionBytes.AddRange(element.GetBytes(20 + 8));
+                    optionBytes.AddRange(element.GetBytes(Scorpion_Panel_Option.SizeOf));
                     optionNumber++;
                 }
 
                 // Set up char table (+8 bytes, we lead with a blank character so that we don't accidentally get 0 which indicates an empty entry)
-                tableBytes.AddRange(new Scorpion_Panel_Bob().GetBytes(8));
+                tableBytes.AddRange(new Scorpion_Panel_Bob().GetBytes(Scorpion_Panel_Bob.SizeOf));
                 if (data.HasTalkpad)
                 {
                     // Append the 224 characters of the talkpad font
@@ -152,7 +152,7 @@ namespace Assets.Scripts.Export.GamePanel
                     for (int i = 0; i < 224; i++)
                     {
                         var character = AppendCharacter(shapeBytes, fontImage, paletteDictionary, i, font.MetaData.IsMonoSpaced);
-                        data.CharTable.Characters[i] = (BlitzLong)tableBytes.FindOrAddRange(character.GetBytes(8).ToList(), 2);
+                        data.CharTable.Characters[i] = (BlitzLong)tableBytes.FindOrAddRange(character.GetBytes(Scorpion_Panel_Bob.SizeOf).ToList(), 2);
                     }
                 }
 
@@ -365,18 +365,18 @@ namespace Assets.Scripts.Export.GamePanel
                     CompareRestoreArea(elementBlocks[i], elementBlocks[j]);
                 }
 
-                elementBytes.AddRange(elementBlocks[i].GetBytes(32));
+                elementBytes.AddRange(elementBlocks[i].GetBytes(Scorpion_Panel_Element.SizeOf));
             }
 
             // Prepare all offsets
-            data.OptionOffset = (BlitzLong)988;
+            data.OptionOffset = (BlitzLong)Scorpion_Panel_Data.SizeOf;
             data.ElementOffset = (BlitzLong)((int)data.OptionOffset + optionBytes.Count);
             data.PanelCopperAddress = (BlitzLong)((int)data.ElementOffset + elementBytes.Count);
             data.CharTable.Offset = (BlitzLong)((int)data.PanelCopperAddress + rainbowBytes.Count);
             data.PanelInterfaceAddress = (BlitzLong)((int)data.CharTable.Offset + tableBytes.Count);
 
             // Add panel bytes together
-            var finalBytes = new List<byte>(data.GetBytes(988));
+            var finalBytes = new List<byte>(data.GetBytes(Scorpion_Panel_Data.SizeOf));
             finalBytes.AddRange(optionBytes);
             finalBytes.AddRange(elementBytes);
             finalBytes.AddRange(rainbowBytes);
@@ -627,8 +627,8 @@ namespace Assets.Scripts.Export.GamePanel
 
             // Scorpion_Parallax bytes, copper areas
             bg.ParallaxSliceCount = (BlitzWord)Container.Data.PanelSlices.Count;
-            bg.ParallaxOffset = (BlitzLong)((1296) + rainbowBytes.Count);
-            var backgroundBytes = bg.GetBytes(1296).ToList();
+            bg.ParallaxOffset = (BlitzLong)(Scorpion_MapBackground.SizeOf + rainbowBytes.Count);
+            var backgroundBytes = bg.GetBytes(Scorpion_MapBackground.SizeOf).ToList();
             backgroundBytes.AddRange(rainbowBytes);
 
             // Scorpion_Parallax dynamic panels
@@ -636,7 +636,7 @@ namespace Assets.Scripts.Export.GamePanel
             {
                 var blockBytes = panel.ToBlitzParallaxType(Container.Data);
                 blockBytes.SliceLineOffset = (BlitzWord)(blockBytes.SliceLine * (ProjectManager.ProjectContainer.Data.SpriteWidth / 4));
-                var panelBytes = blockBytes.GetBytes(112 - 4);
+                var panelBytes = blockBytes.GetBytes(Scorpion_ParallaxSlice.SizeOf);
                 backgroundBytes.AddRange(panelBytes);
             }
 

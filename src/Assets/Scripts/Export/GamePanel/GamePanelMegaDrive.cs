@@ -107,7 +107,7 @@ namespace Assets.Scripts.Export.GamePanel
 
             if (Data.PanelSlot == PanelSlot.MARS)
             {
-                OutBytes.InsertRange(0, Functions.GetBytes(Panel, 890));
+                OutBytes.InsertRange(0, Functions.GetBytes(Panel, Scorpion_Panel_MD.SizeOf));
 
                 Scorpion_Panel_MD_Mars marsStruct = new()
                 {
@@ -116,7 +116,7 @@ namespace Assets.Scripts.Export.GamePanel
                     PanelLength = Bitmap.Width * Bitmap.Height * 2,
                     PanelRenderMode = (byte)Data.MarsRenderMode,
                 };
-                OutBytes.AddRange(Functions.GetBytes(marsStruct, 10));
+                OutBytes.AddRange(Functions.GetBytes(marsStruct, Scorpion_Panel_MD_Mars.SizeOf));
 
                 for (int y = 0; y < Bitmap.Height; ++y)
                 {
@@ -210,7 +210,7 @@ namespace Assets.Scripts.Export.GamePanel
                 NameTableBytes.Add((byte)(newName & 0xFF));
             }
 
-            Panel.PatternAddress = 890;
+            Panel.PatternAddress = Scorpion_Panel_MD.SizeOf;
             Panel.PatternCount = (ushort)Patterns.Count;
             byte[] patternBytes = Functions_MegaDrive.ConvertPatternsToBytes(Patterns);
 
@@ -276,7 +276,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                 Assets.Scripts.Entities.PanelSlice.FixParallaxScrollSpeeds(scorpionPanelParallaxSlice.ScrollRate, -Data.PanelSlices[i].CalculatedLeft, -Data.PanelSlices[i].CalculatedIdle, -Data.PanelSlices[i].CalculatedRight);
 
-                sliceBytes.AddRange(Functions.GetBytes(scorpionPanelParallaxSlice, 38));
+                sliceBytes.AddRange(Functions.GetBytes(scorpionPanelParallaxSlice, Scorpion_Panel_ParallaxSlice.SizeOf));
                 ++Panel.SliceCount;
             }
         }

@@ -255,7 +255,7 @@ namespace Assets.Scripts.Export.GamePanel
             foreach (Scorpion_Panel_Option scorpionOption in Options)
             {
                 scorpionOption.Icon.DataTable += TileBase;
-                OptionBytes.AddRange(Functions.GetBytes(scorpionOption, 28));
+                OptionBytes.AddRange(Functions.GetBytes(scorpionOption, Scorpion_Panel_Option.SizeOf));
             }
 
             OutBytes.AddRange(OptionBytes);
@@ -273,7 +273,7 @@ namespace Assets.Scripts.Export.GamePanel
                     CompareRestoreArea(Elements[i], Elements[j]);
                 }
 
-                ElementBytes.AddRange(Functions.GetBytes(Elements[i], 32));
+                ElementBytes.AddRange(Functions.GetBytes(Elements[i], Scorpion_Panel_Element.SizeOf));
             }
 
             OutBytes.AddRange(ElementBytes);
@@ -294,7 +294,7 @@ namespace Assets.Scripts.Export.GamePanel
 
         protected void InsertHeader()
         {
-            OutBytes.InsertRange(0, Functions.GetBytes(Panel, 890));
+            OutBytes.InsertRange(0, Functions.GetBytes(Panel, Scorpion_Panel_MD.SizeOf));
         }
 
         protected void AddNameTableBytes(int offset)

@@ -85,7 +85,7 @@ namespace Assets.Scripts.Export.GamePanel
                 }
             }
 
-            AddNameTableBytes(890);
+            AddNameTableBytes(Scorpion_Panel_MD.SizeOf);
             AddOptionBytes(Panel.NameTableAddress + NameTableBytes.Count());
             AddElementBytes(Panel.OptionOffset + OptionBytes.Count());
 
