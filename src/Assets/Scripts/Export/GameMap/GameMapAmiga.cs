@@ -113,13 +113,13 @@ namespace Assets.Scripts.Export.GameMap
 
             if (Manager.Instance.ProjectBase.Data.SafetyRails)
             {
-                if (this.Container.Data.height > 642)
+                if (this.Container.Data.height > MaxMapHeight)
                 {
-                    throw new SimpleException(string.Format("NO EXTRA BUGS: Map " + this.ID + " too tall (max {0}x{1}).", 642, 642));
+                    throw new SimpleException(string.Format("NO EXTRA BUGS: Map " + this.ID + " too tall (max {0}x{1}).", MaxMapWidth, MaxMapHeight));
                 }
-                if (this.Container.Data.width > 642)
+                if (this.Container.Data.width > MaxMapWidth)
                 {
-                    throw new SimpleException(string.Format("NO EXTRA BUGS: Map " + this.ID + " too wide (max {0}x{1}).", 642, 642));
+                    throw new SimpleException(string.Format("NO EXTRA BUGS: Map " + this.ID + " too wide (max {0}x{1}).", MaxMapWidth, MaxMapHeight));
                 }
             }
 
