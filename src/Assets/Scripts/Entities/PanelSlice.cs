@@ -82,7 +82,7 @@ namespace Assets.Scripts.Entities
             result.CloudAnimRate[8] = CloudAnimRight * 4;
 
             if (result.CloudAnimRate.All(p => p == 0) && AmigaSliceMode == AmigaParallaxSliceModes.Cloud)
-                result.SliceType = 2; 
+                result.SliceType = (int)AmigaParallaxSliceModes.CloudNoAnim; 
 
             return result;
         }
