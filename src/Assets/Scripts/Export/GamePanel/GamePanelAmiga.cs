@@ -694,7 +694,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                     if (bank2 != bank)
                     {
-                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x106), bank2 << 13);
+                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, bank2 << 13);
                         bank = bank2;
                     }
 
@@ -703,7 +703,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                     if (Container != null && Container.SuggestedCopper24)
                     {
-                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x106), (bank2 << 13) | 0x200);
+                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, (bank2 << 13) | 0x200);
                         AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x180 + (reg * 2)), c.To12BitLow());
                         bank = -1;
                     }
@@ -712,7 +712,7 @@ namespace Assets.Scripts.Export.GamePanel
                 // Reset the palette bank at the end of the line
                 if (bank != 0)
                 {
-                    AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x106), 0);
+                    AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, 0);
                 }
 
                 // Define how many copper operations are on this line
