@@ -82,12 +82,12 @@ public static class Functions_Drawing
 
     public static List<Color[]> GetUniqueTiles(this Bitmap sourceBM)
     {
-        var tileWidth = sourceBM.Height / 16;
-        var tileHeight = sourceBM.Width / 16;
+        var tileRows = sourceBM.Height / 16;
+        var tileColumns = sourceBM.Width / 16;
         var result = new List<Color[]>();
-        for (var i = 0; i < tileWidth; i++)
+        for (var i = 0; i < tileRows; i++)
         {
-            for (var j = 0; j < tileHeight; j++)
+            for (var j = 0; j < tileColumns; j++)
             {
                 Functions_Drawing.PushUniqueTile(result, Functions_Drawing.GetTile(sourceBM, j, i));
             }
@@ -653,13 +653,13 @@ public static class Functions_Drawing
     internal static int TopTrimBitmap(string path)
     {
         var result = 0;
-        var imageByName = Functions_Drawing.LoadPng(path);
+        var image = Functions_Drawing.LoadPng(path);
         var foundSomething = false;
-        for (var i = 0; i < imageByName.Height && !foundSomething; i++)
+        for (var i = 0; i < image.Height && !foundSomething; i++)
         {
-            for (var j = 0; j < imageByName.Width && !foundSomething; j++)
+            for (var j = 0; j < image.Width && !foundSomething; j++)
             {
-                var pixel = imageByName.GetPixel(j, i);
+                var pixel = image.GetPixel(j, i);
                 if (pixel.R > 0 || pixel.G > 0 || pixel.B > 0)
                 {
                     foundSomething = true;
