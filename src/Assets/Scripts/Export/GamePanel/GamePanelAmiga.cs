@@ -121,24 +121,24 @@ namespace Assets.Scripts.Export.GamePanel
                 var optionNumber = 0;
                 foreach (var option in Data.Options)
                 {
-                    var element = ConstructOption(option, optionNumber, 1);
-                    element.Icon = AppendImage(Container.GetChildPath(option.OptionIconPath), paletteDictionary, shapeBytes, option.Columns);
+                    var scorpionOption = ConstructOption(option, optionNumber, 1);
+                    scorpionOption.Icon = AppendImage(Container.GetChildPath(option.OptionIconPath), paletteDictionary, shapeBytes, option.Columns);
 
-                    if (option.SuggestedX + element.Icon.Width > Bitmap.Width)
+                    if (option.SuggestedX + scorpionOption.Icon.Width > Bitmap.Width)
                     {
                         throw new SimpleException(String.Format("Option {0} on Panel {1} extends off the right edge", optionNumber, Key));
                     }
 
-                    if (option.SuggestedY + element.Icon.Height / bpDepth > Bitmap.Height)
+                    if (option.SuggestedY + scorpionOption.Icon.Height / bpDepth > Bitmap.Height)
                     {
                         throw new SimpleException(String.Format("Option {0} on Panel {1} extends off the bottom edge", optionNumber, Key));
                     }
 
-                    var x2 = ((element.X + element.Icon.Width + 15) / 16) * 16;
-                    element.RestoreWidth = (BlitzWord)(x2 - element.RestoreStart);
-                    element.Y = (BlitzWord)(element.Y * Functions_Drawing.BPDepth(Data.GFXMode));
+                    var x2 = ((scorpionOption.X + scorpionOption.Icon.Width + 15) / 16) * 16;
+                    scorpionOption.RestoreWidth = (BlitzWord)(x2 - scorpionOption.RestoreStart);
+                    scorpionOption.Y = (BlitzWord)(scorpionOption.Y * Functions_Drawing.BPDepth(Data.GFXMode));
 
-                    optionBytes.AddRange(element.GetBytes(Scorpion_Panel_Option.SizeOf));
+                    optionBytes.AddRange(scorpionOption.GetBytes(Scorpion_Panel_Option.SizeOf));
                     optionNumber++;
                 }
 
@@ -236,7 +236,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                 var type = element.PanelElementType;
 
-                var _element = ConstructElement(element, Compilers.amiga);
+                var scorpionElement = ConstructElement(element, Compilers.amiga);
 
                 var elementWidth = 0;
                 var elementHeight = 0;
@@ -247,15 +247,15 @@ namespace Assets.Scripts.Export.GamePanel
                         if (!string.IsNullOrWhiteSpace(element.NumberFont))
                         {
                             var font = Manager.Instance.NumberFontDictionary[element.NumberFont];
-                            _element.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.PanelElementType = (BlitzWord)(int)type;
 
                             var image = Functions_Drawing.LoadPng(font.FilePath);
                             elementWidth = (image.Width / font.MetaData.Radix) * Functions.GetDigits(element.MaxValue, font.MetaData.Radix);
                             elementHeight = image.Height;
-                            _element.Radix = (BlitzWord)font.MetaData.Radix;
+                            scorpionElement.Radix = (BlitzWord)font.MetaData.Radix;
 
-                            SetElementDigits(element, _element, font);
-                            _element.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, font.MetaData.Radix);
+                            SetElementDigits(element, scorpionElement, font);
+                            scorpionElement.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, font.MetaData.Radix);
                         }
 
                         restoreWidth = elementWidth;
@@ -263,10 +263,10 @@ namespace Assets.Scripts.Export.GamePanel
                     case PanelElement.PanelElementTypes.Bar:
                         if (!string.IsNullOrWhiteSpace(element.BarImage))
                         {
-                            _element.PanelElementType = (BlitzWord)(int)type;
-                            _element.Image = AppendImage(Container.GetChildPath(element.BarImage), paletteDictionary, shapeBytes);
-                            elementWidth = _element.Image.Width;
-                            elementHeight = _element.Image.Height / bpDepth;
+                            scorpionElement.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.Image = AppendImage(Container.GetChildPath(element.BarImage), paletteDictionary, shapeBytes);
+                            elementWidth = scorpionElement.Image.Width;
+                            elementHeight = scorpionElement.Image.Height / bpDepth;
                         }
 
                         restoreWidth = elementWidth;
@@ -275,13 +275,13 @@ namespace Assets.Scripts.Export.GamePanel
                     case PanelElement.PanelElementTypes.Counter:
                         if (!string.IsNullOrWhiteSpace(element.CounterImage1))
                         {
-                            _element.PanelElementType = (BlitzWord)(int)type;
-                            _element.Image = AppendImage(Container.GetChildPath(element.CounterImage1), paletteDictionary, shapeBytes, element.CounterDivisions);
+                            scorpionElement.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.Image = AppendImage(Container.GetChildPath(element.CounterImage1), paletteDictionary, shapeBytes, element.CounterDivisions);
                         }
-                        _element.Radix = (BlitzWord)element.CounterDivisions;
-                        elementWidth = _element.Image.Width * element.MaxValue;
+                        scorpionElement.Radix = (BlitzWord)element.CounterDivisions;
+                        elementWidth = scorpionElement.Image.Width * element.MaxValue;
                         elementWidth /= element.CounterDivisions;
-                        elementHeight = _element.Image.Height / bpDepth;
+                        elementHeight = scorpionElement.Image.Height / bpDepth;
 
                         restoreWidth = elementWidth;
                         break;
@@ -290,67 +290,67 @@ namespace Assets.Scripts.Export.GamePanel
                         if (!string.IsNullOrWhiteSpace(element.Font))
                         {
                             var font = Manager.Instance.FontDictionary[element.Font];
-                            _element.PanelElementType = (BlitzWord)(int)type;
-                            _element.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, 32, 7, font.MetaData.SpaceWidth, font.MetaData.LineHeight);
+                            scorpionElement.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, 32, 7, font.MetaData.SpaceWidth, font.MetaData.LineHeight);
                         }
 
-                        elementHeight = _element.Image.Height / bpDepth;
-                        elementWidth = _element.Image.Width;
+                        elementHeight = scorpionElement.Image.Height / bpDepth;
+                        elementWidth = scorpionElement.Image.Width;
                         elementWidth *= element.MaxValue;
-                        _element.Digits = (BlitzWord)element.MaxValue;
+                        scorpionElement.Digits = (BlitzWord)element.MaxValue;
 
                         restoreWidth = elementWidth;
                         break;
                 }
 
-                FinishSettingElement(element, _element);
+                FinishSettingElement(element, scorpionElement);
 
-                if (_element.PanelElementType == -1)
+                if (scorpionElement.PanelElementType == -1)
                 {
                     throw new SimpleException(String.Format("Unknown error with element {0} on Panel {1}", elementNumber, Key));
                 }
 
-                _element.Width = (BlitzWord)elementWidth;
-                _element.Height = (BlitzWord)elementHeight;
+                scorpionElement.Width = (BlitzWord)elementWidth;
+                scorpionElement.Height = (BlitzWord)elementHeight;
 
                 // Restore width
                 var processed = (element.SuggestedX + restoreWidth + 15) / 16 * 16;
-                _element.RestoreWidth = (BlitzWord)(processed - _element.RestoreStart);
+                scorpionElement.RestoreWidth = (BlitzWord)(processed - scorpionElement.RestoreStart);
 
-                if (_element.X < 0)
+                if (scorpionElement.X < 0)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} is too far to the left", elementNumber, Key));
                 }
 
-                if (_element.Y < 0)
+                if (scorpionElement.Y < 0)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} is too far to the top", elementNumber, Key));
                 }
 
-                if (_element.X + _element.Width > Bitmap.Width)
+                if (scorpionElement.X + scorpionElement.Width > Bitmap.Width)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} extends off the right edge", elementNumber, Key));
                 }
 
-                if (_element.Y + _element.Height > Bitmap.Height)
+                if (scorpionElement.Y + scorpionElement.Height > Bitmap.Height)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} extends off the bottom edge", elementNumber, Key));
                 }
 
-                if (_element.Width == 0)
+                if (scorpionElement.Width == 0)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} has a width of 0", elementNumber, Key));
                 }
 
-                if (_element.Height == 0)
+                if (scorpionElement.Height == 0)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} has a height of 0", elementNumber, Key));
                 }
 
-                _element.Y = (BlitzWord)(_element.Y * Functions_Drawing.BPDepth(Data.GFXMode));
-                _element.Height = (BlitzWord)(_element.Height * Functions_Drawing.BPDepth(Data.GFXMode));
+                scorpionElement.Y = (BlitzWord)(scorpionElement.Y * Functions_Drawing.BPDepth(Data.GFXMode));
+                scorpionElement.Height = (BlitzWord)(scorpionElement.Height * Functions_Drawing.BPDepth(Data.GFXMode));
 
-                elementBlocks.Add(_element);
+                elementBlocks.Add(scorpionElement);
 
                 elementNumber++;
                 data.ElementCount = (BlitzByte)((int)data.ElementCount + 1);
@@ -483,7 +483,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                 for (int y = 0; y < Bitmap.Height; y++)
                 {
-                    var rainbow2 = new List<Color>();
+                    var lineColors = new List<Color>();
 
                     for (int x = 0; x < 4; x++)
                     {
@@ -492,13 +492,13 @@ namespace Assets.Scripts.Export.GamePanel
                         // Allow to be ignored with an alpha value of 0 in first 32 px
                         if (p.A == 255)
                         {
-                            rainbow2.Add(p);
+                            lineColors.Add(p);
                         }
                     }
 
-                    for (int i = 0; i < rainbow2.Count; i++)
+                    for (int i = 0; i < lineColors.Count; i++)
                     {
-                        spriteRegisters[i] = rainbow2[i];
+                        spriteRegisters[i] = lineColors[i];
                     }
 
                     bg.Rainbow[y] = (BlitzWord)spriteRegisters[0].To12Bit();
@@ -508,7 +508,7 @@ namespace Assets.Scripts.Export.GamePanel
                     colorLookup[firstSpriteReg + 14][y] = spriteRegisters[2];
                     colorLookup[firstSpriteReg + 15][y] = spriteRegisters[3];
 
-                    rainbows.Add(rainbow2);
+                    rainbows.Add(lineColors);
 
                     // Collect palette info
                     var uniquePalette = new HashSet<Color>();
@@ -519,11 +519,11 @@ namespace Assets.Scripts.Export.GamePanel
                         paletteCache[x, y] = c;
                     }
                         
-                    var panel = Container.Data.PanelSlices.SingleOrDefault(p => p.GetTop(Data) == y);
-                    if (panel != null)
+                    var slice = Container.Data.PanelSlices.SingleOrDefault(p => p.GetTop(Data) == y);
+                    if (slice != null)
                     {
-                        isForeground = panel.IsForeground;
-                        parallaxSliceMode = panel.AmigaSliceMode;
+                        isForeground = slice.IsForeground;
+                        parallaxSliceMode = slice.AmigaSliceMode;
                     }
                     foregrounds[y] = isForeground;
                     horizons[y] = parallaxSliceMode == AmigaParallaxSliceModes.Horizon;
@@ -534,12 +534,12 @@ namespace Assets.Scripts.Export.GamePanel
                         if (Compiler_Amiga.Instance.Project.PlatformData.GFXMode > GraphicModes.BP4 && Compiler_Amiga.Instance.Project.SafetyRails)
                             throw new SimpleException("NO EXTRA BUGS: Horizon parallax slice mode requires 16 colors (4BP) or less in project settings");
 
-                        if (panel != null) bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticHorizonPaletteLine;
+                        if (slice != null) bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticHorizonPaletteLine;
                         else bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.HorizonPaletteLine;
                     }
                     else if (parallaxSliceMode == AmigaParallaxSliceModes.Cloud)
                     {
-                        if (panel != null)
+                        if (slice != null)
                         {
                             bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticCloudPaletteLine;
                         }
@@ -559,7 +559,7 @@ namespace Assets.Scripts.Export.GamePanel
                     {
                         if (isPlainColor && !isForeground)
                         {
-                            if (panel != null)
+                            if (slice != null)
                             {
                                 bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticPaletteLine;
                             }
@@ -570,7 +570,7 @@ namespace Assets.Scripts.Export.GamePanel
                         }
                         else
                         {
-                            if (panel != null)
+                            if (slice != null)
                             {
                                 bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticPalette;
                             }
@@ -632,12 +632,12 @@ namespace Assets.Scripts.Export.GamePanel
             backgroundBytes.AddRange(rainbowBytes);
 
             // Scorpion_Parallax dynamic panels
-            foreach (var panel in Container.Data.PanelSlices)
+            foreach (var slice in Container.Data.PanelSlices)
             {
-                var blockBytes = panel.ToBlitzParallaxType(Container.Data);
-                blockBytes.SliceLineOffset = (BlitzWord)(blockBytes.SliceLine * (ProjectManager.ProjectContainer.Data.SpriteWidth / 4));
-                var panelBytes = blockBytes.GetBytes(Scorpion_ParallaxSlice.SizeOf);
-                backgroundBytes.AddRange(panelBytes);
+                var blitzSlice = slice.ToBlitzParallaxType(Container.Data);
+                blitzSlice.SliceLineOffset = (BlitzWord)(blitzSlice.SliceLine * (ProjectManager.ProjectContainer.Data.SpriteWidth / 4));
+                var sliceBytes = blitzSlice.GetBytes(Scorpion_ParallaxSlice.SizeOf);
+                backgroundBytes.AddRange(sliceBytes);
             }
 
             var backgroundMemSize = backgroundBytes.Count;
@@ -650,14 +650,14 @@ namespace Assets.Scripts.Export.GamePanel
             return backgroundBytes;
         }
 
-        public static List<byte> GetRainbowBytes(Scorpion_MapBackground bg, Dictionary<int, Color>[] rainbowLookup, PanelContainer Container)
+        public static List<byte> GetRainbowBytes(Scorpion_MapBackground bg, Dictionary<int, Color>[] rainbowLookup, PanelContainer container)
         {
             var rainbowBytes = new List<byte>();
 
             // Copper image colors
-            if (Container != null)
+            if (container != null)
             {
-                var copperImage = Container.CopperPng();
+                var copperImage = container.CopperPng();
                 if (copperImage != null)
                 {
                     int columns = copperImage.Width / 16;
@@ -669,7 +669,7 @@ namespace Assets.Scripts.Export.GamePanel
                             var pixel = copperImage.GetPixel(x * 16, y);
                             if (pixel.A != 0)
                             {
-                                rainbowLookup[x + Container.SafeGetFirstCopper()][y] = pixel.ToColor();
+                                rainbowLookup[x + container.SafeGetFirstCopper()][y] = pixel.ToColor();
                             }
                         }
                     }
@@ -689,21 +689,21 @@ namespace Assets.Scripts.Export.GamePanel
                     if (rainbowLookup == null || rainbowLookup[i].TryGetValue(y, out c) == false) continue;
                     if (c == paletteBank[i]) continue; // Identical color no need to update
 
-                    int bank2 = i / 32;
+                    int registerBank = i / 32;
                     int reg = i % 32;
 
-                    if (bank2 != bank)
+                    if (registerBank != bank)
                     {
-                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, bank2 << 13);
-                        bank = bank2;
+                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, registerBank << 13);
+                        bank = registerBank;
                     }
 
                     paletteBank[i] = c;
                     AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x180 + (reg * 2)), c.To12Bit());
 
-                    if (Container != null && Container.SuggestedCopper24)
+                    if (container != null && container.SuggestedCopper24)
                     {
-                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, (bank2 << 13) | 0x200);
+                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, (registerBank << 13) | 0x200);
                         AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x180 + (reg * 2)), c.To12BitLow());
                         bank = -1;
                     }
@@ -722,11 +722,11 @@ namespace Assets.Scripts.Export.GamePanel
             return rainbowBytes;
         }
 
-        private static void AppendCopperOperation(List<byte> rainbowBytes, ref int opperationsOnThisLine, int register, int value)
+        private static void AppendCopperOperation(List<byte> rainbowBytes, ref int operationsOnThisLine, int register, int value)
         {
             rainbowBytes.AddWord(register);
             rainbowBytes.AddWord(value);
-            opperationsOnThisLine++;
+            operationsOnThisLine++;
         }
 
         private Scorpion_Panel_Bob AppendImage(string path, PaletteDictionary paletteDictionary,
