@@ -20,7 +20,7 @@ namespace Assets.Scripts.Export.GamePanel
     public class GamePanelMegaDrive : GamePanelMegaNeo<Compiler_MegaDrive>
     {
         private List<List<int>> Patterns = Functions_MegaDrive.CreatePatternList(64, false);
-        private string TalkPad;
+        private string TalkpadFont;
         private string SavedNumberFont;
 
         protected override int NumOfPaletteLines => 4;
@@ -238,10 +238,10 @@ namespace Assets.Scripts.Export.GamePanel
             OutBytes.AddRange(sliceBytes);
             InsertHeader();
 
-            if (!String.IsNullOrWhiteSpace(TalkPad))
+            if (!String.IsNullOrWhiteSpace(TalkpadFont))
             {
-                TalkPad = TalkPad.TrimToLowerInvariant();
-                if (Singleton<Manager>.Instance.FontDictionary.TryGetValue(TalkPad, out FontContainer font))
+                TalkpadFont = TalkpadFont.TrimToLowerInvariant();
+                if (Singleton<Manager>.Instance.FontDictionary.TryGetValue(TalkpadFont, out FontContainer font))
                 {
                     Compiler_Base.Instance_MegaDrive.AddFontToCartridge(Functions_Drawing.LoadPng(font.FilePath), NumericID, GetPaletteDictionary(Container.GetPaletteLines(Compilers.megadrive).Talkpad));
                 }
@@ -291,13 +291,13 @@ namespace Assets.Scripts.Export.GamePanel
             return Functions_MegaDrive.AppendPatterns(bm, Patterns, paletteDictionary, columns);
         }
 
-        protected override Scorpion_Panel_Bob RequestFont(string font, int paetteLine)
+        protected override Scorpion_Panel_Bob RequestFont(string font, int paletteLine)
         {
-            TalkPad = font;
+            TalkpadFont = font;
             return new Scorpion_Panel_Bob();
         }
 
-        protected override Scorpion_Panel_Bob RequestNumberFont(string numberFont, int paetteLine)
+        protected override Scorpion_Panel_Bob RequestNumberFont(string numberFont, int paletteLine)
         {
             SavedNumberFont = numberFont;
             
