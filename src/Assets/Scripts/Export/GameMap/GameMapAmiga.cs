@@ -125,10 +125,10 @@ namespace Assets.Scripts.Export.GameMap
 
             this.ProcessMapTiles(Compilers.amiga);
 
-            HashSet<int> hashSet = new HashSet<int>();
-            this.AddTileGraphics_Amiga(gfxMode, tileGfx, hashSet, AddTileGraphicsMode.foreground);
-            this.AddTileGraphics_Amiga(gfxMode, tileGfx, hashSet, AddTileGraphicsMode.animated);
-            this.AddTileGraphics_Amiga(gfxMode, tileGfx, hashSet, AddTileGraphicsMode.background);
+            HashSet<int> fgTiles = new HashSet<int>();
+            this.AddTileGraphics_Amiga(gfxMode, tileGfx, fgTiles, AddTileGraphicsMode.foreground);
+            this.AddTileGraphics_Amiga(gfxMode, tileGfx, fgTiles, AddTileGraphicsMode.animated);
+            this.AddTileGraphics_Amiga(gfxMode, tileGfx, fgTiles, AddTileGraphicsMode.background);
 
             this.MapRoot.AssetBundleID = this.GetBundleId();
             
@@ -138,7 +138,7 @@ namespace Assets.Scripts.Export.GameMap
             {
                 for (int j = 0; j < this.fullWidth; j++)
                 {
-                    int tileData = this.GetTileData(this.bgTileToMemory, hashSet, j, i, Compilers.amiga);
+                    int tileData = this.GetTileData(this.bgTileToMemory, fgTiles, j, i, Compilers.amiga);
                     Functions_ByteSerialization.AddLong(mapData, tileData);
                 }
             }
@@ -153,7 +153,7 @@ namespace Assets.Scripts.Export.GameMap
                 Functions_ByteSerialization.AddByte(mapData, 0);
             }
 
-            int num5 = 1;
+            int animNumber = 1;
             List<byte> bytes_MapAnims = new List<byte>();
             List<byte> bytes_MapAnimFrames = new List<byte>();
             int count = 0;
@@ -162,7 +162,7 @@ namespace Assets.Scripts.Export.GameMap
             foreach (string animName in this.animsList)
             {
                 TileAnimation tileAnimation = this.LookUp[animName].GetAnimation(this);
-                if (num5 > 0 && tileAnimation.Frames.Count < 2)
+                if (animNumber > 0 && tileAnimation.Frames.Count < 2)
                 {
                     throw new SimpleException("Map animation has less than 2 frames");
                 }
@@ -175,17 +175,17 @@ namespace Assets.Scripts.Export.GameMap
                         var frame = tileAnimation.Frames[k];
                         frame.Data = GetTileData(frame.TileID);
 
-                        string text = string.Concat(new string[]
+                        string frameKey = string.Concat(new string[]
                         {
                             animName,
                             ":",
                             k.ToString()
                         });
-                        if (!this.BGTilesDict.ContainsKey(text) || !this.bgTileToMemory.ContainsKey(this.BGTilesDict[text]))
+                        if (!this.BGTilesDict.ContainsKey(frameKey) || !this.bgTileToMemory.ContainsKey(this.BGTilesDict[frameKey]))
                         {
-                            throw new SimpleException("Map animation error " + text + " " + this.Container.ID);
+                            throw new SimpleException("Map animation error " + frameKey + " " + this.Container.ID);
                         }
-                        frame.MemoryOffset = this.bgTileToMemory[this.BGTilesDict[text]];
+                        frame.MemoryOffset = this.bgTileToMemory[this.BGTilesDict[frameKey]];
                         if (frame.Data.IsSolid)
                         {
                             frame.MemoryOffset |= 1 << GameMap<Compiler_Amiga>.TileFlag_IsSolid;
@@ -204,27 +204,27 @@ namespace Assets.Scripts.Export.GameMap
                     CurrentFrame = bytes_MapAnimFrames.Count,
                     LastFrameIndex = tileAnimation.Frames.Count - 1,
                 };
-                if (num5 > 0)
+                if (animNumber > 0)
                 {
                     scorpion_TileAnim.FrameDelay = tileAnimation.Frames[0].Delay;
                 }
                 bytes_MapAnims.AddRange(Functions.GetBytes(scorpion_TileAnim, Scorpion_TileAnim.SizeOf));
                 foreach (TileAnimationFrame tileAnimationFrame in tileAnimation.Frames)
                 {
-                    int TILE = tileAnimationFrame.MemoryOffset;
+                    int tile = tileAnimationFrame.MemoryOffset;
                     if (!tileAnimationFrame.Data.AnimateProperties)
                     {
-                        TILE &= 0xffffff;
+                        tile &= 0xffffff;
                     }
                     Scorpion_TileAnimFrame scorpion_TileAnimFrame = new Scorpion_TileAnimFrame
                     {
-                        Tile = TILE,
+                        Tile = tile,
                         FrameDelay = tileAnimationFrame.Delay,
                         AnimateProperties = tileAnimationFrame.Data.AnimateProperties,
                     };
                     bytes_MapAnimFrames.AddRange(Functions.GetBytes(scorpion_TileAnimFrame, Scorpion_TileAnimFrame.SizeOf));
                 }
-                num5++;
+                animNumber++;
             }
 
             this.MapRoot.AnimationFrameCount = count;
@@ -233,8 +233,8 @@ namespace Assets.Scripts.Export.GameMap
             mapData.AddRange(bytes_MapAnims);
             mapData.AddRange(bytes_MapAnimFrames);
 
-            this.ProcessObjects(gfxMode, out byte[] array, out byte[] bytes_Events_Noninteractive);
-            mapData.AddRange(array);
+            this.ProcessObjects(gfxMode, out byte[] eventData, out byte[] bytes_Events_Noninteractive);
+            mapData.AddRange(eventData);
             mapData.AddRange(bytes_Events_Noninteractive);
             this.FinishHeaderSetup();
             mapData.AddRange(this.GetYTileLookup());
@@ -265,32 +265,32 @@ namespace Assets.Scripts.Export.GameMap
 
         internal void GenerateBackgroundPanel()
         {
-            int num = Functions_Drawing.To12Bit(CustomPalette[0]);
-            if (this.compiler.DefaultBackgroundPanelDict.ContainsKey(num)) 
+            int backgroundColor12Bit = Functions_Drawing.To12Bit(CustomPalette[0]);
+            if (this.compiler.DefaultBackgroundPanelDict.ContainsKey(backgroundColor12Bit)) 
             {
-                this.overrideBackgroundPanelId = this.compiler.DefaultBackgroundPanelDict[num];
+                this.overrideBackgroundPanelId = this.compiler.DefaultBackgroundPanelDict[backgroundColor12Bit];
                 return;
             }
             Scorpion_MapBackground scorpion_MapBackground = GamePanelAmiga.ConstructMapBackground();
             for (int i = 0; i < scorpion_MapBackground.CopperLineType.Length; i++)
             {
-                if (num == 0)
+                if (backgroundColor12Bit == 0)
                 {
                     scorpion_MapBackground.CopperLineType[i] = (byte)CopperFunctions.CopyInstructionList;
                 }
                 else
                 {
                     scorpion_MapBackground.CopperLineType[i] = (byte)CopperFunctions.Color0;
-                    scorpion_MapBackground.Rainbow[i] = num;
+                    scorpion_MapBackground.Rainbow[i] = backgroundColor12Bit;
                 }
             }
-            List<byte> list = Functions.GetBytes(scorpion_MapBackground, Scorpion_MapBackground.SizeOf).ToList<byte>();
-            int num2 = this.compiler.Panels.Count + 1;
-            this.compiler.DefaultBackgroundPanelDict[num] = num2;
+            List<byte> backgroundBytes = Functions.GetBytes(scorpion_MapBackground, Scorpion_MapBackground.SizeOf).ToList<byte>();
+            int panelId = this.compiler.Panels.Count + 1;
+            this.compiler.DefaultBackgroundPanelDict[backgroundColor12Bit] = panelId;
             this.compiler.Panels.Add(null);
-            this.compiler.Cartridge.AddBank("PL", num2, list.ToArray(), CrunchMode.Implode, string.Format("Panel (background color #{0:X3})", num));
-            this.compiler.AccountedForBackgroundMemorySize = Math.Max(this.compiler.AccountedForBackgroundMemorySize, list.Count);
-            this.overrideBackgroundPanelId = this.compiler.DefaultBackgroundPanelDict[num];
+            this.compiler.Cartridge.AddBank("PL", panelId, backgroundBytes.ToArray(), CrunchMode.Implode, string.Format("Panel (background color #{0:X3})", backgroundColor12Bit));
+            this.compiler.AccountedForBackgroundMemorySize = Math.Max(this.compiler.AccountedForBackgroundMemorySize, backgroundBytes.Count);
+            this.overrideBackgroundPanelId = this.compiler.DefaultBackgroundPanelDict[backgroundColor12Bit];
         }
     }
 }
