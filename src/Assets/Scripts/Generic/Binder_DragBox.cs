@@ -10,19 +10,19 @@ public class Binder_DragBox : Assets.Scripts.Generic.PixelDraggable
 
     private Rect _originalPosition;
 
-    Assets.Scripts.IZoomableManager IZoomManager;
+    Assets.Scripts.IZoomableManager zoomableManager;
 
     public override int ZoomScale
     {
         get
         {
-            return IZoomManager.ZoomScale;
+            return zoomableManager.ZoomScale;
         }
     }
 
     public void Awake()
     {
-        IZoomManager = GetComponentInParent<Assets.Scripts.IZoomableManager>();
+        zoomableManager = GetComponentInParent<Assets.Scripts.IZoomableManager>();
     }
 
     internal Rect Rectangle
