@@ -279,7 +279,7 @@ public class CodeManager : ManagerBase<CodeManager>, IConditionalViewModel
         Canvas.ForceUpdateCanvases();
     }
 
-    internal void OnRecorderedCode(CodeBlockCommand command, int newIndex)
+    internal void OnReorderedCode(CodeBlockCommand command, int newIndex)
     {
         SelectedCodeBlock.Data.Commands.Remove(command);
         SelectedCodeBlock.Data.Commands.Insert(newIndex, command);
@@ -329,8 +329,8 @@ public class CodeManager : ManagerBase<CodeManager>, IConditionalViewModel
     {
         if (parameter.ToLowerInvariant().StartsWith("line_"))
         {
-            var ID = int.Parse(parameter.Substring(5));
-            return SelectedLines.Contains(ID) ? ID.ToString() : "-1";
+            var line = int.Parse(parameter.Substring(5));
+            return SelectedLines.Contains(line) ? line.ToString() : "-1";
         }
         if (parameter.ToLowerInvariant().StartsWith("button_"))
         {
@@ -1077,52 +1077,52 @@ public class CodeManager : ManagerBase<CodeManager>, IConditionalViewModel
         RefreshUI();
     }
 
-    private static void SetCommandType(CodeBlockCommand SelectedCommand, string commandValue)
+    private static void SetCommandType(CodeBlockCommand command, string commandValue)
     {
-        switch (SelectedCommand.Category)
+        switch (command.Category)
         {
             case Categories.Player:
             case Categories.Actor:
             case Categories.Projectile:
             case Categories.New:
-                Enum.TryParse(commandValue, out SelectedCommand.ActorOperationType);
+                Enum.TryParse(commandValue, out command.ActorOperationType);
                 break;
             case Categories.Palette:
-                Enum.TryParse(commandValue, out SelectedCommand.PaletteOperationType);
+                Enum.TryParse(commandValue, out command.PaletteOperationType);
                 break;
             case Categories.Audio:
-                Enum.TryParse(commandValue, out SelectedCommand.AudioOperationType);
+                Enum.TryParse(commandValue, out command.AudioOperationType);
                 break;
             case Categories.Base:
-                Enum.TryParse(commandValue, out SelectedCommand.BasicOperationType);
+                Enum.TryParse(commandValue, out command.BasicOperationType);
                 break;
             case Categories.Conditional:
-                Enum.TryParse(commandValue, out SelectedCommand.ConditionType);
+                Enum.TryParse(commandValue, out command.ConditionType);
                 break;
             case Categories.Dialogue:
-                Enum.TryParse(commandValue, out SelectedCommand.DialogueOperationType);
+                Enum.TryParse(commandValue, out command.DialogueOperationType);
                 break;
             case Categories.Display:
-                Enum.TryParse(commandValue, out SelectedCommand.DisplayOperationType);
+                Enum.TryParse(commandValue, out command.DisplayOperationType);
                 break;
             case Categories.Level:
-                Enum.TryParse(commandValue, out SelectedCommand.LevelOperationType);
+                Enum.TryParse(commandValue, out command.LevelOperationType);
                 break;
             case Categories.Data:
-                Enum.TryParse(commandValue, out SelectedCommand.DataOperationType);
+                Enum.TryParse(commandValue, out command.DataOperationType);
                 break;
             case Categories.Controls:
-                Enum.TryParse(commandValue, out SelectedCommand.ControlOperationType);
+                Enum.TryParse(commandValue, out command.ControlOperationType);
                 break;
             case Categories.Maths:
                 Enum.TryParse(commandValue, out MathOperationTypes mathOperationType);
-                SelectedCommand.MathsOperationType = mathOperationType;
+                command.MathsOperationType = mathOperationType;
                 break;
             case Categories.Variable:
-                SelectedCommand.VariableType = Functions.ToEnum<VariableTypes>(commandValue);
+                command.VariableType = Functions.ToEnum<VariableTypes>(commandValue);
                 break;
         }
-        SelectedCommand.Repair();
+        command.Repair();
     }
 
     public override void DoAction(string parameter)
