@@ -97,9 +97,9 @@ public class AudioAnim5Manager : ManagerBase<AudioAnim5Manager>
         }
     }
 
-    internal void OpenSound(string iD)
+    internal void OpenSound(string id)
     {
-        SelectedSoundID = iD;
+        SelectedSoundID = id;
         Open();
     }
 

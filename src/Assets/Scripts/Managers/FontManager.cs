@@ -62,18 +62,18 @@ public class FontManager : ManagerBase<FontManager>
         Functions.DestroyChildren(FontListRoot);
         foreach (var item in Manager.Instance.FontDictionary.Keys.OrderBy(p => p))
         {
-            var data = Instantiate(Manager.Instance.GenericListTemplate);
-            data.transform.SetParent(FontListRoot, false);
-            data.ID = nameof(SelectedFontID);
-            data.Value = item;
+            var row = Instantiate(Manager.Instance.GenericListTemplate);
+            row.transform.SetParent(FontListRoot, false);
+            row.ID = nameof(SelectedFontID);
+            row.Value = item;
         }
         Functions.DestroyChildren(NumberFontListRoot);
         foreach (var item in Manager.Instance.NumberFontDictionary.Keys.OrderBy(p => p))
         {
-            var data = Instantiate(Manager.Instance.GenericListTemplate);
-            data.transform.SetParent(NumberFontListRoot, false);
-            data.ID = nameof(SelectedNumberFontID);
-            data.Value = item;
+            var row = Instantiate(Manager.Instance.GenericListTemplate);
+            row.transform.SetParent(NumberFontListRoot, false);
+            row.ID = nameof(SelectedNumberFontID);
+            row.Value = item;
         }
         RefreshUI();
     }

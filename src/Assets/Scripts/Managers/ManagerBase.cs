@@ -18,20 +18,20 @@ public abstract class ManagerBase<T> : Singleton<T>, IViewModel where T : MonoBe
     internal string WrapSelection<K>(K container, SortedDictionary<string, K> dictionary, int delta, string filter = null) where K : class
     {
         if (dictionary.Count == 0) return null;
-        List<K> keys = new List<K>();
+        List<K> matches = new List<K>();
         foreach (var item in dictionary)
         {
             if (Functions.MatchesFilter(item.Key, filter))
             {
-                keys.Add(item.Value);
+                matches.Add(item.Value);
             }
         }
-        if (keys.Count == 0) return null;
-        if (container == null) return dictionary.FirstOrDefault(p => p.Value == keys[0]).Key;
-        int offset = keys.IndexOf(container) + delta;
-        if (offset < 0) offset = (offset % keys.Count + keys.Count) % keys.Count;
-        else if (offset >= keys.Count) offset -= keys.Count;
-        return dictionary.FirstOrDefault(p => p.Value == keys[offset]).Key;
+        if (matches.Count == 0) return null;
+        if (container == null) return dictionary.FirstOrDefault(p => p.Value == matches[0]).Key;
+        int offset = matches.IndexOf(container) + delta;
+        if (offset < 0) offset = (offset % matches.Count + matches.Count) % matches.Count;
+        else if (offset >= matches.Count) offset -= matches.Count;
+        return dictionary.FirstOrDefault(p => p.Value == matches[offset]).Key;
     }
     internal void Open()
     {

@@ -38,9 +38,9 @@ public class PanelManager : Assets.Scripts.ZoomableManager<PanelManager>
         }
     }
 
-    internal void Open(string iD)
+    internal void Open(string id)
     {
-        SelectedPanelID = iD;
+        SelectedPanelID = id;
         Open();
     }
 
@@ -229,13 +229,13 @@ public class PanelManager : Assets.Scripts.ZoomableManager<PanelManager>
             SelectedPanelContainer.Data.FixPanelSlices();
 
             c = 0;
-            foreach (var element in SelectedPanelContainer.Data.PanelSlices)
+            foreach (var slice in SelectedPanelContainer.Data.PanelSlices)
             {
                 Binder_SingleSelector newItem = UnityEngine.Object.Instantiate<Binder_SingleSelector>(Manager.Instance.GenericListTemplate);
                 newItem.transform.SetParent(ParallaxListRoot, false);
                 newItem.ID = "SelectedParallaxSliceID";
                 newItem.Value = c.ToString();
-                newItem.OverrideLabel = "Slice " + (c + 1) + " (" + element.GetTop(SelectedPanelContainer.Data) + "px)";
+                newItem.OverrideLabel = "Slice " + (c + 1) + " (" + slice.GetTop(SelectedPanelContainer.Data) + "px)";
                 c++;
             }
         }
@@ -997,9 +997,9 @@ public class PanelManager : Assets.Scripts.ZoomableManager<PanelManager>
                 break;
             case "newparallaxslice":
                 SelectedPanelContainer.Data.FixPanelSlices();
-                var pslice = new Assets.Scripts.Entities.PanelSlice();
-                pslice.SetTop((SelectedPanelContainer.ImageHeight + SelectedPanelContainer.Data.PanelSlices.Last().GetTop(SelectedPanelContainer.Data)) / 2, SelectedPanelContainer.Data);
-                SelectedPanelContainer.Data.PanelSlices.Add(pslice);
+                var slice = new Assets.Scripts.Entities.PanelSlice();
+                slice.SetTop((SelectedPanelContainer.ImageHeight + SelectedPanelContainer.Data.PanelSlices.Last().GetTop(SelectedPanelContainer.Data)) / 2, SelectedPanelContainer.Data);
+                SelectedPanelContainer.Data.PanelSlices.Add(slice);
                 SelectedPanelContainer.IsDirty = true;
                 ResetView();
                 break;
@@ -1094,11 +1094,11 @@ public class PanelManager : Assets.Scripts.ZoomableManager<PanelManager>
                         for (var x = 0; x < colors; x++)
                         {
                             var color = colorTable[(x + SelectedPanelContainer.SafeGetFirstCopper()) % colorTable.Count];
-                            for (var y = 0; y < 16; y++)
+                            for (var dx = 0; dx < 16; dx++)
                             {
-                                for (var z = 0; z < height; z++)
+                                for (var y = 0; y < height; y++)
                                 {
-                                    image.SetPixel(y + x * 16, z, color);
+                                    image.SetPixel(dx + x * 16, y, color);
                                 }
                             }
                         }
@@ -1424,12 +1424,12 @@ public class PanelManager : Assets.Scripts.ZoomableManager<PanelManager>
             {
                 for (var j = 0; j < 4; j++)
                 {
-                    var rotjtovalue = (j + 1) % 4;
-                    if (!used[rotjtovalue])
+                    var slot = (j + 1) % 4;
+                    if (!used[slot])
                     {
-                        used[rotjtovalue] = true;
-                        colorsArray[rotjtovalue] = colors[0];
-                        AddColorToParallax(rotjtovalue, i, colorsArray[rotjtovalue], outputImg);
+                        used[slot] = true;
+                        colorsArray[slot] = colors[0];
+                        AddColorToParallax(slot, i, colorsArray[slot], outputImg);
                         break;
                     }
                 }
