@@ -28,7 +28,7 @@ namespace Scorpion.Entities
                         case '(':
                         {
                             // Begin subexpression or function.
-                            int x = 0;
+                            int depth = 0;
                             do
                             {
                                 if (i >= source.Length)
@@ -39,22 +39,22 @@ namespace Scorpion.Entities
                                 switch (c)
                                 {
                                     case '(':
-                                        x++;
+                                        depth++;
                                         break;
                                     case ')':
-                                        x--;
+                                        depth--;
                                         break;
                                 }
                                 stringBuilder.Append(c);
                                 i++;
-                            } while (x > 0);
+                            } while (depth > 0);
                             i--;
                             continue;
                         }
                         case '[':
                         {
                             // Begin array index
-                            int x = 0;
+                            int depth = 0;
                             do
                             {
                                 if (i >= source.Length)
@@ -65,15 +65,15 @@ namespace Scorpion.Entities
                                 switch (c)
                                 {
                                     case '[':
-                                        x++;
+                                        depth++;
                                         break;
                                     case ']':
-                                        x--;
+                                        depth--;
                                         break;
                                 }
                                 stringBuilder.Append(c);
                                 i++;
-                            } while (x > 0);
+                            } while (depth > 0);
                             i--;
                             continue;
                         }
@@ -156,21 +156,21 @@ namespace Scorpion.Entities
         private void AppendPart(CodeBlockExpressionPart part, StringBuilder sb)
         {
             Parts.Add(part);
-            string sbString = sb.ToString().TrimToLowerInvariant();
-            while (sbString.EndsWith(".") || sbString.EndsWith(",")) sbString = sbString.RemoveLastCharacters(1);
-            if (Compiler_Base.Instance != null && Compiler_Base.Instance.VM_Alias.ContainsKey(sbString)) sbString = Compiler_Base.Instance.VM_Alias[sbString];
-            if (sbString.Contains("("))
+            string token = sb.ToString().TrimToLowerInvariant();
+            while (token.EndsWith(".") || token.EndsWith(",")) token = token.RemoveLastCharacters(1);
+            if (Compiler_Base.Instance != null && Compiler_Base.Instance.VM_Alias.ContainsKey(token)) token = Compiler_Base.Instance.VM_Alias[token];
+            if (token.Contains("("))
             {
-                part.Brackets = sbString.Substring(sbString.IndexOf("(") + 1);
+                part.Brackets = token.Substring(token.IndexOf("(") + 1);
                 part.Brackets = part.Brackets.Substring(0, part.Brackets.LastIndexOf(")"));
-                sbString = "";
+                token = "";
                 sb.Clear();
                 return;
             }
-            if (sbString.Contains("["))
+            if (token.Contains("["))
             {
-                var split = sbString.Split('[');
-                sbString = split[0];
+                var split = token.Split('[');
+                token = split[0];
                 if (split.Length > 1)
                 {
                     part.ArrayIndex = split[1].Split(']')[0].TrimToLowerInvariant();
@@ -178,82 +178,82 @@ namespace Scorpion.Entities
             }
 
             sb.Clear();
-            if (part.ExpressionOperation == CodeBlockExpressionPart.ExpressionOperations.NA || string.IsNullOrWhiteSpace(sbString))
+            if (part.ExpressionOperation == CodeBlockExpressionPart.ExpressionOperations.NA || string.IsNullOrWhiteSpace(token))
                 throw new SimpleException("Invalid expression");
 
             double numberVal;
 
             if (Compiler_Base.Instance != null)
             {
-                if (sbString.ToLowerInvariant().StartsWith("0x"))
+                if (token.ToLowerInvariant().StartsWith("0x"))
                 {
-                    part.Value = Convert.ToInt16(sbString, 16);
+                    part.Value = Convert.ToInt16(token, 16);
                     return;
                 }
 
-                if (sbString.ToLowerInvariant().StartsWith("0b"))
+                if (token.ToLowerInvariant().StartsWith("0b"))
                 {
-                    part.Value = Convert.ToInt16(sbString.Substring(2), 2);
+                    part.Value = Convert.ToInt16(token.Substring(2), 2);
                     return;
                 }
 
-                if (Functions.ParseToDouble(sbString, out numberVal))
+                if (Functions.ParseToDouble(token, out numberVal))
                 {
                     part.Value = numberVal;
                     return;
                 }
 
-                if (Compiler_Base.Instance.ValidConstants.Contains(sbString))
+                if (Compiler_Base.Instance.ValidConstants.Contains(token))
                 {
-                    part.Constant = sbString;
+                    part.Constant = token;
                     return;
                 }
 
-                if (Compiler_Base.Instance.ActorAndEventTags.ContainsKey(sbString))
+                if (Compiler_Base.Instance.ActorAndEventTags.ContainsKey(token))
                 {
-                    part.Constant = sbString;
+                    part.Constant = token;
                     return;
                 }
 
-                if (Compiler_Base.Instance.ValidVariables.ContainsKey(sbString))
+                if (Compiler_Base.Instance.ValidVariables.ContainsKey(token))
                 {
-                    part.Variable = sbString;
+                    part.Variable = token;
                     return;
                 }
             }
             else
             {
-                if (sbString.ToLowerInvariant().StartsWith("0x"))
+                if (token.ToLowerInvariant().StartsWith("0x"))
                 {
                     return;
                 }
 
-                if (sbString.ToLowerInvariant().StartsWith("0b"))
+                if (token.ToLowerInvariant().StartsWith("0b"))
                 {
                     return;
                 }
 
-                if (Functions.ParseToDouble(sbString, out numberVal))
+                if (Functions.ParseToDouble(token, out numberVal))
                 {
                     return;
                 }
 
-                if (Manager.Instance.ValidConstants.Contains(sbString))
+                if (Manager.Instance.ValidConstants.Contains(token))
                 {
                     return;
                 }
 
-                if (Manager.Instance.ActorAndEventTags().Contains(sbString))
+                if (Manager.Instance.ActorAndEventTags().Contains(token))
                 {
                     return;
                 }
 
-                if (Manager.Instance.ValidVariables(false, true, false, false).ContainsKey(sbString))
+                if (Manager.Instance.ValidVariables(false, true, false, false).ContainsKey(token))
                 {
                     return;
                 }
             }
-            throw new SimpleException("Unknown symbol: " + sbString);
+            throw new SimpleException("Unknown symbol: " + token);
         }
     }
 }

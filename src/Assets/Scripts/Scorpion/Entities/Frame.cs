@@ -136,9 +136,9 @@ namespace Scorpion.Entities
 
         public IEnumerable<ScorpionImagePart> GetParts(IAnimationStripContainer container)
         {
-            var frame0 = new List<ScorpionImagePart>();
-            frame0.Add(new ScorpionImagePart(GetDefaultScorpionImage(container), XFlipped));
-            return frame0;
+            var parts = new List<ScorpionImagePart>();
+            parts.Add(new ScorpionImagePart(GetDefaultScorpionImage(container), XFlipped));
+            return parts;
         }
 
         public IAnimationStripFrame CopyFrame()
