@@ -51,7 +51,6 @@ namespace Assets.Scripts.Export.GameImage
         blitzImg.FullHeight = (short)rect.Height;
 
         CaldaZa.Scorpion_ImageData_Subframe_MD prevSubf = null;
-        List<CaldaZa.Scorpion_ImageData_Subframe_MD> tempSubframes = new List<CaldaZa.Scorpion_ImageData_Subframe_MD>();
         foreach (var part in SourceFrame.GetParts(SourceContainer))
         {
           var partRect = part.Image.EdgeRectangle(SourceContainer, false, 16);
@@ -202,7 +201,6 @@ namespace Assets.Scripts.Export.GameImage
               else if (SourceContainer.Streamed)
               {
                 prevSubf = subframe;
-                tempSubframes.Clear();
               }
 
               subframes.Add(subframe);

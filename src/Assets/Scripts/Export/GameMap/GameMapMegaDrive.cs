@@ -225,7 +225,7 @@ namespace Assets.Scripts.Export.GameMap
                                                 basePaletteDictionary,
                                                 subPaletteDictionaries,
                                                 megabitList, megabitToTileIndexList, td.BackgroundTiles.Count, tiley, tilex,
-                                                megabitTiledDataList, singlePlane,out var fgFgIsForeground,out var fgPaletteline);
+                                                megabitTiledDataList, singlePlane,out _,out var fgPaletteline);
                                             var fgDynamicIndex = FindPatternMemory(fgPattern,
                                                 compiler.MD_StreamedPatterns,
                                                 out var fgHFlip,
