@@ -175,12 +175,7 @@ namespace Assets.Scripts.Export.GameMap
                         var frame = tileAnimation.Frames[k];
                         frame.Data = GetTileData(frame.TileID);
 
-                        string frameKey = string.Concat(new string[]
-                        {
-                            animName,
-                            ":",
-                            k.ToString()
-                        });
+                        string frameKey = animName + ":" + k;
                         if (!this.BGTilesDict.ContainsKey(frameKey) || !this.bgTileToMemory.ContainsKey(this.BGTilesDict[frameKey]))
                         {
                             throw new SimpleException("Map animation error " + frameKey + " " + this.Container.ID);
