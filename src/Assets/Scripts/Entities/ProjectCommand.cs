@@ -146,9 +146,9 @@ namespace Assets.Scripts.Entities
 
             var newCommand = new Scorpion_Project_JoyCommand
             {
-                OnPress = (BlitzLong)Assets.Scripts.VM.VM_Label.TryGetOffsetSafe(OnPress, "Joystick press command"),
-                OnRelease = (BlitzLong)Assets.Scripts.VM.VM_Label.TryGetOffsetSafe(OnRelease, "Joystick release command"),
-                ButtonState = (BlitzWord)this.buttonState
+                OnPress = Assets.Scripts.VM.VM_Label.TryGetOffsetSafe(OnPress, "Joystick press command"),
+                OnRelease = Assets.Scripts.VM.VM_Label.TryGetOffsetSafe(OnRelease, "Joystick release command"),
+                ButtonState = this.buttonState
             };
 
             return Functions.GetBytes(newCommand, Scorpion_Project_JoyCommand.SizeOf);

@@ -37,7 +37,7 @@ namespace Assets.Scripts.Export.GameImage
             if (compiler is Compiler_Amiga amiga)
             {
 
-                amiga.Header_Amiga.ImageCount = (CaldaZa.BlitzWord) (amiga.ImageBytes.Count / CaldaZa.Scorpion_ImageData.SizeOf);
+                amiga.Header_Amiga.ImageCount = amiga.ImageBytes.Count / CaldaZa.Scorpion_ImageData.SizeOf;
                 amiga.Log.AppendLine("ImageFrames: " + (int)amiga.Header_Amiga.ImageCount);
             }
 

@@ -42,7 +42,7 @@ namespace Assets.Scripts.Export.GameMap
             {
                 throw new SimpleException("Dual plane maps do not support parallax. Check panel " +Container.ID);
             }
-            MapRoot.TileMode = (BlitzByte)(int)Container.SuggestedTileMode;
+            MapRoot.TileMode = (int)Container.SuggestedTileMode;
             CombinedTileData.SharedDataDict.Clear();
             var dynamicPatterns = Functions_MegaDrive.CreatePatternList(isDynamic ? 64 : 0, false);
 
@@ -65,7 +65,7 @@ namespace Assets.Scripts.Export.GameMap
             {
                 throw new SimpleException("On Mega Drive platform, number of tile animations on a level is currently limited to " + 32);
             }
-            MapRoot.AnimationCount = (BlitzWord)animationData.Count;
+            MapRoot.AnimationCount = animationData.Count;
             ProcessObjects(GraphicModes.BP4, out var objects, out var objectPropertyData);
             FinishHeaderSetup();
             
@@ -73,7 +73,7 @@ namespace Assets.Scripts.Export.GameMap
             if (isDynamic)
             {
                 var proj = Manager.Instance.ProjectBase;
-                MapRoot.DynamicPatternCount = (BlitzWord)(proj.XFillSize * proj.YFillSize * 4);
+                MapRoot.DynamicPatternCount = proj.XFillSize * proj.YFillSize * 4;
                 if (mapPatterns.Count + (int)MapRoot.DynamicPatternCount > compiler.MaxPatterns)
                 {
                     throw new SimpleException("Buffer too large to support dynamic tiles. Consider shrinking buffer size on project tab.");
@@ -86,8 +86,8 @@ namespace Assets.Scripts.Export.GameMap
                     throw new SimpleException("Too many patterns in level " + Container.ID + "! (" + mapPatterns.Count + ", max "+compiler.MaxPatterns +") Consider enabling dynamic tiles on the map.");
                 }
             }
-            MapRoot.PatternCount = (BlitzWord)mapPatterns.Count;
-            MapRoot.AnimPatternCount = (BlitzWord)animPatterns;
+            MapRoot.PatternCount = mapPatterns.Count;
+            MapRoot.AnimPatternCount = animPatterns;
 
             var imageBankBytes = compiler.imageBank.OutBytes;
             var framesOnLevel = compiler.RequestMapSubframes(NumericID);
@@ -276,7 +276,7 @@ namespace Assets.Scripts.Export.GameMap
                         var frames = td.GetAnimatedFrames(this);
                         var target = new MegadriveTileAnimation();
                         animList.Add(target);
-                        target.AnimationData.VDPOffset = (BlitzWord)(basePatterns + animPatterns - 4);
+                        target.AnimationData.VDPOffset = basePatterns + animPatterns - 4;
                         if (td.IsAnimatedProperty(this))
                         {
                             for (var ix = 0; ix < Container.Data.width; ix++)
@@ -302,7 +302,7 @@ namespace Assets.Scripts.Export.GameMap
                                 tileData |= 1 << TileFlag_IsPlatform;
                             var animFrame = new Scorpion_TileAnimFrame_MD
                             {
-                                Delay = (BlitzWord)frame.Delay,
+                                Delay = frame.Delay,
                                 TileData = (BlitzByte)(tileData >> 24), //remove sides, solids and hazards, as they're already set
                                 LastFrame = (BlitzByte)(index == frames.Count - 1),
                                 

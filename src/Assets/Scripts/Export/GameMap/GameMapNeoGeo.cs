@@ -72,7 +72,7 @@ namespace Assets.Scripts.Export.GameMap
                         subPaletteDictionaries, bitmaps, indexList, tiledDataList,0);
                 }
             }
-            MapRoot.AutoAnim = (BlitzWord)(Math.Max(1, maxAnim) << 8);
+            MapRoot.AutoAnim = Math.Max(1, maxAnim) << 8;
             ProcessObjects(GraphicModes.BP4,out var objects, out var objectPropertyData);
             FinishHeaderSetup();
             var nametable = new List<byte>();

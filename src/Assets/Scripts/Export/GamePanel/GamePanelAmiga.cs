@@ -74,18 +74,18 @@ namespace Assets.Scripts.Export.GamePanel
 
             var data = new Scorpion_Panel_Data
             {
-                ImgFadeIn = (BlitzWord)Data.FadeInFrames,
-                ImgFadeOut = (BlitzWord)Container.SuggestedFadeOutFrames,
+                ImgFadeIn = Data.FadeInFrames,
+                ImgFadeOut = Container.SuggestedFadeOutFrames,
                 OptionCount = (BlitzByte)Data.Options.Count,
                 FadeInMusic = (BlitzByte)Data.FadeInMusic,
                 FadeOutMusic = (BlitzByte)Data.FadeOutMusic,
-                AdjustWidth = (BlitzWord)((Bitmap.Width - 320) / 8),
-                AdjustCenter = (BlitzWord)Container.PanelCenterAdjustment,
+                AdjustWidth = (Bitmap.Width - 320) / 8,
+                AdjustCenter = Container.PanelCenterAdjustment,
                 OverlapsGameView = (BlitzByte)Data.OverlapsGameView,
-                Slot = (BlitzWord)(int)Data.PanelSlot,
+                Slot = (int)Data.PanelSlot,
                 Gap = (BlitzByte)Container.SuggestedGap,
                 HasTalkpad = (BlitzByte)Container.HasTalkpad(true),
-                OptionSound = (BlitzWord)(int)GameSound.Get(Container.SuggestedOptionSound),
+                OptionSound = (int)GameSound.Get(Container.SuggestedOptionSound),
                 CharTable = new CharTable(),
                 FireIndicator = new Scorpion_Panel_Icon()
             };
@@ -109,11 +109,11 @@ namespace Assets.Scripts.Export.GamePanel
                     {
                         LineHeight = (BlitzByte)(font.LineHeight * Functions_Drawing.BPDepth(Data.GFXMode)),
                         CharacterWidth = (BlitzByte)font.SpaceWidth,
-                        Width = (BlitzWord)Container.TalkpadWidth,
-                        Height = (BlitzWord)(Container.TalkpadHeight * Functions_Drawing.BPDepth(Data.GFXMode)),
-                        X = (BlitzWord)Container.TalkpadX,
-                        Y = (BlitzWord)(Container.TalkpadY * Functions_Drawing.BPDepth(Data.GFXMode)),
-                        OnType = (BlitzLong)VM_Label.TryGetOffsetSafe(Data.OnType, "On type event for talkpad " + Container.ID)
+                        Width = Container.TalkpadWidth,
+                        Height = Container.TalkpadHeight * Functions_Drawing.BPDepth(Data.GFXMode),
+                        X = Container.TalkpadX,
+                        Y = Container.TalkpadY * Functions_Drawing.BPDepth(Data.GFXMode),
+                        OnType = VM_Label.TryGetOffsetSafe(Data.OnType, "On type event for talkpad " + Container.ID)
                     };
                 }
 
@@ -135,8 +135,8 @@ namespace Assets.Scripts.Export.GamePanel
                     }
 
                     var x2 = ((scorpionOption.X + scorpionOption.Icon.Width + 15) / 16) * 16;
-                    scorpionOption.RestoreWidth = (BlitzWord)(x2 - scorpionOption.RestoreStart);
-                    scorpionOption.Y = (BlitzWord)(scorpionOption.Y * Functions_Drawing.BPDepth(Data.GFXMode));
+                    scorpionOption.RestoreWidth = x2 - scorpionOption.RestoreStart;
+                    scorpionOption.Y = scorpionOption.Y * Functions_Drawing.BPDepth(Data.GFXMode);
 
                     optionBytes.AddRange(scorpionOption.GetBytes(Scorpion_Panel_Option.SizeOf));
                     optionNumber++;
@@ -152,7 +152,7 @@ namespace Assets.Scripts.Export.GamePanel
                     for (int i = 0; i < 224; i++)
                     {
                         var character = AppendCharacter(shapeBytes, fontImage, paletteDictionary, i, font.MetaData.IsMonoSpaced);
-                        data.CharTable.Characters[i] = (BlitzLong)tableBytes.FindOrAddRange(character.GetBytes(Scorpion_Panel_Bob.SizeOf).ToList(), 2);
+                        data.CharTable.Characters[i] = tableBytes.FindOrAddRange(character.GetBytes(Scorpion_Panel_Bob.SizeOf).ToList(), 2);
                     }
                 }
 
@@ -170,8 +170,8 @@ namespace Assets.Scripts.Export.GamePanel
                         throw new SimpleException(String.Format("Fire Indicator on Panel {0} is too far to the top", Key));
                     }
 
-                    data.FireIndicator.X = (BlitzWord)Container.FireIndicatorX;
-                    data.FireIndicator.Y = (BlitzWord)(Container.FireIndicatorY * Functions_Drawing.BPDepth(Data.GFXMode));
+                    data.FireIndicator.X = Container.FireIndicatorX;
+                    data.FireIndicator.Y = Container.FireIndicatorY * Functions_Drawing.BPDepth(Data.GFXMode);
                     data.FireIndicator.Bob = AppendImage(Container.FireIndicatorPath, paletteDictionary, shapeBytes);
                 }
 
@@ -182,16 +182,16 @@ namespace Assets.Scripts.Export.GamePanel
                 }
 
                 // Rainbow
-                data.FirstCopper = (BlitzWord)Container.SafeGetFirstCopper();
+                data.FirstCopper = Container.SafeGetFirstCopper();
 
                 if (Container != null && BitmapCopper != null)
                 {
                     int count = Math.Min(BitmapCopper.Width / 16, 32);
 
-                    data.CountOfCopper = (BlitzWord)count;
+                    data.CountOfCopper = count;
                     if (Container.SuggestedCopper24)
                     {
-                        data.CountOfCopper = (BlitzWord)((int)data.CountOfCopper * 4);
+                        data.CountOfCopper = (int)data.CountOfCopper * 4;
                     }
 
                     if (Bitmap.Height != BitmapCopper.Height)
@@ -247,12 +247,12 @@ namespace Assets.Scripts.Export.GamePanel
                         if (!string.IsNullOrWhiteSpace(element.NumberFont))
                         {
                             var font = Manager.Instance.NumberFontDictionary[element.NumberFont];
-                            scorpionElement.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.PanelElementType = (int)type;
 
                             var image = Functions_Drawing.LoadPng(font.FilePath);
                             elementWidth = (image.Width / font.MetaData.Radix) * Functions.GetDigits(element.MaxValue, font.MetaData.Radix);
                             elementHeight = image.Height;
-                            scorpionElement.Radix = (BlitzWord)font.MetaData.Radix;
+                            scorpionElement.Radix = font.MetaData.Radix;
 
                             SetElementDigits(element, scorpionElement, font);
                             scorpionElement.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, font.MetaData.Radix);
@@ -263,7 +263,7 @@ namespace Assets.Scripts.Export.GamePanel
                     case PanelElement.PanelElementTypes.Bar:
                         if (!string.IsNullOrWhiteSpace(element.BarImage))
                         {
-                            scorpionElement.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.PanelElementType = (int)type;
                             scorpionElement.Image = AppendImage(Container.GetChildPath(element.BarImage), paletteDictionary, shapeBytes);
                             elementWidth = scorpionElement.Image.Width;
                             elementHeight = scorpionElement.Image.Height / bpDepth;
@@ -275,10 +275,10 @@ namespace Assets.Scripts.Export.GamePanel
                     case PanelElement.PanelElementTypes.Counter:
                         if (!string.IsNullOrWhiteSpace(element.CounterImage1))
                         {
-                            scorpionElement.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.PanelElementType = (int)type;
                             scorpionElement.Image = AppendImage(Container.GetChildPath(element.CounterImage1), paletteDictionary, shapeBytes, element.CounterDivisions);
                         }
-                        scorpionElement.Radix = (BlitzWord)element.CounterDivisions;
+                        scorpionElement.Radix = element.CounterDivisions;
                         elementWidth = scorpionElement.Image.Width * element.MaxValue;
                         elementWidth /= element.CounterDivisions;
                         elementHeight = scorpionElement.Image.Height / bpDepth;
@@ -290,14 +290,14 @@ namespace Assets.Scripts.Export.GamePanel
                         if (!string.IsNullOrWhiteSpace(element.Font))
                         {
                             var font = Manager.Instance.FontDictionary[element.Font];
-                            scorpionElement.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.PanelElementType = (int)type;
                             scorpionElement.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, 32, 7, font.MetaData.SpaceWidth, font.MetaData.LineHeight);
                         }
 
                         elementHeight = scorpionElement.Image.Height / bpDepth;
                         elementWidth = scorpionElement.Image.Width;
                         elementWidth *= element.MaxValue;
-                        scorpionElement.Digits = (BlitzWord)element.MaxValue;
+                        scorpionElement.Digits = element.MaxValue;
 
                         restoreWidth = elementWidth;
                         break;
@@ -310,12 +310,12 @@ namespace Assets.Scripts.Export.GamePanel
                     throw new SimpleException(String.Format("Unknown error with element {0} on Panel {1}", elementNumber, Key));
                 }
 
-                scorpionElement.Width = (BlitzWord)elementWidth;
-                scorpionElement.Height = (BlitzWord)elementHeight;
+                scorpionElement.Width = elementWidth;
+                scorpionElement.Height = elementHeight;
 
                 // Restore width
                 var processed = (element.SuggestedX + restoreWidth + 15) / 16 * 16;
-                scorpionElement.RestoreWidth = (BlitzWord)(processed - scorpionElement.RestoreStart);
+                scorpionElement.RestoreWidth = processed - scorpionElement.RestoreStart;
 
                 if (scorpionElement.X < 0)
                 {
@@ -347,8 +347,8 @@ namespace Assets.Scripts.Export.GamePanel
                     throw new SimpleException(String.Format("Element {0} on Panel {1} has a height of 0", elementNumber, Key));
                 }
 
-                scorpionElement.Y = (BlitzWord)(scorpionElement.Y * Functions_Drawing.BPDepth(Data.GFXMode));
-                scorpionElement.Height = (BlitzWord)(scorpionElement.Height * Functions_Drawing.BPDepth(Data.GFXMode));
+                scorpionElement.Y = scorpionElement.Y * Functions_Drawing.BPDepth(Data.GFXMode);
+                scorpionElement.Height = scorpionElement.Height * Functions_Drawing.BPDepth(Data.GFXMode);
 
                 elementBlocks.Add(scorpionElement);
 
@@ -369,11 +369,11 @@ namespace Assets.Scripts.Export.GamePanel
             }
 
             // Prepare all offsets
-            data.OptionOffset = (BlitzLong)Scorpion_Panel_Data.SizeOf;
-            data.ElementOffset = (BlitzLong)((int)data.OptionOffset + optionBytes.Count);
-            data.PanelCopperAddress = (BlitzLong)((int)data.ElementOffset + elementBytes.Count);
-            data.CharTable.Offset = (BlitzLong)((int)data.PanelCopperAddress + rainbowBytes.Count);
-            data.PanelInterfaceAddress = (BlitzLong)((int)data.CharTable.Offset + tableBytes.Count);
+            data.OptionOffset = Scorpion_Panel_Data.SizeOf;
+            data.ElementOffset = (int)data.OptionOffset + optionBytes.Count;
+            data.PanelCopperAddress = (int)data.ElementOffset + elementBytes.Count;
+            data.CharTable.Offset = (int)data.PanelCopperAddress + rainbowBytes.Count;
+            data.PanelInterfaceAddress = (int)data.CharTable.Offset + tableBytes.Count;
 
             // Add panel bytes together
             var finalBytes = new List<byte>(data.GetBytes(Scorpion_Panel_Data.SizeOf));
@@ -405,7 +405,7 @@ namespace Assets.Scripts.Export.GamePanel
         {
             return new Scorpion_MapBackground()
             {
-                MaxSpriteChannel = (BlitzWord)(Compiler_Amiga.Instance_Amiga.Project.AvailableSprites),
+                MaxSpriteChannel = Compiler_Amiga.Instance_Amiga.Project.AvailableSprites,
             };
         }
 
@@ -501,7 +501,7 @@ namespace Assets.Scripts.Export.GamePanel
                         spriteRegisters[i] = lineColors[i];
                     }
 
-                    bg.Rainbow[y] = (BlitzWord)spriteRegisters[0].To12Bit();
+                    bg.Rainbow[y] = spriteRegisters[0].To12Bit();
 
                     var firstSpriteReg = Compiler_Amiga.Instance_Amiga.Project.SpriteStart;
                     colorLookup[firstSpriteReg + 13][y] = spriteRegisters[1];
@@ -583,16 +583,16 @@ namespace Assets.Scripts.Export.GamePanel
                 }
 
                 // Enable sprite rainbows
-                bg.MaxSpriteChannel = (BlitzWord)(6);
-                bg.HasSpriteParallax = (BlitzWord)(1);
-                bg.SpriteParallaxHeight = (BlitzWord)Bitmap.Height;
+                bg.MaxSpriteChannel = 6;
+                bg.HasSpriteParallax = 1;
+                bg.SpriteParallaxHeight = Bitmap.Height;
 
                 // Convert the parallax image to raw data
                 for (int slice = 0; slice < 32; slice++)
                 {
-                    bg.SPLeft[slice] = (BlitzLong)parallaxBytes.AddBGSprite(rainbows, (foregrounds), (horizons),
+                    bg.SPLeft[slice] = parallaxBytes.AddBGSprite(rainbows, (foregrounds), (horizons),
                         paletteCache, slice * 32);
-                    bg.SPRight[slice] = (BlitzLong)parallaxBytes.AddBGSprite(rainbows, (foregrounds), (horizons),
+                    bg.SPRight[slice] = parallaxBytes.AddBGSprite(rainbows, (foregrounds), (horizons),
                         paletteCache, (16 + slice * 32));
                 }
             }
@@ -606,7 +606,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                     var c = Color.Black;
                     if (i < rainbow.Count) c = rainbow[i];
-                    bg.Rainbow[i] = (BlitzWord)c.To12Bit();
+                    bg.Rainbow[i] = c.To12Bit();
                 }
             }
 
@@ -626,8 +626,8 @@ namespace Assets.Scripts.Export.GamePanel
             }
 
             // Scorpion_Parallax bytes, copper areas
-            bg.ParallaxSliceCount = (BlitzWord)Container.Data.PanelSlices.Count;
-            bg.ParallaxOffset = (BlitzLong)(Scorpion_MapBackground.SizeOf + rainbowBytes.Count);
+            bg.ParallaxSliceCount = Container.Data.PanelSlices.Count;
+            bg.ParallaxOffset = Scorpion_MapBackground.SizeOf + rainbowBytes.Count;
             var backgroundBytes = bg.GetBytes(Scorpion_MapBackground.SizeOf).ToList();
             backgroundBytes.AddRange(rainbowBytes);
 
@@ -635,7 +635,7 @@ namespace Assets.Scripts.Export.GamePanel
             foreach (var slice in Container.Data.PanelSlices)
             {
                 var blitzSlice = slice.ToBlitzParallaxType(Container.Data);
-                blitzSlice.SliceLineOffset = (BlitzWord)(blitzSlice.SliceLine * (ProjectManager.ProjectContainer.Data.SpriteWidth / 4));
+                blitzSlice.SliceLineOffset = blitzSlice.SliceLine * (ProjectManager.ProjectContainer.Data.SpriteWidth / 4);
                 var sliceBytes = blitzSlice.GetBytes(Scorpion_ParallaxSlice.SizeOf);
                 backgroundBytes.AddRange(sliceBytes);
             }
@@ -804,9 +804,9 @@ namespace Assets.Scripts.Export.GamePanel
         {
             return new Scorpion_Panel_Bob()
             {
-                Width = (BlitzWord)width,
-                Height = (BlitzWord)(height * Functions_Drawing.BPDepth(Data.GFXMode)),
-                DataTable = (BlitzLong)shapeBytes.FindOrAddRange(tableBytes, 2)
+                Width = width,
+                Height = height * Functions_Drawing.BPDepth(Data.GFXMode),
+                DataTable = shapeBytes.FindOrAddRange(tableBytes, 2)
             };
         }
     }
