@@ -51,7 +51,6 @@ namespace Assets.Scripts.Export.GameImage
         blitzImg.FullHeight = (short)rect.Height;
 
         CaldaZa.Scorpion_ImageData_Subframe_MD prevSubf = null;
-        List<CaldaZa.Scorpion_ImageData_Subframe_MD> tempSubframes = new List<CaldaZa.Scorpion_ImageData_Subframe_MD>();
         foreach (var part in SourceFrame.GetParts(SourceContainer))
         {
           var partRect = part.Image.EdgeRectangle(SourceContainer, false, 16);
@@ -202,7 +201,6 @@ namespace Assets.Scripts.Export.GameImage
               else if (SourceContainer.Streamed)
               {
                 prevSubf = subframe;
-                tempSubframes.Clear();
               }
 
               subframes.Add(subframe);
@@ -213,7 +211,7 @@ namespace Assets.Scripts.Export.GameImage
         blitzImg.SubframeCount = (byte)subframes.Count();
       }
       var bankBytes = new List<byte>();
-      bankBytes.AddRange(Functions.GetBytes(blitzImg, 10));
+      bankBytes.AddRange(Functions.GetBytes(blitzImg, CaldaZa.Scorpion_ImageData_MD.SizeOf));
 
       var patternAddrs = new List<int>();
       bool needsMapCheck = (SourceContainer.Streamed == false && linkedMap != 0);
@@ -221,7 +219,7 @@ namespace Assets.Scripts.Export.GameImage
       {
         if (needsMapCheck)
           patternAddrs.Add(bankBytes.Count);
-        bankBytes.AddRange(Functions.GetBytes(subframe, 14));
+        bankBytes.AddRange(Functions.GetBytes(subframe, CaldaZa.Scorpion_ImageData_Subframe_MD.SizeOf));
       }     
 
       int addr = FinishExport(compiler, bankBytes, needsMapCheck);

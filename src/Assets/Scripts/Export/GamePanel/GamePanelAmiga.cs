@@ -74,18 +74,18 @@ namespace Assets.Scripts.Export.GamePanel
 
             var data = new Scorpion_Panel_Data
             {
-                ImgFadeIn = (BlitzWord)Data.FadeInFrames,
-                ImgFadeOut = (BlitzWord)Container.SuggestedFadeOutFrames,
+                ImgFadeIn = Data.FadeInFrames,
+                ImgFadeOut = Container.SuggestedFadeOutFrames,
                 OptionCount = (BlitzByte)Data.Options.Count,
                 FadeInMusic = (BlitzByte)Data.FadeInMusic,
                 FadeOutMusic = (BlitzByte)Data.FadeOutMusic,
-                AdjustWidth = (BlitzWord)((Bitmap.Width - 320) / 8),
-                AdjustCenter = (BlitzWord)Container.PanelCenterAdjustment,
+                AdjustWidth = (Bitmap.Width - 320) / 8,
+                AdjustCenter = Container.PanelCenterAdjustment,
                 OverlapsGameView = (BlitzByte)Data.OverlapsGameView,
-                Slot = (BlitzWord)(int)Data.PanelSlot,
+                Slot = (int)Data.PanelSlot,
                 Gap = (BlitzByte)Container.SuggestedGap,
                 HasTalkpad = (BlitzByte)Container.HasTalkpad(true),
-                OptionSound = (BlitzWord)(int)GameSound.Get(Container.SuggestedOptionSound),
+                OptionSound = (int)GameSound.Get(Container.SuggestedOptionSound),
                 CharTable = new CharTable(),
                 FireIndicator = new Scorpion_Panel_Icon()
             };
@@ -109,11 +109,11 @@ namespace Assets.Scripts.Export.GamePanel
                     {
                         LineHeight = (BlitzByte)(font.LineHeight * Functions_Drawing.BPDepth(Data.GFXMode)),
                         CharacterWidth = (BlitzByte)font.SpaceWidth,
-                        Width = (BlitzWord)Container.TalkpadWidth,
-                        Height = (BlitzWord)(Container.TalkpadHeight * Functions_Drawing.BPDepth(Data.GFXMode)),
-                        X = (BlitzWord)Container.TalkpadX,
-                        Y = (BlitzWord)(Container.TalkpadY * Functions_Drawing.BPDepth(Data.GFXMode)),
-                        OnType = (BlitzLong)VM_Label.TryGetOffsetSafe(Data.OnType, "On type event for talkpad " + Container.ID)
+                        Width = Container.TalkpadWidth,
+                        Height = Container.TalkpadHeight * Functions_Drawing.BPDepth(Data.GFXMode),
+                        X = Container.TalkpadX,
+                        Y = Container.TalkpadY * Functions_Drawing.BPDepth(Data.GFXMode),
+                        OnType = VM_Label.TryGetOffsetSafe(Data.OnType, "On type event for talkpad " + Container.ID)
                     };
                 }
 
@@ -121,29 +121,29 @@ namespace Assets.Scripts.Export.GamePanel
                 var optionNumber = 0;
                 foreach (var option in Data.Options)
                 {
-                    var element = ConstructOption(option, optionNumber, 1);
-                    element.Icon = AppendImage(Container.GetChildPath(option.OptionIconPath), paletteDictionary, shapeBytes, option.Columns);
+                    var scorpionOption = ConstructOption(option, optionNumber, 1);
+                    scorpionOption.Icon = AppendImage(Container.GetChildPath(option.OptionIconPath), paletteDictionary, shapeBytes, option.Columns);
 
-                    if (option.SuggestedX + element.Icon.Width > Bitmap.Width)
+                    if (option.SuggestedX + scorpionOption.Icon.Width > Bitmap.Width)
                     {
                         throw new SimpleException(String.Format("Option {0} on Panel {1} extends off the right edge", optionNumber, Key));
                     }
 
-                    if (option.SuggestedY + element.Icon.Height / bpDepth > Bitmap.Height)
+                    if (option.SuggestedY + scorpionOption.Icon.Height / bpDepth > Bitmap.Height)
                     {
                         throw new SimpleException(String.Format("Option {0} on Panel {1} extends off the bottom edge", optionNumber, Key));
                     }
 
-                    var x2 = ((element.X + element.Icon.Width + 15) / 16) * 16;
-                    element.RestoreWidth = (BlitzWord)(x2 - element.RestoreStart);
-                    element.Y = (BlitzWord)(element.Y * Functions_Drawing.BPDepth(Data.GFXMode));
+                    var x2 = ((scorpionOption.X + scorpionOption.Icon.Width + 15) / 16) * 16;
+                    scorpionOption.RestoreWidth = x2 - scorpionOption.RestoreStart;
+                    scorpionOption.Y = scorpionOption.Y * Functions_Drawing.BPDepth(Data.GFXMode);
 
-                    optionBytes.AddRange(element.GetBytes(20 + 8));
+                    optionBytes.AddRange(scorpionOption.GetBytes(Scorpion_Panel_Option.SizeOf));
                     optionNumber++;
                 }
 
                 // Set up char table (+8 bytes, we lead with a blank character so that we don't accidentally get 0 which indicates an empty entry)
-                tableBytes.AddRange(new Scorpion_Panel_Bob().GetBytes(8));
+                tableBytes.AddRange(new Scorpion_Panel_Bob().GetBytes(Scorpion_Panel_Bob.SizeOf));
                 if (data.HasTalkpad)
                 {
                     // Append the 224 characters of the talkpad font
@@ -152,7 +152,7 @@ namespace Assets.Scripts.Export.GamePanel
                     for (int i = 0; i < 224; i++)
                     {
                         var character = AppendCharacter(shapeBytes, fontImage, paletteDictionary, i, font.MetaData.IsMonoSpaced);
-                        data.CharTable.Characters[i] = (BlitzLong)tableBytes.FindOrAddRange(character.GetBytes(8).ToList(), 2);
+                        data.CharTable.Characters[i] = tableBytes.FindOrAddRange(character.GetBytes(Scorpion_Panel_Bob.SizeOf).ToList(), 2);
                     }
                 }
 
@@ -170,8 +170,8 @@ namespace Assets.Scripts.Export.GamePanel
                         throw new SimpleException(String.Format("Fire Indicator on Panel {0} is too far to the top", Key));
                     }
 
-                    data.FireIndicator.X = (BlitzWord)Container.FireIndicatorX;
-                    data.FireIndicator.Y = (BlitzWord)(Container.FireIndicatorY * Functions_Drawing.BPDepth(Data.GFXMode));
+                    data.FireIndicator.X = Container.FireIndicatorX;
+                    data.FireIndicator.Y = Container.FireIndicatorY * Functions_Drawing.BPDepth(Data.GFXMode);
                     data.FireIndicator.Bob = AppendImage(Container.FireIndicatorPath, paletteDictionary, shapeBytes);
                 }
 
@@ -182,16 +182,16 @@ namespace Assets.Scripts.Export.GamePanel
                 }
 
                 // Rainbow
-                data.FirstCopper = (BlitzWord)Container.SafeGetFirstCopper();
+                data.FirstCopper = Container.SafeGetFirstCopper();
 
                 if (Container != null && BitmapCopper != null)
                 {
                     int count = Math.Min(BitmapCopper.Width / 16, 32);
 
-                    data.CountOfCopper = (BlitzWord)count;
+                    data.CountOfCopper = count;
                     if (Container.SuggestedCopper24)
                     {
-                        data.CountOfCopper = (BlitzWord)((int)data.CountOfCopper * 4);
+                        data.CountOfCopper = (int)data.CountOfCopper * 4;
                     }
 
                     if (Bitmap.Height != BitmapCopper.Height)
@@ -236,7 +236,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                 var type = element.PanelElementType;
 
-                var _element = ConstructElement(element, Compilers.amiga);
+                var scorpionElement = ConstructElement(element, Compilers.amiga);
 
                 var elementWidth = 0;
                 var elementHeight = 0;
@@ -247,15 +247,15 @@ namespace Assets.Scripts.Export.GamePanel
                         if (!string.IsNullOrWhiteSpace(element.NumberFont))
                         {
                             var font = Manager.Instance.NumberFontDictionary[element.NumberFont];
-                            _element.PanelElementType = (BlitzWord)(int)type;
+                            scorpionElement.PanelElementType = (int)type;
 
                             var image = Functions_Drawing.LoadPng(font.FilePath);
                             elementWidth = (image.Width / font.MetaData.Radix) * Functions.GetDigits(element.MaxValue, font.MetaData.Radix);
                             elementHeight = image.Height;
-                            _element.Radix = (BlitzWord)font.MetaData.Radix;
+                            scorpionElement.Radix = font.MetaData.Radix;
 
-                            SetElementDigits(element, _element, font);
-                            _element.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, font.MetaData.Radix);
+                            SetElementDigits(element, scorpionElement, font);
+                            scorpionElement.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, font.MetaData.Radix);
                         }
 
                         restoreWidth = elementWidth;
@@ -263,10 +263,10 @@ namespace Assets.Scripts.Export.GamePanel
                     case PanelElement.PanelElementTypes.Bar:
                         if (!string.IsNullOrWhiteSpace(element.BarImage))
                         {
-                            _element.PanelElementType = (BlitzWord)(int)type;
-                            _element.Image = AppendImage(Container.GetChildPath(element.BarImage), paletteDictionary, shapeBytes);
-                            elementWidth = _element.Image.Width;
-                            elementHeight = _element.Image.Height / bpDepth;
+                            scorpionElement.PanelElementType = (int)type;
+                            scorpionElement.Image = AppendImage(Container.GetChildPath(element.BarImage), paletteDictionary, shapeBytes);
+                            elementWidth = scorpionElement.Image.Width;
+                            elementHeight = scorpionElement.Image.Height / bpDepth;
                         }
 
                         restoreWidth = elementWidth;
@@ -275,13 +275,13 @@ namespace Assets.Scripts.Export.GamePanel
                     case PanelElement.PanelElementTypes.Counter:
                         if (!string.IsNullOrWhiteSpace(element.CounterImage1))
                         {
-                            _element.PanelElementType = (BlitzWord)(int)type;
-                            _element.Image = AppendImage(Container.GetChildPath(element.CounterImage1), paletteDictionary, shapeBytes, element.CounterDivisions);
+                            scorpionElement.PanelElementType = (int)type;
+                            scorpionElement.Image = AppendImage(Container.GetChildPath(element.CounterImage1), paletteDictionary, shapeBytes, element.CounterDivisions);
                         }
-                        _element.Radix = (BlitzWord)element.CounterDivisions;
-                        elementWidth = _element.Image.Width * element.MaxValue;
+                        scorpionElement.Radix = element.CounterDivisions;
+                        elementWidth = scorpionElement.Image.Width * element.MaxValue;
                         elementWidth /= element.CounterDivisions;
-                        elementHeight = _element.Image.Height / bpDepth;
+                        elementHeight = scorpionElement.Image.Height / bpDepth;
 
                         restoreWidth = elementWidth;
                         break;
@@ -290,67 +290,67 @@ namespace Assets.Scripts.Export.GamePanel
                         if (!string.IsNullOrWhiteSpace(element.Font))
                         {
                             var font = Manager.Instance.FontDictionary[element.Font];
-                            _element.PanelElementType = (BlitzWord)(int)type;
-                            _element.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, 32, 7, font.MetaData.SpaceWidth, font.MetaData.LineHeight);
+                            scorpionElement.PanelElementType = (int)type;
+                            scorpionElement.Image = AppendImage(SaveData.ProjectPath + font.GetProjectRelativePath(), paletteDictionary, shapeBytes, 32, 7, font.MetaData.SpaceWidth, font.MetaData.LineHeight);
                         }
 
-                        elementHeight = _element.Image.Height / bpDepth;
-                        elementWidth = _element.Image.Width;
+                        elementHeight = scorpionElement.Image.Height / bpDepth;
+                        elementWidth = scorpionElement.Image.Width;
                         elementWidth *= element.MaxValue;
-                        _element.Digits = (BlitzWord)element.MaxValue;
+                        scorpionElement.Digits = element.MaxValue;
 
                         restoreWidth = elementWidth;
                         break;
                 }
 
-                FinishSettingElement(element, _element);
+                FinishSettingElement(element, scorpionElement);
 
-                if (_element.PanelElementType == -1)
+                if (scorpionElement.PanelElementType == -1)
                 {
                     throw new SimpleException(String.Format("Unknown error with element {0} on Panel {1}", elementNumber, Key));
                 }
 
-                _element.Width = (BlitzWord)elementWidth;
-                _element.Height = (BlitzWord)elementHeight;
+                scorpionElement.Width = elementWidth;
+                scorpionElement.Height = elementHeight;
 
                 // Restore width
                 var processed = (element.SuggestedX + restoreWidth + 15) / 16 * 16;
-                _element.RestoreWidth = (BlitzWord)(processed - _element.RestoreStart);
+                scorpionElement.RestoreWidth = processed - scorpionElement.RestoreStart;
 
-                if (_element.X < 0)
+                if (scorpionElement.X < 0)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} is too far to the left", elementNumber, Key));
                 }
 
-                if (_element.Y < 0)
+                if (scorpionElement.Y < 0)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} is too far to the top", elementNumber, Key));
                 }
 
-                if (_element.X + _element.Width > Bitmap.Width)
+                if (scorpionElement.X + scorpionElement.Width > Bitmap.Width)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} extends off the right edge", elementNumber, Key));
                 }
 
-                if (_element.Y + _element.Height > Bitmap.Height)
+                if (scorpionElement.Y + scorpionElement.Height > Bitmap.Height)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} extends off the bottom edge", elementNumber, Key));
                 }
 
-                if (_element.Width == 0)
+                if (scorpionElement.Width == 0)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} has a width of 0", elementNumber, Key));
                 }
 
-                if (_element.Height == 0)
+                if (scorpionElement.Height == 0)
                 {
                     throw new SimpleException(String.Format("Element {0} on Panel {1} has a height of 0", elementNumber, Key));
                 }
 
-                _element.Y = (BlitzWord)(_element.Y * Functions_Drawing.BPDepth(Data.GFXMode));
-                _element.Height = (BlitzWord)(_element.Height * Functions_Drawing.BPDepth(Data.GFXMode));
+                scorpionElement.Y = scorpionElement.Y * Functions_Drawing.BPDepth(Data.GFXMode);
+                scorpionElement.Height = scorpionElement.Height * Functions_Drawing.BPDepth(Data.GFXMode);
 
-                elementBlocks.Add(_element);
+                elementBlocks.Add(scorpionElement);
 
                 elementNumber++;
                 data.ElementCount = (BlitzByte)((int)data.ElementCount + 1);
@@ -365,18 +365,18 @@ namespace Assets.Scripts.Export.GamePanel
                     CompareRestoreArea(elementBlocks[i], elementBlocks[j]);
                 }
 
-                elementBytes.AddRange(elementBlocks[i].GetBytes(32));
+                elementBytes.AddRange(elementBlocks[i].GetBytes(Scorpion_Panel_Element.SizeOf));
             }
 
             // Prepare all offsets
-            data.OptionOffset = (BlitzLong)988;
-            data.ElementOffset = (BlitzLong)((int)data.OptionOffset + optionBytes.Count);
-            data.PanelCopperAddress = (BlitzLong)((int)data.ElementOffset + elementBytes.Count);
-            data.CharTable.Offset = (BlitzLong)((int)data.PanelCopperAddress + rainbowBytes.Count);
-            data.PanelInterfaceAddress = (BlitzLong)((int)data.CharTable.Offset + tableBytes.Count);
+            data.OptionOffset = Scorpion_Panel_Data.SizeOf;
+            data.ElementOffset = (int)data.OptionOffset + optionBytes.Count;
+            data.PanelCopperAddress = (int)data.ElementOffset + elementBytes.Count;
+            data.CharTable.Offset = (int)data.PanelCopperAddress + rainbowBytes.Count;
+            data.PanelInterfaceAddress = (int)data.CharTable.Offset + tableBytes.Count;
 
             // Add panel bytes together
-            var finalBytes = new List<byte>(data.GetBytes(988));
+            var finalBytes = new List<byte>(data.GetBytes(Scorpion_Panel_Data.SizeOf));
             finalBytes.AddRange(optionBytes);
             finalBytes.AddRange(elementBytes);
             finalBytes.AddRange(rainbowBytes);
@@ -405,7 +405,7 @@ namespace Assets.Scripts.Export.GamePanel
         {
             return new Scorpion_MapBackground()
             {
-                MaxSpriteChannel = (BlitzWord)(Compiler_Amiga.Instance_Amiga.Project.AvailableSprites),
+                MaxSpriteChannel = Compiler_Amiga.Instance_Amiga.Project.AvailableSprites,
             };
         }
 
@@ -483,7 +483,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                 for (int y = 0; y < Bitmap.Height; y++)
                 {
-                    var rainbow2 = new List<Color>();
+                    var lineColors = new List<Color>();
 
                     for (int x = 0; x < 4; x++)
                     {
@@ -492,23 +492,23 @@ namespace Assets.Scripts.Export.GamePanel
                         // Allow to be ignored with an alpha value of 0 in first 32 px
                         if (p.A == 255)
                         {
-                            rainbow2.Add(p);
+                            lineColors.Add(p);
                         }
                     }
 
-                    for (int i = 0; i < rainbow2.Count; i++)
+                    for (int i = 0; i < lineColors.Count; i++)
                     {
-                        spriteRegisters[i] = rainbow2[i];
+                        spriteRegisters[i] = lineColors[i];
                     }
 
-                    bg.Rainbow[y] = (BlitzWord)spriteRegisters[0].To12Bit();
+                    bg.Rainbow[y] = spriteRegisters[0].To12Bit();
 
                     var firstSpriteReg = Compiler_Amiga.Instance_Amiga.Project.SpriteStart;
                     colorLookup[firstSpriteReg + 13][y] = spriteRegisters[1];
                     colorLookup[firstSpriteReg + 14][y] = spriteRegisters[2];
                     colorLookup[firstSpriteReg + 15][y] = spriteRegisters[3];
 
-                    rainbows.Add(rainbow2);
+                    rainbows.Add(lineColors);
 
                     // Collect palette info
                     var uniquePalette = new HashSet<Color>();
@@ -519,11 +519,11 @@ namespace Assets.Scripts.Export.GamePanel
                         paletteCache[x, y] = c;
                     }
                         
-                    var panel = Container.Data.PanelSlices.SingleOrDefault(p => p.GetTop(Data) == y);
-                    if (panel != null)
+                    var slice = Container.Data.PanelSlices.SingleOrDefault(p => p.GetTop(Data) == y);
+                    if (slice != null)
                     {
-                        isForeground = panel.IsForeground;
-                        parallaxSliceMode = panel.AmigaSliceMode;
+                        isForeground = slice.IsForeground;
+                        parallaxSliceMode = slice.AmigaSliceMode;
                     }
                     foregrounds[y] = isForeground;
                     horizons[y] = parallaxSliceMode == AmigaParallaxSliceModes.Horizon;
@@ -534,12 +534,12 @@ namespace Assets.Scripts.Export.GamePanel
                         if (Compiler_Amiga.Instance.Project.PlatformData.GFXMode > GraphicModes.BP4 && Compiler_Amiga.Instance.Project.SafetyRails)
                             throw new SimpleException("NO EXTRA BUGS: Horizon parallax slice mode requires 16 colors (4BP) or less in project settings");
 
-                        if (panel != null) bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticHorizonPaletteLine;
+                        if (slice != null) bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticHorizonPaletteLine;
                         else bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.HorizonPaletteLine;
                     }
                     else if (parallaxSliceMode == AmigaParallaxSliceModes.Cloud)
                     {
-                        if (panel != null)
+                        if (slice != null)
                         {
                             bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticCloudPaletteLine;
                         }
@@ -559,7 +559,7 @@ namespace Assets.Scripts.Export.GamePanel
                     {
                         if (isPlainColor && !isForeground)
                         {
-                            if (panel != null)
+                            if (slice != null)
                             {
                                 bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticPaletteLine;
                             }
@@ -570,7 +570,7 @@ namespace Assets.Scripts.Export.GamePanel
                         }
                         else
                         {
-                            if (panel != null)
+                            if (slice != null)
                             {
                                 bg.CopperLineType[y] = (BlitzByte)(int)ParallaxCopperLineMode.StaticPalette;
                             }
@@ -583,16 +583,16 @@ namespace Assets.Scripts.Export.GamePanel
                 }
 
                 // Enable sprite rainbows
-                bg.MaxSpriteChannel = (BlitzWord)(6);
-                bg.HasSpriteParallax = (BlitzWord)(1);
-                bg.SpriteParallaxHeight = (BlitzWord)Bitmap.Height;
+                bg.MaxSpriteChannel = 6;
+                bg.HasSpriteParallax = 1;
+                bg.SpriteParallaxHeight = Bitmap.Height;
 
                 // Convert the parallax image to raw data
                 for (int slice = 0; slice < 32; slice++)
                 {
-                    bg.SPLeft[slice] = (BlitzLong)parallaxBytes.AddBGSprite(rainbows, (foregrounds), (horizons),
+                    bg.SPLeft[slice] = parallaxBytes.AddBGSprite(rainbows, (foregrounds), (horizons),
                         paletteCache, slice * 32);
-                    bg.SPRight[slice] = (BlitzLong)parallaxBytes.AddBGSprite(rainbows, (foregrounds), (horizons),
+                    bg.SPRight[slice] = parallaxBytes.AddBGSprite(rainbows, (foregrounds), (horizons),
                         paletteCache, (16 + slice * 32));
                 }
             }
@@ -606,7 +606,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                     var c = Color.Black;
                     if (i < rainbow.Count) c = rainbow[i];
-                    bg.Rainbow[i] = (BlitzWord)c.To12Bit();
+                    bg.Rainbow[i] = c.To12Bit();
                 }
             }
 
@@ -626,18 +626,18 @@ namespace Assets.Scripts.Export.GamePanel
             }
 
             // Scorpion_Parallax bytes, copper areas
-            bg.ParallaxSliceCount = (BlitzWord)Container.Data.PanelSlices.Count;
-            bg.ParallaxOffset = (BlitzLong)((1296) + rainbowBytes.Count);
-            var backgroundBytes = bg.GetBytes(1296).ToList();
+            bg.ParallaxSliceCount = Container.Data.PanelSlices.Count;
+            bg.ParallaxOffset = Scorpion_MapBackground.SizeOf + rainbowBytes.Count;
+            var backgroundBytes = bg.GetBytes(Scorpion_MapBackground.SizeOf).ToList();
             backgroundBytes.AddRange(rainbowBytes);
 
             // Scorpion_Parallax dynamic panels
-            foreach (var panel in Container.Data.PanelSlices)
+            foreach (var slice in Container.Data.PanelSlices)
             {
-                var blockBytes = panel.ToBlitzParallaxType(Container.Data);
-                blockBytes.SliceLineOffset = (BlitzWord)(blockBytes.SliceLine * (ProjectManager.ProjectContainer.Data.SpriteWidth / 4));
-                var panelBytes = blockBytes.GetBytes(112 - 4);
-                backgroundBytes.AddRange(panelBytes);
+                var blitzSlice = slice.ToBlitzParallaxType(Container.Data);
+                blitzSlice.SliceLineOffset = blitzSlice.SliceLine * (ProjectManager.ProjectContainer.Data.SpriteWidth / 4);
+                var sliceBytes = blitzSlice.GetBytes(Scorpion_ParallaxSlice.SizeOf);
+                backgroundBytes.AddRange(sliceBytes);
             }
 
             var backgroundMemSize = backgroundBytes.Count;
@@ -650,14 +650,14 @@ namespace Assets.Scripts.Export.GamePanel
             return backgroundBytes;
         }
 
-        public static List<byte> GetRainbowBytes(Scorpion_MapBackground bg, Dictionary<int, Color>[] rainbowLookup, PanelContainer Container)
+        public static List<byte> GetRainbowBytes(Scorpion_MapBackground bg, Dictionary<int, Color>[] rainbowLookup, PanelContainer container)
         {
             var rainbowBytes = new List<byte>();
 
             // Copper image colors
-            if (Container != null)
+            if (container != null)
             {
-                var copperImage = Container.CopperPng();
+                var copperImage = container.CopperPng();
                 if (copperImage != null)
                 {
                     int columns = copperImage.Width / 16;
@@ -669,7 +669,7 @@ namespace Assets.Scripts.Export.GamePanel
                             var pixel = copperImage.GetPixel(x * 16, y);
                             if (pixel.A != 0)
                             {
-                                rainbowLookup[x + Container.SafeGetFirstCopper()][y] = pixel.ToColor();
+                                rainbowLookup[x + container.SafeGetFirstCopper()][y] = pixel.ToColor();
                             }
                         }
                     }
@@ -689,21 +689,21 @@ namespace Assets.Scripts.Export.GamePanel
                     if (rainbowLookup == null || rainbowLookup[i].TryGetValue(y, out c) == false) continue;
                     if (c == paletteBank[i]) continue; // Identical color no need to update
 
-                    int bank2 = i / 32;
+                    int registerBank = i / 32;
                     int reg = i % 32;
 
-                    if (bank2 != bank)
+                    if (registerBank != bank)
                     {
-                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x106), bank2 << 13);
-                        bank = bank2;
+                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, registerBank << 13);
+                        bank = registerBank;
                     }
 
                     paletteBank[i] = c;
                     AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x180 + (reg * 2)), c.To12Bit());
 
-                    if (Container != null && Container.SuggestedCopper24)
+                    if (container != null && container.SuggestedCopper24)
                     {
-                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x106), (bank2 << 13) | 0x200);
+                        AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, (registerBank << 13) | 0x200);
                         AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x180 + (reg * 2)), c.To12BitLow());
                         bank = -1;
                     }
@@ -712,7 +712,7 @@ namespace Assets.Scripts.Export.GamePanel
                 // Reset the palette bank at the end of the line
                 if (bank != 0)
                 {
-                    AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (0x106), 0);
+                    AppendCopperOperation(rainbowBytes, ref operationsOnThisLine, (int)DynCopMacro.Register.BPLCON3, 0);
                 }
 
                 // Define how many copper operations are on this line
@@ -722,11 +722,11 @@ namespace Assets.Scripts.Export.GamePanel
             return rainbowBytes;
         }
 
-        private static void AppendCopperOperation(List<byte> rainbowBytes, ref int opperationsOnThisLine, int register, int value)
+        private static void AppendCopperOperation(List<byte> rainbowBytes, ref int operationsOnThisLine, int register, int value)
         {
             rainbowBytes.AddWord(register);
             rainbowBytes.AddWord(value);
-            opperationsOnThisLine++;
+            operationsOnThisLine++;
         }
 
         private Scorpion_Panel_Bob AppendImage(string path, PaletteDictionary paletteDictionary,
@@ -804,9 +804,9 @@ namespace Assets.Scripts.Export.GamePanel
         {
             return new Scorpion_Panel_Bob()
             {
-                Width = (BlitzWord)width,
-                Height = (BlitzWord)(height * Functions_Drawing.BPDepth(Data.GFXMode)),
-                DataTable = (BlitzLong)shapeBytes.FindOrAddRange(tableBytes, 2)
+                Width = width,
+                Height = height * Functions_Drawing.BPDepth(Data.GFXMode),
+                DataTable = shapeBytes.FindOrAddRange(tableBytes, 2)
             };
         }
     }

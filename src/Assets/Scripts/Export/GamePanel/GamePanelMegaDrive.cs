@@ -20,7 +20,7 @@ namespace Assets.Scripts.Export.GamePanel
     public class GamePanelMegaDrive : GamePanelMegaNeo<Compiler_MegaDrive>
     {
         private List<List<int>> Patterns = Functions_MegaDrive.CreatePatternList(64, false);
-        private string TalkPad;
+        private string TalkpadFont;
         private string SavedNumberFont;
 
         protected override int NumOfPaletteLines => 4;
@@ -107,7 +107,7 @@ namespace Assets.Scripts.Export.GamePanel
 
             if (Data.PanelSlot == PanelSlot.MARS)
             {
-                OutBytes.InsertRange(0, Functions.GetBytes(Panel, 890));
+                OutBytes.InsertRange(0, Functions.GetBytes(Panel, Scorpion_Panel_MD.SizeOf));
 
                 Scorpion_Panel_MD_Mars marsStruct = new()
                 {
@@ -116,7 +116,7 @@ namespace Assets.Scripts.Export.GamePanel
                     PanelLength = Bitmap.Width * Bitmap.Height * 2,
                     PanelRenderMode = (byte)Data.MarsRenderMode,
                 };
-                OutBytes.AddRange(Functions.GetBytes(marsStruct, 10));
+                OutBytes.AddRange(Functions.GetBytes(marsStruct, Scorpion_Panel_MD_Mars.SizeOf));
 
                 for (int y = 0; y < Bitmap.Height; ++y)
                 {
@@ -210,7 +210,7 @@ namespace Assets.Scripts.Export.GamePanel
                 NameTableBytes.Add((byte)(newName & 0xFF));
             }
 
-            Panel.PatternAddress = 890;
+            Panel.PatternAddress = Scorpion_Panel_MD.SizeOf;
             Panel.PatternCount = (ushort)Patterns.Count;
             byte[] patternBytes = Functions_MegaDrive.ConvertPatternsToBytes(Patterns);
 
@@ -238,10 +238,10 @@ namespace Assets.Scripts.Export.GamePanel
             OutBytes.AddRange(sliceBytes);
             InsertHeader();
 
-            if (!String.IsNullOrWhiteSpace(TalkPad))
+            if (!String.IsNullOrWhiteSpace(TalkpadFont))
             {
-                TalkPad = TalkPad.TrimToLowerInvariant();
-                if (Singleton<Manager>.Instance.FontDictionary.TryGetValue(TalkPad, out FontContainer font))
+                TalkpadFont = TalkpadFont.TrimToLowerInvariant();
+                if (Singleton<Manager>.Instance.FontDictionary.TryGetValue(TalkpadFont, out FontContainer font))
                 {
                     Compiler_Base.Instance_MegaDrive.AddFontToCartridge(Functions_Drawing.LoadPng(font.FilePath), NumericID, GetPaletteDictionary(Container.GetPaletteLines(Compilers.megadrive).Talkpad));
                 }
@@ -276,7 +276,7 @@ namespace Assets.Scripts.Export.GamePanel
 
                 Assets.Scripts.Entities.PanelSlice.FixParallaxScrollSpeeds(scorpionPanelParallaxSlice.ScrollRate, -Data.PanelSlices[i].CalculatedLeft, -Data.PanelSlices[i].CalculatedIdle, -Data.PanelSlices[i].CalculatedRight);
 
-                sliceBytes.AddRange(Functions.GetBytes(scorpionPanelParallaxSlice, 38));
+                sliceBytes.AddRange(Functions.GetBytes(scorpionPanelParallaxSlice, Scorpion_Panel_ParallaxSlice.SizeOf));
                 ++Panel.SliceCount;
             }
         }
@@ -291,13 +291,13 @@ namespace Assets.Scripts.Export.GamePanel
             return Functions_MegaDrive.AppendPatterns(bm, Patterns, paletteDictionary, columns);
         }
 
-        protected override Scorpion_Panel_Bob RequestFont(string font, int paetteLine)
+        protected override Scorpion_Panel_Bob RequestFont(string font, int paletteLine)
         {
-            TalkPad = font;
+            TalkpadFont = font;
             return new Scorpion_Panel_Bob();
         }
 
-        protected override Scorpion_Panel_Bob RequestNumberFont(string numberFont, int paetteLine)
+        protected override Scorpion_Panel_Bob RequestNumberFont(string numberFont, int paletteLine)
         {
             SavedNumberFont = numberFont;
             
