@@ -325,6 +325,7 @@ namespace Scorpion.Export
                 else if (compiler == Compilers.megadrive && soundDriver == MDSoundDrivers.XGM)
                 {
                     var wavBytes = ConvertAudioStream(Get8BitData(0).Select(b => (byte)(b ^ 0x80)).ToArray(), 8, 14000);
+                    // the resampler reads and writes unsigned 8-bit samples: back to signed after the 46-byte header NAudio writes
                     for (int i = 46; i < wavBytes.Length; i++) wavBytes[i] ^= 0x80;
                     GFXBundle.AddRange(wavBytes.Skip(44));
                     while (GFXBundle.Count % 256 != 0)
