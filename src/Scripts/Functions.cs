@@ -1089,8 +1089,9 @@ public static class Functions
         MonoBehaviour.print("Arguments: " + arguments);
         process.Start();
       
+        var errorRead = process.StandardError.ReadToEndAsync();
         MonoBehaviour.print(process.StandardOutput.ReadToEnd());
-        var error = process.StandardError.ReadToEnd();
+        var error = errorRead.Result;
         if (!string.IsNullOrWhiteSpace(error))
         {
             MonoBehaviour.print(error);
