@@ -227,13 +227,13 @@ namespace Assets.Scripts.VM
 				return;
 			}
 
+			PrepareSetVariable(bytes, outVariable, arrayIndex, out var addressRegister, out var offset);
+
 			if (inVariable.IsHardwareRegister)
 			{
-				bytes.AddRange(MOVE(outVariable.M68KSize, inVariable.MemoryOffset, AddressRegisters.A0, outVariable.MemoryOffset));
+				bytes.AddRange(MOVE(outVariable.M68KSize, inVariable.MemoryOffset, addressRegister, offset));
 				return;
 			}
-
-			PrepareSetVariable(bytes, outVariable, arrayIndex, out var addressRegister, out var offset);
 
 			bytes.AddRange(MOVE(outVariable.M68KSize, AddressRegisters.A0, inMemoryAddress, addressRegister, offset));
 		}
