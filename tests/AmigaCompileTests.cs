@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -134,6 +135,45 @@ public class AmigaCompileTests
             Assert.True(output.Contains("[Success!] Compiled to"), output);
             // the ELSE IF reads the block under the actor before it compares it
             Assert.Contains("Core operation'BlockGet'", File.ReadAllText(editor.InFolder("output/debug.amiga_ocs.json")));
+        }
+    }
+
+    [Fact]
+    public void F5CompilesExpressionsOnLongByteAndActorVariablesAtTheSizesTheyAreStoredIn()
+    {
+        using (var editor = new Editor())
+        {
+            string Set(string variable, string expression) => "{ \"Category\": \"Base\", \"BasicOperationType\": \"SetVariable\", \"Variable\": \"" + variable + "\", \"Expression\": \"" + expression + "\" },";
+            WriteProject(editor, "amiga_ocs", @"{ ""Commands"": [
+                { ""Category"": ""Variable"", ""VariableType"": ""Variable"", ""Variable"": ""w"", ""Expression"": ""3"" },
+                { ""Category"": ""Variable"", ""VariableType"": ""Variable"", ""VariableExpansionMode"": ""Long"", ""Variable"": ""big"", ""Expression"": ""70000"" },
+                { ""Category"": ""Variable"", ""VariableType"": ""Variable"", ""VariableExpansionMode"": ""Byte"", ""Variable"": ""b"", ""Expression"": ""2"" },"
+                + Set("w", "w | big") + Set("w", "w ^ big") + Set("big", "big << actor_var1") + Set("big", "big >> actor_var1") + Set("w", "w << b")
+                + Set("w", "w * big") + Set("w", "w / big") + Set("w", "w % big") + Set("w", "1 + actor_controlboostleft") + Set("w", "w % actor_shrink_x") + @"
+                { ""Category"": ""Base"", ""BasicOperationType"": ""Wait"", ""Frames"": ""10"" } ] }");
+            File.WriteAllText(editor.InFolder("amiga_ocs.platformdata"), "{ \"CrunchMode\": \"NoCrunch\" }");
+            var output = editor.Run("Manager OpenScorpionProject", editor.InFolder("game.sproject"), "key F5");
+
+            Assert.True(output.Contains("[Success!] Compiled to"), output);
+            var code = BitConverter.ToString(File.ReadAllBytes(editor.InFolder("output/amiga_ocs/cartridge.se"))).Replace("-", "");
+            var variables = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(editor.InFolder("output/debug.amiga_ocs.json")))["Variables"];
+            string At(string name, int plus = 0) => ((int)variables.First(v => (string)v["Name"] == name)["MemoryOffset"] * 2 + plus).ToString("X4");
+            // OR and EOR widen the word to a long first: EXT.L D0, then OR.L big(A0),D0 / MOVE.L big(A0),D7, EOR.L D7,D0
+            Assert.Contains("48C080A8" + At("big"), code);
+            Assert.Contains("48C02E28" + At("big") + "BF80", code);
+            // a long shifted by an actor variable stays long: ASL.L / ASR.L D7,D0, then MOVE.L D0,big(A0)
+            Assert.Contains("3E2B001CEFA02140" + At("big"), code);
+            Assert.Contains("3E2B001CEEA02140" + At("big"), code);
+            // a byte shift count is read as a byte: MOVE.B b(A0),D7
+            Assert.Contains("1E28" + At("b") + "EF60", code);
+            // MULS and DIVS read a long's low word
+            Assert.Contains("C1E8" + At("big", 2), code);
+            Assert.Contains("81E8" + At("big", 2) + "3140", code);
+            Assert.Contains("81E8" + At("big", 2) + "42404840", code);
+            // a fractional control field without a dot is added by its whole part: MOVE.W 12(A3),D7, ADD.W D7,D0
+            Assert.Contains("3E2B000CD047", code);
+            // a byte divisor is widened (EXT.W D7) and the remainder stays a word (no EXT.W D0 before it is stored)
+            Assert.Contains("1E2B0030488781C7424048403140" + At("w"), code);
         }
     }
 

@@ -723,7 +723,7 @@ namespace Assets.Scripts.VM
 											byteList.AddRange(MULS(DataRegisters.D7, dataRegister));
 										}
 										else
-											byteList.AddRange(MULS(AddressRegisters.A0, memoryAddress, dataRegister));
+											byteList.AddRange(MULS(AddressRegisters.A0, memoryAddress + (valueVariable.variableData.ExpansionMode == ExpansionModes.Long ? 2 : 0), dataRegister));
 									}
 								}
 
@@ -761,6 +761,8 @@ namespace Assets.Scripts.VM
 								}
 								else
 								{
+									expansionMode = Expand(byteList, dataRegister, expansionMode, valueVariable.variableData.ExpansionMode, fractionAllowed);
+
 									if (ExpandVariable(byteList, fractionAllowed, expansionMode, valueVariable.variableData, memoryAddress))
 										byteList.AddRange(OR(expansionMode.ToSize(), DataRegisters.D7, dataRegister));
 									else if (valueVariable.variableData.IsHardwareRegister)
@@ -779,6 +781,8 @@ namespace Assets.Scripts.VM
 								}
 								else
 								{
+									expansionMode = Expand(byteList, dataRegister, expansionMode, valueVariable.variableData.ExpansionMode, fractionAllowed);
+
 									if (ExpandVariable(byteList, fractionAllowed, expansionMode, valueVariable.variableData, memoryAddress))
 										byteList.AddRange(EOR(expansionMode.ToSize(), DataRegisters.D7, dataRegister));
 									else if (valueVariable.variableData.IsHardwareRegister)
@@ -828,7 +832,7 @@ namespace Assets.Scripts.VM
 											byteList.AddRange(DIVS(DataRegisters.D7, dataRegister));
 										}
 										else
-											byteList.AddRange(DIVS(AddressRegisters.A0, memoryAddress, dataRegister));
+											byteList.AddRange(DIVS(AddressRegisters.A0, memoryAddress + (valueVariable.variableData.ExpansionMode == ExpansionModes.Long ? 2 : 0), dataRegister));
 									}
 								}
 							}
@@ -842,7 +846,7 @@ namespace Assets.Scripts.VM
 
 								if (mathOp.Preload != null)
 								{
-									mathOp.Preload.Serialize(byteList, DataRegisters.D7, fractionAllowed, out expansionMode);
+									PreloadExpandToFraction(byteList, dataRegister, fractionAllowed, ref expansionMode, mathOp);
 
 									byteList.AddRange(DIVS(DataRegisters.D7, dataRegister));
 								}
@@ -857,7 +861,7 @@ namespace Assets.Scripts.VM
 										byteList.AddRange(DIVS(DataRegisters.D7, dataRegister));
 									}
 									else
-										byteList.AddRange(DIVS(AddressRegisters.A0, memoryAddress, dataRegister));
+										byteList.AddRange(DIVS(AddressRegisters.A0, memoryAddress + (valueVariable.variableData.ExpansionMode == ExpansionModes.Long ? 2 : 0), dataRegister));
 								}
 
 								byteList.AddRange(CLR(Sizes.W, dataRegister));
@@ -869,14 +873,14 @@ namespace Assets.Scripts.VM
 							{
 								if (mathOp.Preload != null)
 								{
-									mathOp.Preload.Serialize(byteList, DataRegisters.D7, fractionAllowed, out expansionMode);
+									mathOp.Preload.Serialize(byteList, DataRegisters.D7, fractionAllowed, out _);
 								}
 								else
 								{
 									if (valueVariable.variableData.IsHardwareRegister)
 										throw new SimpleException("Shifting of hardware register values not yet supported");
 
-									byteList.AddRange(MOVE(Sizes.W, AddressRegisters.A0, memoryAddress, DataRegisters.D7));
+									byteList.AddRange(MOVE(valueVariable.variableData.ExpansionMode == ExpansionModes.Fraction ? Sizes.W : valueVariable.variableData.M68KSize, AddressRegisters.A0, memoryAddress, DataRegisters.D7));
 								}
 
 
@@ -888,14 +892,14 @@ namespace Assets.Scripts.VM
 							{
 								if (mathOp.Preload != null)
 								{
-									mathOp.Preload.Serialize(byteList, DataRegisters.D7, fractionAllowed, out expansionMode);
+									mathOp.Preload.Serialize(byteList, DataRegisters.D7, fractionAllowed, out _);
 								}
 								else
 								{
 									if (valueVariable.variableData.IsHardwareRegister)
 										throw new SimpleException("Shifting of hardware register values not yet supported");
 
-									byteList.AddRange(MOVE(Sizes.W, AddressRegisters.A0, memoryAddress, DataRegisters.D7));
+									byteList.AddRange(MOVE(valueVariable.variableData.ExpansionMode == ExpansionModes.Fraction ? Sizes.W : valueVariable.variableData.M68KSize, AddressRegisters.A0, memoryAddress, DataRegisters.D7));
 								}
 
 								byteList.AddRange(AS(Directions.R, expansionMode.ToSize(), DataRegisters.D7, dataRegister));

@@ -34,9 +34,13 @@ namespace Assets.Scripts.VM
 					break;
 			}
 
+			if (!fractionAllowed && ExpansionMode == ExpansionModes.Fraction)
+				expansionMode = ExpansionModes.Word;
+			else
+				expansionMode = ExpansionMode;
+
 			// Get salient information like position/velocity
-			bytes.AddRange(M68K.MOVE(Functions.ToSize(ExpansionMode), AddressRegisters.A3, Offset, dataRegister));
-			expansionMode = ExpansionMode;
+			bytes.AddRange(M68K.MOVE(Functions.ToSize(expansionMode), AddressRegisters.A3, Offset, dataRegister));
 		}
 	}
 }
